@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class FacebookPhotoToggled : ZGameEvent
+{
+	#region Properties
+
+	#endregion
+
+	#region Methods
+
+	#endregion
+}

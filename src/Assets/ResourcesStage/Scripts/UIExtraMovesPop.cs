@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UIExtraMovesPop : MonoBehaviour
+{
+	public UILabel m_Label;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UILabel))]
+[ExecuteInEditMode]
+public class UILabelFit : MonoBehaviour
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class HackDontAutoDisableParticleSystems : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,5 @@
+public class SerializedLanguage
+{
+    public string m_Language;
+    public byte[] m_Contents;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class GlobalRoot : Singleton<GlobalRoot>
+{
+	protected override void Awake()
+	{
+		InitializeSingleton();
+	}
+	public override string GetName() { return "GlobalRoot"; }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GlobalRootParenter : MonoBehaviour
+{
+    void Awake()
+    {
+		transform.parent = Singleton<GlobalRoot>.Instance.transform;
+    }
+}
