@@ -22,7 +22,7 @@ public class zNanigansWebClient : MonoBehaviour
 
     #region constants
     const int MAX_QUEUED_EVENTS = 50;
-    const string BASE_URL = "https://api.nanigans.com/mobile.php";
+    static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("NANIGANS_URL") ?? "http://127.0.0.1/mobile.php";
     const string APP_LAUNCHED_EVENT_SENT_KEY = "zNanigans_AppLaunchedEventSentKey";
     const string LAST_DAU_EVENT_SENT_KEY = "zNanigans_LastDAUEventSentSaveKey";
     const string ADVERTISING_ID_KEY = "nan_advert";

@@ -519,6 +519,7 @@ public class zApplication : MonoBehaviour
     test,
     live,
     liveNoIAP,
+    unittest_device,
   }
 
   public BuildType buildType { get; private set; }

@@ -163,7 +163,7 @@ public partial class Puzzle : MonoBehaviour
 		if (pProduct != null)
 		{
 			int nCost = m_nExtendGameCostOverride.HasValue ? m_nExtendGameCostOverride.Value : pProduct.Cost;
-			if (zSybeZoUser.coins(zCurrentUser.instance) >= nCost)
+			if (zFriendFlixUser.coins(zCurrentUser.instance) >= nCost)
 			{
 				GameObject pConfirmPrefab = null;
 				if (m_UIRoundOver != null)
@@ -618,9 +618,9 @@ public partial class Puzzle : MonoBehaviour
                     int? nCostOverride = null;
 
                     int nMinLevel = Config.getValue("ExtendPuzzleGameDynamicPricingMinLevel", 23);
-                    int nCurrentCoins = zSybeZoUser.coins(zCurrentUser.instance);
+                    int nCurrentCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
-                    if (zSybeZoUser.hasProgressedToLevel(nMinLevel))
+                    if (zFriendFlixUser.hasProgressedToLevel(nMinLevel))
                     {
                         // Casual player
                         if (!GameConfig.Get.IsConverted || GameConfig.Get.IsLapsedPayer)
@@ -665,7 +665,7 @@ public partial class Puzzle : MonoBehaviour
         {
             if (bDebugForcePowerupBasketOffer || (Game.Get.powerupInventory.isAllAvailable && LocalSaveData.getInt("FailedCurrentLevelCount", 0) >= Config.getValue("PowerupBasketFailCount", 4)))
             {
-                if (bDebugForcePowerupBasketOffer || zSybeZoUser.hasTimeLapsed(true, "LastSeenPowerupBasketOfferDate", FBUtil.GetDateFormat(), "PowerupBasketHoursBetween", System.DateTime.MinValue, string.Empty, 1, 24))
+                if (bDebugForcePowerupBasketOffer || zFriendFlixUser.hasTimeLapsed(true, "LastSeenPowerupBasketOfferDate", FBUtil.GetDateFormat(), "PowerupBasketHoursBetween", System.DateTime.MinValue, string.Empty, 1, 24))
                 {
                     // DEBUG ONLY
                     DebugMenu.SetBool("Puzzle/ShowPowerupBasketOffer", false);
@@ -702,7 +702,7 @@ public partial class Puzzle : MonoBehaviour
                     int nQuests = seqLevel.questsRequired;
                     int nCompletedQuests = zCurrentUser.instance.getInt("NumQuestsCompleted", 0, UserDataStore.LocalAndServer);
                     // check if we've completed the level set in a previous session or the current session
-                    if (zSybeZoUser.isLevelSetUnlocked(seqLevel.levelInfo.levelSetIndex + 1))
+                    if (zFriendFlixUser.isLevelSetUnlocked(seqLevel.levelInfo.levelSetIndex + 1))
                     {
                         nCompletedQuests = nQuests;
                     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using ProgressTracking;
+using static ProgressTracking;
 using UnityEngine;
 
 /// <summary>

@@ -22,13 +22,13 @@ public class GOTracker
 		{
 			quitKill.Add(go);
 		}
-		destroyList.RemoveItemsWhere(g => g == null);
-		pauseList.RemoveItemsWhere(g => g == null);
+		destroyList.RemoveWhere(g => g == null);
+		pauseList.RemoveWhere(g => g == null);
 	}
 
 	public void Destroy()
 	{
-		destroyList.RemoveItemsWhere(g => g == null);
+		destroyList.RemoveWhere(g => g == null);
 		foreach (GameObject g in destroyList)
 		{
 			ZDestroy.Destroy(g, 0f, true);
@@ -41,14 +41,14 @@ public class GOTracker
 	{
 		if (bQuitting)
 		{
-			quitKill.RemoveItemsWhere(g => g == null);
+			quitKill.RemoveWhere(g => g == null);
 			foreach (GameObject g in quitKill)
 			{
 				ZDestroy.Destroy(g, 0f, true);
 			}
 			quitKill.Clear();
 		}
-		pauseList.RemoveItemsWhere(g => g == null);
+		pauseList.RemoveWhere(g => g == null);
 		foreach (GameObject g in pauseList)
 		{
 			g.SetActive(!bPause);

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using zFriendFlixUser;
+using static zFriendFlixUser;
 
 public class GiftDisplayHeart : GiftDisplay
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using zFriendFlixUser;
+using static zFriendFlixUser;
 
 public class GiftDisplayRes : ScriptableObject
 {

@@ -23,7 +23,7 @@ public class UIOutfitReward: MonoBehaviour
 				UIOutfitRewardEntry oOutfitEntry = go.GetComponentInChildren<UIOutfitRewardEntry>();
 				if (oOutfitEntry != null)
 				{
-					string sOutfitIdentifier = outfit.m_Identifier;
+					int sOutfitIdentifier = outfit.m_Identifier;
 					oOutfitEntry.setup(outfit, zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, sOutfitIdentifier));
 				}
 			}

@@ -1,0 +1,4 @@
+// A touch sequence that UIGlobal watches for to open the debug menu.
+public class InputGestureSequence
+{
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+
+using UnityEngine;
+
+// The map state's controller: builds the map HUD, hands out level nodes from their pools as the
+// map walls come on screen, and shows the map's popups.
+public class Map : MonoBehaviour
+{
+	[Serializable]
+	public class ui
+	{
+		public GameObject m_MapButton;
+		public GameObject m_MapButtonViral;
+		public string m_MapHUD;
+		public string m_ChapterEndStarCount;
+		public string m_TreasureChestLeft;
+		public string m_TreasureChestRight;
+		public string m_DailyScratcherPopup;
+		public string m_OutOfLives;
+	}
+
+	// how a level node shows the level's objective
+	[Serializable]
+	public class NodeObjectiveInfo
+	{
+		public PuzzleLevel.CollectibleRequirement.CTypes m_CollectibleType;
+		public GameObject m_Prefab;
+		public Color m_ButtonColor = Color.white;
+	}
+
+	public static Map Get { get; private set; }
+
+	// set by the puzzle when the player quits it out of lives
+	public static bool bShowOutOfLivesOnLaunch;
+	public static bool localFriendsCameFromFTUE;
+	public static int m_NumMapNodeFacebookiconsBuilt;
+
+	public ui m_UI = new ui();
+	public List<NodeObjectiveInfo> m_NodeObjectiveInfos = new List<NodeObjectiveInfo>();
+	public Transform m_NodeHolder;
+
+	public UIMapHUD m_pMapHUDComponent { get; private set; }
+
+	MapNodePool m_NodePool;
+	GameObject m_DynamicMessagePopup;
+
+	void Awake()
+	{
+		Get = this;
+		m_NumMapNodeFacebookiconsBuilt = 0;
+		m_NodePool = new MapNodePool(m_NodeHolder != null ? m_NodeHolder : transform);
+	}
+
+	void Start()
+	{
+		GameObject pHUD = UIPrefabber.Build(Resources.Load(m_UI.m_MapHUD) as GameObject);
+		if (pHUD != null)
+		{
+			m_pMapHUDComponent = pHUD.GetComponent<UIMapHUD>();
+		}
+
+		ZEventSystem.Raise(new EnterMapEvent());
+
+		if (bShowOutOfLivesOnLaunch)
+		{
+			bShowOutOfLivesOnLaunch = false;
+			ShowPopup(m_UI.m_OutOfLives);
+		}
+		else
+		{
+			ShowDynamicMessagePopup();
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (Get == this)
+		{
+			Get = null;
+		}
+	}
+
+	public bool IsTransformOnScreen(Transform t)
+	{
+		Vector3 vViewport = Camera.main.WorldToViewportPoint(t.position);
+		return vViewport.x >= -0.25f && vViewport.x <= 1.25f && vViewport.y >= -0.25f && vViewport.y <= 1.25f;
+	}
+
+	public MapNode GetMapNodeFromPool(GameObject prefab, Transform tParent)
+	{
+		return m_NodePool.GetNode(prefab, tParent);
+	}
+
+	public NodeObjectiveInfo GetNodeObjectiveInfoForCollectible(PuzzleLevel.CollectibleRequirement.CTypes eType)
+	{
+		return m_NodeObjectiveInfos.Find(info => info.m_CollectibleType == eType);
+	}
+
+	public void ShowDailyScratcherPopup()
+	{
+		ShowPopup(m_UI.m_DailyScratcherPopup);
+	}
+
+	// the first message the server has for the player, if any
+	void ShowDynamicMessagePopup()
+	{
+		DynamicMessagingSystem.DynamicMessage oMessage = DynamicMessagingSystem.instance != null ? DynamicMessagingSystem.instance.GetFirstRelevantMessage() : null;
+		if (oMessage != null)
+		{
+			m_DynamicMessagePopup = ShowPopup(oMessage.PrefabName);
+			if (m_DynamicMessagePopup != null)
+			{
+				m_DynamicMessagePopup.GetComponent<UIDynamicMessagePopup>().SetupData(oMessage);
+			}
+		}
+	}
+
+	public void HideDynamicMessagePopup()
+	{
+		if (m_DynamicMessagePopup != null)
+		{
+			UIPopupAnimator.DismissAndDestroy(m_DynamicMessagePopup);
+			m_DynamicMessagePopup = null;
+		}
+	}
+
+	GameObject ShowPopup(string sPrefab)
+	{
+		GameObject pPopup = UIPrefabber.Build(Resources.Load(sPrefab) as GameObject);
+		if (pPopup != null)
+		{
+			UIGlobal.instance.pushPopup(pPopup, true);
+		}
+		return pPopup;
+	}
+}

@@ -1,0 +1,4 @@
+public class DebugInGameLogEvent : ZGameEvent
+{
+	public string text;
+}

@@ -1,0 +1,9 @@
+public class FacebookHideUnityEvent : ZGameEvent
+{
+	public bool Show;
+
+	public FacebookHideUnityEvent(bool bShow)
+	{
+		Show = bShow;
+	}
+}

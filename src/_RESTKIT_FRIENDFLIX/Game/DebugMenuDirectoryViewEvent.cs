@@ -1,0 +1,4 @@
+public class DebugMenuDirectoryViewEvent : ZGameEvent
+{
+	public string sDirectory;
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Helpshift support SDK: records each call, shows nothing, contacts no one.
+using System.Collections.Generic;
+
+namespace Helpshift
+{
+	public class HelpshiftSdk
+	{
+		public static readonly List<string> Calls = new List<string>();
+		static readonly HelpshiftSdk ms_Instance = new HelpshiftSdk();
+
+		public static HelpshiftSdk getInstance() { return ms_Instance; }
+
+		void Record(string sCall, params object[] args)
+		{
+			Calls.Add(sCall + "(" + string.Join(", ", args) + ")");
+		}
+
+		public void registerSessionDelegates() { Record("registerSessionDelegates"); }
+		public void install() { Record("install"); }
+		public int getNotificationCount(bool isAsync) { Record("getNotificationCount", isAsync); return 0; }
+		public void showFAQs() { Record("showFAQs"); }
+		public void showConversation() { Record("showConversation"); }
+		public void leaveBreadCrumb(string breadCrumb) { Record("leaveBreadCrumb", breadCrumb); }
+		public void showAlertToRateAppWithURL(string url) { Record("showAlertToRateAppWithURL", url); }
+		public void setUserIdentifier(string userIdentifier) { Record("setUserIdentifier", userIdentifier); }
+		public void updateMetaData(Dictionary<string, object> metaData) { Record("updateMetaData"); }
+	}
+}

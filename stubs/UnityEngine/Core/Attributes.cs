@@ -1,0 +1,30 @@
+// Stand-in for the Unity engine: the attributes and enums the scripts name.
+using System;
+
+namespace UnityEngine
+{
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
+	public sealed class HideInInspector : Attribute { }
+	public sealed class ExecuteInEditMode : Attribute { }
+	public sealed class ContextMenu : Attribute { public ContextMenu(string s) { } }
+	public abstract class PropertyAttribute : Attribute { }
+	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		internal Type m_Type0, m_Type1, m_Type2;
+		public RequireComponent(Type t) { m_Type0 = t; }
+		public RequireComponent(Type t, Type u) { m_Type0 = t; m_Type1 = u; }
+		public RequireComponent(Type t, Type u, Type v) { m_Type0 = t; m_Type1 = u; m_Type2 = v; }
+	}
+
+	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum Space { World, Self }
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323 }
+}

@@ -1,0 +1,88 @@
+// Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (coroutines, Invoke).
+using System;
+using System.Collections;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject m_GameObject = Engine.s_NewOwner;
+		internal bool m_bAwoken, m_bStarted, m_bOnEnabled;
+
+		public GameObject gameObject { get { return m_GameObject; } }
+		public Transform transform { get { return m_GameObject?.transform; } }
+		public override string name { get { return m_GameObject?.name; } set { m_GameObject.name = value; } }
+		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+		public bool CompareTag(string s) { return m_GameObject.CompareTag(s); }
+
+		public Component GetComponent(Type t) { return m_GameObject.GetComponent(t); }
+		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
+		public Component GetComponent(string s) { return m_GameObject.GetComponent(s); }
+		public Component[] GetComponents(Type t) { return m_GameObject.GetComponents(t); }
+		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
+		public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t); }
+		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+		public Component[] GetComponentsInChildren(Type t) { return m_GameObject.GetComponentsInChildren(t); }
+		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentsInChildren(t, includeInactive); }
+		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+		public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
+		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
+		public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
+		public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+
+		public void SendMessage(string s) { m_GameObject.SendMessage(s); }
+		public void SendMessage(string s, object v) { m_GameObject.SendMessage(s, v); }
+		public void SendMessage(string s, SendMessageOptions o) { m_GameObject.SendMessage(s, o); }
+		public void SendMessage(string s, object v, SendMessageOptions o) { m_GameObject.SendMessage(s, v, o); }
+		public void BroadcastMessage(string s) { m_GameObject.BroadcastMessage(s); }
+		public void BroadcastMessage(string s, object v) { m_GameObject.BroadcastMessage(s, v); }
+		public void BroadcastMessage(string s, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, o); }
+		public void BroadcastMessage(string s, object v, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, v, o); }
+		public void SendMessageUpwards(string s, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessageUpwards(s, v, o); }
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool m_bEnabled = true;
+		public bool enabled
+		{
+			get { return m_bEnabled; }
+			set
+			{
+				if (m_bEnabled == value) return;
+				m_bEnabled = value;
+				if (m_GameObject != null && m_GameObject.live && m_bAwoken)
+				{
+					if (value) Engine.Enable(this); else Engine.Disable(this);
+				}
+			}
+		}
+		public bool isActiveAndEnabled { get { return m_bEnabled && m_GameObject != null && m_GameObject.live; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public static void print(object o) { Debug.Log(o); }
+
+		public Coroutine StartCoroutine(IEnumerator e) { return Engine.StartCoroutine(this, e, null); }
+		public Coroutine StartCoroutine(string s) { return StartCoroutine(s, null); }
+		public Coroutine StartCoroutine(string s, object v)
+		{
+			return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, s, v, v != null), s);
+		}
+		public void StopCoroutine(Coroutine c) { if (c != null) c.m_bDone = true; }
+		public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_Root == e)) c.m_bDone = true; }
+		public void StopCoroutine(string s) { foreach (Coroutine c in Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_sName == s)) c.m_bDone = true; }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
+
+		public void Invoke(string s, float t) { InvokeRepeating(s, t, -1f); }
+		public void InvokeRepeating(string s, float t, float fRate) { Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_sName = s, m_fTime = Time.time + t, m_fRate = fRate }); }
+		public void CancelInvoke() { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this); }
+		public void CancelInvoke(string s) { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_sName == s); }
+		public bool IsInvoking() { return Engine.s_Invokes.Any(i => i.m_Owner == this); }
+		public bool IsInvoking(string s) { return Engine.s_Invokes.Any(i => i.m_Owner == this && i.m_sName == s); }
+	}
+}
