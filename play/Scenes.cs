@@ -17,7 +17,7 @@ public static class Scenes
 	public static void Start()
 	{
 		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
+		System.Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
 		Register();
 		Application.LoadLevel("init");
 	}
@@ -29,6 +29,7 @@ public static class Scenes
 		EngineLoop.RegisterScene("relaunch", () => Obj("Relaunch", "Relaunch"));
 		EngineLoop.RegisterScene("login", () => Obj("Login", "Login"));
 		EngineLoop.RegisterScene("title", Title);
+		EngineLoop.RegisterScene("map", () => Obj("Map", "Map", "StageSet"));
 		EngineLoop.RegisterResource("UIGlobal", UI);
 		EngineLoop.RegisterResource("ScreenWipe", () => Obj("ScreenWipe", "UIScreenWipe", "GlobalRootParenter"));
 	}
@@ -54,6 +55,7 @@ public static class Scenes
 		{
 			Set(oApp, "zApplication", sFont, Obj(oApp.transform, sFont, "UIFont").GetComponent("UIFont"));
 		}
+		Obj(tGame, "zFriendFlixUser", "zFriendFlixUser");
 		Obj(tGame, "GameConfig", "GameConfig");
 		Obj(tGame, "IAPManager", "IAPManager");
 		Obj(tGame, "ZProcessor", "ZProcessor");

@@ -553,7 +553,7 @@ public class zApplication : MonoBehaviour
   private static void HandleThreadError(string message)
   {
     m_sThreadError = m_sThreadError == null
-      ? message + Environment.NewLine + Environment.StackTrace
+      ? message + System.Environment.NewLine + System.Environment.StackTrace
       : m_sThreadError;
   }
 

@@ -826,7 +826,7 @@ public class ChefShop : MonoBehaviour
 
 		yield return StartCoroutine(CoinPurchaseProducts.instance.tryPurchaseProductCR(oOutfit.Outfit.CoinPurchaseProduct.ID, oPurchaseResult, oModifier));
 
-		if (oPurchaseResult.m_oPurchaseResult == CPurchaseResult.PurchaseResult.PurchaseSucceeded)
+		if (oPurchaseResult.m_oPurchaseResult == CoinPurchaseProducts.PurchaseResult.Success)
 		{
 			zFriendFlixUser.AddChefOutfit(zCurrentUser.instance, oOutfit.Outfit.Identifier, oOutfit.Outfit.DailyBonus);
 

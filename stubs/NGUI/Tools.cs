@@ -18,6 +18,12 @@ public static class NGUITools
 		return go;
 	}
 
+	public static T AddMissingComponent<T>(this GameObject go) where T : Component
+	{
+		T c = go.GetComponent<T>();
+		return c != null ? c : go.AddComponent<T>();
+	}
+
 	public static Camera FindCameraForLayer(int layer)
 	{
 		foreach (UICamera uiCam in UICamera.list)

@@ -40,16 +40,11 @@ public abstract class UITweener : MonoBehaviour
 		set
 		{
 			m_fFactor = Mathf.Clamp01(value);
-			Sample(m_fFactor);
+			OnUpdate(m_fFactor);
 		}
 	}
 
 	protected abstract void OnUpdate(float factor);
-
-	public void Sample(float factor)
-	{
-		OnUpdate(Mathf.Clamp01(factor));
-	}
 
 	private void Update()
 	{

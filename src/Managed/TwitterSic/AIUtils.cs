@@ -33,7 +33,7 @@ public static class AIUtils
 		}
 	}
 
-	public static T[] PArray<T>(params T[] values)
+	public static T[] PArray<T>(this T[] values)
     {
         return values;
     }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
 	public static class Application
 	{
-		internal static string s_sLevel = "";
 		static string Dir(string s)
 		{
 			string sRoot = Environment.GetEnvironmentVariable("UNITY_DATA_ROOT") ?? Path.Combine(Path.GetTempPath(), "unity-standin");
@@ -15,8 +14,6 @@ namespace UnityEngine
 		}
 		public static string persistentDataPath { get { return Dir("persistent"); } }
 		public static string temporaryCachePath { get { return Dir("cache"); } }
-		public static string dataPath { get { return Dir("data"); } }
-		public static string streamingAssetsPath { get { return Dir("streaming"); } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
@@ -28,14 +25,9 @@ namespace UnityEngine
 		public static void Quit() { EngineLoop.QuitRequested = true; Debug.Log("Application.Quit"); }
 		public static void CaptureScreenshot(string s) { File.WriteAllBytes(Path.Combine(persistentDataPath, s), new byte[0]); }
 
-		public static string loadedLevelName { get { return s_sLevel; } }
-		public static void LoadLevel(string s) { Load(s, false); }
-		public static void LoadLevelAdditive(string s) { Load(s, true); }
-		public static AsyncOperation LoadLevelAsync(string s) { Load(s, false); return Engine.s_Loading = new AsyncOperation { m_bDone = Engine.s_sLoad == null }; }
-		static void Load(string s, bool bAdditive)
+		public static void LoadLevel(string s)
 		{
 			Engine.s_sLoad = s;
-			Engine.s_bAdditive = bAdditive;
 			if (!Engine.s_bInFrame) Engine.LoadScene();
 		}
 	}
@@ -45,15 +37,10 @@ namespace UnityEngine
 		static void Write(string s, object o) { Console.WriteLine(s + o); }
 		public static void Log(object o) { Write("", o); }
 		public static void Log(object o, Object context) { Write("", o); }
-		public static void LogFormat(string s, params object[] a) { Write("", string.Format(s, a)); }
-		public static void LogWarning(object o) { Write("Warning: ", o); }
-		public static void LogWarning(object o, Object context) { Write("Warning: ", o); }
 		public static void LogError(object o) { Write("Error: ", o); }
 		public static void LogError(object o, Object context) { Write("Error: ", o); }
 		public static void LogException(Exception e) { Write("Exception: ", e.ToString().Replace(Environment.NewLine, " | ")); }
 		public static void LogAssertion(object o) { Write("Assertion: ", o); }
-		public static void Assert(bool b) { if (!b) Write("Assertion failed", ""); }
-		public static void Assert(bool b, object o) { if (!b) Write("Assertion failed: ", o); }
 		public static void DrawLine(Vector3 a, Vector3 b) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c, float t) { }
@@ -71,7 +58,6 @@ namespace UnityEngine
 		public static string deviceModel { get { return "StandIn Device"; } }
 		public static string deviceName { get { return "StandIn"; } }
 		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-		public static string deviceUniqueIdentifier { get { return "standin-device-0001"; } }
 		public static string graphicsDeviceName { get { return "StandIn GPU"; } }
 		public static string graphicsDeviceVendor { get { return "StandIn"; } }
 		public static string graphicsDeviceVersion { get { return "OpenGL ES 3.0"; } }

@@ -21,10 +21,10 @@ namespace UnityEngine
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum Space { World, Self }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+	public enum RuntimePlatform { Android = 11 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+	public enum SystemLanguage { English = 10 }
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323 }
+	public enum DeviceType { Unknown, Handheld }
+	public enum KeyCode { None = 0, Escape = 27 }
 }

@@ -14,13 +14,10 @@ namespace UnityEngine
 		public Transform transform { get { return m_GameObject?.transform; } }
 		public override string name { get { return m_GameObject?.name; } set { m_GameObject.name = value; } }
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-		public bool CompareTag(string s) { return m_GameObject.CompareTag(s); }
 
 		public Component GetComponent(Type t) { return m_GameObject.GetComponent(t); }
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
 		public Component GetComponent(string s) { return m_GameObject.GetComponent(s); }
-		public Component[] GetComponents(Type t) { return m_GameObject.GetComponents(t); }
-		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
 		public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t); }
 		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
@@ -30,8 +27,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
 		public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
 		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 
 		public void SendMessage(string s) { m_GameObject.SendMessage(s); }
 		public void SendMessage(string s, object v) { m_GameObject.SendMessage(s, v); }
@@ -41,7 +36,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string s, object v) { m_GameObject.BroadcastMessage(s, v); }
 		public void BroadcastMessage(string s, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, o); }
 		public void BroadcastMessage(string s, object v, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, v, o); }
-		public void SendMessageUpwards(string s, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessageUpwards(s, v, o); }
 	}
 
 	public class Behaviour : Component
@@ -65,24 +59,9 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public static void print(object o) { Debug.Log(o); }
-
 		public Coroutine StartCoroutine(IEnumerator e) { return Engine.StartCoroutine(this, e, null); }
-		public Coroutine StartCoroutine(string s) { return StartCoroutine(s, null); }
-		public Coroutine StartCoroutine(string s, object v)
-		{
-			return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, s, v, v != null), s);
-		}
-		public void StopCoroutine(Coroutine c) { if (c != null) c.m_bDone = true; }
-		public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_Root == e)) c.m_bDone = true; }
+		public Coroutine StartCoroutine(string s) { return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, s), s); }
+		public void Invoke(string s, float t) { Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_sName = s, m_fTime = Time.time + t }); }
 		public void StopCoroutine(string s) { foreach (Coroutine c in Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_sName == s)) c.m_bDone = true; }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-
-		public void Invoke(string s, float t) { InvokeRepeating(s, t, -1f); }
-		public void InvokeRepeating(string s, float t, float fRate) { Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_sName = s, m_fTime = Time.time + t, m_fRate = fRate }); }
-		public void CancelInvoke() { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this); }
-		public void CancelInvoke(string s) { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_sName == s); }
-		public bool IsInvoking() { return Engine.s_Invokes.Any(i => i.m_Owner == this); }
-		public bool IsInvoking(string s) { return Engine.s_Invokes.Any(i => i.m_Owner == this && i.m_sName == s); }
 	}
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal MonoBehaviour m_Owner;
-		internal IEnumerator m_Root;
 		internal string m_sName;
 		internal bool m_bDone, m_bEndOfFrame;
 		internal float m_fWake;
@@ -37,10 +36,7 @@ namespace UnityEngine
 
 	public class AsyncOperation : YieldInstruction
 	{
-		internal bool m_bDone = true;
-		public bool isDone { get { return m_bDone; } }
-		public float progress { get { return m_bDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
+		public bool isDone { get { return true; } }
 	}
 
 	internal static partial class Engine
@@ -49,7 +45,7 @@ namespace UnityEngine
 		{
 			if (e == null) return null;
 			if (!m.m_GameObject.live) { Debug.LogError("Coroutine couldn't be started because the the game object '" + m.name + "' is inactive!"); return null; }
-			Coroutine c = new Coroutine { m_Owner = m, m_Root = e, m_sName = s };
+			Coroutine c = new Coroutine { m_Owner = m, m_sName = s };
 			c.m_Stack.Push(e);
 			s_Coroutines.Add(c);
 			Step(c);
@@ -78,7 +74,7 @@ namespace UnityEngine
 				if (y is IEnumerator n) { c.m_Stack.Push(n); continue; }
 				if (y is WaitForSeconds w) c.m_fWake = Time.time + w.m_fSeconds;
 				else if (y is WaitForEndOfFrame) c.m_bEndOfFrame = true;
-				else if (y is Coroutine || y is AsyncOperation) c.m_Wait = y;
+				else if (y is Coroutine) c.m_Wait = y;
 				return;
 			}
 		}
@@ -89,7 +85,7 @@ namespace UnityEngine
 			{
 				if (c.m_bDone || c.m_bEndOfFrame != bEndOfFrame || (!bEndOfFrame && c.m_nFrame == Time.frameCount)) continue;
 				if (!c.m_Owner) { c.m_bDone = true; continue; }
-				if (c.m_fWake > Time.time || (c.m_Wait is Coroutine w && !w.m_bDone) || (c.m_Wait is AsyncOperation a && !a.isDone)) continue;
+				if (c.m_fWake > Time.time || (c.m_Wait is Coroutine w && !w.m_bDone)) continue;
 				Step(c);
 			}
 		}

@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float deltaTime { get { return Step * timeScale; } }
 		public static float unscaledDeltaTime { get { return Step; } }
-		public static float fixedDeltaTime { get { return Step; } set { } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 	}
@@ -29,9 +28,9 @@ namespace UnityEngine
 			foreach (GameObject g in Engine.s_Objects.ToArray()) if (g.transform.parent == null) Engine.DestroyNow(g);
 			Engine.s_Objects.Clear(); Engine.s_Components.Clear(); Engine.s_Coroutines.Clear(); Engine.s_Invokes.Clear();
 			Engine.s_Pending.Clear(); Engine.s_Scenes.Clear(); Engine.s_Resources.Clear(); Engine.s_Assets.Clear();
-			Engine.s_sLoad = null; Engine.s_Loading = null;
+			Engine.s_sLoad = null;
 			Time.time = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
-			Input.Clear(); QuitRequested = false; Application.s_sLevel = "";
+			Input.Clear(); QuitRequested = false; Application.OpenedURLs.Clear();
 		}
 
 		public static void Frame()
@@ -54,7 +53,7 @@ namespace UnityEngine
 				foreach (Engine.Invocation i in Engine.s_Invokes.ToArray())
 				{
 					if (i.m_fTime > Time.time || !Engine.s_Invokes.Contains(i)) continue;
-					if (i.m_fRate < 0f) Engine.s_Invokes.Remove(i); else i.m_fTime += Math.Max(i.m_fRate, 0.0001f);
+					Engine.s_Invokes.Remove(i);
 					if (i.m_Owner) Engine.Call(i.m_Owner, i.m_sName);
 				}
 				Engine.RunCoroutines(false);
@@ -87,7 +86,7 @@ namespace UnityEngine
 
 	internal static partial class Engine
 	{
-		internal sealed class Invocation { public MonoBehaviour m_Owner; public string m_sName; public float m_fTime, m_fRate; }
+		internal sealed class Invocation { public MonoBehaviour m_Owner; public string m_sName; public float m_fTime; }
 
 		internal static readonly List<GameObject> s_Objects = new List<GameObject>();
 		internal static readonly List<Component> s_Components = new List<Component>();
@@ -102,8 +101,6 @@ namespace UnityEngine
 		internal static GameObject s_NewOwner;
 		internal static bool s_bInFrame;
 		internal static string s_sLoad;
-		internal static bool s_bAdditive;
-		internal static AsyncOperation s_Loading;
 
 		static MethodInfo Find(Type t, string s, int n)
 		{
@@ -153,12 +150,12 @@ namespace UnityEngine
 		}
 		internal static void Activation(GameObject g, bool bOn)
 		{
-			foreach (GameObject o in g.Tree(true).Where(x => x.m_bActiveSelf).ToArray())
-				foreach (Component c in o.m_Components.ToArray())
-				{
-					if (bOn) Enable(c);
-					else { Disable(c); if (c is MonoBehaviour m) StopCoroutines(m); }
-				}
+			foreach (Component c in g.m_Components.ToArray())
+			{
+				if (bOn) Enable(c);
+				else { Disable(c); if (c is MonoBehaviour m) StopCoroutines(m); }
+			}
+			foreach (Transform t in g.transform.m_Children.ToArray()) if (t.gameObject.m_bActiveSelf) Activation(t.gameObject, bOn);
 		}
 
 		internal static void Build(Action a)
@@ -174,12 +171,9 @@ namespace UnityEngine
 			string s = s_sLoad;
 			s_sLoad = null;
 			if (!s_Scenes.TryGetValue(s, out Action a)) { Debug.LogError("Scene '" + s + "' couldn't be loaded: not registered"); return; }
-			if (!s_bAdditive)
-				foreach (GameObject g in s_Objects.ToArray()) if (g.transform.parent == null && !g.m_bKeep) DestroyNow(g);
-			Application.s_sLevel = s;
+			foreach (GameObject g in s_Objects.ToArray()) if (g.transform.parent == null && !g.m_bKeep) DestroyNow(g);
 			Build(a);
 			Broadcast("OnLevelWasLoaded", s_Scenes.Keys.ToList().IndexOf(s), true);
-			if (s_Loading != null) { s_Loading.m_bDone = true; s_Loading = null; }
 		}
 
 		internal static void Destroy(Object o, float t)
@@ -194,7 +188,7 @@ namespace UnityEngine
 			if (o is GameObject g)
 			{
 				foreach (Transform t in g.transform.m_Children.ToArray()) DestroyNow(t.gameObject);
-				foreach (Component c in g.m_Components.ToArray()) DestroyNow(c);
+				foreach (Component c in g.m_Components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				g.transform.parent?.m_Children.Remove(g.transform);
 				s_Objects.Remove(g);
 			}

@@ -33,7 +33,6 @@ namespace UnityEngine
 		public bool activeInHierarchy { get { return m_bActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		internal bool live { get { return !m_bAsset && !m_bDestroyed && activeInHierarchy; } }
-		public bool CompareTag(string s) { return tag == s; }
 
 		public void SetActive(bool b)
 		{
@@ -62,7 +61,6 @@ namespace UnityEngine
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(string s) { return m_Components.FirstOrDefault(c => c.GetType().Name == s); }
 		public Component[] GetComponents(Type t) { return m_Components.Where(c => t.IsInstanceOfType(c) && !c.m_bDestroyed).ToArray(); }
-		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
 		internal IEnumerable<GameObject> Tree(bool bInactive)
 		{
@@ -92,13 +90,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> l = new List<T>();
-			for (Transform p = m_Transform; p != null; p = p.parent) l.AddRange(p.gameObject.GetComponents<T>());
-			return l.ToArray();
-		}
 
 		public void SendMessage(string s) { SendMessage(s, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string s, object v) { SendMessage(s, v, SendMessageOptions.RequireReceiver); }
@@ -108,12 +99,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string s, object v) { BroadcastMessage(s, v, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string s, SendMessageOptions o) { BroadcastMessage(s, null, o); }
 		public void BroadcastMessage(string s, object v, SendMessageOptions o) { Engine.Send(Tree(false), s, v, o); }
-		public void SendMessageUpwards(string s, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
-		{
-			List<GameObject> l = new List<GameObject>();
-			for (Transform p = m_Transform; p != null; p = p.parent) l.Add(p.gameObject);
-			Engine.Send(l, s, v, o);
-		}
 
 		public static GameObject Find(string s)
 		{
@@ -129,8 +114,5 @@ namespace UnityEngine
 			}
 			return Engine.s_Objects.FirstOrDefault(g => g.name == s && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string s) { return FindGameObjectsWithTag(s).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string s) { return FindWithTag(s); }
-		public static GameObject[] FindGameObjectsWithTag(string s) { return Engine.s_Objects.Where(g => g.tag == s && g.activeInHierarchy).ToArray(); }
 	}
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return m_sName; } set { m_sName = value; } }
 		internal Object Copy() { Object o = (Object)MemberwiseClone(); o.m_nID = ++s_nNextID; return o; }
-		public int GetInstanceID() { return m_nID; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals(object o) { return o is Object b ? this == b : (o == null && !this); }
 		public override int GetHashCode() { return m_nID; }

@@ -42,6 +42,8 @@ public partial class Puzzle : MonoBehaviour
         public string m_NextQuestNotificationReminderPrefab;
         public string m_PieceFTUEArrowPrefab;
         public string m_CrossPromotionsPopup;
+        public GameObject m_NoMoreLives;
+        public GameObject m_QuestFailPopup;
     }
 
     class InputQueue

@@ -130,7 +130,7 @@ public class MapWall : MonoBehaviour
 
         MapNode pNodeScript = pNodeObject.GetComponent<MapNode>();
         m_VisibleNodes.Add(t, pNodeScript);
-        pNodeScript.Set(nLevel);
+        pNodeScript.Set(nLevel, true);
     }
 
     public void SetNodeState(int indexInSet, MapNode.eState nodeState) {

@@ -159,7 +159,6 @@ public class Game : MonoBehaviour
 		m_PuzzleLevelGame.Build();
 		progressTracking = new ProgressTracking();
 		powerupInventory = new PowerupInventoryEvent();
-		SetSelected(progressTracking.maxLevel.levelInfo);
 	}
 
 	#region States

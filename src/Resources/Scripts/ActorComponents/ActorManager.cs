@@ -13,6 +13,8 @@ using UnityEngine;
 /// ////////////////////////////////////////////////////////////////////////////
 public class ActorManager : MonoBehaviour
 {
+	public		const float				kActorZOffset = 1.0f;		// How far in front of the camera's plane the actors stand
+
 	public		List<GameObject>		m_ReactionPrefabs;			// Reactions to matches
 
 	public		List<GameObject>		m_RoundOverPrefabs;			// End of Round Ambient Actor Prefab
@@ -395,7 +397,7 @@ public class ActorManager : MonoBehaviour
 		
 		Actor actor = getNewCustomer;
 
-		GameObject co = actor.Attach(m_UICustomerOrder, Body.Attachment.joints.neck_joint);
+		GameObject co = actor.Attach(m_UICustomerOrder, Body.Attachment.joints.neck_joint, 1f);
 		co.GetComponent<UICustomerOrder>().Setup(subs, bFirst);
 
 		MakeDoggyBag();

@@ -9,11 +9,11 @@ using P31RestKit;
 using NativeToolbox;
 
 [System.AttributeUsage(System.AttributeTargets.Method)]
-public class BoardSpotEvent : System.Attribute 
+public class BoardSpotEventAttribute : System.Attribute 
 {
 		BoardSpot m_BoardSpot;
 
-		public BoardSpotEvent(BoardSpot bs)
+		public BoardSpotEventAttribute(BoardSpot bs)
 		{
 				m_BoardSpot = bs;
 		}

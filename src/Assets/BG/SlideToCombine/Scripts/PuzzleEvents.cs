@@ -242,6 +242,27 @@ public class PuzzleMoveCompleteEvent : ZGameEvent
 	{
 		moveTotalScore += nScore;
 	}
+
+	// The moves left at the end of a won round, each turned into a bonus piece
+	public int powerupsAchieved { get; private set; }
+	public int specialsAchieved { get; private set; }
+	public int boostersAchieved { get; private set; }
+	public PuzzlePieceMod movePiece { get; private set; }
+	public int targetPayoutMin { get; private set; }
+	public int targetPayoutMax { get; private set; }
+
+	public void SetMovePiece(PuzzlePieceMod ppm, GlobalLogic.SpecialPieceLogic.RemainingMovesBonus tarMin, GlobalLogic.SpecialPieceLogic.RemainingMovesBonus tarMax)
+	{
+		movePiece = ppm;
+		targetPayoutMin = tarMin.m_TargetPayout;
+		targetPayoutMax = tarMax.m_TargetPayout;
+		specialsAchieved++;
+	}
+
+	public void ClearMovePiece()
+	{
+		movePiece = null;
+	}
 }
 
 public class PuzzleRoundOverEvent : ZGameEvent

@@ -474,7 +474,7 @@ public class PuzzleLevelData
       PieceSetData psd = GetPieceSetData( id );
       if ( psd != null )
       {
-        psd.log();
+        psd.log( false );
         tagSet.UnionWith( psd.tags );
 
         nMaxColorCount = Mathf.Max( nMaxColorCount, psd.matchingTypes.Count );
@@ -559,7 +559,7 @@ public class PuzzleLevelData
 
               if ( null != c.activeSubs )
               {
-                for ( int i = 0; i < c.activeSubs.Length; ++i )
+                for ( int i = 0; i < c.activeSubs.Count; ++i )
                 {
                   progress += c.activeSubs [i].collected;
                 }

@@ -8,14 +8,8 @@ public partial class Puzzle : MonoBehaviour
 {
     delegate void BuySomethingCallback(string sID, CPurchaseResult oPurchaseResult);
 
-    private enum EExtendGameModifierOperator
-    {
-        Add,
-        Multiply,
-    }
-
     #region PUZZLE STEPS
-    private IEnumerator ProcessInput(PowerupInventoryEvent.Inventory inv)
+    private IEnumerator crInGamePowerup(PowerupInventoryEvent.Inventory inv)
     {
         if (m_PowerupInProgress || (m_SelectedPowerup != null) || roundSuspended || !selectedList.empty || m_HoldInput.isHeld || (activeFTUE && !ActiveFTUEStepCanPowerupSelect(inv.getID)))
             yield break;
@@ -341,7 +335,7 @@ public partial class Puzzle : MonoBehaviour
     
     #endregion
 
-    IEnumerator crBlowUpPieces()
+    IEnumerator crMovesLeftReward()
     {
         // pick the best reward that the time or moves left qualify for
         PuzzleLevelGameRes.MovesLeftReward rewardToGive = null;

@@ -120,7 +120,7 @@ public class GameAudioScript : MonoBehaviour
 	{
 		switch( e.type )
 		{
-			case PuzzlePieceMotionEvent.types.startpath	:
+			case PuzzlePieceMotionEvent.types.stackhit	:
 		
 				if ( Mathf.Abs(e.dir.x) > Mathf.Abs(e.dir.y) )
 				{
@@ -629,7 +629,7 @@ public class GameAudioScript : MonoBehaviour
 	{
 		zAudioController.Stop ("KitchenAmbience",0.0f);
 
-		if(zAudioController.instance.m_ePlayState == zAudioController.ePlayState.Paused)
+		if(zAudioController.instance.m_ePlayState == zAudioController.PlayState.MusicPaused)
 		{
 			zAudioController.StopMusic(0.4f);
 			zAudioController.UnpauseMusic();
