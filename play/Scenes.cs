@@ -56,6 +56,8 @@ public static class Scenes
 			Set(oApp, "zApplication", sFont, Obj(oApp.transform, sFont, "UIFont").GetComponent("UIFont"));
 		}
 		Obj(tGame, "zFriendFlixUser", "zFriendFlixUser");
+		Obj(tGame, "zFriendFlixFriendDataManager", "zFriendFlixFriendDataManager");
+		Obj(tGame, "GameMetaPlatform", "GameMetaPlatform");
 		Obj(tGame, "GameConfig", "GameConfig");
 		Obj(tGame, "IAPManager", "IAPManager");
 		Obj(tGame, "ZProcessor", "ZProcessor");

@@ -165,6 +165,7 @@ public class zFacebookImageCache : MonoBehaviour
 		public string URL { get; private set; }
 		public string LocalFilename { get; private set; }
 		public TextureDownloadRequestHandle.Priority DownloadPriority { get; set; }
+		bool m_IsFinished;
 
 		public bool IsCancelled()
 		{

@@ -57,8 +57,8 @@ namespace UnityEngine
             get { m_Particles.RemoveAll(p => Time.time - p.m_Born >= p.startLifetime); return m_Particles.Count; }
         }
 
-        public void Play() { if (!isPlaying) m_fStart = Time.time; m_bPlaying = true; }
-        public void Stop() { m_bPlaying = false; }
+        public void Play(bool withChildren = true) { if (!isPlaying) m_fStart = Time.time; m_bPlaying = true; }
+        public void Stop(bool withChildren = true) { m_bPlaying = false; }
 
         public void Emit(int n)
         {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -190,15 +189,16 @@ namespace UnityEngine
 				foreach (Transform t in g.transform.m_Children.ToArray()) DestroyNow(t.gameObject);
 				foreach (Component c in g.m_Components.ToArray()) if (!(c is Transform)) DestroyNow(c);
 				g.transform.parent?.m_Children.Remove(g.transform);
+				g.transform.m_bDestroyed = true;
 				s_Objects.Remove(g);
 			}
 			else if (o is Component c)
 			{
-				if (c is Transform && c.m_GameObject) { DestroyNow(c.m_GameObject); return; }
+				if (c is Transform) return;
 				Disable(c);
 				if (c.m_bAwoken) { c.m_bAwoken = false; Call(c, "OnDestroy"); }
 				if (c is MonoBehaviour m) { StopCoroutines(m); s_Invokes.RemoveAll(i => i.m_Owner == m); }
-				if (!(c is Transform)) c.m_GameObject.m_Components.Remove(c);
+				c.m_GameObject.m_Components.Remove(c);
 			}
 			o.m_bDestroyed = true;
 		}

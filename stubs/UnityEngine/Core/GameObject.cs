@@ -34,11 +34,11 @@ namespace UnityEngine
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		internal bool live { get { return !m_bAsset && !m_bDestroyed && activeInHierarchy; } }
 
-		public void SetActive(bool b)
+		public void SetActive(bool value)
 		{
-			if (m_bActiveSelf == b) return;
+			if (m_bActiveSelf == value) return;
 			bool bWas = live;
-			m_bActiveSelf = b;
+			m_bActiveSelf = value;
 			if (bWas != live) Engine.Activation(this, !bWas);
 		}
 

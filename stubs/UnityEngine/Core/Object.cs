@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -61,7 +60,7 @@ namespace UnityEngine
 				if (!g.activeInHierarchy) continue;
 				if (t.IsInstanceOfType(g)) l.Add(g);
 				foreach (Component c in g.m_Components)
-					if (t.IsInstanceOfType(c) && !(c is Behaviour b && !b.enabled)) l.Add(c);
+					if (t.IsInstanceOfType(c)) l.Add(c);
 			}
 			return l.ToArray();
 		}

@@ -310,7 +310,7 @@ public class UIInviteFriends : MonoBehaviour
                 viralGifts = zCurrentUser.instance.getDictionary("UnlockedLevelSetGifts", UserDataStore.LocalAndServer);
             }
 
-            List<zFriendFlixFriendDataManager.FriendInfo> listF = zFriendFlixFriendDataManager.instance.getFriendsWithApp();
+            zFriendFlixFriendDataManager.FriendInfo[] listF = zFriendFlixFriendDataManager.instance.getFriendsWithApp();
             foreach (zFriendFlixFriendDataManager.FriendInfo iInfo in listF)
             {
                 bool bAddFriend = true;

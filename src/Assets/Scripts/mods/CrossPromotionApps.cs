@@ -661,7 +661,7 @@ public class CrossPromotionApps : MonoBehaviour
 
 	private void OnContentPlacementEvent( ContentPlacementEvent e )
 	{
-		if ( e.action == ContentPlacementEvent.Action.Load )
+		if ( e.action == ContentPlacementEvent.eActions.preload )
 		{
 			CCrossPromoEventInfo oInfo = null;
 			if ( m_CrossPromotions.TryGetValue( e.placement, out oInfo ) == true )

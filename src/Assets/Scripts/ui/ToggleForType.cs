@@ -20,7 +20,10 @@ public class ToggleForType : MonoBehaviour
 		foreach (ObjectInfo oInfo in m_MutualExclusionObjectInfoList)
 		{
 			bool bMatch = oInfo.m_Type == sType;
-			UIGlobal.setActiveSafe(oInfo.m_Object, bMatch);
+			if (oInfo.m_Object != null)
+			{
+				oInfo.m_Object.SetActive(bMatch);
+			}
 			if (bMatch)
 			{
 				oShown = oInfo.m_Object;

@@ -85,7 +85,7 @@ public class UILocalFriendsList : MonoBehaviour
 		}
 
 		// Cleanup potential popups if user decides to not hit back button instead of just click
-		UIGlobal.instance.destroyModalsAndPopups();
+		UIGlobal.instance.destroyModalsAndPopups(false);
 	}
 
 	GameObject buildFriend(int i, bool bInPrimaryStagingSlot = false)
@@ -393,7 +393,7 @@ public class UILocalFriendsList : MonoBehaviour
 						if(booth != null)
 						{
 							// Use PhotoBooth.State.None to mean that the character here is default and not in edit mode
-							if(booth.PhotoBoothState != PhotoBooth.State.None)
+							if(booth.PhotoBoothState != PhotoBooth.eStates.Undefined)
 							{
 								// Everything else must be in edit mode
 								break;
@@ -406,7 +406,7 @@ public class UILocalFriendsList : MonoBehaviour
 					}
 
 					zFriendFlixUser.instance.LifeForPhotoReset();
-					ZEventSystem.Raise( new ShareMessageEvent( "LocalFriendList", ShareMessageEvent.MsgType.cancel ) );
+					ZEventSystem.Raise( new ShareMessageEvent( "LocalFriendList", ShareMessageEvent.MsgType.cancel, null, null, null, null ) );
 
 					bool needToGoBackToFTUE = Map.localFriendsCameFromFTUE;
 					Map.localFriendsCameFromFTUE = false;
@@ -859,7 +859,7 @@ public class UILocalFriendsList : MonoBehaviour
 		if(m_PhotoBoothUserType == PhotoBooth.UserType.newfriend)
 		{
 			// Our mEditinguser has been added to lists if the user changed the offset preview panel or cycled through default heads
-			if(e.m_eResult != PhotoboothDoneEvent.Result.OK)
+			if(e.m_eResult != PhotoboothDoneEvent.Result.Changed)
 			{
 				// Could not create friend - delete it
 				zCurrentUser.instance.removeFriend(mEditinguser);
@@ -884,14 +884,14 @@ public class UILocalFriendsList : MonoBehaviour
 		// Leave in log breadcrumb about which photobooth we were in
 		if(m_PhotoBoothUserType == PhotoBooth.UserType.newfriend)
 		{
-			if(e.m_eResult == PhotoboothDoneEvent.Result.OK)
+			if(e.m_eResult == PhotoboothDoneEvent.Result.Changed)
 			{
 				zHelpshift.LeaveBreadcrumb("Photo booth new friend: " + eventAnalytics);
 			}
 		}
 		else if(m_PhotoBoothUserType == PhotoBooth.UserType.editfriend)
 		{
-			if(e.m_eResult == PhotoboothDoneEvent.Result.OK)
+			if(e.m_eResult == PhotoboothDoneEvent.Result.Changed)
 			{
 				zHelpshift.LeaveBreadcrumb("Photo booth edit friend: " + eventAnalytics);
 			}

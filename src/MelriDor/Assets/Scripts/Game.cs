@@ -53,7 +53,7 @@ public class Game : MonoBehaviour
 	public eStates gameState { get; private set; }
 	public eStates prevState { get; private set; }
 
-	public PuzzleLevelGame puzzleLevelGame { get { return m_PuzzleLevelGame; } }
+	public PuzzleLevelGame puzzleLevelGame { get; private set; }
 	public ProgressTracking progressTracking { get; private set; }
 	public PowerupInventoryEvent powerupInventory { get; private set; }
 	public CommonLevelSetRes levelSetPrefabs { get; private set; }
@@ -157,6 +157,7 @@ public class Game : MonoBehaviour
 	void BuildGameData()
 	{
 		m_PuzzleLevelGame.Build();
+		puzzleLevelGame = m_PuzzleLevelGame;
 		progressTracking = new ProgressTracking();
 		powerupInventory = new PowerupInventoryEvent();
 	}

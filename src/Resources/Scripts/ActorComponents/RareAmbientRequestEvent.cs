@@ -1,6 +1,6 @@
 public class RareAmbientRequestEvent : ZGameEvent
 {
-	public enum eStates { Hamburglar, Skateboarder }
+	public enum eStates { Hamburglar, Skateboarder, PuzzleWantsRareAmbient }
 
 	public RareAmbientRequestEvent(eStates eState)
 	{

@@ -8,7 +8,7 @@ public class TitleAnimActor : MonoBehaviour
 		UserHead pHead = GetComponentInChildren<UserHead>(true);
 		if (pHead != null)
 		{
-			UIGlobal.setActiveSafe(pHead.gameObject, pUser != null);
+			pHead.gameObject.SetActive(pUser != null);
 			if (pUser != null)
 			{
 				pHead.setup(pUser);
