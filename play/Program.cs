@@ -42,7 +42,9 @@ public static class Program
 				default: Console.WriteLine("unknown command: " + sLine); break;
 			}
 		}
+		EngineLoop.SendApplicationQuit();
 		ParseServer.Stop();
+		System.Environment.Exit(0);
 		return 0;
 	}
 

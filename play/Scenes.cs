@@ -30,15 +30,29 @@ public static class Scenes
 		EngineLoop.RegisterScene("login", () => Obj("Login", "Login"));
 		EngineLoop.RegisterScene("title", Title);
 		EngineLoop.RegisterScene("map", () => Obj("Map", "Map", "StageSet"));
+		EngineLoop.RegisterResource("PuzzleAggregateData", () => new TextAsset(""));
 		EngineLoop.RegisterResource("UIGlobal", UI);
 		EngineLoop.RegisterResource("ScreenWipe", () => Obj("ScreenWipe", "UIScreenWipe", "GlobalRootParenter"));
+		SettingsScenes.Register();
+		MapScenes.Register();
+		TitleScenes.Register();
+		CoinScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
 	static void Init()
 	{
 		Obj("TestSetup", "TestSetup");
-		Obj("Startup", "Startup m_ServerUrl=" + ParseServer.Url + "renrobex/");
+		// the server address and the keys are this build's own: the game's are in a scene file that isn't here
+		GameObject oStartup = Obj("Startup", "Startup m_ServerUrl=" + ParseServer.Url + "renrobex/");
+		foreach (string sKey in new[] { "m_ServerEncryptionKey", "m_SaveGameEncryptionKey" })
+		{
+			Set(oStartup, "Startup", sKey, Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
+		}
+		foreach (string sIV in new[] { "m_ServerEncryptionIV", "m_SaveGameEncryptionIV" })
+		{
+			Set(oStartup, "Startup", sIV, Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
+		}
 		Obj("GlobalRoot", "GlobalRoot");
 		Obj("SplashScreen", "SplashScreen", "GlobalRootParenter");
 

@@ -13,6 +13,7 @@ public class UserSaveTests
 
         GameObject oBoot = new GameObject("Startup");
         oBoot.SetActive(false);
+        oBoot.AddComponent<TestSetup>();
         Startup oStartup = oBoot.AddComponent<Startup>();
         oStartup.m_SaveGameEncryptionKey = new byte[32];
         oStartup.m_SaveGameEncryptionIV = new byte[16];

@@ -5,18 +5,22 @@ namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public void Call(string method, params object[] args) { }
-        public T Call<T>(string method, params object[] args) { return default(T); }
+        // the Java classes that a plug-in's stand-in answers for, by class name (every other class answers defaults)
+        public static readonly System.Collections.Generic.Dictionary<string, AndroidJavaObject> Plugins = new System.Collections.Generic.Dictionary<string, AndroidJavaObject>();
+
+        public virtual void Call(string method, params object[] args) { }
+        public virtual T Call<T>(string method, params object[] args) { return default(T); }
         public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) { }
+        AndroidJavaObject m_oPlugin;
+        public AndroidJavaClass(string className) { Plugins.TryGetValue(className, out m_oPlugin); }
         public IntPtr GetRawClass() { return IntPtr.Zero; }
-        public void CallStatic(string method, params object[] args) { }
-        public T CallStatic<T>(string method, params object[] args) { return default(T); }
-        public T GetStatic<T>(string field) { return default(T); }
+        public void CallStatic(string method, params object[] args) { if (m_oPlugin != null) m_oPlugin.Call(method, args); }
+        public T CallStatic<T>(string method, params object[] args) { return m_oPlugin != null ? m_oPlugin.Call<T>(method, args) : default(T); }
+        public T GetStatic<T>(string field) { return m_oPlugin != null ? m_oPlugin.Call<T>(field) : default(T); }
     }
 
     public struct WebCamDevice

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	internal static partial class Engine
 	{
-		internal static Object Clone(Object o, Transform parent)
+		internal static Object Clone(Object o)
 		{
 			GameObject g = o as GameObject ?? (o as Component)?.m_GameObject;
 			if (g == null)
@@ -30,7 +30,6 @@ namespace UnityEngine
 				s_Objects.Add(x);
 				s_Components.AddRange(x.m_Components.Where(c => !(c is Transform)));
 			}
-			if (parent != null) r.transform.SetParent(parent, false);
 			if (r.live) Activation(r, true);
 			return map[o];
 		}
@@ -66,7 +65,7 @@ namespace UnityEngine
 		{
 			for (; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsInitOnly && !f.IsNotSerialized && (!Game(t) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
+					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (!Game(t) || f.IsPublic || f.IsDefined(typeof(SerializeField))))
 						yield return f;
 		}
 		static void CopyFields(object a, object b, Dictionary<Object, Object> map)

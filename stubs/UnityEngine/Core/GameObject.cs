@@ -69,11 +69,9 @@ namespace UnityEngine
 			foreach (Transform c in m_Transform.m_Children.ToArray())
 				foreach (GameObject g in c.gameObject.Tree(bInactive)) yield return g;
 		}
-		public Component GetComponentInChildren(Type t) { return GetComponentsInChildren(t, false).FirstOrDefault(); }
 		public Component GetComponentInChildren(Type t, bool includeInactive) { return GetComponentsInChildren(t, includeInactive).FirstOrDefault(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component[] GetComponentsInChildren(Type t) { return GetComponentsInChildren(t, false); }
 		public Component[] GetComponentsInChildren(Type t, bool includeInactive)
 		{
 			return Tree(includeInactive).SelectMany(g => g.GetComponents(t)).ToArray();

@@ -16,15 +16,11 @@ namespace UnityEngine
 			if (o is GameObject g && typeof(Component).IsAssignableFrom(t)) return g.GetComponent(t);
 			return t.IsInstanceOfType(o) ? o : null;
 		}
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-		public static Object[] LoadAll(string path, Type t)
+		public static T[] LoadAll<T>(string path) where T : Object
 		{
-			return Engine.s_Resources.Keys.Where(k => k.StartsWith(path.TrimEnd('/') + "/")).Select(k => Load(k, t)).Where(o => o != null).ToArray();
+			return Engine.s_Resources.Keys.Where(k => k.StartsWith(path.TrimEnd('/') + "/")).Select(k => Load(k, typeof(T))).OfType<T>().ToArray();
 		}
-		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path) }; }
-		public static ResourceRequest LoadAsync(string path, Type t) { return new ResourceRequest { asset = Load(path, t) }; }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static void UnloadAsset(Object o) { }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 

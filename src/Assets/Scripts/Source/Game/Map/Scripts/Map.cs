@@ -44,6 +44,8 @@ public class Map : MonoBehaviour
 
 	MapNodePool m_NodePool;
 	GameObject m_DynamicMessagePopup;
+	GameObject m_MapWall;
+	ZEventBank m_EventBank;
 
 	void Awake()
 	{
@@ -52,8 +54,26 @@ public class Map : MonoBehaviour
 		m_NodePool = new MapNodePool(m_NodeHolder != null ? m_NodeHolder : transform);
 	}
 
+	void OnEnable()
+	{
+		m_EventBank = new ZEventBank(
+			ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent),
+			ZEventBank.Listener<UIMapNavigationPopup.MapNavigationGoToChapterEvent>(OnMapNavigationGoToChapterEvent));
+	}
+
+	void OnDisable()
+	{
+		m_EventBank.RemoveAll();
+	}
+
 	void Start()
 	{
+		if (Game.Get.selected == null)
+		{
+			Game.Get.SetSelected(Game.Get.progressTracking.maxLevel.levelInfo);
+		}
+		ShowChapter(Game.Get.selected.levelSetIndex);
+
 		GameObject pHUD = UIPrefabber.Build(Resources.Load(m_UI.m_MapHUD) as GameObject);
 		if (pHUD != null)
 		{
@@ -79,6 +99,43 @@ public class Map : MonoBehaviour
 		{
 			Get = null;
 		}
+	}
+
+	// the chapter's map wall, its nodes from the chapter's first node on
+	void ShowChapter(int nLevelSet)
+	{
+		if (m_MapWall != null)
+		{
+			Destroy(m_MapWall);
+		}
+		PuzzleLevelGame pPuzzleLevelGame = Game.Get.puzzleLevelGame;
+		m_MapWall = Prefabber.Build(Resources.Load(pPuzzleLevelGame.getLevelSet(nLevelSet).m_MapResource) as GameObject, transform);
+		MapWall pWall = m_MapWall != null ? m_MapWall.GetComponent<MapWall>() : null;
+		if (pWall != null)
+		{
+			pWall.SetNodes(new LevelInfo(pPuzzleLevelGame.getFirstLevelIndexForLevelSet(nLevelSet)).nodeIndex);
+		}
+	}
+
+	// a level node's button: its puzzle, or the out of lives popup
+	void OnUIMessageEvent(UIMessageEvent e)
+	{
+		if (e.buttonZ.m_ClickCommand == "mapnode")
+		{
+			if (Game.Get.progressTracking.life.outOfLives)
+			{
+				ShowPopup(m_UI.m_OutOfLives);
+				return;
+			}
+			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
+			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
+		}
+	}
+
+	void OnMapNavigationGoToChapterEvent(UIMapNavigationPopup.MapNavigationGoToChapterEvent e)
+	{
+		Game.Get.SetSelected(new LevelInfo(Game.Get.puzzleLevelGame.getFirstLevelIndexForLevelSet(e.ChapterIndex)));
+		ShowChapter(e.ChapterIndex);
 	}
 
 	public bool IsTransformOnScreen(Transform t)

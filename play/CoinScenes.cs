@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// The coin store's scene parts: the Play store's billing on the device, the products that the game
+// scene's IAPManager and Invoker (CoinPurchaseProducts) hold, the coin store prefab that UIGlobal shows,
+// and the system dialog that tells a failed purchase. No art.
+public static class CoinScenes
+{
+	public static void Register()
+	{
+		GoogleIAB.Install();
+		Func<object> pfnInit = Builder("Init");
+		Func<object> pfnUI = Builder("UI");
+		EngineLoop.RegisterScene("init", () => { pfnInit(); Products(); });
+		EngineLoop.RegisterResource("UIGlobal", () =>
+		{
+			GameObject oUI = (GameObject)pfnUI();
+			Scenes.Set(oUI, "UIGlobal", "m_UI.m_CoinStorePrefab", Resources.Load("CoinStore"));
+			if (oUI.GetComponent<UIGlobal>().m_UI.dialogPrefab == null)
+			{
+				Scenes.Set(oUI, "UIGlobal", "m_UI.dialogPrefab", Resources.Load("SystemDialog"));
+			}
+			return oUI;
+		});
+		EngineLoop.RegisterResource("CoinStore", CoinStore);
+		EngineLoop.RegisterResource("CoinStoreEntry", CoinStoreEntry);
+		EngineLoop.RegisterResource("SystemDialog", () => Scenes.Obj("SystemDialog", "UISystemDialog", "UIButtonZ m_ClickCommand=cancelsystemdialog"));
+	}
+
+	// the scene builders of play/Scenes.cs that these parts add to
+	static Func<object> Builder(string sName)
+	{
+		MethodInfo oMethod = typeof(Scenes).GetMethod(sName, BindingFlags.NonPublic | BindingFlags.Static);
+		return () => oMethod.Invoke(null, null);
+	}
+
+	// this build's own products (the game's are in a scene file that isn't here)
+	static void Products()
+	{
+		GameObject oGame = GameObject.Find("Game");
+		IAPManager oIAP = oGame.GetComponentInChildren<IAPManager>();
+		oIAP.m_IAPProducts.Add(IAP("coins.small", "100", "0.99"));
+		oIAP.m_IAPProducts.Add(IAP("coins.large", "550", "4.99"));
+
+		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
+		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
+	}
+
+	static IAPManager.zIAPProduct IAP(string sID, string sQuantity, string sPrice)
+	{
+		IAPManager.zIAPProduct oProduct = new IAPManager.zIAPProduct();
+		foreach (string sField in new[] { "m_FacebookProductURL", "m_FacebookProductIconURL", "m_Description", "m_DealTextBase", "m_CurrencyCode", "m_SpriteName" })
+		{
+			Scenes.Set(oProduct, sField, "");
+		}
+		Scenes.Set(oProduct, "m_BundledGifts", new List<IAPManager.zIAPProduct.BundledGift>());
+		Scenes.Set(oProduct, "m_Identifier", sID);
+		Scenes.Set(oProduct, "m_Title", "#IAP_" + sID);
+		Scenes.Set(oProduct, "m_QuantityBase", sQuantity);
+		Scenes.Set(oProduct, "m_Price", sPrice);
+		Scenes.Set(oProduct, "m_Consumable", "true");
+		return oProduct;
+	}
+
+	static CoinPurchaseProduct CoinProduct(string sID, int nCost, int nQuantity)
+	{
+		CoinPurchaseProduct oProduct = new CoinPurchaseProduct();
+		Scenes.Set(oProduct, "m_ID", sID);
+		Scenes.Set(oProduct, "m_Cost", nCost);
+		Scenes.Set(oProduct, "m_Quantity", nQuantity);
+		return oProduct;
+	}
+
+	static GameObject CoinStore()
+	{
+		GameObject oStore = Scenes.Obj("CoinStore", "UICoinStore");
+		GameObject oReady = Scenes.Obj(oStore.transform, "Ready");
+		GameObject oGrid = Scenes.Obj(oReady.transform, "Grid", "UIGrid");
+		GameObject oNotReady = Scenes.Obj(oStore.transform, "NotReady");
+		GameObject oConnecting = Scenes.Obj(oNotReady.transform, "Connecting");
+		GameObject oNotSupported = Scenes.Obj(oNotReady.transform, "BillingNotSupported", "UILabel text=#IAP_BillingNotSupported");
+		GameObject oMessage = Scenes.Obj(oNotReady.transform, "Message", "UILabel text=#IAP_ContactingStore");
+		Scenes.Obj(oStore.transform, "Close", "UIButtonZ m_ClickCommand=cancelbank");
+		UICoinStore oCoinStore = oStore.GetComponent<UICoinStore>();
+		oCoinStore.m_IAPEntryPrefab = (GameObject)Resources.Load("CoinStoreEntry");
+		oCoinStore.m_ReadyGroup = oReady;
+		oCoinStore.m_Grid = oGrid.GetComponent<UIGrid>();
+		oCoinStore.m_NotReadyGroup = oNotReady;
+		oCoinStore.m_ConnectingIcon = oConnecting;
+		oCoinStore.m_BillingNotSupportedLabel = oNotSupported.GetComponent<UILabel>();
+		oCoinStore.m_NotReadyMessageLabel = oMessage.GetComponent<UILabel>();
+		return oStore;
+	}
+
+	static GameObject CoinStoreEntry()
+	{
+		GameObject oEntry = Scenes.Obj("Entry", "UICoinIAP");
+		UICoinIAP oIAP = oEntry.GetComponent<UICoinIAP>();
+		oIAP.m_Title = Scenes.Obj(oEntry.transform, "Title", "UILabel").GetComponent<UILabel>();
+		oIAP.m_Quantity = Scenes.Obj(oEntry.transform, "Quantity", "UILabel").GetComponent<UILabel>();
+		oIAP.m_Price = Scenes.Obj(oEntry.transform, "Price", "UILabel").GetComponent<UILabel>();
+		Scenes.Obj(oEntry.transform, "Buy", "UIButtonZ m_ClickCommand=buycoins").GetComponent<UIButtonZ>().m_Owner = oEntry;
+		return oEntry;
+	}
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Audio;
+
+// The settings pane and the audio controller as the game's scenes hold them: the components and children
+// that the code looks up, blank clips under the audio ids the code plays, and the player's speakers.
+public static class SettingsScenes
+{
+	// the audio ids that the game's code plays (blank clips: the art isn't here)
+	static readonly string[] SFX = ("3StarJump AffirmationPopup Blocker01 Blocker02 BoardOnFood CameraShutter ChainBoosterExplode ChainBoosterSpawn " +
+		"ConveyorMove CustomerEnter CustomerServed DoggyBagSpawn DropperCollect FailStinger FriendIceBreak FriendIceHit GameIntroCook GameIntroPresent " +
+		"GeneralCollide GeneralHop GeneralRun GeneralWhoosh Ice01Break InboxNotification IntroBoardOnFoot IntroBoardSlide IntroCollide KeypadUnlock " +
+		"KitchenAmbience LevelUnlock LockedPieceComplete LoopComplete MidTacoFill MidTacoSpawn PanFireStart PointsTally PositiveText PowerupHammer01 " +
+		"PowerupHammer02 PowerupHammer03 PowerupIntro01 PowerupMixer PowerupUnlock PowerupWhiskConvert PowerupSpatula PowerupWhisk PowerupSpoon " +
+		"PuzzlePieceCollect PuzzlePieceDrop PuzzlePieceSelect QuickFailExplode RemainingMovesBanner ScratcherNodePopout1 ScratcherNodePopout2 " +
+		"ScratcherNodePopout3 ScratcherNodeReveal ScratcherRewardPresented ScratcherScratch SelectConfirm SelectPlay SoapySudsEnd SoapySudsStart " +
+		"Stampede SteamPot SteelBlockerHit SubSelect SuccessStinger ToGoBoxDetonate ToGoBoxStart UIStar1 UIStar2 UIStar3").Split(' ');
+	static readonly string[] MUSIC = { "MapMusic", "PuzzleMusic" };
+
+	public static void Register()
+	{
+		Add("init", Audio);
+		Add("map", () => Pane(null));
+		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
+		{
+			GameObject oDisplay = Scenes.Obj("SettingsChangeDisplay", "UISettingsChangeDisplay");
+			GameObject oText = Scenes.Obj(oDisplay.transform, "Text", "UILabel");
+			Scenes.Set(oDisplay, "UISettingsChangeDisplay", "m_TextLabel", oText.GetComponent("UILabel"));
+			return oDisplay;
+		});
+	}
+
+	// a scene builder that game-core's Scenes registered, followed by ours
+	static void Add(string sScene, Action oMore)
+	{
+		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Action oFirst = oScenes[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	// the audio controller and the game's audio script beside the managers under Game, the mixer and its two groups
+	static void Audio()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		GameObject oAudio = Scenes.Obj(tGame, "zAudioController", "zAudioController");
+		oAudio.SetActive(false);
+		Type oController = Scenes.Find("zAudioController");
+		Type oGroup = oController.GetNestedType("AudioGroup");
+		System.Collections.IList oCategories = (System.Collections.IList)oController.GetField("m_audioCategories").GetValue(oAudio.GetComponent(oController));
+		foreach (string sGroup in new[] { "SFX", "Music" })
+		{
+			object oCategory = Activator.CreateInstance(oController.GetNestedType("zAudioCategory"), Enum.Parse(oGroup, sGroup));
+			System.Collections.IList oItems = (System.Collections.IList)oCategory.GetType().GetField("m_audioItemTemplates").GetValue(oCategory);
+			foreach (string sID in sGroup == "SFX" ? SFX : MUSIC)
+			{
+				object oItem = Activator.CreateInstance(oController.GetNestedType("zAudioItemTemplate"), sID);
+				Scenes.Set(oItem, "m_audioGroup", Enum.Parse(oGroup, sGroup));
+				Scenes.Set(oItem, "m_loop", sGroup == "Music");
+				AudioClip oClip = new AudioClip { name = sID, length = 1f };
+				((System.Collections.IList)oItem.GetType().GetField("m_audioSubItemTemplates").GetValue(oItem)).Add(Activator.CreateInstance(oController.GetNestedType("zAudioSubItemTemplate"), oClip));
+				oItems.Add(oItem);
+			}
+			oCategories.Add(oCategory);
+		}
+		Scenes.Set(oAudio, "zAudioController", "m_MasterMixer", new AudioMixer { name = "Master" });
+		Scenes.Set(oAudio, "zAudioController", "m_SFXMixerGroup", new AudioMixerGroup { name = "SFX" });
+		Scenes.Set(oAudio, "zAudioController", "m_MusicMixerGroup", new AudioMixerGroup { name = "Music" });
+		oAudio.SetActive(true);
+		Scenes.Obj(tGame, "GameAudioScript", "GameAudioScript");
+		GameObject oSpeaker = new GameObject("Speaker");
+		oSpeaker.AddComponent<Speaker>();
+		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
+	}
+
+	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out
+	static void Pane(Transform tParent)
+	{
+		GameObject oPane = Scenes.Obj(tParent, "SettingsPane", "UISettingsPane");
+		Transform t = oPane.transform;
+		GameObject oExpand = Scenes.Obj(t, "Expand", "UIButtonZ m_ClickCommand=settings_expand");
+		GameObject oCollapse = Scenes.Obj(t, "Collapse", "UIButtonZ m_ClickCommand=settings_collapse");
+		oCollapse.SetActive(false);
+		GameObject oMusic = Scenes.Obj(t, "Music", "UIButtonZ m_ClickCommand=MusicControl", "UISprite");
+		GameObject oSfx = Scenes.Obj(t, "Sfx", "UIButtonZ m_ClickCommand=SFXControl", "UISprite");
+		GameObject oVersion = Scenes.Obj(t, "Version", "UIButtonZ m_ClickCommand=ShowVersionAndUserId");
+		GameObject oLogout = Scenes.Obj(t, "Logout", "UIButtonZ m_ClickCommand=logout");
+		Scenes.Set(oPane, "UISettingsPane", "m_ExpandButton", oExpand);
+		Scenes.Set(oPane, "UISettingsPane", "m_CollapseButton", oCollapse);
+		Scenes.Set(oPane, "UISettingsPane", "m_MusicImage", oMusic.GetComponent("UISprite"));
+		Scenes.Set(oPane, "UISettingsPane", "m_SfxImage", oSfx.GetComponent("UISprite"));
+		Scenes.Set(oPane, "UISettingsPane", "m_SettingsChangedPrefab", Resources.Load("SettingsChangeDisplay"));
+		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout };
+		Scenes.Set(oPane, "UISettingsPane", "m_ActiveOnlyWhenExpandedList", oExpanded);
+		oExpanded.ForEach(o => o.SetActive(false));
+	}
+}
+
+// The player's speakers: each sound that the audio stand-in starts is heard, unless the mixer's exposed
+// volume for its group (the mixer asset ties SFX to "SfxVolume", Music to "MusicVolume") is at the floor.
+public class Speaker : MonoBehaviour
+{
+	public static readonly List<string> Heard = new List<string>();
+	readonly HashSet<AudioSource> m_Playing = new HashSet<AudioSource>();
+
+	void LateUpdate()
+	{
+		foreach (AudioSource oSource in FindObjectsOfType<AudioSource>())
+		{
+			if (!oSource.isPlaying)
+			{
+				m_Playing.Remove(oSource);
+			}
+			else if (m_Playing.Add(oSource) && Audible(oSource))
+			{
+				Heard.Add(oSource.clip.name);
+				Console.WriteLine("sound: " + oSource.clip.name);
+			}
+		}
+	}
+
+	static bool Audible(AudioSource oSource)
+	{
+		Type oController = Scenes.Find("zAudioController");
+		AudioMixer oMixer = (AudioMixer)oController.GetField("m_MasterMixer").GetValue(oController.GetField("instance").GetValue(null));
+		float fDb;
+		string sParameter = oSource.outputAudioMixerGroup != null && oSource.outputAudioMixerGroup.name == "Music" ? "MusicVolume" : "SfxVolume";
+		return oSource.volume > 0f && (!oMixer.GetFloat(sParameter, out fDb) || fDb > -80f);
+	}
+}

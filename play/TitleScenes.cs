@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// The title and login scenes as the game's scene files hold them, and the prefabs their code shows: the title's
+// log-in button, the login scene's incentive popup, the Facebook "logging in" dialog with its cancel button.
+// Only the objects and serialized fields the code looks up. No art.
+public static class TitleScenes
+{
+	public static void Register()
+	{
+		Add("title", Title);
+		Add("login", Login);
+		EngineLoop.RegisterResource("UIFacebookIncentivizedPopup", IncentivizedPopup);
+		EngineLoop.RegisterResource("FacebookLoggingInDialog", () => Button(Scenes.Obj("FacebookLoggingInDialog"), "cancel_facebook_login", "#Cancel").transform.parent.gameObject);
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
+		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
+		EngineLoop.RegisterResource("UIGlobal", () =>
+		{
+			GameObject oGlobal = (GameObject)oUI();
+			Scenes.Set(oGlobal, "UIGlobal", "m_UI.facebookDialogPrefab", Resources.Load("FacebookLoggingInDialog"));
+			return oGlobal;
+		});
+	}
+
+	static object Engine(string sField)
+	{
+		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+	}
+
+	// a scene builder registered before, followed by ours
+	static void Add(string sScene, Action oMore)
+	{
+		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	static GameObject Button(GameObject oParent, string sCommand, string sText, params string[] aMore)
+	{
+		List<string> aComponents = new List<string> { "UIButtonZ m_ClickCommand=" + sCommand, "UILabel text=" + sText };
+		aComponents.AddRange(aMore);
+		return Scenes.Obj(oParent.transform, sCommand, aComponents.ToArray());
+	}
+
+	// the left button logs in (its label says so once the automatic login failed); the right one plays on
+	static void Title()
+	{
+		Button(GameObject.Find("Title"), "facebooklogin", "#Play", "UIButtonZ m_ButtonLocation=Title", "UIPlayConnectedButton");
+		GameObject.Find("PlayButton").AddComponent<UIPlayLocalButton>();
+	}
+
+	static void Login()
+	{
+		GameObject oLogin = GameObject.Find("Login");
+		Scenes.Set(oLogin, "Login", "m_IncentivizedLoginRewardPrefab", Resources.Load("UIFacebookIncentivizedPopup"));
+		Scenes.Set(oLogin, "Login", "m_IncentivizedLoginRewardPrefabAlternate", Resources.Load("UIFacebookIncentivizedPopup"));
+	}
+
+	// before the login it offers the login; after it, the reward
+	static GameObject IncentivizedPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UIFacebookIncentivizedPopup", "UIFacebookIncentivizedPopup");
+		Scenes.Set(oPopup, "UIFacebookIncentivizedPopup", "m_PreLoginList", new List<GameObject> { Button(oPopup, "facebooklogin", "#Facebook_Login") });
+		Scenes.Set(oPopup, "UIFacebookIncentivizedPopup", "m_PostLoginList", new List<GameObject> { Button(oPopup, "collectincentivizedloginreward", "#Collect") });
+		return oPopup;
+	}
+}
