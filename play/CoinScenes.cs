@@ -11,29 +11,39 @@ public static class CoinScenes
 	public static void Register()
 	{
 		GoogleIAB.Install();
-		Func<object> pfnInit = Builder("Init");
-		Func<object> pfnUI = Builder("UI");
-		EngineLoop.RegisterScene("init", () => { pfnInit(); Products(); });
-		EngineLoop.RegisterResource("UIGlobal", () =>
-		{
-			GameObject oUI = (GameObject)pfnUI();
-			Scenes.Set(oUI, "UIGlobal", "m_UI.m_CoinStorePrefab", Resources.Load("CoinStore"));
-			if (oUI.GetComponent<UIGlobal>().m_UI.dialogPrefab == null)
-			{
-				Scenes.Set(oUI, "UIGlobal", "m_UI.dialogPrefab", Resources.Load("SystemDialog"));
-			}
-			return oUI;
-		});
 		EngineLoop.RegisterResource("CoinStore", CoinStore);
 		EngineLoop.RegisterResource("CoinStoreEntry", CoinStoreEntry);
-		EngineLoop.RegisterResource("SystemDialog", () => Scenes.Obj("SystemDialog", "UISystemDialog", "UIButtonZ m_ClickCommand=cancelsystemdialog"));
+		EngineLoop.RegisterResource("SystemDialog", SystemDialog);
+		Add("Scenes", "init", o =>
+		{
+			Products();
+			// the prefabs that these parts add to, as every builder registered them
+			Add("Resources", "UIMapHUD", oHud => Scenes.Obj(((GameObject)oHud).transform, "BankButton", "UIButtonZ m_ClickCommand=showcoinstore_map", "UIBankButton"));
+			Add("Resources", "UIGlobal", oUI =>
+			{
+				UIGlobal.ui oParts = ((GameObject)oUI).GetComponent<UIGlobal>().m_UI;
+				oParts.m_CoinStorePrefab = (GameObject)Resources.Load("CoinStore");
+				oParts.dialogPrefab = oParts.dialogPrefab ?? (GameObject)Resources.Load("SystemDialog");
+			});
+		});
 	}
 
-	// the scene builders of play/Scenes.cs that these parts add to
-	static Func<object> Builder(string sName)
+	// a scene or prefab registered before, followed by more
+	static void Add(string sRegistry, string sName, Action<object> pfnMore)
 	{
-		MethodInfo oMethod = typeof(Scenes).GetMethod(sName, BindingFlags.NonPublic | BindingFlags.Static);
-		return () => oMethod.Invoke(null, null);
+		System.Collections.IDictionary oRegistry = (System.Collections.IDictionary)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_" + sRegistry, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		if (!oRegistry.Contains(sName))
+		{
+			return;
+		}
+		if (sRegistry == "Scenes")
+		{
+			Action pfnFirst = (Action)oRegistry[sName];
+			EngineLoop.RegisterScene(sName, () => { pfnFirst(); pfnMore(null); });
+			return;
+		}
+		Func<UnityEngine.Object> pfnBuild = (Func<UnityEngine.Object>)oRegistry[sName];
+		EngineLoop.RegisterResource(sName, () => { UnityEngine.Object o = pfnBuild(); pfnMore(o); return o; });
 	}
 
 	// this build's own products (the game's are in a scene file that isn't here)
@@ -44,6 +54,10 @@ public static class CoinScenes
 		oIAP.m_IAPProducts.Add(IAP("coins.small", "100", "0.99"));
 		oIAP.m_IAPProducts.Add(IAP("coins.large", "550", "4.99"));
 
+		if (UnityEngine.Object.FindObjectOfType<Analytics>() == null)
+		{
+			Scenes.Obj(oGame.transform, "Analytics", "Analytics");
+		}
 		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
 		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
 	}
@@ -92,6 +106,14 @@ public static class CoinScenes
 		oCoinStore.m_BillingNotSupportedLabel = oNotSupported.GetComponent<UILabel>();
 		oCoinStore.m_NotReadyMessageLabel = oMessage.GetComponent<UILabel>();
 		return oStore;
+	}
+
+	static GameObject SystemDialog()
+	{
+		GameObject oDialog = Scenes.Obj("SystemDialog", "UISystemDialog");
+		oDialog.GetComponent<UISystemDialog>().m_Description = Scenes.Obj(oDialog.transform, "Description", "UILabel").GetComponent<UILabel>();
+		Scenes.Obj(oDialog.transform, "Ok", "UIButtonZ m_ClickCommand=cancelsystemdialog");
+		return oDialog;
 	}
 
 	static GameObject CoinStoreEntry()

@@ -8,7 +8,7 @@ using UnityEngine;
 // looks up or binds. No art.
 public static class MapScenes
 {
-	public const int NODES_PER_WALL = 6;
+	public const int NODES_PER_WALL = 3;
 
 	public static void Register()
 	{
@@ -16,7 +16,7 @@ public static class MapScenes
 		Add("map", Map);
 		EngineLoop.RegisterResource("MapButton", Node);
 		EngineLoop.RegisterResource("UIMapHUD", Hud);
-		EngineLoop.RegisterResource("UINoMoreLivesPopup", () => Scenes.Obj("UINoMoreLivesPopup", "UINoMoreLivesPopup"));
+		EngineLoop.RegisterResource("UINoMoreLivesPopup", LivesPopup);
 		for (int i = 1; i <= 2; i++)
 		{
 			EngineLoop.RegisterResource("Maps/Chapter" + i, Wall);
@@ -54,6 +54,48 @@ public static class MapScenes
 		Scenes.Set(oMap, "Map", "m_UI.m_MapButton", Resources.Load("MapButton") as GameObject);
 		Scenes.Set(oMap, "Map", "m_UI.m_MapHUD", "UIMapHUD");
 		Scenes.Set(oMap, "Map", "m_UI.m_OutOfLives", "UINoMoreLivesPopup");
+
+		// this build's own lives products (the game's are in a scene file that isn't here); Awake reads them
+		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
+		if (oProducts != null && oProducts.getProduct("refilllives") == null)
+		{
+			oProducts.m_Products.Add(Product("refilllives", 90, 5));
+			oProducts.m_Products.Add(Product("goldenheart_1", 100, 24));
+			oProducts.SendMessage("Awake");
+		}
+	}
+
+	static CoinPurchaseProduct Product(string sID, int nCost, int nQuantity)
+	{
+		CoinPurchaseProduct oProduct = new CoinPurchaseProduct();
+		Scenes.Set(oProduct, "m_ID", sID);
+		Scenes.Set(oProduct, "m_Cost", nCost);
+		Scenes.Set(oProduct, "m_Quantity", nQuantity);
+		return oProduct;
+	}
+
+	// the out of lives popup: the lives count and timer labels, its buttons
+	static GameObject LivesPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UINoMoreLivesPopup", "UINoMoreLivesPopup");
+		Transform t = oPopup.transform;
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_CurLives", Scenes.Obj(t, "CurLives", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_LivesFullTimerLabel", Scenes.Obj(t, "LivesFullTimer", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "livesTimer", Scenes.Obj(t, "LivesTimer"));
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "cancelButton", Button(t, "cancel lives"));
+		foreach (string sCommand in new[] { "buy lives", "confirmBuyGoldenHeart_1", "ask friend", "photoLife" })
+		{
+			Button(t, sCommand);
+		}
+		return oPopup;
+	}
+
+	// a button whose click command may hold spaces
+	static UIButtonZ Button(Transform tParent, string sCommand)
+	{
+		UIButtonZ oButton = Scenes.Obj(tParent, sCommand, "UIButtonZ").GetComponent<UIButtonZ>();
+		oButton.m_ClickCommand = sCommand;
+		return oButton;
 	}
 
 	// a chapter's wall: the node points in a column on screen, and the chef
@@ -63,7 +105,7 @@ public static class MapScenes
 		GameObject oPoints = Scenes.Obj(oWall.transform, "MapPoints");
 		for (int i = 0; i < NODES_PER_WALL; i++)
 		{
-			Scenes.Obj(oPoints.transform, "Point" + i).transform.localPosition = new Vector3(0f, i - 2.5f, 10f);
+			Scenes.Obj(oPoints.transform, "Point" + i).transform.localPosition = new Vector3(0f, i - 1f, 10f);
 		}
 		Scenes.Set(oWall, "MapWall", "m_MapPoints", oPoints.transform);
 		Scenes.Set(oWall, "MapWall", "m_MainChef", Scenes.Obj(oWall.transform, "MainChef"));

@@ -17,6 +17,7 @@ public static class Scenes
 	public static void Start()
 	{
 		EngineLoop.Reset();
+		Missing.Clear();
 		System.Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
 		Register();
 		Application.LoadLevel("init");
@@ -35,8 +36,9 @@ public static class Scenes
 		EngineLoop.RegisterResource("ScreenWipe", () => Obj("ScreenWipe", "UIScreenWipe", "GlobalRootParenter"));
 		SettingsScenes.Register();
 		MapScenes.Register();
-		TitleScenes.Register();
 		CoinScenes.Register();
+		PuzzleScenes.Register();
+		TitleScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene

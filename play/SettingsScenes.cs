@@ -22,7 +22,7 @@ public static class SettingsScenes
 
 	public static void Register()
 	{
-		Add("init", Audio);
+		Add("boot", Audio);
 		Add("map", () => Pane(null));
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
@@ -41,7 +41,7 @@ public static class SettingsScenes
 		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
-	// the audio controller and the game's audio script beside the managers under Game, the mixer and its two groups
+	// the audio controller and the game's audio script under Game (which stays from scene to scene), the mixer and its two groups
 	static void Audio()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
@@ -60,7 +60,7 @@ public static class SettingsScenes
 				Scenes.Set(oItem, "m_audioGroup", Enum.Parse(oGroup, sGroup));
 				Scenes.Set(oItem, "m_loop", sGroup == "Music");
 				AudioClip oClip = new AudioClip { name = sID, length = 1f };
-				((System.Collections.IList)oItem.GetType().GetField("m_audioSubItemTemplates").GetValue(oItem)).Add(Activator.CreateInstance(oController.GetNestedType("zAudioSubItemTemplate"), oClip));
+				((System.Collections.IList)oItem.GetType().GetField("m_audioSubItemTemplates").GetValue(oItem)).Add(Activator.CreateInstance(oController.GetNestedType("zAudioSubItemTemplate"), new object[] { oClip }));
 				oItems.Add(oItem);
 			}
 			oCategories.Add(oCategory);

@@ -10,6 +10,7 @@ public static class TitleScenes
 {
 	public static void Register()
 	{
+		Add("init", () => Scenes.Obj(GameObject.Find("Game").transform, "ZFacebookWrapper", "ZFacebookWrapper"));
 		Add("title", Title);
 		Add("login", Login);
 		EngineLoop.RegisterResource("UIFacebookIncentivizedPopup", IncentivizedPopup);

@@ -89,7 +89,8 @@ namespace UnityEngine
             }
         }
 
-        public bool isDone { get { return m_Task.IsCompleted; } }
+        // the answer is awaited in the frame that asks (up to 30 s), so a run doesn't depend on the machine's speed
+        public bool isDone { get { ((IAsyncResult)m_Task).AsyncWaitHandle.WaitOne(30000); return m_Task.IsCompleted; } }
         public override bool keepWaiting { get { return !isDone; } }
         public string error { get { return isDone ? m_Error : null; } }
         public byte[] bytes { get { return isDone && m_Bytes != null ? m_Bytes : new byte[0]; } }

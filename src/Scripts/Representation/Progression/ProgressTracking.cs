@@ -153,7 +153,8 @@ public class ProgressTracking
 		}
 	}
 
-	private ZEventBank m_EventBank;
+	// the latest tracker alone records the rounds
+	private static ZEventBank ms_EventBank;
 
 	public ProgressTracking()
 	{
@@ -174,7 +175,11 @@ public class ProgressTracking
 			level.stars = i < stars.Count ? stars[i] : 0;
 		}
 
-		m_EventBank = new ZEventBank(ZEventBank.Listener<PuzzleRoundOverEvent>(OnPuzzleRoundOverEvent));
+		if (ms_EventBank != null)
+		{
+			ms_EventBank.RemoveAll();
+		}
+		ms_EventBank = new ZEventBank(ZEventBank.Listener<PuzzleRoundOverEvent>(OnPuzzleRoundOverEvent));
 	}
 
 	public static string lastPlayedLevelType { get; private set; }
@@ -336,6 +341,12 @@ public class ProgressTracking
 			bool bGate = oLevelInfo.hasQuests && !zFriendFlixUser.isLevelSetUnlocked(oLevelInfo.levelSetIndex + 1);
 			bool bLastLevel = oLevelInfo.levelIndex >= Game.Get.puzzleLevelGame.levelCount - 1;
 			bUnplayed = SetLevelResult(oLevelInfo.levelIndex, oProgress.score, (int)oProgress.starLevel, bPassed, bGate, bLastLevel);
+		}
+
+		// a lost round costs a life, unless a golden heart is on
+		if (!bPassed && !life.isGoldenHeart)
+		{
+			life.SetCount(life.lives - 1);
 		}
 
 		ZEventSystem.Raise(new ProgressRoundOverCalculated(oLevelInfo, bPassed, bUnplayed));

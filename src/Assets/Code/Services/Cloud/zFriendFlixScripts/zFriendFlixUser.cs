@@ -140,6 +140,7 @@ public class zFriendFlixUser : MonoBehaviour
     void Update()
     {
         zCurrentUser.instance.updateOperationsQueue();
+        CParseWrapper.Update();
     }
 
     #region Sync

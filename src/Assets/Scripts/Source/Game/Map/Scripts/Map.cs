@@ -130,6 +130,10 @@ public class Map : MonoBehaviour
 			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
 		}
+		else if (e.buttonZ.m_ClickCommand == "cancel lives")
+		{
+			UIGlobal.instance.popPopup();
+		}
 	}
 
 	void OnMapNavigationGoToChapterEvent(UIMapNavigationPopup.MapNavigationGoToChapterEvent e)

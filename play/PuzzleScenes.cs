@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+// The puzzle scene as the game's scene file holds it (the environment, the board's view parent, the Puzzle with
+// its prefabs: score pop, HUD, hint glow), the level data of the map's chapters in its plainest form (a 4x4
+// board of three kinds of piece) and the init scene's input tracker. Only the objects and fields the code reads.
+public static class PuzzleScenes
+{
+	public static void Register()
+	{
+		Add("init", Init);
+		EngineLoop.RegisterScene("puzzle", Puzzle);
+		EngineLoop.RegisterResource("ScorePop", ScorePop);
+		EngineLoop.RegisterResource("GameHUD", Hud);
+		EngineLoop.RegisterResource("UIObjectiveBanner", Banner);
+		EngineLoop.RegisterResource("WinLoseAnims/PostGameAnims", () => Scenes.Asset("PostGameAnims"));
+		EngineLoop.RegisterResource("PuzzleAssistanceRes", Assistance);
+		EngineLoop.RegisterResource("PuzzleLevelGameRes", GameRes);
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
+		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
+		EngineLoop.RegisterResource("UIGlobal", () =>
+		{
+			GameObject oGlobal = (GameObject)oUI();
+			oGlobal.GetComponentInChildren<Camera>().orthographic = true;
+			return oGlobal;
+		});
+		for (int i = 1; i <= 2; i++)
+		{
+			Level("Chapter" + i);
+		}
+	}
+
+	static object Engine(string sField)
+	{
+		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+	}
+
+	// a scene builder registered before, followed by ours
+	static void Add(string sScene, Action oMore)
+	{
+		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	// the init scene's input tracker; its main camera looks at the board flat on
+	static void Init()
+	{
+		GameObject oGame = GameObject.Find("Game");
+		Scenes.Obj(oGame.transform, "InputTracker", "InputTracker");
+		oGame.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
+	}
+
+	// a chapter's level data: its piece prefabs, its restaurant and three 4x4 puzzles of ten moves
+	public static void Level(string sFolder)
+	{
+		string sPath = "PuzzleSets/" + sFolder + "/";
+		EngineLoop.RegisterResource(sPath + "CommonLevelSetRes", () =>
+		{
+			CommonLevelSetRes oCommon = (CommonLevelSetRes)Scenes.Asset("CommonLevelSetRes");
+			oCommon.m_Prefabs = new GameObject[(int)CommonLevelSetRes.ePrefabTypes.JelloBomb + 1];
+			foreach (CommonLevelSetRes.ePrefabTypes e in new[] { CommonLevelSetRes.ePrefabTypes.P1, CommonLevelSetRes.ePrefabTypes.P2, CommonLevelSetRes.ePrefabTypes.P3 })
+			{
+				oCommon.m_Prefabs[(int)e] = Scenes.Obj(e.ToString(), "PuzzlePiece m_Score=10");
+			}
+			return oCommon;
+		});
+		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
+		{
+			PuzzleLevelSetRes oSetRes = (PuzzleLevelSetRes)Scenes.Asset("PuzzleLevelSetRes");
+			oSetRes.m_Restaurant = Scenes.Obj("Restaurant");
+			return oSetRes;
+		});
+		for (int i = 1; i <= 3; i++)
+		{
+			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
+			{
+				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
+				oLevel.m_Map = new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
+				oLevel.m_Moves = 10;
+				oLevel.m_StarScores = new List<int> { 100, 200, 300 };
+				oLevel.m_Fills = new List<FillerData> { new FillerData { m_Coordinates = new string[0], m_Fill = new string[0], m_FillLoop = new[] { "A" } } };
+				return oLevel;
+			});
+		}
+	}
+
+	// the piece set "A" of the level maps: three kinds of piece, no mods
+	static UnityEngine.Object GameRes()
+	{
+		PuzzlePieceSet oSet = new PuzzlePieceSet { m_ID = "A", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_PieceAddOns = new PuzzlePieceSet.WeightedPieceMod[0] };
+		oSet.m_Pieces = new[] { CommonLevelSetRes.ePrefabTypes.P1, CommonLevelSetRes.ePrefabTypes.P2, CommonLevelSetRes.ePrefabTypes.P3 }
+			.Select(e => new PuzzlePieceSet.WeightedPiece { m_PieceType = e }).ToArray();
+		PuzzleLevelGameRes oGameRes = (PuzzleLevelGameRes)Scenes.Asset("PuzzleLevelGameRes");
+		oGameRes.m_Sets = new[] { oSet };
+		oGameRes.m_Blockers = new GameObject[3];
+		oGameRes.m_LongChainBonus.m_MinChain = 10;
+		return oGameRes;
+	}
+
+	static UnityEngine.Object Assistance()
+	{
+		PuzzleAssistanceRes oRes = (PuzzleAssistanceRes)Scenes.Asset("PuzzleAssistanceRes");
+		oRes.m_Data.m_MovesRatio = new AnimationCurve();
+		oRes.m_Data.m_ProjectedCompletion = new AnimationCurve();
+		oRes.m_Data.m_LongCycle = new AnimationCurve();
+		oRes.m_Data.m_EnduranceLimit = new AnimationCurve();
+		return oRes;
+	}
+
+	// a score pop: its label, tweens and particle pop
+	static UnityEngine.Object ScorePop()
+	{
+		GameObject oPop = Scenes.Obj("ScorePop", "TweenPosition", "TweenScale");
+		UIScorePop oUI = oPop.AddComponent<UIScorePop>();
+		oUI.m_ScoreLabel = Scenes.Obj(oPop.transform, "Label", "UILabel").GetComponent<UILabel>();
+		oUI.m_TweenPos = oPop.GetComponent<TweenPosition>();
+		oUI.m_TweenScale = oPop.GetComponent<TweenScale>();
+		oUI.m_ParticlePop = Scenes.Obj("Pop", "ParticlePop").GetComponent<ParticlePop>();
+		UIScorePop.level oLevel = (UIScorePop.level)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(UIScorePop.level));
+		oLevel.m_Scale = 1f;
+		oUI.m_Levels = new List<UIScorePop.level> { oLevel };
+		oUI.m_ScoreStep = 100;
+		oUI.m_Curve = new AnimationCurve();
+		return oPop;
+	}
+
+	// the objective banner: the goal's number beside its icon; it slides in and out and is gone
+	static UnityEngine.Object Banner()
+	{
+		GameObject oBanner = Scenes.Obj("UIObjectiveBanner", "UIObjectiveBanner");
+		UIObjectiveBanner oUI = oBanner.GetComponent<UIObjectiveBanner>();
+		oUI.m_Quantity = Scenes.Obj(oBanner.transform, "Quantity", "UILabel").GetComponent<UILabel>();
+		oUI.m_IconAnchor = Scenes.Obj(oBanner.transform, "IconAnchor").transform;
+		oUI.m_PrefabScore = Scenes.Obj(oBanner.transform, "ScoreIcon");
+		Scenes.Obj(oBanner.transform, "SlideIn", "TweenPosition duration=0.5");
+		TweenPosition oOut = Scenes.Obj(oBanner.transform, "SlideOut", "TweenPosition duration=3").GetComponent<TweenPosition>();
+		EventDelegate.Set(oOut.onFinished, oUI.KillSelf);
+		return oBanner;
+	}
+
+	// the HUD: the labels and anchors the puzzle's HUD code reads
+	static UnityEngine.Object Hud()
+	{
+		GameObject oHud = Scenes.Obj("GameHUD");
+		UIGameHUD oUI = oHud.AddComponent<UIGameHUD>();
+		oUI.m_Score = Scenes.Obj(oHud.transform, "Score", "UILabel").GetComponent<UILabel>();
+		oUI.m_Moves = Scenes.Obj(oHud.transform, "Moves", "UILabel").GetComponent<UILabel>();
+		oUI.m_MovesDesc = Scenes.Obj(oHud.transform, "MovesDesc", "UILabel").GetComponent<UILabel>();
+		oUI.m_StarMeter = Scenes.Obj(oHud.transform, "StarMeter", "UISlider").GetComponent<UISlider>();
+		GameObject oGoal = Scenes.Obj(oHud.transform, "Goal");
+		Scenes.Obj(oGoal.transform, "GoalLabel", "UILabel");
+		oUI.m_Goals = new[] { oGoal };
+		oUI.m_StarMarkers = new[] { Scenes.Obj(oHud.transform, "Star1"), Scenes.Obj(oHud.transform, "Star2"), Scenes.Obj(oHud.transform, "Star3") };
+		oUI.m_QuestMarker = Scenes.Obj(oHud.transform, "QuestMarker");
+		oUI.m_MovesBoughtFX = Scenes.Obj(oHud.transform, "MovesBoughtFX");
+		foreach (string s in new[] { "m_LowerLeft", "m_LowerCenter", "m_LowerRight", "m_TopHUDBottomLeft", "m_AnchorPuzzleTop", "m_AnchorOutOfMovesDisplay", "m_MovesTimerTarget", "m_ObjectiveTarget" })
+		{
+			Scenes.Set(oUI, s, Scenes.Obj(oHud.transform, s).transform);
+		}
+		return oHud;
+	}
+
+	// the puzzle scene: the environment, the board under its view parent with its hint glow, the Puzzle
+	public static void Puzzle()
+	{
+		GameObject oEnvironment = Scenes.Obj("Environment");
+		oEnvironment.SetActive(false);
+		Mesh oMesh = Scenes.Obj(oEnvironment.transform, "View", "MeshFilter").GetComponent<MeshFilter>().mesh;
+		oMesh.vertices = new[] { new Vector3(-4, -6, 0), new Vector3(4, 6, 0) };
+		Scenes.Obj(oEnvironment.transform, "Center");
+		Scenes.Obj(oEnvironment.transform, "Customer");
+		Scenes.Obj(oEnvironment.transform, "Dimmer");
+		oEnvironment.AddComponent<Environment>();
+		Scenes.Set(oEnvironment, "Environment", "m_ViewMesh", oEnvironment.transform.Find("View").GetComponent<MeshFilter>());
+		Scenes.Set(oEnvironment, "Environment", "m_CenterAnchor", oEnvironment.transform.Find("Center"));
+		Scenes.Set(oEnvironment, "Environment", "m_CustomerAnchor", oEnvironment.transform.Find("Customer"));
+		Scenes.Set(oEnvironment, "Environment", "m_Dimmer", oEnvironment.transform.Find("Dimmer").gameObject);
+		oEnvironment.SetActive(true);
+		GameObject oParent = Scenes.Obj("PuzzleViewParent");
+		GameObject oView = Scenes.Obj(oParent.transform, "PuzzleView");
+		oView.SetActive(false);
+		GameObject oHint = Scenes.Obj(oView.transform, "Hint", "ZPoolObject");
+		oHint.SetActive(false);
+		GameObject oPuzzle = Scenes.Obj(oView.transform, "Puzzle", "PuzzleView", "Puzzle m_UI.m_ScorePopup=ScorePop m_UI.m_ScorePopupLQ=ScorePop m_UI.m_GameHUD=GameHUD m_UI.m_Objective=UIObjectiveBanner");
+		Scenes.Set(oPuzzle, "Puzzle", "m_HintPrefab", oHint);
+		Scenes.Set(oPuzzle, "Puzzle", "m_HintTransform", oView.transform);
+		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarken", Scenes.Obj(oView.transform, "Darken"));
+		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarkenContainer", oView.transform);
+		oView.SetActive(true);
+	}
+}
