@@ -1,16 +1,20 @@
 using System.IO;
-using System.Runtime.CompilerServices;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
+using Xunit.Sdk;
 
-// The engine stand-in and the game keep static state (one scene, one Game): tests run one at a time.
+// The engine stand-in and the game keep static state (one scene, one Game): tests run one at a time,
+// and each one starts as a fresh install would: no scene, no saved data, nobody logged in.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: FreshInstall]
 
-static class TestSettings
+public class FreshInstallAttribute : BeforeAfterTestAttribute
 {
-	// each test run starts as a fresh install: its own folder for the saved data
-	[ModuleInitializer]
-	internal static void FreshInstall()
+	public override void Before(MethodInfo methodUnderTest)
 	{
+		EngineLoop.Reset();
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName()));
+		Facebook.Unity.FB.LogOut();
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Android bridge and web cam: the device is not here, so Java calls answer their defaults and the camera gives blank frames.
+// Stand-in for Unity's Android bridge and web cam: the device is not here, so Java calls answer their defaults unless a plug-in stand-in answers for the class, and the camera gives blank frames.
 using System;
 
 namespace UnityEngine
