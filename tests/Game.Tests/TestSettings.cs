@@ -16,5 +16,7 @@ public class FreshInstallAttribute : BeforeAfterTestAttribute
 		EngineLoop.Reset();
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName()));
 		Facebook.Unity.FB.LogOut();
+		// no listeners left over from an earlier test's objects
+		((System.Collections.IDictionary)typeof(ZEventSystem).GetField("ms_oListeners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 	}
 }
