@@ -78,7 +78,7 @@ public static class CoinScenes
 		return oProduct;
 	}
 
-	static CoinPurchaseProduct CoinProduct(string sID, int nCost, int nQuantity)
+	public static CoinPurchaseProduct CoinProduct(string sID, int nCost, int nQuantity)
 	{
 		CoinPurchaseProduct oProduct = new CoinPurchaseProduct();
 		Scenes.Set(oProduct, "m_ID", sID);

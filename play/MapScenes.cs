@@ -59,19 +59,10 @@ public static class MapScenes
 		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
 		if (oProducts != null && oProducts.getProduct("refilllives") == null)
 		{
-			oProducts.m_Products.Add(Product("refilllives", 90, 5));
-			oProducts.m_Products.Add(Product("goldenheart_1", 100, 24));
+			oProducts.m_Products.Add(CoinScenes.CoinProduct("refilllives", 90, 5));
+			oProducts.m_Products.Add(CoinScenes.CoinProduct("goldenheart_1", 100, 24));
 			oProducts.SendMessage("Awake");
 		}
-	}
-
-	static CoinPurchaseProduct Product(string sID, int nCost, int nQuantity)
-	{
-		CoinPurchaseProduct oProduct = new CoinPurchaseProduct();
-		Scenes.Set(oProduct, "m_ID", sID);
-		Scenes.Set(oProduct, "m_Cost", nCost);
-		Scenes.Set(oProduct, "m_Quantity", nQuantity);
-		return oProduct;
 	}
 
 	// the out of lives popup: the lives count and timer labels, its buttons
