@@ -6,6 +6,7 @@ public class EngineStandInTests
 	[Fact]
 	public void SpawnedFxTurnsItselfOffAfterItsDelayThroughItsCoroutine()
 	{
+		if (FreshStart.Elsewhere(this)) return;
 		EngineLoop.Reset();
 		EngineLoop.RegisterResource("FX/Spark", () =>
 		{

@@ -7,6 +7,7 @@ public class NguiStandInTests
 	[Fact]
 	public void ClickOnButtonZRaisesUIMessageEvent()
 	{
+		if (FreshStart.Elsewhere(this)) return;
 		EngineLoop.Reset();
 		GameObject oCamera = new GameObject("UICamera", typeof(Camera), typeof(UICamera));
 		GameObject oButton = new GameObject("PlayButton", typeof(UIButton), typeof(UIButtonZ));

@@ -10,6 +10,7 @@ public class PuzzleTests
 	[Fact]
 	public void ChainScoresAndUsesAMove()
 	{
+		if (FreshStart.Elsewhere(this)) return;
 		EngineLoop.Reset();
 		Scenes.Register();
 		Scenes.Obj("TestSetup", "TestSetup m_SkipPresentations=true");

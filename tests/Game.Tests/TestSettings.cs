@@ -1,11 +1,14 @@
 using System.IO;
 using System.Reflection;
-using UnityEngine;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
 using Xunit;
 using Xunit.Sdk;
 
 // The engine stand-in and the game keep static state (one scene, one Game): tests run one at a time,
-// and each one starts as a fresh install would: no scene, no saved data, nobody logged in.
+// and each one starts as a fresh install would: no saved data, and (through FreshStart) every static
+// of the game and the stand-ins as a new process has it.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 [assembly: FreshInstall]
 
@@ -13,10 +16,41 @@ public class FreshInstallAttribute : BeforeAfterTestAttribute
 {
 	public override void Before(MethodInfo methodUnderTest)
 	{
-		EngineLoop.Reset();
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName()));
-		Facebook.Unity.FB.LogOut();
-		// no listeners left over from an earlier test's objects
-		((System.Collections.IDictionary)typeof(ZEventSystem).GetField("ms_oListeners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+	}
+}
+
+public class FreshStart : AssemblyLoadContext
+{
+	readonly string m_sFolder = Path.GetDirectoryName(typeof(FreshStart).Assembly.Location);
+
+	FreshStart() : base("fresh start") { }
+
+	// the game's, the stand-ins' and the tests' own assemblies load anew here; the framework is shared
+	protected override Assembly Load(AssemblyName oName)
+	{
+		string sPath = Path.Combine(m_sFolder, oName.Name + ".dll");
+		return File.Exists(sPath) ? LoadFromAssemblyPath(sPath) : null;
+	}
+
+	// Runs the calling test again in a load context of its own, as the program would start in a new
+	// process; answers true when it has run there, false when this already is that run.
+	public static bool Elsewhere(object oTest, [CallerMemberName] string sTest = null)
+	{
+		if (GetLoadContext(typeof(FreshStart).Assembly) != Default)
+		{
+			return false;
+		}
+		Assembly oTests = new FreshStart().LoadFromAssemblyPath(typeof(FreshStart).Assembly.Location);
+		System.Type tTest = oTests.GetType(oTest.GetType().FullName);
+		try
+		{
+			tTest.GetMethod(sTest).Invoke(System.Activator.CreateInstance(tTest), null);
+		}
+		catch (TargetInvocationException e)
+		{
+			ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+		}
+		return true;
 	}
 }
