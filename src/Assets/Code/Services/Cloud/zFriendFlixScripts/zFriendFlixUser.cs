@@ -109,6 +109,8 @@ public class zFriendFlixUser : MonoBehaviour
             zUser.registerListIntKey(sKey);
         }
         zUser.setDataKeyListIntCheck(m_ListIntKeys.Contains);
+        CParseWrapper.SetUpdateUserDataFromParseCallback(UpdateUserDataFromParse);
+        CParseWrapper.SetMergeToParseUserDataOnLoginCallback(MergeToParseUserDataOnLogin);
 
         WelmeRa.PlayerPrefs.ExecuteAfterLoad(OnPlayerPrefsLoaded);
     }
@@ -169,6 +171,43 @@ public class zFriendFlixUser : MonoBehaviour
             zCurrentUser.instance.save(UserDataStore.LocalAndServer);
             zCurrentUser.instance.retrieveFacebookAppRequests(OnAppRequestsRetrieved);
         }
+    }
+
+    // a sync brings the server's copy (fromParse) and the local data together: counts and per-level lists
+    // keep the higher value, any other value the local one where there is one; both stores get the result
+    void UpdateUserDataFromParse(zUser fromParse, zUser localUser, bool bFirstSync)
+    {
+        HashSet<string> keys = new HashSet<string>(fromParse.GetKeys(UserDataStore.Server));
+        keys.UnionWith(localUser.GetKeys(UserDataStore.Local));
+        foreach (string sKey in keys)
+        {
+            if (m_ListIntKeys.Contains(sKey))
+            {
+                List<int> merged = localUser.getListInt(sKey, UserDataStore.Local);
+                List<int> server = fromParse.getListInt(sKey, UserDataStore.Server) ?? new List<int>();
+                bool bTakeServer = merged.Count == 0 || sKey.EndsWith("PerLevel");
+                for (int i = 0; bTakeServer && i < server.Count; i++)
+                {
+                    if (i < merged.Count) merged[i] = Math.Max(merged[i], server[i]); else merged.Add(server[i]);
+                }
+                localUser.setListInt(sKey, merged, UserDataStore.LocalAndServer);
+                continue;
+            }
+            object oLocal = localUser.getObject(sKey, null, UserDataStore.Local);
+            object oServer = fromParse.getObject(sKey, null, UserDataStore.Server);
+            object oValue = oLocal ?? oServer;
+            if ((oLocal is int || oLocal is float) && (oServer is double || oServer is long || oServer is int || oServer is float))
+            {
+                oValue = Convert.ChangeType(Math.Max(Convert.ToDouble(oLocal), Convert.ToDouble(oServer)), oLocal.GetType());
+            }
+            localUser.setObject(sKey, oValue, UserDataStore.LocalAndServer);
+        }
+    }
+
+    // after a login has brought the offline data and the server's copy together, the result goes to the server
+    void MergeToParseUserDataOnLogin(bool bFirstLogin, zUser offlineUser, ParseUserData parseUserData)
+    {
+        zCurrentUser.instance.save(UserDataStore.LocalAndServer);
     }
 
     public bool isSyncing()
