@@ -28,7 +28,8 @@ public static class ParseServer
 	}
 
 	/// <summary>Starts the server on 127.0.0.1 at a free port (if it isn't running) and returns its URL.
-	/// What it keeps lives as long as the process: a stopped server comes back with its data.</summary>
+	/// What it keeps lives as long as the process: a stopped server comes back at its URL with its data.
+	/// With PARSE_SERVER_DATA naming a file, it also keeps its objects and files there across processes.</summary>
 	public static string Start()
 	{
 		if (ms_oListener != null)
@@ -36,12 +37,14 @@ public static class ParseServer
 			return Url;
 		}
 
-		TcpListener oProbe = new TcpListener(IPAddress.Loopback, 0);
-		oProbe.Start();
-		int nPort = ((IPEndPoint)oProbe.LocalEndpoint).Port;
-		oProbe.Stop();
-
-		Url = "http://127.0.0.1:" + nPort + "/";
+		if (Url == null)
+		{
+			TcpListener oProbe = new TcpListener(IPAddress.Loopback, 0);
+			oProbe.Start();
+			Url = "http://127.0.0.1:" + ((IPEndPoint)oProbe.LocalEndpoint).Port + "/";
+			oProbe.Stop();
+			Load();
+		}
 		ms_oListener = new HttpListener();
 		ms_oListener.Prefixes.Add(Url);
 		ms_oListener.Start();
@@ -115,6 +118,10 @@ public static class ParseServer
 				lock (ms_oLock)
 				{
 					oAnswer = Handle(sMethod, aPath, oRequest.QueryString, aData, ref nStatus);
+					if (sMethod != "GET")
+					{
+						Save();
+					}
 				}
 				aBody = Encoding.UTF8.GetBytes(oAnswer.ToJsonString());
 			}
@@ -135,6 +142,44 @@ public static class ParseServer
 		}
 		catch (Exception)
 		{
+		}
+	}
+
+	static string DataFile { get { return Environment.GetEnvironmentVariable("PARSE_SERVER_DATA"); } }
+
+	static void Load()
+	{
+		if (string.IsNullOrEmpty(DataFile) || !File.Exists(DataFile))
+		{
+			return;
+		}
+		JsonObject oData = JsonNode.Parse(File.ReadAllText(DataFile)).AsObject();
+		foreach (KeyValuePair<string, JsonNode> oClass in (JsonObject)oData["classes"] ?? new JsonObject())
+		{
+			Table(oClass.Key).AddRange(oClass.Value.AsArray().Select(o => (JsonObject)o.DeepClone()));
+		}
+		foreach (KeyValuePair<string, JsonNode> oFile in (JsonObject)oData["files"] ?? new JsonObject())
+		{
+			ms_oFiles[oFile.Key] = Convert.FromBase64String((string)oFile.Value);
+		}
+		ms_nNextID = Int(oData["nextId"], 0);
+	}
+
+	static void Save()
+	{
+		if (!string.IsNullOrEmpty(DataFile))
+		{
+			JsonObject oClasses = new JsonObject();
+			foreach (KeyValuePair<string, List<JsonObject>> oClass in ms_oClasses)
+			{
+				oClasses[oClass.Key] = new JsonArray(oClass.Value.Select(o => (JsonNode)o.DeepClone()).ToArray());
+			}
+			JsonObject oFiles = new JsonObject();
+			foreach (KeyValuePair<string, byte[]> oFile in ms_oFiles)
+			{
+				oFiles[oFile.Key] = Convert.ToBase64String(oFile.Value);
+			}
+			File.WriteAllText(DataFile, new JsonObject { ["classes"] = oClasses, ["files"] = oFiles, ["nextId"] = ms_nNextID }.ToJsonString());
 		}
 	}
 

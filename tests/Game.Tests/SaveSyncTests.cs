@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -64,5 +67,65 @@ public class SaveSyncTests
 		Assert.Equal(StartingCoins() + COINS_EARNED, zFriendFlixUser.coins(zCurrentUser.instance));
 		Assert.Equal(SCORE, new ProgressTracking().GetLevel(0).highScore);
 		ParseServer.Stop();
+	}
+
+	// the test's own Facebook login, which zCurrentUser turns into the Parse login
+	static void LogIn()
+	{
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		FB.TestLogIn("10002", "token-10002", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10002\",\"first_name\":\"Bo\",\"last_name\":\"Kim\"}";
+		Click("facebooklogin");
+		Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn, 1200), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+	}
+
+	static bool Saved(Action pfnChange)
+	{
+		List<CParseOperationEvent> oEvents = new List<CParseOperationEvent>();
+		ZEventSystem.AddListener<CParseOperationEvent>(e => oEvents.Add(e));
+		zCurrentUser.SetIgnoresTimeBetweenSaves();
+		pfnChange();
+		Assert.True(EngineLoop.RunUntil(() => oEvents.Any(e => e.Operation == CParseWrapper.EOperation.SaveData), 1200), "no save");
+		return oEvents.First(e => e.Operation == CParseWrapper.EOperation.SaveData).Result;
+	}
+
+	// a level result goes to the server; with the server down the save fails and the next one, with the
+	// server back, brings it; a fresh install logged in to the same account gets both levels back
+	[Fact]
+	public void ProgressSyncsToTheServerAndBackIntoAFreshInstall()
+	{
+		if (FreshStart.Elsewhere(this) && FreshStart.Elsewhere(this, nameof(FreshInstallOfTheSameAccount))) return;
+		System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", System.Environment.GetEnvironmentVariable("UNITY_DATA_ROOT") + "-parse.json");
+		LogIn();
+
+		Assert.True(Saved(() => new ProgressTracking().SetLevelResult(0, SCORE, 3, true)));
+		Assert.Equal(SCORE, (int)ParseServer.GetObjects("UserData").Single()["HighScorePerLevel"][0]);
+
+		ParseServer.Stop();
+		Assert.False(Saved(() => new ProgressTracking().SetLevelResult(1, SCORE + 1, 2, true)));
+		ParseServer.Start();
+		Assert.True(Saved(() => zCurrentUser.instance.save()));
+		Assert.Equal(SCORE + 1, (int)ParseServer.GetObjects("UserData").Single()["HighScorePerLevel"][1]);
+		ParseServer.Stop();
+	}
+
+	public void FreshInstallOfTheSameAccount()
+	{
+		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", System.Environment.GetEnvironmentVariable("UNITY_DATA_ROOT") + "-reinstalled");
+		try
+		{
+			LogIn();
+			Assert.Equal(SCORE, new ProgressTracking().GetLevel(0).highScore);
+			Assert.Equal(SCORE + 1, new ProgressTracking().GetLevel(1).highScore);
+			Assert.Equal(2, new ProgressTracking().GetLevel(1).stars);
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", null);
+			ParseServer.Stop();
+		}
 	}
 }
