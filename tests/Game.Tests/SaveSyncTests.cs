@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -127,5 +128,49 @@ public class SaveSyncTests
 			System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", null);
 			ParseServer.Stop();
 		}
+	}
+
+	static string[] Labels(string sName)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.gameObject.activeInHierarchy && l.name == sName).Select(l => l.text).OrderBy(t => t).ToArray();
+	}
+
+	static string BucketFile { get { return System.Environment.GetEnvironmentVariable("UNITY_DATA_ROOT") + "-bucket.txt"; } }
+
+	// the server's GameData gives the small coin product 120 coins instead of 100; the A/B buckets that
+	// GameConfig drew on the first run are the same in the next
+	[Fact]
+	public void ServerConfigChangesAProductAndTheBucketsStayAcrossARestart()
+	{
+		if (FreshStart.Elsewhere(this) && FreshStart.Elsewhere(this, nameof(NextRunKeepsTheBuckets))) return;
+		string sOverrides = JsonSerializer.Serialize(new[] { new { productID = "coins.small", quantity = 120 } });
+		string sGameConfig = JsonSerializer.Serialize(new[] { new { Parameter = "IAP ProductOverrides", Value = sOverrides } });
+		string sServerData = System.Environment.GetEnvironmentVariable("UNITY_DATA_ROOT") + "-parse.json";
+		File.WriteAllText(sServerData, JsonSerializer.Serialize(new { classes = new { GameData = new[] { new { objectId = "gamedata1", updatedAt = "2026-12-01T00:00:00.000Z", Credits = "[]", Qualifications = "[]", GameConfig = sGameConfig } } } }));
+		System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", sServerData);
+		try
+		{
+			ToMap();
+			Assert.True(EngineLoop.RunUntil(() => zGameData.hasData, 600), "no GameData");
+			EngineLoop.RunFrames(30);
+			Click("showcoinstore_map");
+			Assert.Equal(new[] { "120", "550" }, Labels("Quantity"));
+			File.WriteAllText(BucketFile, GameConfig.Get.serverStr);
+			Assert.Matches("A10_[0-9]", GameConfig.Get.serverStr);
+			WelmeRa.PlayerPrefs.immediateFlush();
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", null);
+			ParseServer.Stop();
+		}
+	}
+
+	public void NextRunKeepsTheBuckets()
+	{
+		UnityEngine.Random.InitState(1); // a draw now would differ from the first run's
+		ToMap();
+		Assert.Equal(File.ReadAllText(BucketFile), GameConfig.Get.serverStr);
+		ParseServer.Stop();
 	}
 }
