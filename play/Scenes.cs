@@ -119,7 +119,8 @@ public static class Scenes
 			Console.WriteLine("no active button: " + sCommand);
 			return;
 		}
-		oButton.GetMethod("simulateClick").Invoke(oFound, null);
+		// as NGUI's UICamera delivers a tap: OnClick to every component of the button
+		oFound.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 	}
 
 	#endregion

@@ -14,6 +14,7 @@ public static class TitleScenes
 		Add("title", Title);
 		Add("login", Login);
 		EngineLoop.RegisterResource("UIFacebookIncentivizedPopup", IncentivizedPopup);
+		EngineLoop.RegisterResource("pfPlayButton", PlayPrefabber);
 		EngineLoop.RegisterResource("FacebookLoggingInDialog", () => Button(Scenes.Obj("FacebookLoggingInDialog"), "cancel_facebook_login", "#Cancel").transform.parent.gameObject);
 		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
 		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
@@ -49,6 +50,15 @@ public static class TitleScenes
 	{
 		Button(GameObject.Find("Title"), "facebooklogin", "#Play", "UIButtonZ m_ButtonLocation=Title", "UIPlayConnectedButton");
 		GameObject.Find("PlayButton").AddComponent<UIPlayLocalButton>();
+		GameObject.Find("Title").AddComponent<Stage>().m_PlayButton = (GameObject)Resources.Load("pfPlayButton");
+	}
+
+	// the Stage's play button: a prefabber of a button whose message reaches it
+	static GameObject PlayPrefabber()
+	{
+		GameObject oPrefabber = Scenes.Obj("pfPlayButton");
+		oPrefabber.AddComponent<UIPrefabber>().m_Prefab = Button(Scenes.Obj("PlayWidget"), "pfPlayButton", "#UI_Play", "UIButtonMessage").transform.parent.gameObject;
+		return oPrefabber;
 	}
 
 	static void Login()
