@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -43,6 +44,55 @@ public class TitleJobsTests
 			Assert.Equal("10001", zCurrentUser.instance.getString(zUser.data.FacebookId, string.Empty, UserDataStore.LocalAndServer));
 			Assert.Equal("Ann", zCurrentUser.instance.getString(zUser.data.FirstName, string.Empty, UserDataStore.LocalAndServer));
 			Assert.True(LocalSaveData.getBool("HasLoggedInAtLeastOnce", false));
+		}
+		finally
+		{
+			FB.LogOut();
+			FB.GraphAnswers.Clear();
+			ParseServer.Stop();
+		}
+	}
+
+	static PhotoBooth Booth()
+	{
+		return Object.FindObjectOfType<PhotoBooth>();
+	}
+
+	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
+	// photo); the camera permission is declined first (the error path), then the web-cam's blank frame is snapped,
+	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised
+	[Fact]
+	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToTitle();
+		FB.TestLogIn("10002", "token-10002", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10002\",\"first_name\":\"Bo\",\"last_name\":\"Kim\"}";
+		List<PhotoboothDoneEvent.Result> aDone = new List<PhotoboothDoneEvent.Result>();
+		ZEventSystem.AddListener<PhotoboothDoneEvent>(e => aDone.Add(e.m_eResult));
+		try
+		{
+			Click("facebooklogin");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 1800), "state: " + Scenes.GameState());
+			EngineLoop.RunFrames(60);
+			Click("take_or_choose_takephoto");
+			Assert.Equal(new[] { "android.permission.CAMERA: declined" }, AndroidPermissions.Prompts);
+			Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
+			EngineLoop.RunFrames(90);
+			Click("take_or_choose_takephoto");
+			Assert.Equal(PhotoBooth.eStates.livefeed, Booth().PhotoBoothState);
+			Click("snap");
+			Assert.Equal(PhotoBooth.eStates.crop, Booth().PhotoBoothState);
+			Click("retake");
+			Assert.Equal(PhotoBooth.eStates.livefeed, Booth().PhotoBoothState);
+			EngineLoop.RunFrames(60);
+			Click("snap");
+			Click("finishcrop");
+			EngineLoop.RunFrames(60);
+			Assert.Equal(new[] { PhotoboothDoneEvent.Result.Changed }, aDone);
+			zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
+			Assert.Equal(640, oFriend.getTexture2D("HeadTexture").width);
+			Assert.NotEmpty(oFriend.getString("HeadTextureCoordinates", string.Empty, UserDataStore.LocalAndServer));
 		}
 		finally
 		{

@@ -60,6 +60,7 @@ public class UILocalFriendsList : MonoBehaviour
 			ZEventBank.Listener<BuildLocalFriendEvent>(OnBuildLocalFriendEvent),
 			ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent),
 			ZEventBank.Listener<AnimatorEvent>(OnAnimatorEvent),
+			ZEventBank.Listener<PhotoboothDoneEvent>(ProcessPhotoboothDoneEvent),
             ZEventBank.Listener<ApplicationPauseEvent>(OnApplicationPauseEvent)
 		);
 	}

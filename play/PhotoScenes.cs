@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// The photo booth state's scene (the local friends screen: the chef's and the friends' slots) and its prefabs: the
+// photo booth popup with its head, icon and buttons, the friend and chef avatars; the map HUD's local friends button.
+// Only the objects and serialized fields the code looks up. No art.
+public static class PhotoScenes
+{
+	public const int FRIEND_SLOTS = 5;
+
+	public static void Register()
+	{
+		AndroidPermissions.Install();
+		Add("init", Init);
+		Add("map", () => Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "showlocalfriendslist"));
+		Add("map", () => Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "photobooth"));
+		EngineLoop.RegisterScene("photobooth", LocalFriends);
+		EngineLoop.RegisterResource("PhotoBooth", Booth);
+		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);
+		EngineLoop.RegisterResource("FacebookIcon", Icon);
+		EngineLoop.RegisterResource("LocalFriendAvatar", () => Button(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator"), "EditUser").transform.parent.gameObject);
+		EngineLoop.RegisterResource("ChefAvatar", () => Scenes.Obj("ChefAvatar", "Animator"));
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
+		Func<UnityEngine.Object> oHud = oResources["UIMapHUD"];
+		EngineLoop.RegisterResource("UIMapHUD", () =>
+		{
+			GameObject oMapHud = (GameObject)oHud();
+			GameObject oButton = Button(oMapHud, "showlocalfriendslist", "UILocalFriendButton");
+			oButton.GetComponent<UILocalFriendButton>().badgeRoot = Scenes.Obj(oButton.transform, "Badge");
+			oButton.GetComponent<UILocalFriendButton>().m_BadgeLabel = Scenes.Obj(oButton.transform, "BadgeCount", "UILabel").GetComponent<UILabel>();
+			return oMapHud;
+		});
+	}
+
+	static object Engine(string sField)
+	{
+		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+	}
+
+	// a scene builder registered before, followed by ours
+	static void Add(string sScene, Action oMore)
+	{
+		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	static GameObject Button(GameObject oParent, string sCommand, params string[] aMore)
+	{
+		List<string> aComponents = new List<string> { "UIButtonZ m_ClickCommand=" + sCommand };
+		aComponents.AddRange(aMore);
+		return Scenes.Obj(oParent.transform, sCommand, aComponents.ToArray());
+	}
+
+	static GameObject Child(GameObject oParent, string sName, params string[] aButtons)
+	{
+		GameObject oChild = Scenes.Obj(oParent.transform, sName);
+		foreach (string sCommand in aButtons)
+		{
+			Button(oChild, sCommand);
+		}
+		return oChild;
+	}
+
+	// the photo utilities and the play games client under Game; this build's own achievement ids (the game's are in a scene file that isn't here)
+	static void Init()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
+		Scenes.Obj(tGame, "ZGooglePlayGamesClient", "ZGooglePlayGamesClient");
+		foreach (GameMetaPlatform.Achievement eAchievement in Enum.GetValues(typeof(GameMetaPlatform.Achievement)))
+		{
+			GameMetaPlatform.AchievementInfo oInfo = new GameMetaPlatform.AchievementInfo { m_GooglePlayID = eAchievement.ToString(), m_ProgressMaxValue = 100 };
+			tGame.GetComponentInChildren<GameMetaPlatform>().m_AchievementList.Add(new GameMetaPlatform.AchievementListEntry { m_Achievement = eAchievement, m_Info = oInfo });
+		}
+	}
+
+	// the local friends screen: the chef's slot, the friends' slots, the count, its buttons
+	static void LocalFriends()
+	{
+		Scenes.Obj("Stage", "StageSet");
+		GameObject oList = Scenes.Obj("LocalFriends", "UILocalFriendsList");
+		UILocalFriendsList oFriends = oList.GetComponent<UILocalFriendsList>();
+		oFriends.m_PhotoPrefab = (GameObject)Resources.Load("PhotoBooth");
+		oFriends.m_LocalFriendAvatarPrefab = (GameObject)Resources.Load("LocalFriendAvatar");
+		oFriends.m_MyAvatarPrefab = (GameObject)Resources.Load("ChefAvatar");
+		oFriends.m_MyAvatar = Child(oList, "MyAvatar");
+		for (int i = 0; i < FRIEND_SLOTS; i++)
+		{
+			oFriends.m_Friends.Add(Child(oList, "Friend" + i));
+		}
+		oFriends.m_FriendCount = Scenes.Obj(oList.transform, "FriendCount", "UILabel").GetComponent<UILabel>();
+		oFriends.m_FriendReward = Child(oList, "FriendReward");
+		Child(oList, "Buttons", "backbutton", "localfriendlistshare", "showHelp");
+	}
+
+	// the photo booth popup
+	static GameObject Booth()
+	{
+		GameObject oBooth = Scenes.Obj("PhotoBooth", "PhotoBooth m_RequireConfirm=False");
+		PhotoBooth oPhotoBooth = oBooth.GetComponent<PhotoBooth>();
+		GameObject oFriend = Scenes.Obj(oBooth.transform, "Friend", "UIPrefabHelper", "UIFacebookFriend");
+		Marker(oFriend, "FacebookIcon");
+		oPhotoBooth.friendUI = oFriend.GetComponent<UIFacebookFriend>();
+		oPhotoBooth.m_UnCroppedHead = Head(Scenes.Obj(oBooth.transform, "UnCroppedHead"));
+		oPhotoBooth.m_OutlinePrefabHelper = Marker(Scenes.Obj(oBooth.transform, "Outline", "UIPrefabHelper"), null);
+		oPhotoBooth.m_RotateZoomSliders = Scenes.Obj(oBooth.transform, "RotateZoomSliders");
+		Scenes.Obj(oPhotoBooth.m_RotateZoomSliders.transform, "zoom_slider_bg", "UISlider");
+		Scenes.Obj(oPhotoBooth.m_RotateZoomSliders.transform, "rotate_slider_bg", "UISlider");
+		oPhotoBooth.m_ChefHat = Scenes.Obj(oBooth.transform, "ChefHat", "TweenScale").GetComponent<TweenScale>();
+		oPhotoBooth.m_RenderQueueOverride = Scenes.Obj(oBooth.transform, "RenderQueue", "RenderQueueOverride").GetComponent<RenderQueueOverride>();
+		oPhotoBooth.m_BoothEntranceAnim = Scenes.Obj(oBooth.transform, "Entrance", "Animation").GetComponent<Animation>();
+		oPhotoBooth.m_BoothEntranceAnim.clip = new AnimationClip { name = "BoothEntrance", length = 0.5f };
+		oPhotoBooth.TitleLabel = Scenes.Obj(oBooth.transform, "Title", "UILabel").GetComponent<UILabel>();
+		oPhotoBooth.m_TakeOrChoose = Child(oBooth, "TakeOrChoose", "take_or_choose_takephoto", "take_or_choose_chooseexisting");
+		oPhotoBooth.m_TakePictureUI = Child(oBooth, "TakePicture", "snap", "cancelpicture");
+		oPhotoBooth.m_ConfirmPictureUI = Child(oBooth, "ConfirmPicture", "finishcrop", "retake");
+		oPhotoBooth.m_ChefOptionsButtonsParent = Child(oBooth, "ChefOptions", "defaultchef_chosen");
+		oPhotoBooth.m_ButtonGetCooking = Button(oBooth, "confirm");
+		oPhotoBooth.deleteButton = Button(oBooth, "delete");
+		Button(oBooth, "goBackTitle");
+		foreach (string sPart in new[] { "m_AvatarUI", "m_OverlayRoot", "m_BGDarkener", "m_DefaultHead", "m_SavePictureUI" })
+		{
+			Scenes.Set(oPhotoBooth, sPart, Scenes.Obj(oBooth.transform, sPart.Substring(2)));
+		}
+		return oBooth;
+	}
+
+	// the friend's icon: its texture, and a marker where the 3D head is built
+	static GameObject Icon()
+	{
+		GameObject oIcon = Scenes.Obj("FacebookIcon", "UIPrefabHelper", "UIFacebookIcon");
+		UIFacebookIcon oFacebookIcon = oIcon.GetComponent<UIFacebookIcon>();
+		oFacebookIcon.iconTexture = Scenes.Obj(oIcon.transform, "IconTexture", "UITexture").GetComponent<UITexture>();
+		oFacebookIcon.loadingIconRoot = Scenes.Obj(oIcon.transform, "Loading");
+		Marker(oIcon, "BoothHead");
+		return oIcon;
+	}
+
+	// a prefab helper with one marker child, building the prefab of that name there
+	static UIPrefabHelper Marker(GameObject oObject, string sPrefab)
+	{
+		UIPrefabHelper oHelper = oObject.GetComponent<UIPrefabHelper>();
+		oHelper.prefabMarkers.Add(new UIPrefabMarker { m_Marker = Scenes.Obj(oObject.transform, "Marker"), m_Prefab = sPrefab == null ? null : (GameObject)Resources.Load(sPrefab) });
+		return oHelper;
+	}
+
+	// a head: its face (a mesh the photo is mapped on) and its mouth
+	static Head Head(GameObject oHead)
+	{
+		Head oComponent = oHead.AddComponent<Head>();
+		oComponent.m_FaceParts = new List<GameObject> { Scenes.Obj(oHead.transform, "Face", "MeshFilter", "MeshRenderer") };
+		oComponent.m_Mouth = Scenes.Obj(oHead.transform, "Mouth");
+		oComponent.uiMaterial = new Material((Shader)null);
+		return oComponent;
+	}
+}
