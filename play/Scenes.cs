@@ -39,6 +39,7 @@ public static class Scenes
 		CoinScenes.Register();
 		PuzzleScenes.Register();
 		TitleScenes.Register();
+		PhotoScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
@@ -119,7 +120,8 @@ public static class Scenes
 			Console.WriteLine("no active button: " + sCommand);
 			return;
 		}
-		oButton.GetMethod("simulateClick").Invoke(oFound, null);
+		// as NGUI's UICamera delivers a tap: OnClick to every component of the button
+		oFound.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 	}
 
 	#endregion
