@@ -13,14 +13,50 @@ public static class MapScenes
 	public static void Register()
 	{
 		Add("init", Chapters);
+		Add("init", Rewards);
 		Add("map", Map);
 		EngineLoop.RegisterResource("MapButton", Node);
 		EngineLoop.RegisterResource("UIMapHUD", Hud);
 		EngineLoop.RegisterResource("UINoMoreLivesPopup", LivesPopup);
+		EngineLoop.RegisterResource("MapTreasureChest", Chest);
+		EngineLoop.RegisterResource("UITreasurePopup", TreasurePopup);
+		EngineLoop.RegisterResource("UILoginRewards", LoginPopup);
+		EngineLoop.RegisterResource("UIDailyReward", DailyReward);
+		EngineLoop.RegisterResource("UIMapNavigationPopup", NavigationPopup);
+		EngineLoop.RegisterResource("UIMapNavigationChapterItem", ChapterItem);
+		EngineLoop.RegisterResource("UIScratcherPopup", ScratcherPopup);
+		EngineLoop.RegisterResource("UIScratcherNode", ScratcherNode);
+		EngineLoop.RegisterResource("ScratcherRewards/ScratcherRewardsRes", ScratcherRes);
+		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
 		for (int i = 1; i <= 2; i++)
 		{
-			EngineLoop.RegisterResource("Maps/Chapter" + i, Wall);
+			int nChapter = i;
+			EngineLoop.RegisterResource("Maps/Chapter" + i, () => Wall(nChapter));
 		}
+	}
+
+	// this build's own game config (the game's comes from its server): the 7 days of login rewards and their chest,
+	// a map reward at level 2, scratchers from level 1; the managers of rewards and network time under Game
+	static void Rewards()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		GameConfig oConfig = tGame.GetComponentInChildren<GameConfig>();
+		var oValues = new List<string[]> { new[] { "Game DailyReturnBonusMinLevel", "0" }, new[] { "DailyReward Chest 1", "1,PowerupSpatula" },
+			new[] { "Game ScratchersMinLevel", "1" }, new[] { "MapRewardGifts 2", "50,Coins" } };
+		for (int i = 1; i <= 7; i++)
+		{
+			oValues.Add(new[] { "DailyReward Day " + i, (i * 10) + ",Coins" });
+		}
+		foreach (string[] aValue in oValues)
+		{
+			oConfig.m_FirstBootConfigs.Add(new GameConfig.FBConfigs { m_Parameter = aValue[0], m_Value = aValue[1], m_Qualification = "" });
+		}
+		Scenes.Obj(tGame, "NetworkTime", "NetworkTime");
+		Scenes.Obj(tGame, "MapRewards", "MapRewards");
+		Scenes.Obj(tGame, "LoginRewards", "LoginRewards");
+		GameObject oScratchers = Scenes.Obj(tGame, "ScratcherRewards", "ScratcherRewards");
+		Scenes.Set(oScratchers, "ScratcherRewards", "m_JSON_TierRewards", "{\"Epic\":[{\"Gift\":\"Coins\",\"PackQuantity\":300,\"GiftParameter\":0}],"
+			+ "\"Rare\":[{\"Gift\":\"Coins\",\"PackQuantity\":100,\"GiftParameter\":0}],\"Common\":[{\"Gift\":\"Coins\",\"PackQuantity\":20,\"GiftParameter\":0}]}");
 	}
 
 	// a scene builder registered before, followed by ours
@@ -54,6 +90,11 @@ public static class MapScenes
 		Scenes.Set(oMap, "Map", "m_UI.m_MapButton", Resources.Load("MapButton") as GameObject);
 		Scenes.Set(oMap, "Map", "m_UI.m_MapHUD", "UIMapHUD");
 		Scenes.Set(oMap, "Map", "m_UI.m_OutOfLives", "UINoMoreLivesPopup");
+		Scenes.Set(oMap, "Map", "m_UI.m_TreasureChestLeft", "MapTreasureChest");
+		Scenes.Set(oMap, "Map", "m_UI.m_TreasurePopup", "UITreasurePopup");
+		Scenes.Set(oMap, "Map", "m_UI.m_LoginRewards", "UILoginRewards");
+		Scenes.Set(oMap, "Map", "m_UI.m_MapNavigation", "UIMapNavigationPopup");
+		Scenes.Set(oMap, "Map", "m_UI.m_DailyScratcherPopup", "UIScratcherPopup");
 
 		// this build's own lives products (the game's are in a scene file that isn't here); Awake reads them
 		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
@@ -89,10 +130,11 @@ public static class MapScenes
 		return oButton;
 	}
 
-	// a chapter's wall: the node points in a column on screen, and the chef
-	static GameObject Wall()
+	// a chapter's wall: the node points in a column on screen, the chef, and a treasure chest at the chapter's second level
+	static GameObject Wall(int nChapter)
 	{
 		GameObject oWall = Scenes.Obj("MapWall", "MapWall");
+		Scenes.Obj(oWall.transform, "TreasureChest", "UIMapRewardBuilder m_Left=true m_Level=" + ((nChapter - 1) * NODES_PER_WALL + 2));
 		GameObject oPoints = Scenes.Obj(oWall.transform, "MapPoints");
 		for (int i = 0; i < NODES_PER_WALL; i++)
 		{
@@ -127,9 +169,169 @@ public static class MapScenes
 		GameObject oHud = Scenes.Obj("UIMapHUD", "UIMapHUD");
 		Transform t = oHud.transform;
 		Scenes.Set(oHud, "UIMapHUD", "m_ScratcherGiftBoxPanel", Scenes.Obj(t, "ScratcherGiftBox", "UIPanel").GetComponent("UIPanel"));
-		Scenes.Set(oHud, "UIMapHUD", "m_ParentScratchersButton", Scenes.Obj(t, "Scratchers"));
-		Scenes.Set(oHud, "UIMapHUD", "m_ActiveScratcherButton", Scenes.Obj(t, "ScratcherButton"));
-		Scenes.Set(oHud, "UIMapHUD", "m_LoginRewardsButton", Scenes.Obj(t, "LoginRewardsButton"));
+		GameObject oScratchers = Scenes.Obj(t, "Scratchers");
+		Scenes.Set(oHud, "UIMapHUD", "m_ParentScratchersButton", oScratchers);
+		Scenes.Set(oHud, "UIMapHUD", "m_ActiveScratcherButton", Button(oScratchers.transform, "dailyscratcher").gameObject);
+		Scenes.Set(oHud, "UIMapHUD", "m_LoginRewardsButton", Button(t, "loginrewards").gameObject);
+		GameObject oNavigation = Scenes.Obj(t, "MapNavigation", "UIMapNavigationButton");
+		Scenes.Set(oNavigation, "UIMapNavigationButton", "m_EnableGameObject", Button(oNavigation.transform, "mapnavigation").gameObject);
 		return oHud;
+	}
+
+	// a map reward chest: locked and open looks, and the buttons that carry its level
+	static GameObject Chest()
+	{
+		GameObject oChest = Scenes.Obj("MapTreasureChest", "UIMapReward");
+		Transform t = oChest.transform;
+		Scenes.Set(oChest, "UIMapReward", "m_Buttons", new List<UIButtonZ> { Button(t, "clicktreasurechest"), Button(t, "collectmaprewards") });
+		Scenes.Set(oChest, "UIMapReward", "m_Locked", Scenes.Obj(t, "Locked"));
+		Scenes.Set(oChest, "UIMapReward", "m_Unlocked", Scenes.Obj(t, "Unlocked"));
+		Scenes.Set(oChest, "UIMapReward", "AnimParent", Scenes.Obj(t, "Anim", "Animation"));
+		Scenes.Set(oChest, "UIMapReward", "m_JiggleFx", Scenes.Obj(t, "JiggleFx", "ParticleSystem").GetComponent<ParticleSystem>());
+		return oChest;
+	}
+
+	// the treasure popup: its texts and the ok button
+	static GameObject TreasurePopup()
+	{
+		GameObject oPopup = Scenes.Obj("UITreasurePopup", "UITreasurePopup");
+		Transform t = oPopup.transform;
+		foreach (string sLabel in new[] { "m_TitleLabel", "m_DescriptionLabel", "m_DescriptionLabel2", "m_PrizeLabel" })
+		{
+			Scenes.Set(oPopup, "UITreasurePopup", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+		}
+		Scenes.Set(oPopup, "UITreasurePopup", "m_Locked", Scenes.Obj(t, "Locked"));
+		Scenes.Set(oPopup, "UITreasurePopup", "m_Unlocked", Scenes.Obj(t, "Unlocked"));
+		Scenes.Set(oPopup, "UITreasurePopup", "m_AnimatedDisplayRoot", Scenes.Obj(t, "Display"));
+		Button(t, "treasurepopupok");
+		return oPopup;
+	}
+
+	// the login rewards popup: the seven day places in a grid, the collect and cancel buttons
+	static GameObject LoginPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UILoginRewards", "UILoginRewards");
+		Transform t = oPopup.transform;
+		GameObject oGrid = Scenes.Obj(t, "DailyRewards", "UIGrid");
+		List<UIDailyReward> oDays = new List<UIDailyReward>();
+		for (int i = 0; i < 7; i++)
+		{
+			GameObject oDay = Scenes.Obj(oGrid.transform, "Day" + i, "UIDailyReward");
+			oDay.transform.localPosition = new Vector3(i * 100f, 0f, 0f);
+			oDays.Add(oDay.GetComponent<UIDailyReward>());
+		}
+		Scenes.Set(oPopup, "UILoginRewards", "m_DailyRewardsUI", oDays);
+		Scenes.Set(oPopup, "UILoginRewards", "m_DailyRewards", oGrid.GetComponent<UIGrid>());
+		Scenes.Set(oPopup, "UILoginRewards", "dailyRewardPrefab", Resources.Load("UIDailyReward") as GameObject);
+		Scenes.Set(oPopup, "UILoginRewards", "m_OkButtonObj", Button(t, "cancelloginrewards").gameObject);
+		Scenes.Set(oPopup, "UILoginRewards", "m_OkButton", Scenes.Obj(t, "OkLabel", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UILoginRewards", "m_CancelButton", Button(t, "cancelloginrewards").gameObject);
+		Scenes.Set(oPopup, "UILoginRewards", "m_NotConnectedLabel", Scenes.Obj(t, "NotConnected"));
+		Scenes.Set(oPopup, "UILoginRewards", "m_TimeoutObj", Scenes.Obj(t, "Timeout"));
+		return oPopup;
+	}
+
+	// a day of the login rewards: its day and quantity labels, coin, highlight and check
+	static GameObject DailyReward()
+	{
+		GameObject oDay = Scenes.Obj("DailyReward", "UIDailyReward");
+		Transform t = oDay.transform;
+		Scenes.Set(oDay, "UIDailyReward", "m_DayLabel", Scenes.Obj(t, "Day", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oDay, "UIDailyReward", "m_Quantity", Scenes.Obj(t, "Quantity", "UILabel").GetComponent<UILabel>());
+		foreach (string sPart in new[] { "m_Coin", "m_Highlight", "m_Check" })
+		{
+			Scenes.Set(oDay, "UIDailyReward", sPart, Scenes.Obj(t, sPart.Substring(2)));
+		}
+		return oDay;
+	}
+
+	// the chapter navigation popup: a scrolling grid of chapter items
+	static GameObject NavigationPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UIMapNavigationPopup", "UIMapNavigationPopup");
+		GameObject oGrid = Scenes.Obj(oPopup.transform, "Grid", "UIPanel", "UIGrid", "UIScrollView");
+		Scenes.Set(oPopup, "UIMapNavigationPopup", "m_MapPrefab", Resources.Load("UIMapNavigationChapterItem") as GameObject);
+		Scenes.Set(oPopup, "UIMapNavigationPopup", "m_Grid", oGrid.GetComponent<UIGrid>());
+		Scenes.Set(oPopup, "UIMapNavigationPopup", "m_ScrollView", oGrid.GetComponent<UIScrollView>());
+		return oPopup;
+	}
+
+	// a chapter item: its name, number, first level and star count, and the button that jumps to it
+	static GameObject ChapterItem()
+	{
+		GameObject oItem = Scenes.Obj("ChapterItem", "UIMapNavigationChapterItem");
+		Transform t = oItem.transform;
+		foreach (string sLabel in new[] { "m_ChapterNameLabel", "m_StarCountLabel", "m_ChapterNumberLabel", "m_FirstLevelNumberLabel" })
+		{
+			Scenes.Set(oItem, "UIMapNavigationChapterItem", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+		}
+		UIMapNavigationChapterItem oScript = oItem.GetComponent<UIMapNavigationChapterItem>();
+		Scenes.Obj(t, "chapter", "UIButton", "BoxCollider").GetComponent<UIButton>().onClick.Add(new EventDelegate(oScript.OnClicked));
+		return oItem;
+	}
+
+	// the daily scratcher popup: nine node markers, the tier groups, the collect group and its button
+	static GameObject ScratcherPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UIScratcherPopup", "UIScratcherPopup");
+		Transform t = oPopup.transform;
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_NodePrefab", Resources.Load("UIScratcherNode") as GameObject);
+		List<Transform> oMarkers = new List<Transform>();
+		for (int i = 0; i < 9; i++)
+		{
+			GameObject oMarker = Scenes.Obj(t, "Marker" + i);
+			oMarker.transform.localPosition = new Vector3((i % 3 - 1) * 0.3f, (1 - i / 3) * 0.3f, 0f);
+			oMarkers.Add(oMarker.transform);
+		}
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_NodeMarkerList", oMarkers);
+		foreach (string sPart in new[] { "m_CommonGroup", "m_RareGroup", "m_EpicGroup", "m_ConnectionGroup", "m_fxTwinkle", "m_ArrowAndWifi", "m_ConnectionFailedSprite", "m_ConnectionExitButton" })
+		{
+			Scenes.Set(oPopup, "UIScratcherPopup", sPart, Scenes.Obj(t, sPart.Substring(2)));
+		}
+		GameObject oCollect = Scenes.Obj(t, "CollectGroup");
+		oCollect.SetActive(false);
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_CollectGroup", oCollect);
+		GameObject oButton = Button(t, "ConfirmScratcherReward").gameObject;
+		oButton.SetActive(false);
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_CollectButton", oButton);
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_RewardAnimationTarget", Scenes.Obj(oCollect.transform, "Target").transform);
+		Scenes.Set(oPopup, "UIScratcherPopup", "m_AmbientScratchFX", Scenes.Obj("ScratchFX", "ParticleSystem"));
+		foreach (string sLabel in new[] { "m_HintLabel", "m_ConnectionLabel", "m_ScratcherNumber" })
+		{
+			Scenes.Set(oPopup, "UIScratcherPopup", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+		}
+		return oPopup;
+	}
+
+	// a scratcher node: its cover and face, three scratch states, the colliders a finger scratches through
+	static GameObject ScratcherNode()
+	{
+		GameObject oNode = Scenes.Obj("UIScratcherNode", "UIScratcherNode");
+		Transform t = oNode.transform;
+		foreach (string sPart in new[] { "m_NotRevealed", "m_Revealed" })
+		{
+			Scenes.Set(oNode, "UIScratcherNode", sPart, Scenes.Obj(t, sPart.Substring(2)));
+		}
+		Scenes.Set(oNode, "UIScratcherNode", "m_ScratcherStates", new List<GameObject> { Scenes.Obj(t, "State0"), Scenes.Obj(t, "State1"), Scenes.Obj(t, "State2") });
+		foreach (string sCollider in new[] { "m_EnterCollider", "m_ExitCollider" })
+		{
+			GameObject oCollider = Scenes.Obj(t, sCollider.Substring(2), "BoxCollider");
+			oCollider.layer = LayerMask.NameToLayer(UIScratcherNode.ms_fCollisionLayerName);
+			oCollider.GetComponent<BoxCollider>().size = new Vector3(0.25f, 0.25f, 1f);
+			Scenes.Set(oNode, "UIScratcherNode", sCollider, oCollider.GetComponent<BoxCollider>());
+		}
+		Scenes.Set(oNode, "UIScratcherNode", "m_BadgeWidget", Scenes.Obj(t, "Badge", "UIWidget").GetComponent<UIWidget>());
+		Scenes.Set(oNode, "UIScratcherNode", "m_GiftPanel", Scenes.Obj(t, "GiftPanel", "UIPanel").GetComponent<UIPanel>());
+		Scenes.Set(oNode, "UIScratcherNode", "m_RewardSpawnMarker", Scenes.Obj(t, "RewardSpawn").transform);
+		Scenes.Set(oNode, "UIScratcherNode", "m_TempCounter", Scenes.Obj(t, "Scratches", "UILabel").GetComponent<UILabel>());
+		return oNode;
+	}
+
+	// what a scratcher's coin reward looks like on a node
+	static ScriptableObject ScratcherRes()
+	{
+		ScratcherRewardsRes oRes = (ScratcherRewardsRes)Scenes.Asset("ScratcherRewardsRes");
+		oRes.m_PresentationInfoList.Add(new ScratcherRewardsRes.PresentationInfo { m_GiftType = zFriendFlixUser.GiftTypes.Coins, m_NodeDisplayPrefab = Scenes.Obj("CoinReward"), m_Description = "#Coins" });
+		return oRes;
 	}
 }

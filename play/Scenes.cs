@@ -19,6 +19,7 @@ public static class Scenes
 		EngineLoop.Reset();
 		Missing.Clear();
 		System.Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
+		System.Environment.SetEnvironmentVariable("NTP_SERVER", NtpServer.Start());
 		Register();
 		Application.LoadLevel("init");
 	}
@@ -114,6 +115,13 @@ public static class Scenes
 		Type oButton = Find("UIButtonZ");
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
 			.FirstOrDefault(c => c.gameObject.activeInHierarchy && (string)oButton.GetField("m_ClickCommand").GetValue(c) == sCommand);
+		// else an active NGUI button of that name, as the UI camera clicks it
+		GameObject oNgui = oFound != null ? null : UnityEngine.Object.FindObjectsOfType<UIButton>().Select(b => b.gameObject).FirstOrDefault(g => g.activeInHierarchy && g.name == sCommand);
+		if (oNgui != null)
+		{
+			oNgui.SendMessage("OnClick");
+			return;
+		}
 		if (oFound == null)
 		{
 			Console.WriteLine("no active button: " + sCommand);

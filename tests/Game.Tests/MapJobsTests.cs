@@ -41,6 +41,11 @@ public class MapJobsTests
 		Assert.True(Node("3").m_Lock.activeSelf);
 		Assert.False(Node("3").m_ButtonZ.gameObject.activeInHierarchy);
 
+		// a locked node's button can't be clicked
+		Assert.False(UICamera.Click(Node("3").m_ButtonZ.gameObject));
+		EngineLoop.RunFrames(30);
+		Assert.Equal("map", Scenes.GameState());
+
 		Node("2").m_ButtonZ.simulateClick();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "puzzle", 600), "state: " + Scenes.GameState());
 		Assert.Equal(1, Game.Get.selectedLevelIndex);
@@ -48,11 +53,13 @@ public class MapJobsTests
 	}
 
 	[Fact]
-	public void NoLivesOpensThePopupAndTooFewCoinsOpenTheCoinStore()
+	public void LivesCountDownRefillAndNoLivesOpenThePopupAndTooFewCoinsTheCoinStore()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Boot();
-		Game.Get.progressTracking.life.SetCount(0);
+		ProgressTracking.Life oLife = Game.Get.progressTracking.life;
+		int nMax = oLife.lives;
+		oLife.SetCount(0);
 		ToMap();
 
 		Scenes.Click("mapnode");
@@ -64,8 +71,151 @@ public class MapJobsTests
 		Scenes.Click("buy lives");
 		EngineLoop.RunFrames(120);
 		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Assert.Equal(0, Game.Get.progressTracking.life.lives);
+		Assert.Equal(0, oLife.lives);
 		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
+
+		// with full lives a level is played and given up (the quit's own round end): a life goes
+		oLife.SetMaxed();
+		Node("1").m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.movesEvent != null, 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Puzzle.get.progressEvent.quit();
+		Puzzle.get.movesEvent.FinalizeRound();
+		Assert.Equal(nMax - 1, oLife.lives);
+
+		// the time of a life passes: it comes back
+		LocalSaveData.setDate("LivesRefreshDate", System.DateTime.UtcNow.AddMinutes(-1), "o");
+		Assert.Equal(nMax, oLife.lives);
 		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void ChapterNavigationListsTheChaptersStarsAndJumpsToAChapter()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		ToMap();
+
+		Scenes.Click("mapnavigation");
+		EngineLoop.RunFrames(60);
+		UIMapNavigationChapterItem[] aItems = Object.FindObjectsOfType<UIMapNavigationChapterItem>().Where(i => i.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(2, aItems.Length);
+		UIMapNavigationChapterItem oSecond = aItems.First(i => i.ChapterIndex == 1);
+		Assert.Equal("2/9", aItems.First(i => i.ChapterIndex == 0).m_StarCountLabel.text);
+		Assert.Equal("0/9", oSecond.m_StarCountLabel.text);
+
+		oSecond.transform.Find("chapter").gameObject.SendMessage("OnClick");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(1, Game.Get.selected.levelSetIndex);
+		Assert.Contains(Object.FindObjectsOfType<MapNode>(), n => n.name == "4" && n.gameObject.activeInHierarchy);
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void ATreasureChestGivesItsRewardOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		ToMap();
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("clicktreasurechest");
+		Assert.True(EngineLoop.RunUntil(() => MapRewards.hasCollectedMapReward(1), 600), "reward not collected");
+		EngineLoop.RunFrames(200);
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal("+50", Object.FindObjectOfType<UITreasurePopup>().m_PrizeLabel.text);
+		Scenes.Click("treasurepopupok");
+		EngineLoop.RunFrames(60);
+
+		Scenes.Click("clicktreasurechest");
+		EngineLoop.RunFrames(300);
+		Assert.Null(Object.FindObjectOfType<UITreasurePopup>());
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(new[] { 1 }, zCurrentUser.instance.getListInt("CollectedMapRewards", UserDataStore.LocalAndServer));
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void ADailyLoginRewardIsCollectedOnceAndAMissedDayRestartsTheCycle()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		ToMap();
+		Assert.True(EngineLoop.RunUntil(() => NetworkTime.now != null, 600), "no network time");
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("loginrewards");
+		EngineLoop.RunFrames(60);
+		LoginRewards r = LoginRewards.instance;
+		Assert.True(LoginRewards.instance.dailyRewardAvailable, $"{r.dailyRewards?.Count} {r.treasureChests?.Count} {r.IsMinLevel()} {r.dailyRewardsCollected} {NetworkTime.now} {string.Join(";", GameConfig.Get.paramValueSets.Keys)} {ScratcherRewards.instance.m_ScratchersMinLevel} {ScratcherRewards.instance.IsDailyScratcherAvailable()} {ScratcherRewards.instance.bHasSeenFTUE}");
+		Scenes.Click("cancelloginrewards");
+		EngineLoop.RunFrames(300);
+		Assert.Null(Object.FindObjectOfType<UILoginRewards>());
+		Assert.Equal(nCoins + 10, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(1, zCurrentUser.instance.getInt("ConsecutiveLoginDays", -1, UserDataStore.LocalAndServer));
+
+		// the same day again: nothing more to collect
+		Scenes.Click("loginrewards");
+		EngineLoop.RunFrames(60);
+		Assert.False(LoginRewards.instance.dailyRewardAvailable);
+		Scenes.Click("cancelloginrewards");
+		EngineLoop.RunFrames(300);
+		Assert.Equal(nCoins + 10, zFriendFlixUser.coins(zCurrentUser.instance));
+
+		// two days later: the cycle starts again at day 1
+		zCurrentUser.instance.setString("LastConsecutiveDayLoginRewardDate", NetworkTime.DateTimeToString(NetworkTime.now.Value.AddDays(-2)), UserDataStore.LocalAndServer);
+		Scenes.Click("loginrewards");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(0, zCurrentUser.instance.getInt("ConsecutiveLoginDays", -1, UserDataStore.LocalAndServer));
+		Scenes.Click("cancelloginrewards");
+		EngineLoop.RunFrames(300);
+		Assert.Equal(nCoins + 20, zFriendFlixUser.coins(zCurrentUser.instance));
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void AScratchRevealsTheNodesAndTheTiersRewardIsCollectedOnceADay()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		zCurrentUser.instance.setBool("HasSeenScratchersFTUE", true, UserDataStore.LocalAndServer);
+		ToMap();
+		Assert.True(EngineLoop.RunUntil(() => NetworkTime.now != null, 600), "no network time");
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("dailyscratcher");
+		EngineLoop.RunFrames(60);
+		UIScratcherNode[] aNodes = Object.FindObjectsOfType<UIScratcherNode>();
+		Assert.Equal(9, aNodes.Length);
+		int nReward = aNodes[0].m_pRewardItem.m_PackQuantity;
+		foreach (UIScratcherNode oNode in aNodes)
+		{
+			Vector3 v = UICamera.currentCamera.WorldToScreenPoint(oNode.transform.position);
+			Drag(new Vector2(v.x - 20f, v.y), new Vector2(v.x + 20f, v.y), new Vector2(v.x - 20f, v.y), new Vector2(v.x + 20f, v.y));
+		}
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.coins(zCurrentUser.instance) != nCoins, 600), "no reward");
+		Assert.All(aNodes, n => Assert.True(n.IsRevealed()));
+		Assert.Equal(nCoins + nReward, zFriendFlixUser.coins(zCurrentUser.instance));
+
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == "ConfirmScratcherReward" && b.gameObject.activeInHierarchy), 600), "no collect button");
+		Scenes.Click("ConfirmScratcherReward");
+		EngineLoop.RunFrames(120);
+		Assert.False(ScratcherRewards.instance.IsDailyScratcherAvailable());
+		Assert.False(Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy);
+		Assert.Equal(nCoins + nReward, zFriendFlixUser.coins(zCurrentUser.instance));
+		ParseServer.Stop();
+	}
+
+	static void Drag(params Vector2[] aPoints)
+	{
+		foreach (Vector2 v in aPoints)
+		{
+			Input.SimulateTouch(v);
+			EngineLoop.RunFrames(3);
+		}
+		Input.SimulateRelease();
+		EngineLoop.RunFrames(3);
 	}
 }

@@ -18,6 +18,9 @@ public class Map : MonoBehaviour
 		public string m_TreasureChestRight;
 		public string m_DailyScratcherPopup;
 		public string m_OutOfLives;
+		public string m_TreasurePopup;
+		public string m_LoginRewards;
+		public string m_MapNavigation;
 	}
 
 	// how a level node shows the level's objective
@@ -58,7 +61,11 @@ public class Map : MonoBehaviour
 	{
 		m_EventBank = new ZEventBank(
 			ZEventBank.Listener<UIMessageEvent>(OnUIMessageEvent),
-			ZEventBank.Listener<UIMapNavigationPopup.MapNavigationGoToChapterEvent>(OnMapNavigationGoToChapterEvent));
+			ZEventBank.Listener<UIMapNavigationPopup.MapNavigationGoToChapterEvent>(OnMapNavigationGoToChapterEvent),
+			ZEventBank.Listener<CreateTreasurePopupEvent>(OnCreateTreasurePopupEvent),
+			ZEventBank.Listener<ClosePopupEvent>(e => UIGlobal.instance.popPopup()),
+			ZEventBank.Listener<UILoginRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()),
+			ZEventBank.Listener<UIScratcherRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()));
 	}
 
 	void OnDisable()
@@ -133,6 +140,29 @@ public class Map : MonoBehaviour
 		else if (e.buttonZ.m_ClickCommand == "cancel lives")
 		{
 			UIGlobal.instance.popPopup();
+		}
+		else if (e.buttonZ.m_ClickCommand == "loginrewards")
+		{
+			ShowPopup(m_UI.m_LoginRewards);
+		}
+		else if (e.buttonZ.m_ClickCommand == "mapnavigation")
+		{
+			ShowPopup(m_UI.m_MapNavigation);
+		}
+		else if (e.buttonZ.m_ClickCommand == "dailyscratcher")
+		{
+			ShowDailyScratcherPopup();
+		}
+	}
+
+	// a map reward chest's popup: it gives the reward when the chest is open
+	void OnCreateTreasurePopupEvent(CreateTreasurePopupEvent e)
+	{
+		GameObject pPopup = UIPrefabber.Build(Resources.Load(m_UI.m_TreasurePopup) as GameObject);
+		if (pPopup != null)
+		{
+			UIGlobal.instance.pushPopup(pPopup);
+			pPopup.GetComponent<UITreasurePopup>().setup(e);
 		}
 	}
 
