@@ -36,13 +36,13 @@ public static class MapScenes
 	}
 
 	// this build's own game config (the game's comes from its server): the 7 days of login rewards and their chest,
-	// a map reward at level 2, scratchers from level 1; the managers of rewards and network time under Game
+	// a map reward at level 2, scratchers from the start; the managers of rewards and network time under Game
 	static void Rewards()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
 		GameConfig oConfig = tGame.GetComponentInChildren<GameConfig>();
 		var oValues = new List<string[]> { new[] { "Game DailyReturnBonusMinLevel", "0" }, new[] { "DailyReward Chest 1", "1,PowerupSpatula" },
-			new[] { "Game ScratchersMinLevel", "1" }, new[] { "MapRewardGifts 2", "50,Coins" } };
+			new[] { "Game ScratchersMinLevel", "0" }, new[] { "MapRewardGifts 2", "50,Coins" } };
 		for (int i = 1; i <= 7; i++)
 		{
 			oValues.Add(new[] { "DailyReward Day " + i, (i * 10) + ",Coins" });
@@ -280,7 +280,7 @@ public static class MapScenes
 		for (int i = 0; i < 9; i++)
 		{
 			GameObject oMarker = Scenes.Obj(t, "Marker" + i);
-			oMarker.transform.localPosition = new Vector3((i % 3 - 1) * 0.3f, (1 - i / 3) * 0.3f, 0f);
+			oMarker.transform.localPosition = new Vector3((i % 3 - 1) * 0.3f, (1 - i / 3) * 0.3f, 1f);
 			oMarkers.Add(oMarker.transform);
 		}
 		Scenes.Set(oPopup, "UIScratcherPopup", "m_NodeMarkerList", oMarkers);
