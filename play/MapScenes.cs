@@ -36,13 +36,13 @@ public static class MapScenes
 	}
 
 	// this build's own game config (the game's comes from its server): the 7 days of login rewards and their chest,
-	// a map reward at level 2, scratchers from the start; the managers of rewards and network time under Game
+	// a map reward at level 1, scratchers from the start; the managers of rewards and network time under Game
 	static void Rewards()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
 		GameConfig oConfig = tGame.GetComponentInChildren<GameConfig>();
 		var oValues = new List<string[]> { new[] { "Game DailyReturnBonusMinLevel", "0" }, new[] { "DailyReward Chest 1", "1,PowerupSpatula" },
-			new[] { "Game ScratchersMinLevel", "0" }, new[] { "MapRewardGifts 2", "50,Coins" } };
+			new[] { "Game ScratchersMinLevel", "0" }, new[] { "MapRewardGifts 1", "50,Coins" } };
 		for (int i = 1; i <= 7; i++)
 		{
 			oValues.Add(new[] { "DailyReward Day " + i, (i * 10) + ",Coins" });
@@ -130,11 +130,11 @@ public static class MapScenes
 		return oButton;
 	}
 
-	// a chapter's wall: the node points in a column on screen, the chef, and a treasure chest at the chapter's second level
+	// a chapter's wall: the node points in a column on screen, the chef, and a treasure chest at the chapter's first level
 	static GameObject Wall(int nChapter)
 	{
 		GameObject oWall = Scenes.Obj("MapWall", "MapWall");
-		Scenes.Obj(oWall.transform, "TreasureChest", "UIMapRewardBuilder m_Left=true m_Level=" + ((nChapter - 1) * NODES_PER_WALL + 2));
+		Scenes.Obj(oWall.transform, "TreasureChest", "UIMapRewardBuilder m_Left=true m_Level=" + ((nChapter - 1) * NODES_PER_WALL + 1));
 		GameObject oPoints = Scenes.Obj(oWall.transform, "MapPoints");
 		for (int i = 0; i < NODES_PER_WALL; i++)
 		{
@@ -163,7 +163,7 @@ public static class MapScenes
 		return oNode;
 	}
 
-	// the map HUD: the scratcher and login reward buttons it switches
+	// the map HUD: the scratcher and login reward buttons it switches, the chapter navigation button, the coins and lives shown
 	static GameObject Hud()
 	{
 		GameObject oHud = Scenes.Obj("UIMapHUD", "UIMapHUD");
@@ -173,6 +173,11 @@ public static class MapScenes
 		Scenes.Set(oHud, "UIMapHUD", "m_ParentScratchersButton", oScratchers);
 		Scenes.Set(oHud, "UIMapHUD", "m_ActiveScratcherButton", Button(oScratchers.transform, "dailyscratcher").gameObject);
 		Scenes.Set(oHud, "UIMapHUD", "m_LoginRewardsButton", Button(t, "loginrewards").gameObject);
+		foreach (string sShown in new[] { "CoinBalance", "LivesCountUpdated" })
+		{
+			GameObject oLabel = Scenes.Obj(t, sShown, "UILabel", "UIConnector m_UpdateRate=2 m_ProcessType=" + sShown);
+			Scenes.Set(oLabel, "UIConnector", "m_Component", oLabel.GetComponent<UILabel>());
+		}
 		GameObject oNavigation = Scenes.Obj(t, "MapNavigation", "UIMapNavigationButton");
 		Scenes.Set(oNavigation, "UIMapNavigationButton", "m_EnableGameObject", Button(oNavigation.transform, "mapnavigation").gameObject);
 		return oHud;

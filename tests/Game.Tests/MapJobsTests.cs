@@ -117,12 +117,11 @@ public class MapJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Boot();
-		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
 		ToMap();
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
 		Scenes.Click("clicktreasurechest");
-		Assert.True(EngineLoop.RunUntil(() => MapRewards.hasCollectedMapReward(1), 600), "reward not collected");
+		Assert.True(EngineLoop.RunUntil(() => MapRewards.hasCollectedMapReward(0), 600), "reward not collected");
 		EngineLoop.RunFrames(200);
 		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
 		Assert.Equal("+50", Object.FindObjectOfType<UITreasurePopup>().m_PrizeLabel.text);
@@ -133,7 +132,7 @@ public class MapJobsTests
 		EngineLoop.RunFrames(300);
 		Assert.Null(Object.FindObjectOfType<UITreasurePopup>());
 		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
-		Assert.Equal(new[] { 1 }, zCurrentUser.instance.getListInt("CollectedMapRewards", UserDataStore.LocalAndServer));
+		Assert.Equal(new[] { 0 }, zCurrentUser.instance.getListInt("CollectedMapRewards", UserDataStore.LocalAndServer));
 		ParseServer.Stop();
 	}
 
