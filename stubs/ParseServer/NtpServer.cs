@@ -12,14 +12,22 @@ public static class NtpServer
 	// starts the responder (if it isn't running) and returns its address, for NTP_SERVER
 	public static string Start()
 	{
+		IPAddress oAddress = IPAddress.Loopback;
 		if (ms_oSocket != null)
 		{
-			return ((IPEndPoint)ms_oSocket.Client.LocalEndPoint).Address.ToString();
+			return oAddress.ToString();
 		}
-		IPAddress oAddress = IPAddress.Loopback;
 		ms_oSocket = new UdpClient();
 		ms_oSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-		ms_oSocket.Client.Bind(new IPEndPoint(oAddress, 123));
+		try
+		{
+			ms_oSocket.Client.Bind(new IPEndPoint(oAddress, 123));
+		}
+		catch (SocketException)
+		{
+			// the port is the system's only: no time server here, as when offline
+			return oAddress.ToString();
+		}
 		UdpClient oSocket = ms_oSocket;
 		Task.Run(async () =>
 		{
