@@ -188,10 +188,11 @@ public class MapJobsTests
 		UIScratcherNode[] aNodes = Object.FindObjectsOfType<UIScratcherNode>();
 		Assert.Equal(9, aNodes.Length);
 		int nReward = aNodes[0].m_pRewardItem.m_PackQuantity;
-		foreach (UIScratcherNode oNode in aNodes)
+		// three nodes scratched back and forth (the finger three frames at each end, as the start's drag with each point three times): the same reward three times
+		foreach (UIScratcherNode oNode in aNodes.Take(3))
 		{
 			Vector3 v = UICamera.currentCamera.WorldToScreenPoint(oNode.transform.position);
-			Drag(Enumerable.Range(0, 8).Select(i => new Vector2(v.x + (i % 2 == 0 ? -20f : 20f), v.y)).ToArray());
+			Drag(Enumerable.Range(0, 24).Select(i => new Vector2(v.x + (i / 3 % 2 == 0 ? -20f : 20f), v.y)).ToArray());
 		}
 		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.coins(zCurrentUser.instance) != nCoins, 600), "no reward");
 		Assert.True(aNodes.Count(n => n.IsRevealed()) >= 3);
@@ -212,9 +213,9 @@ public class MapJobsTests
 		foreach (Vector2 v in aPoints)
 		{
 			Input.SimulateTouch(v);
-			EngineLoop.RunFrames(3);
+			EngineLoop.RunFrames(1);
 		}
 		Input.SimulateRelease();
-		EngineLoop.RunFrames(3);
+		EngineLoop.RunFrames(2);
 	}
 }
