@@ -103,15 +103,18 @@ public static class Program
 
 	static void At(string sPath)
 	{
-		GameObject oObject = GameObject.Find(sPath);
-		if (oObject == null)
+		// every active object of that name or path
+		Transform[] aFound = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => ("/" + Path(t)).EndsWith("/" + sPath.TrimStart('/'))).ToArray();
+		if (aFound.Length == 0)
 		{
 			Console.WriteLine("no object: " + sPath);
-			return;
 		}
-		Camera oCamera = NGUITools.FindCameraForLayer(oObject.layer) ?? Camera.main;
-		Vector3 vPoint = oCamera.WorldToScreenPoint(oObject.transform.position);
-		Console.WriteLine("at " + sPath + ": " + Mathf.RoundToInt(vPoint.x) + "," + Mathf.RoundToInt(vPoint.y));
+		foreach (Transform t in aFound)
+		{
+			Camera oCamera = NGUITools.FindCameraForLayer(t.gameObject.layer) ?? Camera.main;
+			Vector3 vPoint = oCamera.WorldToScreenPoint(t.position);
+			Console.WriteLine("at " + Path(t) + ": " + Mathf.RoundToInt(vPoint.x) + "," + Mathf.RoundToInt(vPoint.y));
+		}
 	}
 
 	static string Path(Transform t)

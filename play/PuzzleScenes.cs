@@ -153,8 +153,8 @@ public static class PuzzleScenes
 		GameObject oGoal = Scenes.Obj(oHud.transform, "Goal");
 		Scenes.Obj(oGoal.transform, "GoalLabel", "UILabel");
 		oUI.m_Goals = new[] { oGoal };
-		oUI.m_StarMarkers = new[] { Scenes.Obj(oHud.transform, "Star1"), Scenes.Obj(oHud.transform, "Star2"), Scenes.Obj(oHud.transform, "Star3") };
-		oUI.m_QuestMarker = Scenes.Obj(oHud.transform, "QuestMarker");
+		oUI.m_StarMarkers = new[] { Marker(oHud.transform, "Star1"), Marker(oHud.transform, "Star2"), Marker(oHud.transform, "Star3") };
+		oUI.m_QuestMarker = Marker(oHud.transform, "QuestMarker");
 		oUI.m_MovesBoughtFX = Scenes.Obj(oHud.transform, "MovesBoughtFX");
 		foreach (string s in new[] { "m_LowerLeft", "m_LowerCenter", "m_LowerRight", "m_TopHUDBottomLeft", "m_AnchorPuzzleTop", "m_AnchorOutOfMovesDisplay", "m_MovesTimerTarget", "m_ObjectiveTarget" })
 		{
@@ -163,7 +163,17 @@ public static class PuzzleScenes
 		return oHud;
 	}
 
-	// the puzzle scene: the environment, the board under its view parent with its hint glow, the Puzzle
+	// a star marker on the score meter: its effect shows when the score reaches it
+	static GameObject Marker(Transform tHud, string sName)
+	{
+		GameObject oMarker = Scenes.Obj(tHud, sName, "UIMeterMarker");
+		GameObject oVX = Scenes.Obj(oMarker.transform, "ActivateVX");
+		oVX.SetActive(false);
+		oMarker.GetComponent<UIMeterMarker>().m_ActivateVX = oVX;
+		return oMarker;
+	}
+
+	// the puzzle scene: its stage (that lifts the screen wipe), the environment, the board under its view parent with its hint glow, the Puzzle
 	public static void Puzzle()
 	{
 		GameObject oEnvironment = Scenes.Obj("Environment");
@@ -179,6 +189,7 @@ public static class PuzzleScenes
 		Scenes.Set(oEnvironment, "Environment", "m_CustomerAnchor", oEnvironment.transform.Find("Customer"));
 		Scenes.Set(oEnvironment, "Environment", "m_Dimmer", oEnvironment.transform.Find("Dimmer").gameObject);
 		oEnvironment.SetActive(true);
+		Scenes.Obj("Stage", "StageSet m_NextState=map");
 		GameObject oParent = Scenes.Obj("PuzzleViewParent");
 		GameObject oView = Scenes.Obj(oParent.transform, "PuzzleView");
 		oView.SetActive(false);

@@ -89,6 +89,7 @@ namespace UnityEngine
 			{
 				case null: return null;
 				case Object o: return map.TryGetValue(o, out Object n) ? n : o;
+				case Delegate d when d.Target is Object o && map.ContainsKey(o): return Delegate.CreateDelegate(d.GetType(), map[o], d.Method);
 				case string _: return v;
 				case Array a:
 					Array c = (Array)a.Clone();

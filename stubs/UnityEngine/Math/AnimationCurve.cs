@@ -9,6 +9,7 @@ namespace UnityEngine
 		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0f; }
 	}
 
+	[Serializable]
 	public class AnimationCurve
 	{
 		public Keyframe[] keys;
