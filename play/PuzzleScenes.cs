@@ -19,6 +19,13 @@ public static class PuzzleScenes
 		EngineLoop.RegisterResource("WinLoseAnims/PostGameAnims", () => Scenes.Asset("PostGameAnims"));
 		EngineLoop.RegisterResource("PuzzleAssistanceRes", Assistance);
 		EngineLoop.RegisterResource("PuzzleLevelGameRes", GameRes);
+		EngineLoop.RegisterResource("LastCall", () => Scenes.Obj("LastCall", "AnimationHelper m_DestroyOnComplete=true"));
+		EngineLoop.RegisterResource("EndOfLevelBanner", () => Scenes.Obj("EndOfLevelBanner", "AnimationHelper m_DestroyOnComplete=true"));
+		EngineLoop.RegisterResource("UIPrePostGame", RoundOver);
+		EngineLoop.RegisterResource("UIOutOfMoves", OutOfMoves);
+		EngineLoop.RegisterResource("UIPauseScreen", () => Popup("UIPauseScreen", "UIPanel", "pause resume", "pause retry", "pause quit"));
+		EngineLoop.RegisterResource("UIQuitConfirm", QuitConfirm);
+		EngineLoop.RegisterResource("PuzzleLine", Line);
 		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
 		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
 		EngineLoop.RegisterResource("UIGlobal", () =>
@@ -53,7 +60,8 @@ public static class PuzzleScenes
 		oGame.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
 	}
 
-	// a chapter's level data: its piece prefabs, its restaurant and three 4x4 puzzles of ten moves
+	// a chapter's level data: its piece prefabs, its restaurant and three 4x4 puzzles: ten moves to score 100,
+	// but the second puzzle gives three moves to score 1000
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
@@ -75,12 +83,13 @@ public static class PuzzleScenes
 		});
 		for (int i = 1; i <= 3; i++)
 		{
+			int nLevel = i;
 			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
 			{
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
 				oLevel.m_Map = new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
-				oLevel.m_Moves = 10;
-				oLevel.m_StarScores = new List<int> { 100, 200, 300 };
+				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
+				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 1000, 1500, 2000 } : new List<int> { 100, 200, 300 };
 				oLevel.m_Fills = new List<FillerData> { new FillerData { m_Coordinates = new string[0], m_Fill = new string[0], m_FillLoop = new[] { "A" } } };
 				return oLevel;
 			});
@@ -156,11 +165,82 @@ public static class PuzzleScenes
 		oUI.m_StarMarkers = new[] { Marker(oHud.transform, "Star1"), Marker(oHud.transform, "Star2"), Marker(oHud.transform, "Star3") };
 		oUI.m_QuestMarker = Marker(oHud.transform, "QuestMarker");
 		oUI.m_MovesBoughtFX = Scenes.Obj(oHud.transform, "MovesBoughtFX");
+		Scenes.Obj(oHud.transform, "Pause", "UIButtonZ m_ClickCommand=pause");
 		foreach (string s in new[] { "m_LowerLeft", "m_LowerCenter", "m_LowerRight", "m_TopHUDBottomLeft", "m_AnchorPuzzleTop", "m_AnchorOutOfMovesDisplay", "m_MovesTimerTarget", "m_ObjectiveTarget" })
 		{
 			Scenes.Set(oUI, s, Scenes.Obj(oHud.transform, s).transform);
 		}
 		return oHud;
+	}
+
+	// the selection's line: its segment, diagonal and spot prefabs, the selection effect and animation
+	static UnityEngine.Object Line()
+	{
+		GameObject oLine = Scenes.Obj("PuzzleLine", "PuzzleLine");
+		PuzzleLine oUI = oLine.GetComponent<PuzzleLine>();
+		oUI.m_Line = Scenes.Obj("Line", "PuzzleLinePooled");
+		oUI.m_Diagonal = Scenes.Obj("Diagonal", "PuzzleLinePooled");
+		oUI.m_Spot = Scenes.Obj("Spot", "ZPooledGameObject");
+		oUI.m_SelectedFX = Scenes.Obj("SelectedFX", "ParticlePop");
+		oUI.m_LoopReadyFX = Scenes.Obj("LoopReadyFX");
+		oUI.m_SelectAnim = new AnimationClip { name = "Select", length = 0.3f };
+		return oLine;
+	}
+
+	// a popup with its buttons
+	static GameObject Popup(string sName, string sClass, params string[] aCommands)
+	{
+		GameObject oPopup = Scenes.Obj(sName, sClass);
+		foreach (string sCommand in aCommands)
+		{
+			Scenes.Obj(oPopup.transform, sCommand, "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = sCommand;
+		}
+		return oPopup;
+	}
+
+	// the round's pre/post game popup: its pregame, success and fail (with the lives left) parts, the score and the three stars
+	static UnityEngine.Object RoundOver()
+	{
+		GameObject oPopup = Popup("UIPrePostGame", "UIPrePostGame", "play", "next", "retry");
+		UIPrePostGame oUI = oPopup.GetComponent<UIPrePostGame>();
+		Transform t = oPopup.transform;
+		oUI.m_PreGame = Scenes.Obj(t, "PreGame");
+		oUI.m_Success = Scenes.Obj(t, "Success");
+		oUI.m_Fail = Scenes.Obj(t, "Fail");
+		Scenes.Obj(oUI.m_Fail.transform, "Lives", "UILabel", "UIConnector m_ProcessType=LivesCountUpdated m_UpdateRate=0.5");
+		oUI.m_scoreLabel = Scenes.Obj(t, "Score", "UILabel").GetComponent<UILabel>();
+		oUI.m_Stars = new Transform[3];
+		for (int i = 0; i < 3; i++)
+		{
+			oUI.m_Stars[i] = Scenes.Obj(t, "Star" + (i + 1)).transform;
+			Scenes.Obj(oUI.m_Stars[i], "Off");
+		}
+		oUI.m_StarPrefab = Scenes.Obj("StarOn");
+		oUI.m_SnapAnytimeButton = Scenes.Obj(t, "SnapAnytime");
+		oUI.m_Powerups = new Transform[0];
+		return oPopup;
+	}
+
+	// out of moves: its title, the buy moves button with cost and quantity, and the quit button
+	static UnityEngine.Object OutOfMoves()
+	{
+		GameObject oPopup = Popup("UIOutOfMoves", "UIOutOfMoves", "OutOfMovesPlayOn", "OutOfMovesQuit");
+		UIOutOfMoves oUI = oPopup.GetComponent<UIOutOfMoves>();
+		Transform t = oPopup.transform;
+		oUI.m_Title = Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>();
+		oUI.m_CollectibleLocators = new Transform[0];
+		oUI.m_BuyMovesButtonGroup = new UIOutOfMoves.ButtonGroup { m_GameObject = Scenes.Obj(t, "BuyMoves") };
+		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal = new UIOutOfMoves.ButtonGroup.ButtonData { m_GameObject = oUI.m_BuyMovesButtonGroup.m_GameObject };
+		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_CostLabel = Scenes.Obj(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Cost", "UILabel").GetComponent<UILabel>();
+		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_QuantityLabel = Scenes.Obj(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Quantity", "UILabel").GetComponent<UILabel>();
+		return oPopup;
+	}
+
+	static UnityEngine.Object QuitConfirm()
+	{
+		GameObject oPopup = Popup("UIQuitConfirm", "UIQuitConfirmScreen", "quit confirm", "quit cancel");
+		oPopup.GetComponent<UIQuitConfirmScreen>().m_TitleLabel = Scenes.Obj(oPopup.transform, "Title", "UILabel").GetComponent<UILabel>();
+		return oPopup;
 	}
 
 	// a star marker on the score meter: its effect shows when the score reaches it
@@ -190,12 +270,22 @@ public static class PuzzleScenes
 		Scenes.Set(oEnvironment, "Environment", "m_Dimmer", oEnvironment.transform.Find("Dimmer").gameObject);
 		oEnvironment.SetActive(true);
 		Scenes.Obj("Stage", "StageSet m_NextState=map");
+		// this build's own more moves and time products (the game's are in a scene file that isn't here)
+		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
+		if (oProducts != null && oProducts.getProduct("moremoves") == null)
+		{
+			oProducts.m_Products.Add(CoinScenes.CoinProduct("moremoves", 90, 5));
+			oProducts.m_Products.Add(CoinScenes.CoinProduct("moretime", 90, 15));
+			oProducts.SendMessage("Awake");
+		}
 		GameObject oParent = Scenes.Obj("PuzzleViewParent");
 		GameObject oView = Scenes.Obj(oParent.transform, "PuzzleView");
 		oView.SetActive(false);
 		GameObject oHint = Scenes.Obj(oView.transform, "Hint", "ZPoolObject");
 		oHint.SetActive(false);
-		GameObject oPuzzle = Scenes.Obj(oView.transform, "Puzzle", "PuzzleView", "Puzzle m_UI.m_ScorePopup=ScorePop m_UI.m_ScorePopupLQ=ScorePop m_UI.m_GameHUD=GameHUD m_UI.m_Objective=UIObjectiveBanner");
+		GameObject oPuzzle = Scenes.Obj(oView.transform, "Puzzle", "PuzzleView", "Puzzle m_UI.m_ScorePopup=ScorePop m_UI.m_ScorePopupLQ=ScorePop m_UI.m_GameHUD=GameHUD m_UI.m_Objective=UIObjectiveBanner"
+			+ " m_UI.m_LastCallLabel=LastCall m_UI.m_EndOfLevelBanner=EndOfLevelBanner m_UI.m_RoundOver=UIPrePostGame m_UI.m_RetryPregame=UIPrePostGame m_UI.m_Fail=UIPrePostGame"
+			+ " m_UI.m_OutOfMoves_Control=UIOutOfMoves m_UI.m_PauseScreen=UIPauseScreen m_UI.m_QuitConfirm=UIQuitConfirm m_UI.m_PuzzleLine=PuzzleLine");
 		Scenes.Set(oPuzzle, "Puzzle", "m_HintPrefab", oHint);
 		Scenes.Set(oPuzzle, "Puzzle", "m_HintTransform", oView.transform);
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarken", Scenes.Obj(oView.transform, "Darken"));

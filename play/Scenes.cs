@@ -108,12 +108,14 @@ public static class Scenes
 		return oGet == null || !(UnityEngine.Object)oGet ? "none" : oGame.GetProperty("gameState").GetValue(oGet).ToString();
 	}
 
-	// the first active UIButtonZ with that click command
+	// the first active UIButtonZ with that click command (or the n-th, with "#n" after the command)
 	public static void Click(string sCommand)
 	{
+		int n = sCommand.LastIndexOf(" #"), nIndex = n > 0 ? int.Parse(sCommand.Substring(n + 2)) - 1 : 0;
+		sCommand = n > 0 ? sCommand.Substring(0, n) : sCommand;
 		Type oButton = Find("UIButtonZ");
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
-			.FirstOrDefault(c => c.gameObject.activeInHierarchy && (string)oButton.GetField("m_ClickCommand").GetValue(c) == sCommand);
+			.Where(c => c.gameObject.activeInHierarchy && (string)oButton.GetField("m_ClickCommand").GetValue(c) == sCommand).Skip(nIndex).FirstOrDefault();
 		if (oFound == null)
 		{
 			Console.WriteLine("no active button: " + sCommand);
