@@ -3,64 +3,39 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// A small board played through the real Puzzle: the game fills it, a finger drags across a chain,
-// and the score goes up and a move is used.
+// A puzzle level played as play/ joins it: title → map → a level node → the board, the finger dragging
+// across the pieces' screen points; the results read from the HUD, the popups and the saved progress.
 public class PuzzleTests
 {
-	[Fact]
-	public void ChainScoresAndUsesAMove()
+	// boot to the map, then the level node's own button; the board filled and the screen wipe gone
+	static Puzzle ToPuzzle(int nLevel)
 	{
-		if (FreshStart.Elsewhere(this)) return;
-		EngineLoop.Reset();
-		Scenes.Register();
-		Scenes.Obj("TestSetup", "TestSetup m_SkipPresentations=true");
-		Scenes.Obj("GlobalRoot", "GlobalRoot");
-		Scenes.Obj("GameConfig", "GameConfig");
-		GameObject oGame = Scenes.Obj("Game", "Game");
-		GameObject oCamera = Scenes.Obj(oGame.transform, "Main Camera", "Camera");
-		oCamera.tag = "MainCamera";
-		oCamera.GetComponent<Camera>().orthographic = true;
-		Scenes.Set(oGame, "Game", "m_MainCam", oCamera.GetComponent<Camera>());
-		Scenes.Set(oGame, "Game", "m_PuzzleLevelGame", Scenes.Asset("PuzzleLevelGame"));
-		Scenes.Set(oGame, "Game", "m_PowewrupsDB", Scenes.Asset("Powerups"));
-		Scenes.Obj("InputTracker", "InputTracker");
-		Scenes.Obj("CoinPurchaseProducts", "CoinPurchaseProducts");
-		PuzzleLevelSet oChapter = new PuzzleLevelSet { m_PuzzleCount = 1, m_Quests = false };
-		oChapter.m_ResourceFolders = new List<PuzzleLevelSet.ResourceFolder> { new PuzzleLevelSet.ResourceFolder { m_Folder = "Chapter1", m_Qualification = "" } };
-		Game.Get.m_PuzzleLevelGame.m_Chapters.Add(oChapter);
-		// the player and the game data that boot makes once the config is in
-		new zCurrentUser("local");
-		typeof(Game).GetMethod("BuildGameData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Game.Get, null);
-		Game.LoadUI();
-		EngineLoop.RunFrames(5);
-		Game.Get.SetSelected(new LevelInfo(0));
-		PuzzleScenes.Puzzle();
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		if (nLevel > 1)
+		{
+			Game.Get.progressTracking.SetLevelResult(nLevel - 2, 500, 1, true);
+		}
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Object.FindObjectsOfType<MapNode>().First(n => n.name == nLevel.ToString()).m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		EngineLoop.RunFrames(300);
+		return Puzzle.get;
+	}
+
+	// a button's click and the frames the start runs after it
+	static void Click(string sCommand)
+	{
+		Scenes.Click(sCommand);
 		EngineLoop.RunFrames(30);
+	}
 
-		Puzzle oPuzzle = Puzzle.get;
-		int nMovesLeft = oPuzzle.movesEvent.movesLeft;
-		int nScore = oPuzzle.progressEvent.score;
-		List<PuzzlePiece> chain = Chain(oPuzzle);
-		Assert.True(chain.Count >= 3, "no chain on the board");
-
-		// two of a kind, then a piece of another kind: nothing changes
-		HashSet<PuzzlePiece> block = oPuzzle.contiguousBlocks.blocks.First(b => b.Contains(chain[0]));
-		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[1].coordinates) && !block.Contains(pp));
-		Drag(new List<PuzzlePiece> { chain[0], chain[1], ppOther });
-		EngineLoop.RunFrames(200);
-		Assert.Equal(nMovesLeft, oPuzzle.movesEvent.movesLeft);
-		Assert.Equal(nScore, oPuzzle.progressEvent.score);
-		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.IsDying));
-
-		Drag(chain);
-		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft != nMovesLeft, 600), "no move used");
-		EngineLoop.RunFrames(200);
-
-		Assert.Equal(nMovesLeft - 1, oPuzzle.movesEvent.movesLeft);
-		Assert.True(oPuzzle.progressEvent.score > nScore, "score " + oPuzzle.progressEvent.score);
-		Assert.Equal(16, oPuzzle.inViewPieces.Count);
-		Assert.All(chain, pp => Assert.True(pp == null || pp.IsDying, "a chain piece is still on the board"));
+	static string Label(string sName)
+	{
+		return Object.FindObjectsOfType<UILabel>().Where(l => l.name == sName).Select(l => l.text).LastOrDefault();
 	}
 
 	// three pieces of one kind in a row of neighbours, as the board's own blocks find them
@@ -95,5 +70,129 @@ public class PuzzleTests
 			EngineLoop.RunFrames(2);
 		}
 		Input.SimulateRelease();
+	}
+
+	// a chain dragged, and the frames until the move is counted and the board settles
+	static void Move(Puzzle oPuzzle)
+	{
+		int nMovesLeft = oPuzzle.movesEvent.movesLeft;
+		Drag(Chain(oPuzzle));
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft != nMovesLeft, 600), "no move used");
+		EngineLoop.RunFrames(300);
+	}
+
+	[Fact]
+	public void ALevelStartsWithItsBoardMovesAndGoal()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+
+		Assert.Equal(0, Game.Get.selectedLevelIndex);
+		Assert.All(oPuzzle.inViewPieces, pp => Assert.StartsWith("P", pp.name));
+		Assert.Equal("10", Label("Moves"));
+		Assert.Equal("0", Label("Score"));
+		Assert.Equal("100", Label("GoalLabel"));
+		Assert.Equal(10, oPuzzle.movesEvent.movesLeft);
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void AChainScoresAndUsesAMoveAndABrokenOneChangesNothing()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		List<PuzzlePiece> chain = Chain(oPuzzle);
+		Assert.True(chain.Count == 3, "no chain on the board");
+
+		// two of a kind, then a piece of another kind: nothing changes
+		HashSet<PuzzlePiece> block = oPuzzle.contiguousBlocks.blocks.First(b => b.Contains(chain[0]));
+		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[1].coordinates) && !block.Contains(pp));
+		Drag(new List<PuzzlePiece> { chain[0], chain[1], ppOther });
+		EngineLoop.RunFrames(200);
+		Assert.Equal(10, oPuzzle.movesEvent.movesLeft);
+		Assert.Equal("0", Label("Score"));
+		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.IsDying));
+
+		Move(oPuzzle);
+		Assert.Equal("9", Label("Moves"));
+		Assert.Equal(oPuzzle.progressEvent.score.ToString(), Label("Score"));
+		Assert.True(oPuzzle.progressEvent.score > 0, "no score");
+		Assert.Equal(16, oPuzzle.inViewPieces.Count);
+		Assert.All(chain, pp => Assert.True(pp == null || pp.IsDying, "a chain piece is still on the board"));
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void AWonRoundSavesItsStarsAndUnlocksTheNextLevel()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		while (oPuzzle.progressEvent.score < 100)
+		{
+			Move(oPuzzle);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no round over popup");
+		EngineLoop.RunFrames(300);
+		Assert.Equal(UIPrePostFailCommon.eMode.success, Object.FindObjectOfType<UIPrePostGame>().mode);
+		Assert.Equal(oPuzzle.progressEvent.score.ToString(), Label("Score"));
+
+		Scenes.Click("next");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Assert.Equal(1, Game.Get.progressTracking.GetLevel(0).stars);
+		Assert.True(Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_Stars[0].activeSelf);
+		Assert.False(Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").m_Lock.activeSelf);
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void OutOfMovesOffersMoreMovesAndQuittingCostsALife()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(2);
+		int nLives = Game.Get.progressTracking.life.lives;
+		for (int i = 0; i < 3; i++)
+		{
+			Move(oPuzzle);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIOutOfMoves>() != null, 1200), "no out of moves popup");
+		EngineLoop.RunFrames(30);
+		Assert.Equal("+5", Label("Quantity"));
+
+		Scenes.Click("OutOfMovesQuit");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no fail popup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(UIPrePostFailCommon.eMode.fail, Object.FindObjectOfType<UIPrePostGame>().mode);
+		Assert.Equal(nLives - 1, Game.Get.progressTracking.life.lives);
+		Assert.Equal((nLives - 1).ToString(), Label("Lives"));
+		Assert.Equal(0, Game.Get.progressTracking.GetLevel(1).stars);
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void PauseResumesRetriesAndQuitsToTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		Click("pause");
+		Assert.True(UIGlobal.instance.isModalDialogActive());
+		Click("pause resume");
+		Assert.False(UIGlobal.instance.isModalDialogActive());
+		Move(oPuzzle);
+
+		Click("pause");
+		Click("pause retry");
+		Click("quit confirm");
+		EngineLoop.RunFrames(300);
+		Assert.Equal("10", Label("Moves"));
+		Assert.Equal(UIPrePostFailCommon.eMode.pregame, Object.FindObjectOfType<UIPrePostGame>().mode);
+		Click("play");
+		EngineLoop.RunFrames(300);
+
+		Click("pause");
+		Click("pause quit");
+		Click("quit confirm");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
 	}
 }
