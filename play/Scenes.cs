@@ -39,6 +39,7 @@ public static class Scenes
 		CoinScenes.Register();
 		PuzzleScenes.Register();
 		TitleScenes.Register();
+		PowerupScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
@@ -108,18 +109,30 @@ public static class Scenes
 		return oGet == null || !(UnityEngine.Object)oGet ? "none" : oGame.GetProperty("gameState").GetValue(oGet).ToString();
 	}
 
-	// the first active UIButtonZ with that click command
+	// the first active UIButtonZ with that click command (or "name:command", the one under an object of that name)
 	public static void Click(string sCommand)
 	{
 		Type oButton = Find("UIButtonZ");
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
-			.FirstOrDefault(c => c.gameObject.activeInHierarchy && (string)oButton.GetField("m_ClickCommand").GetValue(c) == sCommand);
+			.FirstOrDefault(c => c.gameObject.activeInHierarchy && Is(c.transform, (string)oButton.GetField("m_ClickCommand").GetValue(c), sCommand));
 		if (oFound == null)
 		{
 			Console.WriteLine("no active button: " + sCommand);
 			return;
 		}
 		oButton.GetMethod("simulateClick").Invoke(oFound, null);
+	}
+
+	static bool Is(Transform t, string sClick, string sCommand)
+	{
+		for (Transform tUp = t; tUp != null && sClick != sCommand; tUp = tUp.parent)
+		{
+			if (tUp.name.Replace("(Clone)", "") + ":" + sClick == sCommand)
+			{
+				return true;
+			}
+		}
+		return sClick == sCommand;
 	}
 
 	#endregion

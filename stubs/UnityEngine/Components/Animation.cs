@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animation/Animator: clips play for their length on the stand-in's Time (isPlaying, time), nothing moves.
+// Stand-in for Unity's Animation/Animator: clips play for their length on the stand-in's Time (isPlaying, time), nothing moves;
+// a clip's animation events call their function on the object (SendMessage) as the clip's time passes them.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,6 +13,16 @@ namespace UnityEngine
         public float length { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
+        internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        public AnimationEvent[] events { get { return m_Events.ToArray(); } }
+        public void AddEvent(AnimationEvent e) { m_Events.Add(e); m_Events.Sort((a, b) => a.time.CompareTo(b.time)); }
+    }
+
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public string stringParameter { get; set; }
+        public float time { get; set; }
     }
 
     [System.Serializable]
@@ -43,7 +54,9 @@ namespace UnityEngine
             get { Sync(); return m_Enabled; }
             set { Sync(); m_Enabled = value; m_Since = Time.time; }
         }
-        internal void Start(float delay) { Sync(); m_Enabled = true; m_Since = Time.time + delay; }
+        internal int m_nFired;
+        internal bool m_bWasOn;
+        internal void Start(float delay) { Sync(); m_Enabled = true; m_Since = Time.time + delay; m_nFired = 0; m_bWasOn = true; }
         internal float Remaining { get { return !enabled || Holds || speed == 0 ? 0 : (speed > 0 ? length - m_Time : m_Time) / System.Math.Abs(speed); } }
     }
 
@@ -102,6 +115,23 @@ namespace UnityEngine
         public void Rewind() { foreach (var s in m_States) s.time = 0; }
         public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0; }
         public void Sample() { }
+
+        // the events that the clips' time passed this frame (all that are left when a clip ran off its end)
+        void Update()
+        {
+            foreach (var s in m_States.ToArray())
+            {
+                if (s.clip == null || !s.m_bWasOn) continue;
+                bool bOn = s.enabled;
+                float t = bOn ? s.time : float.MaxValue;
+                s.m_bWasOn = bOn;
+                while (s.m_nFired < s.clip.m_Events.Count && s.clip.m_Events[s.m_nFired].time <= t)
+                {
+                    AnimationEvent e = s.clip.m_Events[s.m_nFired++];
+                    gameObject.SendMessage(e.functionName, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+        }
     }
 
     public class RuntimeAnimatorController : Object { }

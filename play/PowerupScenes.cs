@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// The powerups as the game's Powerups asset and prefabs hold them: this build's own powerup list (the game's is in
+// an asset that isn't here) with their coin products, the HUD's powerup slots and buttons, the buy confirmation, the
+// activation presentations (an animation whose events say "on target" and "done") and the hammer's piece mod. No art.
+public static class PowerupScenes
+{
+	public static readonly string[] InGame = { "Mixer", "SinglePieceHammer", "PieceSwap" };
+
+	public static void Register()
+	{
+		Add("Scenes", "init", o => Powerups());
+		Add("Scenes", "puzzle", o =>
+		{
+			GameObject oPuzzle = UnityEngine.Object.FindObjectOfType<Puzzle>().gameObject;
+			// the scene's stage, which takes the screen wipe down (when the puzzle scene has none of its own yet)
+			if (UnityEngine.Object.FindObjectOfType<StageSet>() == null)
+			{
+				Scenes.Obj("StageSet", "StageSet");
+			}
+			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_PowerupConfirm", "PowerupConfirm");
+		});
+		Add("Resources", "GameHUD", o =>
+		{
+			UIGameHUD oHud = ((GameObject)o).GetComponent<UIGameHUD>();
+			oHud.m_Powerups = new List<Transform>();
+			for (int i = 0; i < InGame.Length; i++)
+			{
+				oHud.m_Powerups.Add(Scenes.Obj(oHud.transform, "PowerupSlot" + i).transform);
+			}
+			oHud.m_PowerupPrefab = PowerupSlot();
+		});
+		Add("Resources", "PuzzleLevelGameRes", o =>
+		{
+			PuzzleLevelGameRes oRes = (PuzzleLevelGameRes)o;
+			oRes.m_SinglePieceHammerMod = Scenes.Obj("SinglePieceHammer", "PuzzlePieceMod m_Type=SinglePieceHammer").GetComponent<PuzzlePieceMod>();
+			GlobalLogic.SpecialPieceLogic oHammer = new GlobalLogic.SpecialPieceLogic();
+			Scenes.Set(oHammer, "m_ID", "SinglePieceHammer");
+			Scenes.Set(oHammer, "m_Types", new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.SinglePieceHammer });
+			Scenes.Set(oHammer, "m_PieceScore", 10);
+			oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oHammer);
+		});
+		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
+		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
+		foreach (string sName in InGame)
+		{
+			string s = sName;
+			EngineLoop.RegisterResource("Powerups/" + s + "Button", () => Button(s, null));
+			EngineLoop.RegisterResource("Powerups/" + s + "Activation", () => Presentation(s + "Activation", null));
+		}
+	}
+
+	// a scene or prefab registered before, followed by more
+	static void Add(string sRegistry, string sName, Action<object> pfnMore)
+	{
+		System.Collections.IDictionary oRegistry = (System.Collections.IDictionary)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_" + sRegistry, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		if (sRegistry == "Scenes")
+		{
+			Action pfnFirst = (Action)oRegistry[sName];
+			EngineLoop.RegisterScene(sName, () => { pfnFirst(); pfnMore(null); });
+			return;
+		}
+		Func<UnityEngine.Object> pfnBuild = (Func<UnityEngine.Object>)oRegistry[sName];
+		EngineLoop.RegisterResource(sName, () => { UnityEngine.Object o = pfnBuild(); pfnMore(o); return o; });
+	}
+
+	// the Game's powerup list and the coin products that sell them: three for 30 coins
+	static void Powerups()
+	{
+		GameObject oGame = GameObject.Find("Game");
+		Powerups oDB = oGame.GetComponent<Game>().m_PowewrupsDB;
+		foreach (string sName in InGame)
+		{
+			Powerup oPowerup = new Powerup();
+			Scenes.Set(oPowerup, "m_DisplayName", "#Powerup_" + sName + "_Title");
+			Scenes.Set(oPowerup, "m_Description", "#Powerup_" + sName + "_Desc");
+			Scenes.Set(oPowerup, "m_UnlockDesc", "#Powerup_" + sName + "_Unlock");
+			Scenes.Set(oPowerup, "m_Icon", sName);
+			Scenes.Set(oPowerup, "m_CoinProductID", "powerup_" + sName);
+			Scenes.Set(oPowerup, "m_GiftType", "Powerup" + sName);
+			Scenes.Set(oPowerup, "m_Purchaseable", true);
+			Scenes.Set(oPowerup, "m_UnlockCount", 3);
+			Scenes.Set(oPowerup, "m_ButtonPrefab", Resources.Load("Powerups/" + sName + "Button"));
+			Scenes.Set(oPowerup, "m_PresActivation", Resources.Load("Powerups/" + sName + "Activation"));
+			Scenes.Set(oPowerup, "m_PresActivationScreen", Resources.Load("PowerupActivationScreen"));
+			oDB.m_Powerups.Add(oPowerup);
+		}
+		CoinPurchaseProducts oProducts = oGame.GetComponentInChildren<CoinPurchaseProducts>();
+		foreach (Powerup oPowerup in oDB.m_Powerups)
+		{
+			oProducts.m_Products.Add(CoinScenes.CoinProduct(oPowerup.m_CoinProductID, 30, 3));
+		}
+		oProducts.SendMessage("Awake");
+	}
+
+	// a powerup's button: its count, lock and plus; its click command
+	static GameObject Button(string sName, string sCommand)
+	{
+		GameObject oButton = Scenes.Obj(sName, sCommand != null ? "UIButtonZ m_ClickCommand=" + sCommand : "UIPowerupButton", "UIPowerupButton");
+		UIPowerupButton oUI = oButton.GetComponent<UIPowerupButton>();
+		oUI.m_CountParent = Scenes.Obj(oButton.transform, "CountParent");
+		oUI.m_CountLabel = Scenes.Obj(oUI.m_CountParent.transform, "Count", "UILabel").GetComponent<UILabel>();
+		oUI.m_ExtraInfoParent = Scenes.Obj(oButton.transform, "ExtraInfo");
+		oUI.m_Locked = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Locked");
+		oUI.m_Plus = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Plus");
+		return oButton;
+	}
+
+	// a HUD slot's powerup: its name, price and button (the powerup's own button beside it shows the count)
+	static GameObject PowerupSlot()
+	{
+		GameObject oSlot = Scenes.Obj("HUDPowerup", "UIPowerup");
+		Scenes.Obj(oSlot.transform, "Use", "UIButtonZ m_ClickCommand=InGamePowerup");
+		UIPowerup oUI = oSlot.GetComponent<UIPowerup>();
+		oUI.m_PowerupName = Scenes.Obj(oSlot.transform, "Name", "UILabel").GetComponent<UILabel>();
+		oUI.priceLabel = Scenes.Obj(oSlot.transform, "Price", "UILabel").GetComponent<UILabel>();
+		return oSlot;
+	}
+
+	// the buy confirmation: the powerup, its price, buy and cancel
+	static GameObject Confirm()
+	{
+		GameObject oConfirm = Scenes.Obj("PowerupConfirm", "UIPowerup m_DontSpawnButtonInstance=true");
+		UIPowerup oUI = oConfirm.GetComponent<UIPowerup>();
+		oUI.m_PowerupName = Scenes.Obj(oConfirm.transform, "Name", "UILabel").GetComponent<UILabel>();
+		oUI.m_Desc = Scenes.Obj(oConfirm.transform, "Desc", "UILabel").GetComponent<UILabel>();
+		oUI.priceLabel = Scenes.Obj(oConfirm.transform, "Price", "UILabel").GetComponent<UILabel>();
+		Scenes.Obj(oConfirm.transform, "Buy", "UIButtonZ m_ClickCommand=confirmBuyPowerup");
+		Scenes.Obj(oConfirm.transform, "Cancel", "UIButtonZ m_ClickCommand=cancelbuypowerup");
+		return oConfirm;
+	}
+
+	// a presentation: its animation ("on target" halfway; done at the end when it has no setup to wait for), its setup
+	static GameObject Presentation(string sName, string sSetup)
+	{
+		GameObject oPres = Scenes.Obj(sName, "Animation", sSetup ?? "Animation");
+		AnimationClip oClip = new AnimationClip { name = "Use", length = 1f };
+		oClip.AddEvent(new AnimationEvent { functionName = "SendEvent", stringParameter = "OnTarget", time = 0.5f });
+		if (sSetup == null)
+		{
+			oClip.AddEvent(new AnimationEvent { functionName = "KillSelf", time = 1f });
+		}
+		oPres.GetComponent<Animation>().clip = oClip;
+		AnimationConnector oConnector = oPres.AddComponent<AnimationConnector>();
+		oConnector.m_Path = new List<Transform>();
+		oConnector.m_Clip = sSetup != null ? "Use" : "";
+		return oPres;
+	}
+
+	// the activation screen: what to pick, and the cancel button; the hammer's hint dialog
+	static GameObject ActivationScreen()
+	{
+		GameObject oScreen = Scenes.Obj("PowerupActivationScreen", "UIPowerupActivationScreen", "UIHammerDialog");
+		UIPowerupActivationScreen oUI = oScreen.GetComponent<UIPowerupActivationScreen>();
+		oUI.m_Label = Scenes.Obj(oScreen.transform, "Hint", "UILabel").GetComponent<UILabel>();
+		oUI.m_CancelButton = Scenes.Obj(oScreen.transform, "Cancel", "UIButtonZ");
+		oUI.m_CancelButton.GetComponent<UIButtonZ>().m_ClickCommand = "powerup cancel";
+		oScreen.GetComponent<UIHammerDialog>().m_Dialog = Scenes.Obj(oScreen.transform, "HammerDialog");
+		return oScreen;
+	}
+}

@@ -1,0 +1,89 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The powerups as play/ joins them: the HUD's powerup buttons in a puzzle, bought with coins, used on the board.
+public class PowerupTests
+{
+	// boot, title, map, the first level's puzzle (its board filled and waiting for the finger)
+	static void ToPuzzle()
+	{
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(100);
+		Scenes.Click("cancelsystemdialog");
+		TestSetup.get.m_SkipPresentations = true;
+		Scenes.Click("mapnode");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
+		EngineLoop.RunFrames(200);
+	}
+
+	static int Available(string sName)
+	{
+		return Game.Get.powerupInventory.getInv("#Powerup_" + sName + "_Title").available;
+	}
+
+	static void Tap(PuzzlePiece pp)
+	{
+		Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
+		EngineLoop.RunFrames(2);
+		Input.SimulateRelease();
+	}
+
+	// too few coins open the coin store; with coins the mixer is bought (three), used on the board (the pieces
+	// move, one is used up); the hammer bought and cancelled keeps its three, and used it smashes the piece
+	[Fact]
+	public void InGamePowerupsAreBoughtUsedAndCancelled()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToPuzzle();
+		Puzzle oPuzzle = Puzzle.get;
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+		Assert.True(nCoins < 30);
+
+		Scenes.Click("PowerupSlot0:InGamePowerup");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(30);
+		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
+		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
+		Scenes.Click("cancelbank");
+		Scenes.Click("cancelbuypowerup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(0, Available("Mixer"));
+
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100 - nCoins);
+		var before = oPuzzle.inViewPieces.ToDictionary(pp => pp, pp => pp.coordinates);
+		Scenes.Click("PowerupSlot0:InGamePowerup");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(70, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(3, Available("Mixer"));
+		Tap(oPuzzle.inViewPieces.First());
+		Assert.True(EngineLoop.RunUntil(() => Available("Mixer") == 2, 600), "mixer not used");
+		EngineLoop.RunFrames(200);
+		Assert.Contains(oPuzzle.inViewPieces, pp => before.ContainsKey(pp) && before[pp] != pp.coordinates);
+
+		Scenes.Click("PowerupSlot1:InGamePowerup");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("powerup cancel");
+		EngineLoop.RunFrames(90);
+		Assert.Equal(3, Available("SinglePieceHammer"));
+
+		Scenes.Click("PowerupSlot1:InGamePowerup");
+		EngineLoop.RunFrames(60);
+		PuzzlePiece ppTarget = oPuzzle.inViewPieces.First();
+		Tap(ppTarget);
+		Assert.True(EngineLoop.RunUntil(() => Available("SinglePieceHammer") == 2, 600), "hammer not used");
+		EngineLoop.RunFrames(200);
+		Assert.True(ppTarget == null || ppTarget.IsDying, "the hammered piece is still on the board");
+		Assert.Equal(16, oPuzzle.inViewPieces.Count);
+		ParseServer.Stop();
+	}
+}
