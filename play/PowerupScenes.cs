@@ -88,6 +88,13 @@ public static class PowerupScenes
 			Scenes.Set(oPowerup, "m_PresActivationScreen", Resources.Load("PowerupActivationScreen"));
 			oDB.m_Powerups.Add(oPowerup);
 		}
+		Powerup oGiveAway = new Powerup();
+		Scenes.Set(oGiveAway, "m_DisplayName", "#Powerup_ExtraMoves_Title");
+		Scenes.Set(oGiveAway, "m_CoinProductID", "powerup_ExtraMoves");
+		Scenes.Set(oGiveAway, "m_GiftType", "PowerupExtraMoves");
+		Scenes.Set(oGiveAway, "m_PreGame", true);
+		Scenes.Set(oGiveAway, "m_IsGiveAway", true);
+		oDB.m_Powerups.Add(oGiveAway);
 		CoinPurchaseProducts oProducts = oGame.GetComponentInChildren<CoinPurchaseProducts>();
 		foreach (Powerup oPowerup in oDB.m_Powerups)
 		{

@@ -21,6 +21,33 @@ public class PowerupTests
 		EngineLoop.RunFrames(200);
 	}
 
+	static void ToTitle()
+	{
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+	}
+
+	// gifted powerups (a mixer pair, two give-away extra moves of +3) are saved as "Powerups_V2" and
+	// "GiveAwayPowerupQueue" (locally: the server's copy goes with a signed-in user), and the inventory that the next start loads has them
+	[Fact]
+	public void TheInventorySurvivesARestart()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToTitle();
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupMixer, 2, false, "test");
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupExtraMoves, 2, false, "test", 3);
+		Assert.Equal("2,True,False,2,2,0,0,0", zCurrentUser.instance.getDictionary("Powerups_V2", UserDataStore.Local)["#Powerup_Mixer_Title"]);
+		Assert.Equal(2, zCurrentUser.instance.getListInt("GiveAwayPowerupQueue", UserDataStore.Local).Count);
+		ParseServer.Stop();
+
+		ToTitle();
+		Assert.Equal(2, Available("Mixer"));
+		Assert.Equal(new[] { 3, 3 }, Game.Get.powerupInventory.m_GiveAwayQueue.Select(e => e.m_GiftParameter));
+		Assert.Equal(zFriendFlixUser.GiftTypes.PowerupExtraMoves, Game.Get.powerupInventory.PeekGiveAwayPowerup().m_Powerup.m_GiftType);
+		ParseServer.Stop();
+	}
+
 	static int Available(string sName)
 	{
 		return Game.Get.powerupInventory.getInv("#Powerup_" + sName + "_Title").available;
