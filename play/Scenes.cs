@@ -41,6 +41,7 @@ public static class Scenes
 		PuzzleScenes.Register();
 		TitleScenes.Register();
 		PhotoScenes.Register();
+		PowerupScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
@@ -110,14 +111,15 @@ public static class Scenes
 		return oGet == null || !(UnityEngine.Object)oGet ? "none" : oGame.GetProperty("gameState").GetValue(oGet).ToString();
 	}
 
-	// the first active UIButtonZ with that click command (or the n-th, with "#n" after the command)
+	// the first active UIButtonZ with that click command ("name:command": the one under an object of that name;
+	// "#n" after it: the n-th)
 	public static void Click(string sCommand)
 	{
 		int n = sCommand.LastIndexOf(" #"), nIndex = n > 0 ? int.Parse(sCommand.Substring(n + 2)) - 1 : 0;
 		sCommand = n > 0 ? sCommand.Substring(0, n) : sCommand;
 		Type oButton = Find("UIButtonZ");
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
-			.Where(c => c.gameObject.activeInHierarchy && (string)oButton.GetField("m_ClickCommand").GetValue(c) == sCommand).Skip(nIndex).FirstOrDefault();
+			.Where(c => c.gameObject.activeInHierarchy && Is(c.transform, (string)oButton.GetField("m_ClickCommand").GetValue(c), sCommand)).Skip(nIndex).FirstOrDefault();
 		// else an active NGUI button of that name, as the UI camera clicks it
 		GameObject oNgui = oFound != null ? null : UnityEngine.Object.FindObjectsOfType<UIButton>().Select(b => b.gameObject).FirstOrDefault(g => g.activeInHierarchy && g.name == sCommand);
 		if (oNgui != null)
@@ -132,6 +134,18 @@ public static class Scenes
 		}
 		// as NGUI's UICamera delivers a tap: OnClick to every component of the button
 		oFound.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+	}
+
+	static bool Is(Transform t, string sClick, string sCommand)
+	{
+		for (Transform tUp = t; tUp != null && sClick != sCommand; tUp = tUp.parent)
+		{
+			if (tUp.name.Replace("(Clone)", "") + ":" + sClick == sCommand)
+			{
+				return true;
+			}
+		}
+		return sClick == sCommand;
 	}
 
 	#endregion
