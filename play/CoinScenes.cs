@@ -14,18 +14,36 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("CoinStore", CoinStore);
 		EngineLoop.RegisterResource("CoinStoreEntry", CoinStoreEntry);
 		EngineLoop.RegisterResource("SystemDialog", SystemDialog);
-		Add("Scenes", "init", o =>
+		EngineLoop.RegisterResource("IAPGiftBundleConfirm", GiftConfirm);
+		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
+		Add("Scenes", "init", o => Products());
+		// the prefabs that these parts add to, each registered once, after the builders before it
+		Add("Resources", "UIMapHUD", oHud => Bank(((GameObject)oHud).transform, "showcoinstore_map"));
+		Add("Resources", "UIGlobal", oUI =>
 		{
-			Products();
-			// the prefabs that these parts add to, as every builder registered them
-			Add("Resources", "UIMapHUD", oHud => Scenes.Obj(((GameObject)oHud).transform, "BankButton", "UIButtonZ m_ClickCommand=showcoinstore_map", "UIBankButton"));
-			Add("Resources", "UIGlobal", oUI =>
-			{
-				UIGlobal.ui oParts = ((GameObject)oUI).GetComponent<UIGlobal>().m_UI;
-				oParts.m_CoinStorePrefab = (GameObject)Resources.Load("CoinStore");
-				oParts.dialogPrefab = oParts.dialogPrefab ?? (GameObject)Resources.Load("SystemDialog");
-			});
+			UIGlobal.ui oParts = ((GameObject)oUI).GetComponent<UIGlobal>().m_UI;
+			oParts.m_CoinStorePrefab = (GameObject)Resources.Load("CoinStore");
+			oParts.dialogPrefab = oParts.dialogPrefab ?? (GameObject)Resources.Load("SystemDialog");
+			oParts.m_IAPGiftBundleConfirmPrefab = (GameObject)Resources.Load("IAPGiftBundleConfirm");
 		});
+	}
+
+	// a bank button with the coin balance on it
+	public static GameObject Bank(Transform tParent, string sCommand)
+	{
+		GameObject oBank = Scenes.Obj(tParent, "BankButton", "UIButtonZ m_ClickCommand=" + sCommand, "UIBankButton");
+		GameObject oCoins = Scenes.Obj(oBank.transform, "Coins", "UILabel", "UIConnector m_ProcessType=CoinBalance m_UpdateRate=4");
+		oCoins.GetComponent<UIConnector>().m_Component = oCoins.GetComponent<UILabel>();
+		return oBank;
+	}
+
+	// the bundled gift's popup: the gift shows under its display root, the collect button takes it
+	static GameObject GiftConfirm()
+	{
+		GameObject oPopup = Scenes.Obj("IAPGiftBundleConfirm", "UIIAPGiftConfirmation");
+		oPopup.GetComponent<UIIAPGiftConfirmation>().m_AnimatedDisplayRoot = Scenes.Obj(oPopup.transform, "Display");
+		Scenes.Obj(oPopup.transform, "Collect", "UIButtonZ m_ClickCommand=collect_confirm");
+		return oPopup;
 	}
 
 	// a scene or prefab registered before, followed by more
@@ -51,7 +69,10 @@ public static class CoinScenes
 	{
 		GameObject oGame = GameObject.Find("Game");
 		IAPManager oIAP = oGame.GetComponentInChildren<IAPManager>();
-		oIAP.m_IAPProducts.Add(IAP("coins.small", "100", "0.99"));
+		IAPManager.zIAPProduct oSmall = IAP("coins.small", "100", "0.99");
+		// its bundled gift: 50 coins, once
+		Scenes.Set(oSmall, "m_BundledGifts", new List<IAPManager.zIAPProduct.BundledGift> { new IAPManager.zIAPProduct.BundledGift { m_GiftType = zFriendFlixUser.GiftTypes.Coins, m_Quantity = 50, m_MaxClaims = 1 } });
+		oIAP.m_IAPProducts.Add(oSmall);
 		oIAP.m_IAPProducts.Add(IAP("coins.large", "550", "4.99"));
 
 		if (UnityEngine.Object.FindObjectOfType<Analytics>() == null)

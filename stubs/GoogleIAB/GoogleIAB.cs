@@ -7,6 +7,8 @@ public class GoogleIAB : AndroidJavaObject
 	static readonly GoogleIAB ms_oPlugin = new GoogleIAB();
 	static int ms_nPaid;
 	static int ms_nOrders;
+	// the app's licence key that the Play console shares with the game's server: each receipt is signed with it
+	const string LICENCE_KEY = "crazy-kitchen-licence";
 
 	/// <summary>The calls the game made to the plug-in, in order.</summary>
 	public static readonly List<string> Calls = new List<string>();
@@ -63,7 +65,7 @@ public class GoogleIAB : AndroidJavaObject
 				string sToken = "token-" + (++ms_nOrders);
 				string sReceipt = "{\"productId\":\"" + args[0] + "\",\"purchaseToken\":\"" + sToken + "\"}";
 				LastReceipt = "{\"productId\":\"" + args[0] + "\",\"purchaseToken\":\"" + sToken + "\",\"orderId\":\"order-" + ms_nOrders
-					+ "\",\"purchaseState\":\"0\",\"signature\":\"signed\",\"originalJson\":" + System.Text.Json.JsonSerializer.Serialize(sReceipt) + "}";
+					+ "\",\"purchaseState\":\"0\",\"signature\":\"" + Sign(sReceipt) + "\",\"originalJson\":" + System.Text.Json.JsonSerializer.Serialize(sReceipt) + "}";
 				Answer("purchaseSucceeded", LastReceipt);
 				break;
 			case "ConsumeProduct":
@@ -71,6 +73,11 @@ public class GoogleIAB : AndroidJavaObject
 				break;
 		}
 		return default(T);
+	}
+
+	static string Sign(string sReceipt)
+	{
+		return System.Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(System.Text.Encoding.UTF8.GetBytes(LICENCE_KEY), System.Text.Encoding.UTF8.GetBytes(sReceipt)));
 	}
 
 	// the plug-in answers through UnitySendMessage to the wrapper's object

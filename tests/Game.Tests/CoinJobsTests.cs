@@ -1,4 +1,5 @@
 using System.Linq;
+using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +72,61 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(30);
 		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
 		Assert.Equal(zFriendFlixUser.MaxLives, Game.Get.progressTracking.life.lives);
+		ParseServer.Stop();
+	}
+
+	static bool Shown(string sCommand)
+	{
+		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.gameObject.activeInHierarchy && b.m_ClickCommand == sCommand);
+	}
+
+	static int Coins()
+	{
+		return zFriendFlixUser.coins(zCurrentUser.instance);
+	}
+
+	// a paid purchase by a player signed in (the coins are kept in the Parse wallet): the Parse stand-in validates the
+	// billing stand-in's receipt, the coins arrive and the bundled gift is collected once (collect_confirm); the same
+	// receipt delivered again credits nothing
+	[Fact]
+	public void APaidPurchaseCreditsItsCoinsAndGiftOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		// a returning player: the Parse account of the Facebook user is there already
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			oHttp.PostAsync(ParseServer.Url + "users", new System.Net.Http.StringContent("{\"username\":\"10001\",\"password\":\"10001\"}")).Result.EnsureSuccessStatusCode();
+		}
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\"}";
+		Scenes.Click("facebooklogin");
+		Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn, 1200), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(120);
+		// the first login asks for a photo (the photo booth isn't here): on to the map
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.title));
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(100);
+		int nCoins = Coins();
+		Scenes.Click("showcoinstore_map");
+		EngineLoop.RunFrames(30);
+
+		GoogleIAB.PayNextPurchase();
+		Scenes.Click("buycoins");
+		Assert.True(EngineLoop.RunUntil(() => Shown("collect_confirm"), 900), "no gift popup: " + string.Join(",", Labels("Description")));
+		Assert.Equal(nCoins + 100, Coins());
+		Assert.Single(ParseServer.FunctionCalls, c => c.Key == "validateReceipt_GooglePlay");
+		Scenes.Click("collect_confirm");
+		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins + 150, 900), "coins: " + Coins());
+
+		GameObject.Find("zGoogleIABWrapper").SendMessage("purchaseSucceeded", GoogleIAB.LastReceipt);
+		Assert.True(EngineLoop.RunUntil(() => ParseServer.FunctionCalls.Count(c => c.Key == "validateReceipt_GooglePlay") == 2, 900));
+		EngineLoop.RunFrames(300);
+		Assert.Equal(nCoins + 150, Coins());
+		Assert.False(Shown("collect_confirm"));
+		FB.LogOut();
 		ParseServer.Stop();
 	}
 }
