@@ -17,8 +17,21 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("IAPGiftBundleConfirm", GiftConfirm);
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
 		Add("Scenes", "init", o => Products());
+		Add("Scenes", "map", o => Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward"));
+		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
+		EngineLoop.RegisterResource("ChefShop", ChefShop);
+		EngineLoop.RegisterResource("ChefShopHelpPopup", ChefShopHelp);
+		EngineLoop.RegisterResource("Outfits/SpaceChef", () => Scenes.Obj("SpaceChef"));
+		EngineLoop.RegisterResource("Outfits/SpaceHat", () => Scenes.Obj("SpaceHat"));
+		EngineLoop.RegisterResource("UIOutfitReward", OutfitReward);
+		EngineLoop.RegisterResource("OutfitRewardEntry", OutfitRewardEntry);
 		// the prefabs that these parts add to, each registered once, after the builders before it
-		Add("Resources", "UIMapHUD", oHud => Bank(((GameObject)oHud).transform, "showcoinstore_map"));
+		Add("Resources", "UIMapHUD", oHud =>
+		{
+			Bank(((GameObject)oHud).transform, "showcoinstore_map");
+			// the chef shop's door: the stage's exit by this button
+			Scenes.Obj(((GameObject)oHud).transform, "ChefShopButton", "UIButtonZ m_ClickCommand=chefshop", "StageSet m_ButtonZExit=chefshop m_NextState=chefshop");
+		});
 		Add("Resources", "UIGlobal", oUI =>
 		{
 			UIGlobal.ui oParts = ((GameObject)oUI).GetComponent<UIGlobal>().m_UI;
@@ -81,6 +94,17 @@ public static class CoinScenes
 		}
 		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
 		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
+
+		// the chef shop's outfit (two colours): its coin price, its daily coin bonus and extra heart
+		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("chef_space", 150, 1));
+		oInvoker.SendMessage("Awake");
+		ChefShopManager.ChefOutfit oOutfit = new ChefShopManager.ChefOutfit { m_Identifier = 1, m_CoinProductIdentifier = "chef_space", m_DisplayName = "#Outfit_Space", m_DailyBonus = 10, m_MaxHearts = 1 };
+		oOutfit.m_Variations = new List<ChefShopManager.ChefOutfit.Variation>();
+		foreach (Color oColor in new[] { Color.red, Color.blue })
+		{
+			oOutfit.m_Variations.Add(new ChefShopManager.ChefOutfit.Variation { m_ChefOutfitPrefabName = "Outfits/SpaceChef", m_FriendOutfitPrefabName = "", m_HatPrefabName = "Outfits/SpaceHat", m_Color = oColor });
+		}
+		Scenes.Obj(oGame.transform, "ChefShopManager", "ChefShopManager").GetComponent<ChefShopManager>().m_ChefOutfits.Add(oOutfit);
 	}
 
 	static IAPManager.zIAPProduct IAP(string sID, string sQuantity, string sPrice)
@@ -145,6 +169,92 @@ public static class CoinScenes
 		oIAP.m_Quantity = Scenes.Obj(oEntry.transform, "Quantity", "UILabel").GetComponent<UILabel>();
 		oIAP.m_Price = Scenes.Obj(oEntry.transform, "Price", "UILabel").GetComponent<UILabel>();
 		Scenes.Obj(oEntry.transform, "Buy", "UIButtonZ m_ClickCommand=buycoins").GetComponent<UIButtonZ>().m_Owner = oEntry;
+		return oEntry;
+	}
+
+	// the chef shop: the outfits' slots (the outfit, then the default), the outfit's labels, the buy, equip, colour,
+	// help and back buttons
+	static GameObject ChefShop()
+	{
+		GameObject oShop = Scenes.Obj("ChefShop", "ChefShop");
+		Transform t = oShop.transform;
+		ChefShop oChefShop = oShop.GetComponent<ChefShop>();
+		GameObject oGrid = Scenes.Obj(Scenes.Obj(t, "ScrollView").transform, "Grid", "UICharacterSelectGrid", "UICenterOnChild");
+		oChefShop.m_Grid = oGrid.GetComponent<UICharacterSelectGrid>();
+		string[] aOutfits = { "chef_space", "default" };
+		for (int i = 0; i < aOutfits.Length; i++)
+		{
+			GameObject oSlot = Scenes.Obj(oGrid.transform, "Slot" + (i + 1), "ChefShopSlot m_ChefShopOutfit=" + aOutfits[i], "UIButtonZ m_ClickCommand=chefshopslot");
+			Scenes.Obj(oSlot.transform, "check");
+			GameObject oAvatar = Scenes.Obj(oSlot.transform, "pf_local_friend_avatar");
+			Scenes.Obj(oAvatar.transform, "owned_fx", "ParticleSystem");
+			Scenes.Obj(oAvatar.transform, "unlock_fx");
+			// the colours' places (the chef model needs the head art, which isn't here)
+			Scenes.Obj(oAvatar.transform, "position01");
+			Scenes.Obj(oAvatar.transform, "position02");
+		}
+		oChefShop.m_EquipButton = Scenes.Obj(t, "Equip", "UIButtonZ m_ClickCommand=equipcharacter");
+		oChefShop.m_EquipButtonCheck = Scenes.Obj(oChefShop.m_EquipButton.transform, "Check");
+		oChefShop.m_EquipButtonUse = Scenes.Obj(oChefShop.m_EquipButton.transform, "Use");
+		oChefShop.m_BuyButton = Scenes.Obj(t, "Buy", "UIButtonZ m_ClickCommand=confirmBuyCharacter");
+		oChefShop.m_PriceLabel = Label(t, "Price");
+		oChefShop.m_OutfitNameLabel = Label(t, "OutfitName");
+		oChefShop.m_OutfitDailyBonusValueLabel = Label(t, "DailyBonus");
+		oChefShop.m_OutfitDailyBonusAdditionalValueLabel = Label(t, "DailyBonusAdded");
+		oChefShop.m_OutfitMaxHeartsValueLabel = Label(t, "MaxHearts");
+		oChefShop.m_TotalDailyBonusValueLabel = Label(t, "TotalDailyBonus");
+		oChefShop.m_TotalMaxHeartsValueLabel = Label(t, "TotalMaxHearts");
+		GameObject[] aVariations = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			aVariations[i] = Scenes.Obj(t, "Variation" + (i + 1), "UIButtonZ m_ClickCommand=selectOutfitVariation m_IntData=" + i);
+			Scenes.Obj(aVariations[i].transform, "color", "UISprite");
+			Scenes.Obj(aVariations[i].transform, "border");
+		}
+		oChefShop.m_VariationButton1 = aVariations[0];
+		oChefShop.m_VariationButton2 = aVariations[1];
+		oChefShop.m_VariationCheckmark1 = Scenes.Obj(aVariations[0].transform, "Checkmark");
+		oChefShop.m_VariationCheckmark2 = Scenes.Obj(aVariations[1].transform, "Checkmark");
+		oChefShop.m_OutfitHelpPopupPrefab = (GameObject)Resources.Load("ChefShopHelpPopup");
+		oChefShop.m_HelpButton = Scenes.Obj(t, "Help", "UIButtonZ m_ClickCommand=showHelp");
+		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
+		return oShop;
+	}
+
+	static UILabel Label(Transform tParent, string sName)
+	{
+		return Scenes.Obj(tParent, sName, "UILabel").GetComponent<UILabel>();
+	}
+
+	static GameObject ChefShopHelp()
+	{
+		GameObject oPopup = Scenes.Obj("ChefShopHelpPopup", "ChefShopHelpPopup");
+		ChefShopHelpPopup oHelp = oPopup.GetComponent<ChefShopHelpPopup>();
+		oHelp.m_HeartsLabel = Label(oPopup.transform, "Hearts");
+		oHelp.m_CoinsLabel = Label(oPopup.transform, "Coins");
+		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=cancelChefShopHelp");
+		return oPopup;
+	}
+
+	// the owned outfits' daily coin bonus: an entry per outfit, the collect button
+	static GameObject OutfitReward()
+	{
+		GameObject oPopup = Scenes.Obj("UIOutfitReward", "UIOutfitReward");
+		UIOutfitReward oReward = oPopup.GetComponent<UIOutfitReward>();
+		oReward.m_OutfitRewardEntry = (GameObject)Resources.Load("OutfitRewardEntry");
+		oReward.m_Grid = Scenes.Obj(oPopup.transform, "Grid", "UIGrid").GetComponent<UIGrid>();
+		oReward.m_CollectButton = Scenes.Obj(oPopup.transform, "Collect", "UIButtonZ m_ClickCommand=collect_outfit_reward");
+		return oPopup;
+	}
+
+	static GameObject OutfitRewardEntry()
+	{
+		GameObject oEntry = Scenes.Obj("Entry", "UIOutfitRewardEntry");
+		UIOutfitRewardEntry oReward = oEntry.GetComponent<UIOutfitRewardEntry>();
+		oReward.m_OutfitName = Label(oEntry.transform, "OutfitName");
+		oReward.m_OutfitBonusQuantity = Label(oEntry.transform, "Bonus");
+		oReward.m_PlusSign = Label(oEntry.transform, "Plus");
+		oReward.m_Checkmark = Scenes.Obj(oEntry.transform, "Checkmark");
 		return oEntry;
 	}
 }

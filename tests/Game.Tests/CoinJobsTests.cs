@@ -129,4 +129,55 @@ public class CoinJobsTests
 		FB.LogOut();
 		ParseServer.Stop();
 	}
+
+	// the chef shop from the map: its help, an outfit bought with coins (owned, saved), its second colour equipped,
+	// back to the map, where the outfit's daily coin bonus is paid once a day
+	[Fact]
+	public void TheChefShopSellsAnOutfitWhoseBonusIsPaidOnceADay()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 200);
+		int nCoins = Coins();
+
+		Scenes.Click("chefshop");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chefshop" && Shown("cancelChefShopHelp"), 600), "state: " + Scenes.GameState());
+		Assert.Equal(new[] { "+10" }, Labels("Coins").Where(s => s.StartsWith("+")).ToArray());
+		Scenes.Click("cancelChefShopHelp");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("showHelp");
+		EngineLoop.RunFrames(30);
+		Assert.True(Shown("cancelChefShopHelp"));
+		Scenes.Click("cancelChefShopHelp");
+		EngineLoop.RunFrames(60);
+
+		Assert.Equal(new[] { "#Outfit_Space" }, Labels("OutfitName"));
+		Scenes.Click("confirmBuyCharacter");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(nCoins - 150, Coins());
+		Assert.True(zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1));
+		Object.FindObjectsOfType<UIButtonZ>().Single(b => b.m_ClickCommand == "selectOutfitVariation" && b.m_IntData == 1).simulateClick();
+		Scenes.Click("equipcharacter");
+		EngineLoop.RunFrames(30);
+		int nOutfit, nVariation;
+		Assert.True(zFriendFlixUser.GetEquippedOutfit(zCurrentUser.instance, out nOutfit, out nVariation));
+		Assert.Equal((1, 1), (nOutfit, nVariation));
+
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("collect_outfit_reward"), 600), "state: " + Scenes.GameState());
+		Scenes.Click("collect_outfit_reward");
+		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins - 150 + 10, 600), "coins: " + Coins());
+		EngineLoop.RunFrames(60);
+		Assert.False(Shown("collect_outfit_reward"));
+
+		Scenes.Click("chefshop");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chefshop", 600));
+		EngineLoop.RunFrames(60);
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600));
+		EngineLoop.RunFrames(120);
+		Assert.False(Shown("collect_outfit_reward"));
+		Assert.Equal(nCoins - 150 + 10, Coins());
+		ParseServer.Stop();
+	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
@@ -18,6 +19,7 @@ public class Map : MonoBehaviour
 		public string m_TreasureChestRight;
 		public string m_DailyScratcherPopup;
 		public string m_OutOfLives;
+		public string m_OutfitReward;
 	}
 
 	// how a level node shows the level's objective
@@ -44,6 +46,7 @@ public class Map : MonoBehaviour
 
 	MapNodePool m_NodePool;
 	GameObject m_DynamicMessagePopup;
+	GameObject m_OutfitReward;
 	GameObject m_MapWall;
 	ZEventBank m_EventBank;
 
@@ -86,6 +89,10 @@ public class Map : MonoBehaviour
 		{
 			bShowOutOfLivesOnLaunch = false;
 			ShowPopup(m_UI.m_OutOfLives);
+		}
+		else if (ChefShopManager.Get != null && ChefShopManager.Get.CheckForDailyBonus())
+		{
+			m_OutfitReward = ShowPopup(m_UI.m_OutfitReward);
 		}
 		else
 		{
@@ -134,6 +141,21 @@ public class Map : MonoBehaviour
 		{
 			UIGlobal.instance.popPopup();
 		}
+		else if (e.buttonZ.m_ClickCommand == "collect_outfit_reward" && m_OutfitReward != null)
+		{
+			StartCoroutine(crCollectOutfitReward());
+		}
+	}
+
+	// the owned outfits' daily coin bonus: presented, paid and dated (once a day)
+	IEnumerator crCollectOutfitReward()
+	{
+		int nCoins = zFriendFlixUser.GetDailyCoinBonus(zCurrentUser.instance);
+		yield return StartCoroutine(m_OutfitReward.GetComponent<UIOutfitReward>().crPresentCoins(nCoins));
+		zCurrentUser.instance.setDate("LastCollectDailyCoinBonusDate", DateTime.Now, FBUtil.GetDateFormat());
+		zFriendFlixUser.EarnCoinsFromGrind("OutfitDailyBonus", 1, zCurrentUser.instance, nCoins, true);
+		UIGlobal.instance.popPopup();
+		m_OutfitReward = null;
 	}
 
 	void OnMapNavigationGoToChapterEvent(UIMapNavigationPopup.MapNavigationGoToChapterEvent e)
