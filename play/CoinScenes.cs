@@ -17,7 +17,12 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("IAPGiftBundleConfirm", GiftConfirm);
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
 		Add("Scenes", "init", o => Products());
-		Add("Scenes", "map", o => Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward"));
+		Add("Scenes", "map", o =>
+		{
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
+		});
+		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
 		EngineLoop.RegisterResource("ChefShopHelpPopup", ChefShopHelp);
@@ -88,6 +93,10 @@ public static class CoinScenes
 		oIAP.m_IAPProducts.Add(oSmall);
 		oIAP.m_IAPProducts.Add(IAP("coins.large", "550", "4.99"));
 
+		if (UnityEngine.Object.FindObjectOfType<zCrazyKitchenCredits>() == null)
+		{
+			Scenes.Obj(oGame.transform, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
+		}
 		if (UnityEngine.Object.FindObjectOfType<Analytics>() == null)
 		{
 			Scenes.Obj(oGame.transform, "Analytics", "Analytics");
@@ -256,5 +265,19 @@ public static class CoinScenes
 		oReward.m_PlusSign = Label(oEntry.transform, "Plus");
 		oReward.m_Checkmark = Scenes.Obj(oEntry.transform, "Checkmark");
 		return oEntry;
+	}
+
+	// a queued credit's confirmation: what it gives, how many, the button that takes it
+	static GameObject CreditConfirmation()
+	{
+		GameObject oPopup = Scenes.Obj("UICreditConfirmation", "UICreditConfirmation");
+		UICreditConfirmation oCredit = oPopup.GetComponent<UICreditConfirmation>();
+		oCredit.m_Title = Label(oPopup.transform, "Title");
+		oCredit.m_Description = Label(oPopup.transform, "Description");
+		oCredit.m_AmountParent = Scenes.Obj(oPopup.transform, "Amount");
+		oCredit.m_AmountLabel = Label(oCredit.m_AmountParent.transform, "AmountLabel");
+		oCredit.m_Icon = Scenes.Obj(oPopup.transform, "Icon", "UISprite").GetComponent<UISprite>();
+		Scenes.Obj(oPopup.transform, "Ok", "UIButtonZ m_ClickCommand=creditconfirm_complete");
+		return oPopup;
 	}
 }

@@ -180,4 +180,33 @@ public class CoinJobsTests
 		Assert.Equal(nCoins - 150 + 10, Coins());
 		ParseServer.Stop();
 	}
+
+	// a credit queued for the player (as customer service leaves one): the map shows its confirmation, which grants it
+	// once (creditconfirm_complete); the queue is saved without it and the map shows it no more
+	[Fact]
+	public void AQueuedCreditIsGrantedOnceAndSaved()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		zCrazyKitchenCredits.instance.AddCredit(new zCrazyKitchenCredits.Credit("Coins", 25, "#Notification_Credit", "CustomerService"));
+		Assert.Equal("Coins|25|#Notification_Credit|CustomerService", LocalSaveData.getString("CreditsEarned", string.Empty));
+		EngineLoop.RunFrames(60);
+		int nCoins = Coins();
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("creditconfirm_complete"), 900), "state: " + Scenes.GameState());
+		Assert.Equal(new[] { "25" }, Labels("AmountLabel"));
+
+		Scenes.Click("creditconfirm_complete");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(nCoins + 25, Coins());
+		Assert.Equal(string.Empty, LocalSaveData.getString("CreditsEarned", string.Empty));
+		Assert.False(Shown("creditconfirm_complete"));
+
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+		EngineLoop.RunFrames(200);
+		Assert.False(Shown("creditconfirm_complete"));
+		Assert.Equal(nCoins + 25, Coins());
+		ParseServer.Stop();
+	}
 }

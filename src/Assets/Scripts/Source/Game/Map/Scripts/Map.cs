@@ -20,6 +20,7 @@ public class Map : MonoBehaviour
 		public string m_DailyScratcherPopup;
 		public string m_OutOfLives;
 		public string m_OutfitReward;
+		public string m_CreditConfirmation;
 	}
 
 	// how a level node shows the level's objective
@@ -93,6 +94,15 @@ public class Map : MonoBehaviour
 		else if (ChefShopManager.Get != null && ChefShopManager.Get.CheckForDailyBonus())
 		{
 			m_OutfitReward = ShowPopup(m_UI.m_OutfitReward);
+		}
+		else if (zCrazyKitchenCredits.GetNextGiftCredit() != null)
+		{
+			// a credit queued for the player: its confirmation grants it
+			GameObject pCredit = ShowPopup(m_UI.m_CreditConfirmation);
+			if (pCredit != null)
+			{
+				pCredit.GetComponent<UICreditConfirmation>().setup(zCrazyKitchenCredits.GetNextGiftCredit());
+			}
 		}
 		else
 		{
