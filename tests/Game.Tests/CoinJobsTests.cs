@@ -1,4 +1,5 @@
 using System.Linq;
+using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +72,141 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(30);
 		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
 		Assert.Equal(zFriendFlixUser.MaxLives, Game.Get.progressTracking.life.lives);
+		ParseServer.Stop();
+	}
+
+	static bool Shown(string sCommand)
+	{
+		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.gameObject.activeInHierarchy && b.m_ClickCommand == sCommand);
+	}
+
+	static int Coins()
+	{
+		return zFriendFlixUser.coins(zCurrentUser.instance);
+	}
+
+	// a paid purchase by a player signed in (the coins are kept in the Parse wallet): the Parse stand-in validates the
+	// billing stand-in's receipt, the coins arrive and the bundled gift is collected once (collect_confirm); the same
+	// receipt delivered again credits nothing
+	[Fact]
+	public void APaidPurchaseCreditsItsCoinsAndGiftOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		// a returning player: the Parse account of the Facebook user is there already
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			oHttp.PostAsync(ParseServer.Url + "users", new System.Net.Http.StringContent("{\"username\":\"10001\",\"password\":\"10001\"}")).Result.EnsureSuccessStatusCode();
+		}
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\"}";
+		Scenes.Click("facebooklogin");
+		Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn, 1200), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(120);
+		// the first login asks for a photo (the photo booth isn't here): on to the map
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.title));
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(100);
+		int nCoins = Coins();
+		Scenes.Click("showcoinstore_map");
+		EngineLoop.RunFrames(30);
+
+		GoogleIAB.PayNextPurchase();
+		Scenes.Click("buycoins");
+		Assert.True(EngineLoop.RunUntil(() => Shown("collect_confirm"), 900), "no gift popup: " + string.Join(",", Labels("Description")));
+		Assert.Equal(nCoins + 100, Coins());
+		Assert.Single(ParseServer.FunctionCalls, c => c.Key == "validateReceipt_GooglePlay");
+		Scenes.Click("collect_confirm");
+		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins + 150, 900), "coins: " + Coins());
+
+		GameObject.Find("zGoogleIABWrapper").SendMessage("purchaseSucceeded", GoogleIAB.LastReceipt);
+		Assert.True(EngineLoop.RunUntil(() => ParseServer.FunctionCalls.Count(c => c.Key == "validateReceipt_GooglePlay") == 2, 900));
+		EngineLoop.RunFrames(300);
+		Assert.Equal(nCoins + 150, Coins());
+		Assert.False(Shown("collect_confirm"));
+		FB.LogOut();
+		ParseServer.Stop();
+	}
+
+	// the chef shop from the map: its help, an outfit bought with coins (owned, saved), its second colour equipped,
+	// back to the map, where the outfit's daily coin bonus is paid once a day
+	[Fact]
+	public void TheChefShopSellsAnOutfitWhoseBonusIsPaidOnceADay()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 200);
+		int nCoins = Coins();
+
+		Scenes.Click("chefshop");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chefshop" && Shown("cancelChefShopHelp"), 600), "state: " + Scenes.GameState());
+		Assert.Equal(new[] { "+10" }, Labels("Coins").Where(s => s.StartsWith("+")).ToArray());
+		Scenes.Click("cancelChefShopHelp");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("showHelp");
+		EngineLoop.RunFrames(30);
+		Assert.True(Shown("cancelChefShopHelp"));
+		Scenes.Click("cancelChefShopHelp");
+		EngineLoop.RunFrames(60);
+
+		Assert.Equal(new[] { "#Outfit_Space" }, Labels("OutfitName"));
+		Scenes.Click("confirmBuyCharacter");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(nCoins - 150, Coins());
+		Assert.True(zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1));
+		Object.FindObjectsOfType<UIButtonZ>().Single(b => b.m_ClickCommand == "selectOutfitVariation" && b.m_IntData == 1).simulateClick();
+		Scenes.Click("equipcharacter");
+		EngineLoop.RunFrames(30);
+		int nOutfit, nVariation;
+		Assert.True(zFriendFlixUser.GetEquippedOutfit(zCurrentUser.instance, out nOutfit, out nVariation));
+		Assert.Equal((1, 1), (nOutfit, nVariation));
+
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("collect_outfit_reward"), 600), "state: " + Scenes.GameState());
+		Scenes.Click("collect_outfit_reward");
+		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins - 150 + 10, 600), "coins: " + Coins());
+		EngineLoop.RunFrames(60);
+		Assert.False(Shown("collect_outfit_reward"));
+
+		Scenes.Click("chefshop");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chefshop", 600));
+		EngineLoop.RunFrames(60);
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600));
+		EngineLoop.RunFrames(120);
+		Assert.False(Shown("collect_outfit_reward"));
+		Assert.Equal(nCoins - 150 + 10, Coins());
+		ParseServer.Stop();
+	}
+
+	// a credit queued for the player (as customer service leaves one): the map shows its confirmation, which grants it
+	// once (creditconfirm_complete); the queue is saved without it and the map shows it no more
+	[Fact]
+	public void AQueuedCreditIsGrantedOnceAndSaved()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		zCrazyKitchenCredits.instance.AddCredit(new zCrazyKitchenCredits.Credit("Coins", 25, "#Notification_Credit", "CustomerService"));
+		Assert.Equal("Coins|25|#Notification_Credit|CustomerService", LocalSaveData.getString("CreditsEarned", string.Empty));
+		EngineLoop.RunFrames(60);
+		int nCoins = Coins();
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("creditconfirm_complete"), 900), "state: " + Scenes.GameState());
+		Assert.Equal(new[] { "25" }, Labels("AmountLabel"));
+
+		Scenes.Click("creditconfirm_complete");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(nCoins + 25, Coins());
+		Assert.Equal(string.Empty, LocalSaveData.getString("CreditsEarned", string.Empty));
+		Assert.False(Shown("creditconfirm_complete"));
+
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+		EngineLoop.RunFrames(200);
+		Assert.False(Shown("creditconfirm_complete"));
+		Assert.Equal(nCoins + 25, Coins());
 		ParseServer.Stop();
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
@@ -21,6 +22,8 @@ public class Map : MonoBehaviour
 		public string m_TreasurePopup;
 		public string m_LoginRewards;
 		public string m_MapNavigation;
+		public string m_OutfitReward;
+		public string m_CreditConfirmation;
 	}
 
 	// how a level node shows the level's objective
@@ -47,6 +50,7 @@ public class Map : MonoBehaviour
 
 	MapNodePool m_NodePool;
 	GameObject m_DynamicMessagePopup;
+	GameObject m_OutfitReward;
 	GameObject m_MapWall;
 	ZEventBank m_EventBank;
 
@@ -93,6 +97,19 @@ public class Map : MonoBehaviour
 		{
 			bShowOutOfLivesOnLaunch = false;
 			ShowPopup(m_UI.m_OutOfLives);
+		}
+		else if (ChefShopManager.Get != null && ChefShopManager.Get.CheckForDailyBonus())
+		{
+			m_OutfitReward = ShowPopup(m_UI.m_OutfitReward);
+		}
+		else if (zCrazyKitchenCredits.GetNextGiftCredit() != null)
+		{
+			// a credit queued for the player: its confirmation grants it
+			GameObject pCredit = ShowPopup(m_UI.m_CreditConfirmation);
+			if (pCredit != null)
+			{
+				pCredit.GetComponent<UICreditConfirmation>().setup(zCrazyKitchenCredits.GetNextGiftCredit());
+			}
 		}
 		else
 		{
@@ -153,6 +170,10 @@ public class Map : MonoBehaviour
 		{
 			ShowDailyScratcherPopup();
 		}
+		else if (e.buttonZ.m_ClickCommand == "collect_outfit_reward" && m_OutfitReward != null)
+		{
+			StartCoroutine(crCollectOutfitReward());
+		}
 	}
 
 	// a map reward chest's popup: it gives the reward when the chest is open
@@ -164,6 +185,17 @@ public class Map : MonoBehaviour
 			UIGlobal.instance.pushPopup(pPopup);
 			pPopup.GetComponent<UITreasurePopup>().setup(e);
 		}
+	}
+
+	// the owned outfits' daily coin bonus: presented, paid and dated (once a day)
+	IEnumerator crCollectOutfitReward()
+	{
+		int nCoins = zFriendFlixUser.GetDailyCoinBonus(zCurrentUser.instance);
+		yield return StartCoroutine(m_OutfitReward.GetComponent<UIOutfitReward>().crPresentCoins(nCoins));
+		zCurrentUser.instance.setDate("LastCollectDailyCoinBonusDate", DateTime.Now, FBUtil.GetDateFormat());
+		zFriendFlixUser.EarnCoinsFromGrind("OutfitDailyBonus", 1, zCurrentUser.instance, nCoins, true);
+		UIGlobal.instance.popPopup();
+		m_OutfitReward = null;
 	}
 
 	void OnMapNavigationGoToChapterEvent(UIMapNavigationPopup.MapNavigationGoToChapterEvent e)
