@@ -39,6 +39,7 @@ public static class Scenes
 		CoinScenes.Register();
 		PuzzleScenes.Register();
 		TitleScenes.Register();
+		FriendScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
