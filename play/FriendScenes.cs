@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 // The friends, sharing and cutscene scenes and prefabs as the game's scene files hold them: the game's
@@ -14,6 +15,48 @@ public static class FriendScenes
 		}
 		EngineLoop.RegisterResource("Cutscenes/ChapterScene", () => Scenes.Obj("ChapterScene", "CutsceneEffects"));
 		EngineLoop.RegisterResource("Cutscenes/ContinueUI", ContinueUI);
+		EngineLoop.RegisterResource("FacebookIcon", Icon);
+		Add("MapButton", Friend);
+		AddScene("init", () => Scenes.Obj(GameObject.Find("Game").transform, "zFacebookImageCache", "zFacebookImageCache"));
+	}
+
+	// a scene builder registered before, followed by ours
+	static void AddScene(string sScene, Action oMore)
+	{
+		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Action oFirst = oScenes[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	// a prefab builder registered before, followed by ours
+	static void Add(string sPath, Func<GameObject, GameObject> oMore)
+	{
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Func<UnityEngine.Object> oFirst = oResources[sPath];
+		EngineLoop.RegisterResource(sPath, () => oMore((GameObject)oFirst()));
+	}
+
+	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on
+	static GameObject Friend(GameObject oFriend)
+	{
+		UIPrefabHelper oHelper = oFriend.GetComponent<UIPrefabHelper>();
+		if (oHelper == null)
+		{
+			oHelper = oFriend.AddComponent<UIPrefabHelper>();
+		}
+		oHelper.prefabMarkers.Add(new UIPrefabMarker { m_Prefab = Resources.Load("FacebookIcon") as GameObject, m_Marker = Scenes.Obj(oFriend.transform, "FriendIcon") });
+		return oFriend;
+	}
+
+	// a friend's icon: the photo, the loading sign, the stack border for several friends
+	static GameObject Icon()
+	{
+		GameObject oIcon = Scenes.Obj("FacebookIcon", "UIFacebookIcon", "UIPrefabHelper");
+		Transform t = oIcon.transform;
+		Scenes.Set(oIcon, "UIFacebookIcon", "iconTexture", Scenes.Obj(t, "Photo", "UITexture").GetComponent("UITexture"));
+		Scenes.Set(oIcon, "UIFacebookIcon", "loadingIconRoot", Scenes.Obj(t, "Loading"));
+		Scenes.Set(oIcon, "UIFacebookIcon", "m_BoarderStack", Scenes.Obj(t, "BoarderStack"));
+		return oIcon;
 	}
 
 	// a chapter cutscene: one scene, then the continue popup; the stage goes back to the map

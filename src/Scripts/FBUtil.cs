@@ -12,6 +12,11 @@ public static class FBUtil
 		return "yyyy'-'MM'-'dd'T'HH':'mm':'ss";
 	}
 
+	public static string GetGraphURL()
+	{
+		return (System.Environment.GetEnvironmentVariable("FACEBOOK_GRAPH_URL") ?? "http://127.0.0.1/").TrimEnd('/') + "/";
+	}
+
 	public static string GetPictureURL(string sFacebookID, int nWidth, int nHeight, string sType, bool bRedirect)
 	{
 		string sGraphURL = System.Environment.GetEnvironmentVariable("FACEBOOK_GRAPH_URL") ?? "http://127.0.0.1/";

@@ -1,9 +1,12 @@
 // Stand-in for the Facebook SDK for Unity: Init completes; no one is logged in unless a test calls FB.TestLogIn;
 // login, app requests and feed shares answer "cancelled"; Graph calls answer an error while logged out, and while
 // logged in answer what a test registered in FB.GraphAnswers (else an error). Contacts no one; records each call.
+// A test's login also answers the Graph API over HTTP on 127.0.0.1 (FACEBOOK_GRAPH_URL), from the same answers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -79,6 +82,41 @@ namespace Facebook.Unity
 		public static void TestLogIn(string sUserId, string sToken, params string[] aPermissions)
 		{
 			AccessToken.CurrentAccessToken = new AccessToken { UserId = sUserId, TokenString = sToken, Permissions = aPermissions };
+			if (ms_oGraph == null)
+			{
+				TcpListener oProbe = new TcpListener(IPAddress.Loopback, 0);
+				oProbe.Start();
+				string sUrl = "http://127.0.0.1:" + ((IPEndPoint)oProbe.LocalEndpoint).Port + "/";
+				oProbe.Stop();
+				ms_oGraph = new HttpListener();
+				ms_oGraph.Prefixes.Add(sUrl);
+				ms_oGraph.Start();
+				ms_oGraph.BeginGetContext(OnGraphRequest, ms_oGraph);
+				Environment.SetEnvironmentVariable("FACEBOOK_GRAPH_URL", sUrl);
+			}
+		}
+
+		static HttpListener ms_oGraph;
+
+		// a Graph request over HTTP ("/v2.2/me/friends?...") answered as FB.API answers "/me/friends"
+		static void OnGraphRequest(IAsyncResult oAsync)
+		{
+			HttpListenerContext oContext;
+			try
+			{
+				oContext = ms_oGraph.EndGetContext(oAsync);
+				ms_oGraph.BeginGetContext(OnGraphRequest, ms_oGraph);
+			}
+			catch (Exception)
+			{
+				return;
+			}
+			string sPath = oContext.Request.Url.AbsolutePath;
+			Result oResult = GraphAnswer(sPath.StartsWith("/v2.") ? sPath.Substring(sPath.IndexOf('/', 1)) : sPath);
+			byte[] aBody = System.Text.Encoding.UTF8.GetBytes(oResult.Error == null ? oResult.RawResult : "{\"error\":{\"message\":\"" + oResult.Error + "\"}}");
+			oContext.Response.StatusCode = oResult.Error == null ? 200 : 400;
+			oContext.Response.OutputStream.Write(aBody, 0, aBody.Length);
+			oContext.Response.Close();
 		}
 
 		static void Record(string sCall, params object[] args)

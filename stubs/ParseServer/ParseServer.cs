@@ -293,7 +293,9 @@ public static class ParseServer
 				};
 
 			case "getFriendsLevelProgress":
-				return new JsonObject { ["FriendProgress"] = new JsonArray() };
+				// each friend at the last level it has a score for; friends at one level share its entry
+				return new JsonObject { ["FriendProgress"] = new JsonArray(oFriends.Where(o => o["HighScorePerLevel"] is JsonArray).GroupBy(o => ((JsonArray)o["HighScorePerLevel"]).Count - 1)
+					.Select(g => (JsonNode)new JsonObject { ["Level"] = g.Key, ["UnlockedLevelSet"] = Int(g.First()["UnlockedLevelSet"], 0), ["FacebookId"] = g.First()["FacebookId"].ToString(), ["Multiple"] = g.Count() > 1 }).ToArray()) };
 
 			case "getFriendsHighScores_V2":
 				JsonArray oLevels = new JsonArray();

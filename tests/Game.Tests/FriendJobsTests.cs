@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net.Http;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -6,19 +7,68 @@ using Xunit;
 // Issue 16's jobs as the start joins them: friends, requests and gifts, high scores, sharing and cutscenes.
 public class FriendJobsTests
 {
-	static void ToMap()
+	static void ToTitle()
 	{
 		Scenes.Start();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
+	}
+
+	static void ToMap()
+	{
+		ToTitle();
 		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 	}
 
+	// the test's own login (Ann, 10001) through the title's login button, with a friend who plays (Bo, 10002:
+	// the server keeps his game data) and one who doesn't (Cy, 10003), then the map
+	static void LogInWithFriendsToMap()
+	{
+		ToTitle();
+		// a player who has played the first level and skipped the photo: the login brings him back, not to the puzzle or the photo booth
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local);
+		using (HttpClient oHttp = new HttpClient())
+		{
+			string sBo = "{\"FacebookId\":\"10002\",\"FirstName\":\"Bo\",\"HighScorePerLevel\":[900,700],\"UnlockedLevelSet\":0}";
+			Assert.True(oHttp.PostAsync(ParseServer.Url + "classes/UserData", new StringContent(sBo)).Result.IsSuccessStatusCode);
+		}
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\",\"token_for_business\":\"biz-10001\"}";
+		FB.GraphAnswers["/me/friends"] = "{\"data\":[{\"id\":\"10002\",\"first_name\":\"Bo\",\"name\":\"Bo Ray\"}]}";
+		FB.GraphAnswers["/me/invitable_friends"] = "{\"data\":[{\"id\":\"inv-10003\",\"name\":\"Cy Dee\",\"first_name\":\"Cy\",\"picture\":{\"data\":{\"url\":\"\"}}}]}";
+		FB.GraphAnswers["/me/permissions"] = "{\"data\":[{\"permission\":\"user_friends\",\"status\":\"granted\"}]}";
+		Scenes.Click("facebooklogin");
+		Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn && (Scenes.GameState() == "title" || Scenes.GameState() == "map"), 1200), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(30);
+		if (Scenes.GameState() == "title")
+		{
+			Scenes.Click("play");
+		}
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+	}
+
 	static bool Active(string sCommand)
 	{
 		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == sCommand && b.gameObject.activeInHierarchy);
+	}
+
+	// logged in, the map's sync loads the friends who play and shows each at the level he has reached
+	[Fact]
+	public void FriendsWithTheAppAreLoadedAndShownOnTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		LogInWithFriendsToMap();
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
+		EngineLoop.RunFrames(60);
+		Assert.Equal(1, zFriendFlixFriendDataManager.instance.getFriendsWithAppCount());
+		UIFacebookFriend oNode = Object.FindObjectsOfType<MapNode>().First(n => n.name == "3").GetComponent<UIFacebookFriend>();
+		Assert.Equal("10002", oNode.friend.getString(zUser.data.FacebookId, string.Empty));
+		Assert.NotNull(oNode.icon);
+		Assert.Null(Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").GetComponent<UIFacebookFriend>().friend);
+		ParseServer.Stop();
 	}
 
 	// the chapter's mid-level cutscene (as a first pass of its mid level asks for it) plays its scene, freezes

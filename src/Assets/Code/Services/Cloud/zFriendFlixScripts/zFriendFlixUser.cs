@@ -167,7 +167,7 @@ public class zFriendFlixUser : MonoBehaviour
             ZEventSystem.Raise(new SyncStartEvent());
             zCurrentUser.IgnoreTimeBetweenSaves = bForce;
             zCurrentUser.instance.save(UserDataStore.LocalAndServer);
-            zCurrentUser.instance.retrieveFacebookAppRequests(OnAppRequestsRetrieved);
+            zFriendFlixFriendDataManager.instance.startSync(bFriends => zCurrentUser.instance.retrieveFacebookAppRequests(OnAppRequestsRetrieved));
         }
     }
 

@@ -81,6 +81,7 @@ public class Map : MonoBehaviour
 		}
 
 		ZEventSystem.Raise(new EnterMapEvent());
+		zFriendFlixUser.instance.startSync(null);
 
 		if (bShowOutOfLivesOnLaunch)
 		{
