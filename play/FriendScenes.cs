@@ -9,15 +9,18 @@ public static class FriendScenes
 {
 	public static void Register()
 	{
-		foreach (string sState in new[] { "chapterintro", "chaptermidlevel", "chapteroutro" })
-		{
-			EngineLoop.RegisterScene(sState, Cutscene);
-		}
+		EngineLoop.RegisterScene("chapterintro", () => Cutscene(null));
+		EngineLoop.RegisterScene("chaptermidlevel", () => Cutscene(null));
+		EngineLoop.RegisterScene("chapteroutro", () => Cutscene(Resources.Load("Cutscenes/ChapterShare") as GameObject));
 		EngineLoop.RegisterResource("Cutscenes/ChapterScene", () => Scenes.Obj("ChapterScene", "CutsceneEffects"));
+		EngineLoop.RegisterResource("Cutscenes/ChapterShare", () => Scenes.Obj("ChapterShare", "ShareFromCutsceneActor"));
 		EngineLoop.RegisterResource("Cutscenes/ContinueUI", ContinueUI);
+		EngineLoop.RegisterResource("Share/CommonScene", ShareScene);
+		EngineLoop.RegisterResource("Share/UIShare", ShareUI);
+		EngineLoop.RegisterResource("Share/ShareReward", () => Scenes.Obj("ShareReward", "UIButtonZ m_ClickCommand=collectsharereward"));
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		Add("MapButton", Friend);
-		AddScene("init", () => Scenes.Obj(GameObject.Find("Game").transform, "zFacebookImageCache", "zFacebookImageCache"));
+		AddScene("init", Managers);
 	}
 
 	// a scene builder registered before, followed by ours
@@ -34,6 +37,28 @@ public static class FriendScenes
 		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		Func<UnityEngine.Object> oFirst = oResources[sPath];
 		EngineLoop.RegisterResource(sPath, () => oMore((GameObject)oFirst()));
+	}
+
+	// the common share scene: the camera that takes the picture and the picture's corners
+	static GameObject ShareScene()
+	{
+		GameObject oScene = Scenes.Obj("ShareScene", "ShareScreenshotHelper");
+		Transform t = oScene.transform;
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_Camera", Scenes.Obj(t, "ShareCamera", "Camera").GetComponent<Camera>());
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_TopLeftCorner", Scenes.Obj(t, "TopLeft").transform);
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_BottomRightCorner", Scenes.Obj(t, "BottomRight").transform);
+		return oScene;
+	}
+
+	// the share popup: a button for each way to share, and no thanks
+	static GameObject ShareUI()
+	{
+		GameObject oUI = Scenes.Obj("UIShare", "UIShare");
+		foreach (string sCommand in new[] { "screenshottofacebook", "tweetscreenshot", "emailscreenshot", "savetodevice", "NoThanks" })
+		{
+			Scenes.Obj(oUI.transform, sCommand, "UIButtonZ m_ClickCommand=" + sCommand);
+		}
+		return oUI;
 	}
 
 	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on
@@ -59,11 +84,21 @@ public static class FriendScenes
 		return oIcon;
 	}
 
-	// a chapter cutscene: one scene, then the continue popup; the stage goes back to the map
-	static void Cutscene()
+	// the managers under Game: friends' pictures, sharing, photos
+	static void Managers()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		Scenes.Obj(tGame, "zFacebookImageCache", "zFacebookImageCache");
+		Scenes.Obj(tGame, "IntermittentShareManager", "IntermittentShareManager m_CommonScenePrefab=Share/CommonScene m_CommonUIPrefab=Share/UIShare");
+		Scenes.Obj(tGame, "zSocial", "zSocial m_ShareRewardPrefab=Share/ShareReward");
+		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
+	}
+
+	// a chapter cutscene: one scene (with its share scene, if any), then the continue popup; the stage goes back to the map
+	static void Cutscene(GameObject oShare)
 	{
 		GameObject oCutscene = Scenes.Obj("ChapterCutscene", "ChapterCutscene", "StageSet m_NextState=map");
-		ChapterCutscene.Cutscene.Scene oScene = new ChapterCutscene.Cutscene.Scene { m_ScenePrefab = Resources.Load("Cutscenes/ChapterScene") as GameObject };
+		ChapterCutscene.Cutscene.Scene oScene = new ChapterCutscene.Cutscene.Scene { m_ScenePrefab = Resources.Load("Cutscenes/ChapterScene") as GameObject, m_SharePrefab = oShare };
 		Scenes.Set(oCutscene, "ChapterCutscene", "m_Cutscene.m_Scenes", new List<ChapterCutscene.Cutscene.Scene> { oScene });
 		Scenes.Set(oCutscene, "ChapterCutscene", "m_ContinueUI", Resources.Load("Cutscenes/ContinueUI") as GameObject);
 	}

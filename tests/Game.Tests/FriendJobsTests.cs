@@ -93,4 +93,27 @@ public class FriendJobsTests
 		Assert.Null(GameObject.Find("ChapterScene(Clone)"));
 		ParseServer.Stop();
 	}
+
+	// the chapter's outro (its last level passed) shares the chapter's story: each way to share goes out through
+	// the game's share services, and no thanks moves on through Game.Get.Next()
+	[Fact]
+	public void OutroSharesItsStoryAndNoThanksMovesOn()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(2).levelInfo);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chapteroutro, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Active("tweetscreenshot"), 1500), "state: " + Scenes.GameState());
+
+		Scenes.Click("tweetscreenshot");
+		EngineLoop.RunFrames(60);
+		Assert.Contains(TwitterSNS.Calls, c => c.StartsWith("PostImage"));
+		Scenes.Click("emailscreenshot");
+		EngineLoop.RunFrames(60);
+		Assert.Contains(Prime31.EtceteraAndroid.Calls, c => c.StartsWith("showEmailComposer(, #Chapter_Stop_Email_Subject") && c.EndsWith(".png)"));
+
+		Scenes.Click("NoThanks");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
 }
