@@ -112,6 +112,16 @@ public class FriendJobsTests
 		EngineLoop.RunFrames(60);
 		Assert.Contains(Prime31.EtceteraAndroid.Calls, c => c.StartsWith("showEmailComposer(, #Chapter_Stop_Email_Subject") && c.EndsWith(".png)"));
 
+		// the test's own login, with the right to publish: the story's picture goes to the player's photos
+		FB.TestLogIn("10001", "token-10001", "public_profile", "publish_actions");
+		FB.GraphAnswers["/me/permissions"] = "{\"data\":[{\"permission\":\"publish_actions\",\"status\":\"granted\"}]}";
+		FB.GraphAnswers["/me/photos"] = "{\"id\":\"photo-1\"}";
+		Scenes.Click("screenshottofacebook");
+		EngineLoop.RunFrames(120);
+		Assert.Contains("API(POST, me/photos)", FB.Calls);
+		Assert.Equal(1, zCurrentUser.instance.getInt("FacebookShareCount", 0, UserDataStore.Local));
+		FB.LogOut();
+
 		Scenes.Click("NoThanks");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
