@@ -20,6 +20,18 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("Share/ShareReward", () => Scenes.Obj("ShareReward", "UIButtonZ m_ClickCommand=collectsharereward"));
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		Add("MapButton", Friend);
+		Add("UIMapHUD", Hud);
+		Add("UIGlobal", oUI =>
+		{
+			Scenes.Set(oUI, "UIGlobal", "m_UI.bannerNotificationPrefab", Resources.Load("BannerNotification") as GameObject);
+			return oUI;
+		});
+		EngineLoop.RegisterResource("BannerNotification", () =>
+		{
+			GameObject oBanner = Scenes.Obj("BannerNotification", "UIBannerNotification");
+			Scenes.Set(oBanner, "UIBannerNotification", "m_Msg", Scenes.Obj(oBanner.transform, "Msg", "UILabel").GetComponent<UILabel>());
+			return oBanner;
+		});
 		AddScene("init", Managers);
 	}
 
@@ -59,6 +71,13 @@ public static class FriendScenes
 			Scenes.Obj(oUI.transform, sCommand, "UIButtonZ m_ClickCommand=" + sCommand);
 		}
 		return oUI;
+	}
+
+	// the map HUD's invite button
+	static GameObject Hud(GameObject oHud)
+	{
+		Scenes.Obj(oHud.transform, "InviteFriends", "UIButtonZ m_ClickCommand=invitefriends m_ButtonLocation=MapHUD");
+		return oHud;
 	}
 
 	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on

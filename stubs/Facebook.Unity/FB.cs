@@ -1,5 +1,5 @@
 // Stand-in for the Facebook SDK for Unity: Init completes; no one is logged in unless a test calls FB.TestLogIn;
-// login, app requests and feed shares answer "cancelled"; Graph calls answer an error while logged out, and while
+// login, app requests (unless a test puts in FB.AppRequestAnswer) and feed shares answer "cancelled"; Graph calls answer an error while logged out, and while
 // logged in answer what a test registered in FB.GraphAnswers (else an error). Contacts no one; records each call.
 // A test's login also answers the Graph API over HTTP on 127.0.0.1 (FACEBOOK_GRAPH_URL), from the same answers.
 using System;
@@ -74,6 +74,8 @@ namespace Facebook.Unity
 
 		public static readonly List<string> Calls = new List<string>();
 		public static readonly Dictionary<string, string> GraphAnswers = new Dictionary<string, string>();
+		// what the request dialog answers while logged in, when a test puts an answer here (the player's choice of friends)
+		public static string AppRequestAnswer;
 
 		public static string AppId { get { return FacebookSettings.AppId; } }
 		public static bool IsInitialized { get; private set; }
@@ -189,7 +191,7 @@ namespace Facebook.Unity
 		{
 			Record("AppRequest", message, title);
 			if (callback != null)
-				callback(new Result(null, CANCELLED));
+				callback(new Result(null, IsLoggedIn && AppRequestAnswer != null ? AppRequestAnswer : CANCELLED));
 		}
 
 		public static void FeedShare(string toId, Uri link, string linkName, string linkCaption, string linkDescription, Uri picture, string mediaSource, FacebookDelegate<IResult> callback)

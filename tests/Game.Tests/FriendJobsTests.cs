@@ -126,4 +126,29 @@ public class FriendJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 	}
+
+	// the map's invite button: logged out it asks for a login (cancelled: back to the map); with the test's own
+	// login the request dialog goes out and the friends the player picked are counted as invited
+	[Fact]
+	public void InviteFriendsAsksForALoginThenSendsTheRequest()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local); // else a login sends a player without a photo to the photo booth
+		Scenes.Click("invitefriends");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "login", 600), "state: " + Scenes.GameState());
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Assert.DoesNotContain(FB.Calls, c => c.StartsWith("AppRequest"));
+
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.AppRequestAnswer = "{\"request\":\"r1\",\"to\":[\"10002\",\"10003\"]}";
+		Scenes.Click("invitefriends");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("AppRequest(#UI_GameTitlePlay, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(2, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
+		Assert.Equal("#Invites_Sent", Object.FindObjectOfType<UIBannerNotification>().m_Msg.text);
+		Assert.Equal("map", Scenes.GameState());
+		ParseServer.Stop();
+	}
 }
