@@ -21,6 +21,24 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		Add("MapButton", Friend);
 		Add("UIMapHUD", Hud);
+		AddScene("map", () =>
+		{
+			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "facebooksettings");
+			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "friends_stats_screen");
+		});
+		EngineLoop.RegisterScene("friends_stats_screen", () =>
+		{
+			GameObject oScreen = Scenes.Obj("FriendSettings", "FacebookFriendSettingsLauncher", "StageSet m_NextState=map");
+			Scenes.Set(oScreen, "FacebookFriendSettingsLauncher", "m_UI", Resources.Load("UIFacebookFriendSettings") as GameObject);
+		});
+		EngineLoop.RegisterResource("UIFacebookFriendSettings", FriendSettings);
+		EngineLoop.RegisterResource("FriendSetting", () =>
+		{
+			GameObject oSetting = Friend(Scenes.Obj("FriendSetting", "UIFriendSetting"));
+			Scenes.Set(oSetting, "UIFriendSetting", "nameLabel", Scenes.Obj(oSetting.transform, "Name", "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", Scenes.Obj(oSetting.transform, "ShowPhoto", "UIToggle").GetComponent<UIToggle>());
+			return oSetting;
+		});
 		Add("UIGlobal", oUI =>
 		{
 			Scenes.Set(oUI, "UIGlobal", "m_UI.bannerNotificationPrefab", Resources.Load("BannerNotification") as GameObject);
@@ -73,11 +91,31 @@ public static class FriendScenes
 		return oUI;
 	}
 
-	// the map HUD's invite button
+	// the map HUD's invite button, and the player's own photo that opens the friends' settings
 	static GameObject Hud(GameObject oHud)
 	{
 		Scenes.Obj(oHud.transform, "InviteFriends", "UIButtonZ m_ClickCommand=invitefriends m_ButtonLocation=MapHUD");
+		Friend(Scenes.Obj(oHud.transform, "FacebookSettings", "UIButtonZ m_ClickCommand=facebooksettings", "UIFacebookFriend", "UIFacebookSettings"));
 		return oHud;
+	}
+
+	// the friends' settings: a page of friends (each with its show-photo box), the page buttons and numbers
+	static GameObject FriendSettings()
+	{
+		GameObject oUI = Scenes.Obj("UIFacebookFriendSettings", "UIFacebookFriendSettings");
+		Transform t = oUI.transform;
+		GameObject oHasFriends = Scenes.Obj(t, "HasFriends");
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "friendsGrid", Scenes.Obj(oHasFriends.transform, "Grid", "UIGrid").GetComponent("UIGrid"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PrevButton", Scenes.Obj(oHasFriends.transform, "Prev", "UIButtonZ m_ClickCommand=prevpage"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NextButton", Scenes.Obj(oHasFriends.transform, "Next", "UIButtonZ m_ClickCommand=nextpage"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageCurrentLabel", Scenes.Obj(oHasFriends.transform, "Page", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageMaxLabel", Scenes.Obj(oHasFriends.transform, "Pages", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_HasFriends", oHasFriends);
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NoFriends", Scenes.Obj(t, "NoFriends"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_LoadingIcon", Scenes.Obj(t, "Loading"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_FriendSettingPrefab", Resources.Load("FriendSetting") as GameObject);
+		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
+		return oUI;
 	}
 
 	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on

@@ -22,22 +22,28 @@ public class FriendJobsTests
 		EngineLoop.RunFrames(60);
 	}
 
-	// the test's own login (Ann, 10001) through the title's login button, with a friend who plays (Bo, 10002:
-	// the server keeps his game data) and one who doesn't (Cy, 10003), then the map
-	static void LogInWithFriendsToMap()
+	// the test's own login (Ann, 10001) through the title's login button, with friends who play (10002 on: the server
+	// keeps their game data; the first has passed two levels), then the map
+	static void LogInWithFriendsToMap(int nFriends)
 	{
 		ToTitle();
 		// a player who has played the first level and skipped the photo: the login brings him back, not to the puzzle or the photo booth
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
 		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local);
+		string sFriends = "";
 		using (HttpClient oHttp = new HttpClient())
 		{
-			string sBo = "{\"FacebookId\":\"10002\",\"FirstName\":\"Bo\",\"HighScorePerLevel\":[900,700],\"UnlockedLevelSet\":0}";
-			Assert.True(oHttp.PostAsync(ParseServer.Url + "classes/UserData", new StringContent(sBo)).Result.IsSuccessStatusCode);
+			for (int i = 0; i < nFriends; i++)
+			{
+				string sId = (10002 + i).ToString();
+				string sData = "{\"FacebookId\":\"" + sId + "\",\"FirstName\":\"F" + i + "\"" + (i == 0 ? ",\"HighScorePerLevel\":[900,700]" : "") + "}";
+				Assert.True(oHttp.PostAsync(ParseServer.Url + "classes/UserData", new StringContent(sData)).Result.IsSuccessStatusCode);
+				sFriends += (i > 0 ? "," : "") + "{\"id\":\"" + sId + "\",\"first_name\":\"F" + i + "\",\"name\":\"F" + i + " Ray\"}";
+			}
 		}
 		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
 		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\",\"token_for_business\":\"biz-10001\"}";
-		FB.GraphAnswers["/me/friends"] = "{\"data\":[{\"id\":\"10002\",\"first_name\":\"Bo\",\"name\":\"Bo Ray\"}]}";
+		FB.GraphAnswers["/me/friends"] = "{\"data\":[" + sFriends + "]}";
 		FB.GraphAnswers["/me/invitable_friends"] = "{\"data\":[{\"id\":\"inv-10003\",\"name\":\"Cy Dee\",\"first_name\":\"Cy\",\"picture\":{\"data\":{\"url\":\"\"}}}]}";
 		FB.GraphAnswers["/me/permissions"] = "{\"data\":[{\"permission\":\"user_friends\",\"status\":\"granted\"}]}";
 		Scenes.Click("facebooklogin");
@@ -60,14 +66,35 @@ public class FriendJobsTests
 	public void FriendsWithTheAppAreLoadedAndShownOnTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		LogInWithFriendsToMap();
+		LogInWithFriendsToMap(6);
 		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
 		EngineLoop.RunFrames(60);
-		Assert.Equal(1, zFriendFlixFriendDataManager.instance.getFriendsWithAppCount());
+		Assert.Equal(6, zFriendFlixFriendDataManager.instance.getFriendsWithAppCount());
 		UIFacebookFriend oNode = Object.FindObjectsOfType<MapNode>().First(n => n.name == "3").GetComponent<UIFacebookFriend>();
 		Assert.Equal("10002", oNode.friend.getString(zUser.data.FacebookId, string.Empty));
 		Assert.NotNull(oNode.icon);
 		Assert.Null(Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").GetComponent<UIFacebookFriend>().friend);
+
+		// the friends' settings (the player's own photo on the map): five friends a page, and a second page
+		Scenes.Click("facebooksettings");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "friends_stats_screen" && Object.FindObjectsOfType<UIFriendSetting>().Length == 5, 600), "state: " + Scenes.GameState());
+		Assert.Equal("/2", Object.FindObjectOfType<UIFacebookFriendSettings>().m_PageMaxLabel.text);
+		Scenes.Click("nextpage");
+		EngineLoop.RunFrames(5);
+		Assert.Single(Object.FindObjectsOfType<UIFriendSetting>());
+		Scenes.Click("prevpage");
+		EngineLoop.RunFrames(5);
+		Assert.Equal(5, Object.FindObjectsOfType<UIFriendSetting>().Length);
+
+		// a tap on a friend's box (NGUI's onChange calls the setting) hides his photo: his id joins the list the head sync leaves out
+		UIFriendSetting oSetting = Object.FindObjectsOfType<UIFriendSetting>().First();
+		string sHidden = oSetting.friend.getString(zUser.data.FacebookId, string.Empty);
+		Assert.True(oSetting.checkBox.value);
+		oSetting.checkBox.value = false;
+		oSetting.onCheckboxToggled();
+		Assert.Equal(new[] { sHidden }, zCurrentUser.instance.getListString("ExcludeFriendPhotosList"));
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 	}
 
