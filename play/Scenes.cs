@@ -42,6 +42,7 @@ public static class Scenes
 		TitleScenes.Register();
 		PhotoScenes.Register();
 		PowerupScenes.Register();
+		FriendScenes.Register();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene

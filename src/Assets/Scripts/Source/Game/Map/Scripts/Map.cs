@@ -92,6 +92,7 @@ public class Map : MonoBehaviour
 		}
 
 		ZEventSystem.Raise(new EnterMapEvent());
+		zFriendFlixUser.instance.startSync(null);
 
 		if (bShowOutOfLivesOnLaunch)
 		{

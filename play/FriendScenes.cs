@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// The friends, sharing and cutscene scenes and prefabs as the game's scene files hold them: the game's
+// components and the children their code looks up or binds. No art.
+public static class FriendScenes
+{
+	public static void Register()
+	{
+		EngineLoop.RegisterScene("chapterintro", () => Cutscene(null));
+		EngineLoop.RegisterScene("chaptermidlevel", () => Cutscene(null));
+		EngineLoop.RegisterScene("chapteroutro", () => Cutscene(Resources.Load("Cutscenes/ChapterShare") as GameObject));
+		EngineLoop.RegisterResource("Cutscenes/ChapterScene", () => Scenes.Obj("ChapterScene", "CutsceneEffects"));
+		EngineLoop.RegisterResource("Cutscenes/ChapterShare", () => Scenes.Obj("ChapterShare", "ShareFromCutsceneActor"));
+		EngineLoop.RegisterResource("Cutscenes/ContinueUI", ContinueUI);
+		EngineLoop.RegisterResource("Share/CommonScene", ShareScene);
+		EngineLoop.RegisterResource("Share/UIShare", ShareUI);
+		EngineLoop.RegisterResource("Share/ShareReward", () => Scenes.Obj("ShareReward", "UIButtonZ m_ClickCommand=collectsharereward"));
+		EngineLoop.RegisterResource("FacebookIcon", Icon);
+		Add("MapButton", Friend);
+		Add("UIMapHUD", Hud);
+		AddScene("map", () =>
+		{
+			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "facebooksettings");
+			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "friends_stats_screen");
+		});
+		EngineLoop.RegisterScene("friends_stats_screen", () =>
+		{
+			GameObject oScreen = Scenes.Obj("FriendSettings", "FacebookFriendSettingsLauncher", "StageSet m_NextState=map");
+			Scenes.Set(oScreen, "FacebookFriendSettingsLauncher", "m_UI", Resources.Load("UIFacebookFriendSettings") as GameObject);
+		});
+		EngineLoop.RegisterResource("UIFacebookFriendSettings", FriendSettings);
+		EngineLoop.RegisterResource("FriendSetting", () =>
+		{
+			GameObject oSetting = Friend(Scenes.Obj("FriendSetting", "UIFriendSetting"));
+			Scenes.Set(oSetting, "UIFriendSetting", "nameLabel", Scenes.Obj(oSetting.transform, "Name", "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", Scenes.Obj(oSetting.transform, "ShowPhoto", "UIToggle").GetComponent<UIToggle>());
+			return oSetting;
+		});
+		Add("UIGlobal", oUI =>
+		{
+			Scenes.Set(oUI, "UIGlobal", "m_UI.bannerNotificationPrefab", Resources.Load("BannerNotification") as GameObject);
+			return oUI;
+		});
+		EngineLoop.RegisterResource("BannerNotification", () =>
+		{
+			GameObject oBanner = Scenes.Obj("BannerNotification", "UIBannerNotification");
+			Scenes.Set(oBanner, "UIBannerNotification", "m_Msg", Scenes.Obj(oBanner.transform, "Msg", "UILabel").GetComponent<UILabel>());
+			return oBanner;
+		});
+		AddScene("init", Managers);
+	}
+
+	// a scene builder registered before, followed by ours
+	static void AddScene(string sScene, Action oMore)
+	{
+		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Action oFirst = oScenes[sScene];
+		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
+	}
+
+	// a prefab builder registered before, followed by ours
+	static void Add(string sPath, Func<GameObject, GameObject> oMore)
+	{
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Func<UnityEngine.Object> oFirst = oResources[sPath];
+		EngineLoop.RegisterResource(sPath, () => oMore((GameObject)oFirst()));
+	}
+
+	// the common share scene: the camera that takes the picture and the picture's corners
+	static GameObject ShareScene()
+	{
+		GameObject oScene = Scenes.Obj("ShareScene", "ShareScreenshotHelper");
+		Transform t = oScene.transform;
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_Camera", Scenes.Obj(t, "ShareCamera", "Camera").GetComponent<Camera>());
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_TopLeftCorner", Scenes.Obj(t, "TopLeft").transform);
+		Scenes.Set(oScene, "ShareScreenshotHelper", "m_BottomRightCorner", Scenes.Obj(t, "BottomRight").transform);
+		return oScene;
+	}
+
+	// the share popup: a button for each way to share, and no thanks
+	static GameObject ShareUI()
+	{
+		GameObject oUI = Scenes.Obj("UIShare", "UIShare");
+		foreach (string sCommand in new[] { "screenshottofacebook", "tweetscreenshot", "emailscreenshot", "savetodevice", "NoThanks" })
+		{
+			Scenes.Obj(oUI.transform, sCommand, "UIButtonZ m_ClickCommand=" + sCommand);
+		}
+		return oUI;
+	}
+
+	// the map HUD's invite button, and the player's own photo that opens the friends' settings
+	static GameObject Hud(GameObject oHud)
+	{
+		Scenes.Obj(oHud.transform, "InviteFriends", "UIButtonZ m_ClickCommand=invitefriends m_ButtonLocation=MapHUD");
+		Friend(Scenes.Obj(oHud.transform, "FacebookSettings", "UIButtonZ m_ClickCommand=facebooksettings", "UIFacebookFriend", "UIFacebookSettings"));
+		return oHud;
+	}
+
+	// the friends' settings: a page of friends (each with its show-photo box), the page buttons and numbers
+	static GameObject FriendSettings()
+	{
+		GameObject oUI = Scenes.Obj("UIFacebookFriendSettings", "UIFacebookFriendSettings");
+		Transform t = oUI.transform;
+		GameObject oHasFriends = Scenes.Obj(t, "HasFriends");
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "friendsGrid", Scenes.Obj(oHasFriends.transform, "Grid", "UIGrid").GetComponent("UIGrid"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PrevButton", Scenes.Obj(oHasFriends.transform, "Prev", "UIButtonZ m_ClickCommand=prevpage"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NextButton", Scenes.Obj(oHasFriends.transform, "Next", "UIButtonZ m_ClickCommand=nextpage"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageCurrentLabel", Scenes.Obj(oHasFriends.transform, "Page", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageMaxLabel", Scenes.Obj(oHasFriends.transform, "Pages", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_HasFriends", oHasFriends);
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NoFriends", Scenes.Obj(t, "NoFriends"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_LoadingIcon", Scenes.Obj(t, "Loading"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_FriendSettingPrefab", Resources.Load("FriendSetting") as GameObject);
+		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
+		return oUI;
+	}
+
+	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on
+	static GameObject Friend(GameObject oFriend)
+	{
+		UIPrefabHelper oHelper = oFriend.GetComponent<UIPrefabHelper>();
+		if (oHelper == null)
+		{
+			oHelper = oFriend.AddComponent<UIPrefabHelper>();
+		}
+		oHelper.prefabMarkers.Add(new UIPrefabMarker { m_Prefab = Resources.Load("FacebookIcon") as GameObject, m_Marker = Scenes.Obj(oFriend.transform, "FriendIcon") });
+		return oFriend;
+	}
+
+	// a friend's icon: the photo, the loading sign, the stack border for several friends
+	static GameObject Icon()
+	{
+		GameObject oIcon = Scenes.Obj("FacebookIcon", "UIFacebookIcon", "UIPrefabHelper");
+		Transform t = oIcon.transform;
+		Scenes.Set(oIcon, "UIFacebookIcon", "iconTexture", Scenes.Obj(t, "Photo", "UITexture").GetComponent("UITexture"));
+		Scenes.Set(oIcon, "UIFacebookIcon", "loadingIconRoot", Scenes.Obj(t, "Loading"));
+		Scenes.Set(oIcon, "UIFacebookIcon", "m_BoarderStack", Scenes.Obj(t, "BoarderStack"));
+		return oIcon;
+	}
+
+	// the managers under Game: friends' pictures, sharing, photos
+	static void Managers()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		Scenes.Obj(tGame, "zFacebookImageCache", "zFacebookImageCache");
+		Scenes.Obj(tGame, "IntermittentShareManager", "IntermittentShareManager m_CommonScenePrefab=Share/CommonScene m_CommonUIPrefab=Share/UIShare");
+		Scenes.Obj(tGame, "zSocial", "zSocial m_ShareRewardPrefab=Share/ShareReward");
+		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
+	}
+
+	// a chapter cutscene: one scene (with its share scene, if any), then the continue popup; the stage goes back to the map
+	static void Cutscene(GameObject oShare)
+	{
+		GameObject oCutscene = Scenes.Obj("ChapterCutscene", "ChapterCutscene", "StageSet m_NextState=map");
+		ChapterCutscene.Cutscene.Scene oScene = new ChapterCutscene.Cutscene.Scene { m_ScenePrefab = Resources.Load("Cutscenes/ChapterScene") as GameObject, m_SharePrefab = oShare };
+		Scenes.Set(oCutscene, "ChapterCutscene", "m_Cutscene.m_Scenes", new List<ChapterCutscene.Cutscene.Scene> { oScene });
+		Scenes.Set(oCutscene, "ChapterCutscene", "m_ContinueUI", Resources.Load("Cutscenes/ContinueUI") as GameObject);
+	}
+
+	// the story stop popup: title, chapter stars, its next button
+	static GameObject ContinueUI()
+	{
+		GameObject oUI = Scenes.Obj("ContinueUI", "UIStoryStopShare");
+		Transform t = oUI.transform;
+		Scenes.Set(oUI, "UIStoryStopShare", "m_TitleLabel", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIStoryStopShare", "m_StarLabel", Scenes.Obj(t, "Stars", "UILabel").GetComponent<UILabel>());
+		GameObject oStar2 = Scenes.Obj(t, "Star2");
+		GameObject oStar3 = Scenes.Obj(t, "Star3");
+		oStar2.SetActive(false);
+		oStar3.SetActive(false);
+		Scenes.Set(oUI, "UIStoryStopShare", "m_Star2", oStar2);
+		Scenes.Set(oUI, "UIStoryStopShare", "m_Star3", oStar3);
+		Scenes.Set(oUI, "UIStoryStopShare", "MidStopDisable", new List<GameObject> { Scenes.Obj(t, "ChapterStars") });
+		Scenes.Obj(t, "Next", "UIButtonZ m_ClickCommand=next");
+		return oUI;
+	}
+}

@@ -1,0 +1,181 @@
+using System.Linq;
+using System.Net.Http;
+using Facebook.Unity;
+using UnityEngine;
+using Xunit;
+
+// Issue 16's jobs as the start joins them: friends, requests and gifts, high scores, sharing and cutscenes.
+public class FriendJobsTests
+{
+	static void ToTitle()
+	{
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+	}
+
+	static void ToMap()
+	{
+		ToTitle();
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+	}
+
+	// the test's own login (Ann, 10001) through the title's login button, with friends who play (10002 on: the server
+	// keeps their game data; the first has passed two levels), then the map
+	static void LogInWithFriendsToMap(int nFriends)
+	{
+		ToTitle();
+		// a player who has played the first level and skipped the photo: the login brings him back, not to the puzzle or the photo booth
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local);
+		string sFriends = "";
+		using (HttpClient oHttp = new HttpClient())
+		{
+			for (int i = 0; i < nFriends; i++)
+			{
+				string sId = (10002 + i).ToString();
+				string sData = "{\"FacebookId\":\"" + sId + "\",\"FirstName\":\"F" + i + "\"" + (i == 0 ? ",\"HighScorePerLevel\":[900,700]" : "") + "}";
+				Assert.True(oHttp.PostAsync(ParseServer.Url + "classes/UserData", new StringContent(sData)).Result.IsSuccessStatusCode);
+				sFriends += (i > 0 ? "," : "") + "{\"id\":\"" + sId + "\",\"first_name\":\"F" + i + "\",\"name\":\"F" + i + " Ray\"}";
+			}
+		}
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\",\"token_for_business\":\"biz-10001\"}";
+		FB.GraphAnswers["/me/friends"] = "{\"data\":[" + sFriends + "]}";
+		FB.GraphAnswers["/me/invitable_friends"] = "{\"data\":[{\"id\":\"inv-10003\",\"name\":\"Cy Dee\",\"first_name\":\"Cy\",\"picture\":{\"data\":{\"url\":\"\"}}}]}";
+		FB.GraphAnswers["/me/permissions"] = "{\"data\":[{\"permission\":\"user_friends\",\"status\":\"granted\"}]}";
+		Scenes.Click("facebooklogin");
+		Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn && (Scenes.GameState() == "title" || Scenes.GameState() == "map"), 1200), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(30);
+		if (Scenes.GameState() == "title")
+		{
+			Scenes.Click("play");
+		}
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+	}
+
+	static bool Active(string sCommand)
+	{
+		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == sCommand && b.gameObject.activeInHierarchy);
+	}
+
+	// logged in, the map's sync loads the friends who play and shows each at the level he has reached
+	[Fact]
+	public void FriendsWithTheAppAreLoadedAndShownOnTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		LogInWithFriendsToMap(6);
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
+		EngineLoop.RunFrames(60);
+		Assert.Equal(6, zFriendFlixFriendDataManager.instance.getFriendsWithAppCount());
+		UIFacebookFriend oNode = Object.FindObjectsOfType<MapNode>().First(n => n.name == "3").GetComponent<UIFacebookFriend>();
+		Assert.Equal("10002", oNode.friend.getString(zUser.data.FacebookId, string.Empty));
+		Assert.NotNull(oNode.icon);
+		Assert.Null(Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").GetComponent<UIFacebookFriend>().friend);
+
+		// the friends' settings (the player's own photo on the map): five friends a page, and a second page
+		Scenes.Click("facebooksettings");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "friends_stats_screen" && Object.FindObjectsOfType<UIFriendSetting>().Length == 5, 600), "state: " + Scenes.GameState());
+		Assert.Equal("/2", Object.FindObjectOfType<UIFacebookFriendSettings>().m_PageMaxLabel.text);
+		Scenes.Click("nextpage");
+		EngineLoop.RunFrames(5);
+		Assert.Single(Object.FindObjectsOfType<UIFriendSetting>());
+		Scenes.Click("prevpage");
+		EngineLoop.RunFrames(5);
+		Assert.Equal(5, Object.FindObjectsOfType<UIFriendSetting>().Length);
+
+		// a tap on a friend's box (NGUI's onChange calls the setting) hides his photo: his id joins the list the head sync leaves out
+		UIFriendSetting oSetting = Object.FindObjectsOfType<UIFriendSetting>().First();
+		string sHidden = oSetting.friend.getString(zUser.data.FacebookId, string.Empty);
+		Assert.True(oSetting.checkBox.value);
+		oSetting.checkBox.value = false;
+		oSetting.onCheckboxToggled();
+		Assert.Equal(new[] { sHidden }, zCurrentUser.instance.getListString("ExcludeFriendPhotosList"));
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
+
+	// the chapter's mid-level cutscene (as a first pass of its mid level asks for it) plays its scene, freezes
+	// on its last frame with the story stop popup, and its next button moves on through Game.Get.Next()
+	[Fact]
+	public void MidLevelCutscenePlaysAndNextGoesBackToTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(1).levelInfo);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chaptermidlevel, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chaptermidlevel", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(5);
+		Assert.NotNull(GameObject.Find("ChapterScene(Clone)"));
+
+		Assert.True(EngineLoop.RunUntil(() => Active("next"), 1500));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(Object.FindObjectOfType<UIStoryStopShare>().MidStopDisable[0].activeSelf);
+		Scenes.Click("next");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(GameObject.Find("ChapterScene(Clone)"));
+		ParseServer.Stop();
+	}
+
+	// the chapter's outro (its last level passed) shares the chapter's story: each way to share goes out through
+	// the game's share services, and no thanks moves on through Game.Get.Next()
+	[Fact]
+	public void OutroSharesItsStoryAndNoThanksMovesOn()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(2).levelInfo);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chapteroutro, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Active("tweetscreenshot"), 1500), "state: " + Scenes.GameState());
+
+		Scenes.Click("tweetscreenshot");
+		EngineLoop.RunFrames(60);
+		Assert.Contains(TwitterSNS.Calls, c => c.StartsWith("PostImage"));
+		Scenes.Click("emailscreenshot");
+		EngineLoop.RunFrames(60);
+		Assert.Contains(Prime31.EtceteraAndroid.Calls, c => c.StartsWith("showEmailComposer(, #Chapter_Stop_Email_Subject") && c.EndsWith(".png)"));
+
+		// the test's own login, with the right to publish: the story's picture goes to the player's photos
+		FB.TestLogIn("10001", "token-10001", "public_profile", "publish_actions");
+		FB.GraphAnswers["/me/permissions"] = "{\"data\":[{\"permission\":\"publish_actions\",\"status\":\"granted\"}]}";
+		FB.GraphAnswers["/me/photos"] = "{\"id\":\"photo-1\"}";
+		Scenes.Click("screenshottofacebook");
+		EngineLoop.RunFrames(120);
+		Assert.Contains("API(POST, me/photos)", FB.Calls);
+		Assert.Equal(1, zCurrentUser.instance.getInt("FacebookShareCount", 0, UserDataStore.Local));
+		FB.LogOut();
+
+		Scenes.Click("NoThanks");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
+
+	// the map's invite button: logged out it asks for a login (cancelled: back to the map); with the test's own
+	// login the request dialog goes out and the friends the player picked are counted as invited
+	[Fact]
+	public void InviteFriendsAsksForALoginThenSendsTheRequest()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local); // else a login sends a player without a photo to the photo booth
+		Scenes.Click("invitefriends");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "login", 600), "state: " + Scenes.GameState());
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Assert.DoesNotContain(FB.Calls, c => c.StartsWith("AppRequest"));
+
+		FB.TestLogIn("10001", "token-10001", "public_profile", "user_friends");
+		FB.AppRequestAnswer = "{\"request\":\"r1\",\"to\":[\"10002\",\"10003\"]}";
+		Scenes.Click("invitefriends");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("AppRequest(#UI_GameTitlePlay, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(2, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
+		Assert.Equal("#Invites_Sent", Object.FindObjectOfType<UIBannerNotification>().m_Msg.text);
+		Assert.Equal("map", Scenes.GameState());
+		ParseServer.Stop();
+	}
+}
