@@ -22,7 +22,8 @@ public static class SettingsScenes
 
 	public static void Register()
 	{
-		Add("boot", Audio);
+		RenrobexAndroidPlugin.Install();
+		Add("boot", () => { Audio(); Services(); });
 		Add("map", () => Pane(null));
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
@@ -75,6 +76,17 @@ public static class SettingsScenes
 		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
 	}
 
+	// the notifications and the support desk under Game; the device's screen
+	static void Services()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		Scenes.Obj(tGame, "zLocalNotification", "zLocalNotification");
+		Scenes.Obj(tGame, "HelpshiftGame", "HelpshiftGame");
+		GameObject oScreen = new GameObject("DeviceScreen");
+		oScreen.AddComponent<DeviceScreen>();
+		UnityEngine.Object.DontDestroyOnLoad(oScreen);
+	}
+
 	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out
 	static void Pane(Transform tParent)
 	{
@@ -87,12 +99,13 @@ public static class SettingsScenes
 		GameObject oSfx = Scenes.Obj(t, "Sfx", "UIButtonZ m_ClickCommand=SFXControl", "UISprite");
 		GameObject oVersion = Scenes.Obj(t, "Version", "UIButtonZ m_ClickCommand=ShowVersionAndUserId");
 		GameObject oLogout = Scenes.Obj(t, "Logout", "UIButtonZ m_ClickCommand=logout");
+		GameObject oSupport = Scenes.Obj(t, "Support", "UIHelpshiftButton m_Action=ShowConversation");
 		Scenes.Set(oPane, "UISettingsPane", "m_ExpandButton", oExpand);
 		Scenes.Set(oPane, "UISettingsPane", "m_CollapseButton", oCollapse);
 		Scenes.Set(oPane, "UISettingsPane", "m_MusicImage", oMusic.GetComponent("UISprite"));
 		Scenes.Set(oPane, "UISettingsPane", "m_SfxImage", oSfx.GetComponent("UISprite"));
 		Scenes.Set(oPane, "UISettingsPane", "m_SettingsChangedPrefab", Resources.Load("SettingsChangeDisplay"));
-		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout };
+		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout, oSupport };
 		Scenes.Set(oPane, "UISettingsPane", "m_ActiveOnlyWhenExpandedList", oExpanded);
 		oExpanded.ForEach(o => o.SetActive(false));
 	}
@@ -128,5 +141,30 @@ public class Speaker : MonoBehaviour
 		float fDb;
 		string sParameter = oSource.outputAudioMixerGroup != null && oSource.outputAudioMixerGroup.name == "Music" ? "MusicVolume" : "SfxVolume";
 		return oSource.volume > 0f && (!oMixer.GetFloat(sParameter, out fDb) || fDb > -80f);
+	}
+}
+
+// The device's screen: what the native plug-ins show (dialogs, web views, notifications, the support desk),
+// one line for each call that the game made to them.
+public class DeviceScreen : MonoBehaviour
+{
+	readonly Dictionary<List<string>, int> m_Shown = new Dictionary<List<string>, int>();
+
+	void LateUpdate()
+	{
+		Show("device", Prime31.EtceteraAndroid.Calls);
+		Show("plugin", RenrobexAndroidPlugin.Calls);
+		Show("helpshift", Helpshift.HelpshiftSdk.Calls);
+	}
+
+	void Show(string sWho, List<string> oCalls)
+	{
+		int n;
+		m_Shown.TryGetValue(oCalls, out n);
+		for (; n < oCalls.Count; n++)
+		{
+			Console.WriteLine(sWho + ": " + oCalls[n]);
+		}
+		m_Shown[oCalls] = n;
 	}
 }

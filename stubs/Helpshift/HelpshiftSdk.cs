@@ -1,5 +1,7 @@
-// Stand-in for the Helpshift support SDK: records each call, shows nothing, contacts no one.
+// Stand-in for the Helpshift support SDK: records each call, shows nothing, contacts no one. Opening the
+// FAQ or a conversation asks the game's receiver (the "zHelpshift" object) for the user's meta data, as the SDK does.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Helpshift
 {
@@ -18,11 +20,23 @@ namespace Helpshift
 		public void registerSessionDelegates() { Record("registerSessionDelegates"); }
 		public void install() { Record("install"); }
 		public int getNotificationCount(bool isAsync) { Record("getNotificationCount", isAsync); return 0; }
-		public void showFAQs() { Record("showFAQs"); }
-		public void showConversation() { Record("showConversation"); }
+		public void showFAQs() { Record("showFAQs"); AskMetaData(); }
+		public void showConversation() { Record("showConversation"); AskMetaData(); }
 		public void leaveBreadCrumb(string breadCrumb) { Record("leaveBreadCrumb", breadCrumb); }
 		public void showAlertToRateAppWithURL(string url) { Record("showAlertToRateAppWithURL", url); }
 		public void setUserIdentifier(string userIdentifier) { Record("setUserIdentifier", userIdentifier); }
-		public void updateMetaData(Dictionary<string, object> metaData) { Record("updateMetaData"); }
+		public void updateMetaData(Dictionary<string, object> metaData)
+		{
+			Record("updateMetaData", string.Join(", ", metaData.Select(p => p.Key + "=" + (p.Value is string[] a ? string.Join("|", a) : p.Value))));
+		}
+
+		static void AskMetaData()
+		{
+			UnityEngine.GameObject oReceiver = UnityEngine.GameObject.Find("zHelpshift");
+			if (oReceiver != null)
+			{
+				oReceiver.SendMessage("updateMetaData", string.Empty);
+			}
+		}
 	}
 }

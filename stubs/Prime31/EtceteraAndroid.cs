@@ -28,6 +28,10 @@ namespace Prime31
 
 		public static void setAlertDialogTheme(int theme) { Record("setAlertDialogTheme", theme); }
 		public static void showAlert(string title, string message, string positiveButton, string negativeButton) { Record("showAlert", title, message, positiveButton, negativeButton); }
+		public static void showAlert(string title, string message, string positiveButton) { Record("showAlert", title, message, positiveButton); }
+		public static void promptToTakePhoto(string name) { Record("promptToTakePhoto", name); }
+		public static void promptForPictureFromAlbum(string name) { Record("promptForPictureFromAlbum", name); }
+		public static bool saveImageToGallery(string pathToPhoto, string title) { Record("saveImageToGallery", pathToPhoto, title); return false; }
 		public static void showProgressDialog(string title, string message) { Record("showProgressDialog", title, message); }
 		public static void hideProgressDialog() { Record("hideProgressDialog"); }
 		public static void showWebView(string url) { Record("showWebView", url); }

@@ -59,6 +59,11 @@ public static class RenrobexPlugin
 		Call("setKeepAliveNotificationData", sTitle, sMessage, sSmallIcon, sLargeIcon);
 	}
 
+	public static void RunDummyMediaScannerIntent(string sFilePath)
+	{
+		Call("runDummyMediaScannerIntent", sFilePath);
+	}
+
 	public static void StartAudioListener()
 	{
 		Call("startAudioListener");
