@@ -32,6 +32,7 @@ public static class SettingsScenes
 			Scenes.Set(oDisplay, "UISettingsChangeDisplay", "m_TextLabel", oText.GetComponent("UILabel"));
 			return oDisplay;
 		});
+		EngineLoop.RegisterResource("DynamicMessagePopup", DynamicMessagePopup);
 	}
 
 	// a scene builder that game-core's Scenes registered, followed by ours
@@ -76,15 +77,30 @@ public static class SettingsScenes
 		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
 	}
 
-	// the notifications and the support desk under Game; the device's screen
+	// the notifications, the support desk, the credits and the server's messages under Game; the device's screen
 	static void Services()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
 		Scenes.Obj(tGame, "zLocalNotification", "zLocalNotification");
 		Scenes.Obj(tGame, "HelpshiftGame", "HelpshiftGame");
+		Scenes.Obj(tGame, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
+		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");
 		GameObject oScreen = new GameObject("DeviceScreen");
 		oScreen.AddComponent<DeviceScreen>();
 		UnityEngine.Object.DontDestroyOnLoad(oScreen);
+	}
+
+	// a server message's popup: its text (the "Body" that the message's strings replace) and the seen button
+	static GameObject DynamicMessagePopup()
+	{
+		GameObject oPopup = Scenes.Obj("DynamicMessagePopup", "UIDynamicMessagePopup");
+		GameObject oBody = Scenes.Obj(oPopup.transform, "Body", "UILabel");
+		Scenes.Obj(oPopup.transform, "Seen", "UIButtonZ m_ClickCommand=message_seen");
+		object oLabel = Activator.CreateInstance(Scenes.Find("UIDynamicMessagePopup").GetNestedType("DynamicLabel"));
+		Scenes.Set(oLabel, "m_Key", "Body");
+		Scenes.Set(oLabel, "m_Label", oBody.GetComponent("UILabel"));
+		((System.Collections.IList)Scenes.Find("UIDynamicMessagePopup").GetField("m_DynamicLabels").GetValue(oPopup.GetComponent("UIDynamicMessagePopup"))).Add(oLabel);
+		return oPopup;
 	}
 
 	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,8 @@ public class SettingsJobsTests
 		Assert.Equal(!bMusic, LocalSaveData.getBool("EnableMusic", true));
 		Assert.Equal(bMusic ? "#SettingsChange_Music_Off" : "#SettingsChange_Music_On", Object.FindObjectOfType<UISettingsChangeDisplay>().m_TextLabel.text);
 		Click("MusicControl");
+		Click("ShowVersionAndUserId");
+		Assert.Contains(Prime31.EtceteraAndroid.Calls, c => c.StartsWith("showAlert(Version, DeviceID: " + zApplication.deviceID) && c.Contains("Version: " + zApplication.getVersion()));
 		Click("settings_collapse");
 		Assert.False(GameObject.Find("SettingsPane").transform.Find("Music").gameObject.activeInHierarchy);
 		ParseServer.Stop();
@@ -61,6 +64,94 @@ public class SettingsJobsTests
 		Assert.DoesNotContain("GeneralWhoosh", Speaker.Heard);
 		Click("settings_expand");
 		Click("SFXControl");
+		ParseServer.Stop();
+	}
+
+	// a notification is scheduled with the device when the game is paused, and its reward is credited on
+	// resume once it has fired
+	[Fact]
+	public void NotificationScheduledOnPauseCreditedOnResume()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		zLocalNotification.instance.m_Notifications.Add(new zLocalNotification.Notification
+		{
+			m_ID = "ComeBack", m_Msg = "#Notification_ComeBack", m_TitleAndroid = "#UI_GameTitle", m_TickerAndroid = "#UI_GameTitle",
+			m_Event = zLocalNotification.Notification.eEvent.SessionEnd, m_MinHoursLater = 2f, m_OneTimeOnly = true,
+			m_ExcludedIDs = new List<string>(), m_Qualifications = new List<string>(), m_OverrideRewards = new List<zLocalNotification.QualifiedRewardSet>(),
+			m_Rewards = new LoginRewards.RewardSet(new List<LoginRewards.RewardItem> { new LoginRewards.RewardItem(25, zFriendFlixUser.GiftTypes.Coins) }),
+		});
+
+		EngineLoop.SendApplicationPause(true);
+		EngineLoop.RunFrames(30);
+		string sScheduled = RenrobexAndroidPlugin.Calls.Find(c => c.StartsWith("scheduleNotification(") && c.Contains("#Notification_ComeBack"));
+		Assert.InRange(long.Parse(sScheduled.Substring(21).Split(',')[0]), 7190, 7200);
+		string sPosted = LocalSaveData.getString("PostedLocalNotifications", string.Empty);
+		Assert.StartsWith("ComeBack,", sPosted);
+
+		// three hours pass while the game is away: the notification fired an hour ago
+		string[] aFields = sPosted.Split(',');
+		LocalSaveData.setString("PostedLocalNotifications", "ComeBack," + System.DateTime.UtcNow.AddHours(-1).ToString("u") + "," + aFields[2]);
+		EngineLoop.SendApplicationPause(false);
+		EngineLoop.RunFrames(30);
+		Assert.Contains("Coins|25|", LocalSaveData.getString("CreditsEarned", string.Empty));
+		Assert.Contains("cancelNotification(" + aFields[2] + ")", RenrobexAndroidPlugin.Calls);
+		Assert.Equal("ComeBack", LocalSaveData.getString("LocalNotificationsUsed", string.Empty));
+
+		// a one-time notification is not posted again
+		int nScheduled = RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification")).Count;
+		EngineLoop.SendApplicationPause(true);
+		EngineLoop.RunFrames(30);
+		Assert.Equal(nScheduled, RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification")).Count);
+		ParseServer.Stop();
+	}
+
+	// the settings pane's support button opens the support desk, which is given the player's data
+	[Fact]
+	public void SupportOpensHelpshiftWithTheUsersData()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		Click("settings_expand");
+		GameObject.Find("SettingsPane").transform.Find("Support").gameObject.SendMessage("OnClick");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("showConversation()", Helpshift.HelpshiftSdk.Calls);
+		string sMeta = Helpshift.HelpshiftSdk.Calls.Find(c => c.StartsWith("updateMetaData"));
+		Assert.NotNull(sMeta);
+		Assert.Contains("DeviceID=" + zApplication.deviceID, sMeta);
+		Assert.Contains("Version=" + zApplication.getVersion(), sMeta);
+		Assert.Contains("CoinBank=" + zFriendFlixUser.coins(zCurrentUser.instance), sMeta);
+		ParseServer.Stop();
+	}
+
+	// a message that the server's game data schedules now shows on the map with its text; seen, its gift is
+	// credited once and the seen-state is saved
+	[Fact]
+	public void ServerMessageShownSeenAndGiftCreditedOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sMessage = "{\"MessageID\":\"Welcome\",\"StartDate\":\"2000-01-01\",\"EndDate\":\"2100-01-01\",\"HardEndDate\":\"2100-01-01\"," +
+			"\"ShowFrequencyHours\":24,\"TotalNumberTimesShownMax\":3,\"PrefabName\":\"DynamicMessagePopup\"," +
+			"\"PrefabStrings\":[{\"StringID\":\"Body\",\"NewString\":{\"English\":\"Welcome back, chef!\"}}]," +
+			"\"GiftedItems\":[{\"gift\":\"Coins\",\"quantity\":50,\"GiftMessage\":{\"English\":\"A welcome gift\"}}]}";
+		var oConfig = new System.Text.Json.Nodes.JsonArray { new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage } };
+		var oGameData = new System.Text.Json.Nodes.JsonObject { ["GameConfig"] = oConfig.ToJsonString(), ["Qualifications"] = "[]", ["Credits"] = "[]" };
+		using (var oClient = new System.Net.Http.HttpClient())
+		{
+			oClient.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(oGameData.ToJsonString())).Result.EnsureSuccessStatusCode();
+		}
+		ToMap();
+
+		GameObject oPopup = GameObject.Find("DynamicMessagePopup(Clone)");
+		Assert.NotNull(oPopup);
+		Assert.Equal("Welcome back, chef!", oPopup.transform.Find("Body").GetComponent<UILabel>().text);
+		Assert.Contains("\"NumTimesSeen\":1", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
+		Click("message_seen");
+		EngineLoop.RunFrames(60);
+		Assert.Null(GameObject.Find("DynamicMessagePopup(Clone)"));
+		string sCredits = LocalSaveData.getString("CreditsEarned", string.Empty);
+		Assert.Contains("Coins|50|A welcome gift", sCredits);
+		Assert.Contains("\"HasReceivedGifts\":true", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
 		ParseServer.Stop();
 	}
 }
