@@ -154,4 +154,27 @@ public class SettingsJobsTests
 		Assert.Contains("\"HasReceivedGifts\":true", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
 		ParseServer.Stop();
 	}
+
+	// a device with little memory plays at low quality; the debug menu's item that the game adds for it changes that
+	[Fact]
+	public void QualityFollowsTheDeviceClass()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_MEMORY", "512");
+		try
+		{
+			ToMap();
+			Assert.True(zApplication.isLowMemoryDevice);
+			Assert.Equal(Game.eQuality.low, Game.Get.qualityLevel);
+			Assert.Equal(15, zCurrentUser.instance.MaxFacebookFriends);
+			Assert.True(DebugMenu.GetBool("Device/LowMemorySetup"));
+			DebugMenu.SetBool("Device/LowMemorySetup", false);
+			Assert.Equal(Game.eQuality.normal, Game.Get.qualityLevel);
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_MEMORY", null);
+			ParseServer.Stop();
+		}
+	}
 }

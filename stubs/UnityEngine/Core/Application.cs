@@ -65,7 +65,7 @@ namespace UnityEngine
 		public static string operatingSystem { get { return "Android OS 9 / API-28"; } }
 		public static int processorCount { get { return 4; } }
 		public static string processorType { get { return "ARMv7"; } }
-		public static int systemMemorySize { get { return 2048; } }
+		public static int systemMemorySize { get { return int.TryParse(Environment.GetEnvironmentVariable("UNITY_SYSTEM_MEMORY"), out int n) ? n : 2048; } }
 	}
 
 	public static class StackTraceUtility
