@@ -41,6 +41,19 @@ public static class ParseServer
 		int nPort = ((IPEndPoint)oProbe.LocalEndpoint).Port;
 		oProbe.Stop();
 
+		// the objects the server already holds, by class, from the file that PARSE_SERVER_DATA names (once a process)
+		string sData = Environment.GetEnvironmentVariable("PARSE_SERVER_DATA");
+		if (!string.IsNullOrEmpty(sData) && ms_nNextID == 0)
+		{
+			foreach (KeyValuePair<string, JsonNode> oClass in JsonNode.Parse(File.ReadAllText(sData)).AsObject())
+			{
+				foreach (JsonNode oFields in oClass.Value.AsArray())
+				{
+					Create(oClass.Key, oFields.AsObject());
+				}
+			}
+		}
+
 		Url = "http://127.0.0.1:" + nPort + "/";
 		ms_oListener = new HttpListener();
 		ms_oListener.Prefixes.Add(Url);
