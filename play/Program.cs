@@ -36,7 +36,7 @@ public static class Program
 				case "type": TypeText(sArg); Frames(30); break;
 				case "drag": Drag(sArg); break;
 				case "at": At(sArg); break;
-				case "tap": GameObject.Find(sArg).SendMessage("OnClick"); Frames(30); break;
+				case "tap": GameObject.Find(sArg)?.SendMessage("OnClick"); Frames(30); break;
 				case "pause": EngineLoop.SendApplicationPause(sArg != "end"); Frames(30); break;
 				case "wait": Frames(int.Parse(sArg)); break;
 				case "state": Console.WriteLine("state: " + Scenes.GameState()); break;

@@ -33,6 +33,15 @@ public static class SettingsScenes
 			return oDisplay;
 		});
 		EngineLoop.RegisterResource("DynamicMessagePopup", DynamicMessagePopup);
+		EngineLoop.RegisterResource("UpdateRequiredPopup", UpdateRequiredPopup);
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
+		EngineLoop.RegisterResource("UIGlobal", () =>
+		{
+			GameObject oGlobal = (GameObject)oUI();
+			Scenes.Set(oGlobal, "UIGlobal", "m_UI.m_UpdateRequiredPrefab", Resources.Load("UpdateRequiredPopup"));
+			return oGlobal;
+		});
 	}
 
 	// a scene builder that game-core's Scenes registered, followed by ours
@@ -100,6 +109,15 @@ public static class SettingsScenes
 		Scenes.Set(oLabel, "m_Key", "Body");
 		Scenes.Set(oLabel, "m_Label", oBody.GetComponent("UILabel"));
 		((System.Collections.IList)Scenes.Find("UIDynamicMessagePopup").GetField("m_DynamicLabels").GetValue(oPopup.GetComponent("UIDynamicMessagePopup"))).Add(oLabel);
+		return oPopup;
+	}
+
+	// the required-update popup: its download button calls the popup's OnDownloadPressed
+	static GameObject UpdateRequiredPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UpdateRequiredPopup", "UIAppUpdateRequiredPopup");
+		GameObject oDownload = Scenes.Obj(oPopup.transform, "Download", "UIButtonMessage functionName=OnDownloadPressed");
+		Scenes.Set(oDownload, "UIButtonMessage", "target", oPopup);
 		return oPopup;
 	}
 

@@ -16,6 +16,16 @@ public class SettingsJobsTests
 		EngineLoop.RunFrames(30);
 	}
 
+	// the live game data on the server before the game starts: these game config entries
+	static void Serve(params System.Text.Json.Nodes.JsonObject[] aEntries)
+	{
+		var oGameData = new System.Text.Json.Nodes.JsonObject { ["GameConfig"] = new System.Text.Json.Nodes.JsonArray(aEntries).ToJsonString(), ["Qualifications"] = "[]", ["Credits"] = "[]" };
+		using (var oClient = new System.Net.Http.HttpClient())
+		{
+			oClient.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(oGameData.ToJsonString())).Result.EnsureSuccessStatusCode();
+		}
+	}
+
 	// as the start does: the click, then 30 frames
 	static void Click(string sCommand)
 	{
@@ -134,12 +144,7 @@ public class SettingsJobsTests
 			"\"ShowFrequencyHours\":24,\"TotalNumberTimesShownMax\":3,\"PrefabName\":\"DynamicMessagePopup\"," +
 			"\"PrefabStrings\":[{\"StringID\":\"Body\",\"NewString\":{\"English\":\"Welcome back, chef!\"}}]," +
 			"\"GiftedItems\":[{\"gift\":\"Coins\",\"quantity\":50,\"GiftMessage\":{\"English\":\"A welcome gift\"}}]}";
-		var oConfig = new System.Text.Json.Nodes.JsonArray { new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage } };
-		var oGameData = new System.Text.Json.Nodes.JsonObject { ["GameConfig"] = oConfig.ToJsonString(), ["Qualifications"] = "[]", ["Credits"] = "[]" };
-		using (var oClient = new System.Net.Http.HttpClient())
-		{
-			oClient.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(oGameData.ToJsonString())).Result.EnsureSuccessStatusCode();
-		}
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage });
 		ToMap();
 
 		GameObject oPopup = GameObject.Find("DynamicMessagePopup(Clone)");
@@ -176,5 +181,19 @@ public class SettingsJobsTests
 			System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_MEMORY", null);
 			ParseServer.Stop();
 		}
+	}
+
+	// the config requires a newer version than this app: the required-update popup shows and its button opens the store
+	[Fact]
+	public void OutdatedVersionShowsTheRequiredUpdatePopup()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "Game AppUpdateRequiredGooglePlayVersion", ["Value"] = "2.0.0" });
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UpdateRequiredPopup(Clone)") != null, 3000), "state: " + Scenes.GameState());
+		GameObject.Find("UpdateRequiredPopup(Clone)").transform.Find("Download").gameObject.SendMessage("OnClick");
+		EngineLoop.RunFrames(60);
+		Assert.Contains("market://details?id=" + TrackedBundleVersion.identifier, Application.OpenedURLs);
+		ParseServer.Stop();
 	}
 }

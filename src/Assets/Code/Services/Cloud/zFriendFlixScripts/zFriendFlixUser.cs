@@ -115,7 +115,7 @@ public class zFriendFlixUser : MonoBehaviour
 
     void OnEnable()
     {
-        m_EventBank = new ZEventBank(ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent));
+        m_EventBank = new ZEventBank(ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent), ZEventBank.Listener<GameConfigUpdatedEvent>(OnGameConfigUpdatedEvent));
     }
 
     void OnDisable()
@@ -398,6 +398,15 @@ public class zFriendFlixUser : MonoBehaviour
     public void LifeForPhotoReset()
     {
         m_bLifeForPhotoAccepted = false;
+    }
+
+    // an app older than the version that the config requires asks to be updated
+    void OnGameConfigUpdatedEvent(GameConfigUpdatedEvent e)
+    {
+        if (zApplication.versionNumber < zApplication.ConvertVersionNumber(AppUpdateRequiredVersion, 0))
+        {
+            ZEventSystem.Raise(new ShowUpdateRequiredEvent());
+        }
     }
 
     void OnPhotoboothDoneEvent(PhotoboothDoneEvent e)
