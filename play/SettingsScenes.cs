@@ -121,7 +121,8 @@ public static class SettingsScenes
 		return oPopup;
 	}
 
-	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out
+	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out, support,
+	// the notification settings
 	static void Pane(Transform tParent)
 	{
 		GameObject oPane = Scenes.Obj(tParent, "SettingsPane", "UISettingsPane");
@@ -140,6 +141,12 @@ public static class SettingsScenes
 		Scenes.Set(oPane, "UISettingsPane", "m_SfxImage", oSfx.GetComponent("UISprite"));
 		Scenes.Set(oPane, "UISettingsPane", "m_SettingsChangedPrefab", Resources.Load("SettingsChangeDisplay"));
 		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout, oSupport };
+		foreach (string sType in new[] { "LivesRefilled", "NextQuest", "NextDailyReward" })
+		{
+			GameObject oSetting = Scenes.Obj(t, sType + "Notifications", "UIToggle", "UINotificationSetting m_NotificationType=" + sType);
+			Scenes.Set(oSetting, "UINotificationSetting", "m_CheckBox", oSetting.GetComponent("UIToggle"));
+			oExpanded.Add(oSetting);
+		}
 		Scenes.Set(oPane, "UISettingsPane", "m_ActiveOnlyWhenExpandedList", oExpanded);
 		oExpanded.ForEach(o => o.SetActive(false));
 	}

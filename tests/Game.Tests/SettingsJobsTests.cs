@@ -108,11 +108,25 @@ public class SettingsJobsTests
 		Assert.Contains("cancelNotification(" + aFields[2] + ")", RenrobexAndroidPlugin.Calls);
 		Assert.Equal("ComeBack", LocalSaveData.getString("LocalNotificationsUsed", string.Empty));
 
-		// a one-time notification is not posted again
-		int nScheduled = RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification")).Count;
+		// out of lives, the lives notification is posted; a one-time notification is not posted again
+		zLocalNotification.instance.m_Notifications[0].m_ID = "LivesFull";
+		zLocalNotification.instance.m_Notifications[0].m_Msg = "#Notification_LivesFull";
+		zLocalNotification.instance.m_Notifications[0].m_Event = zLocalNotification.Notification.eEvent.LivesRefilled;
+		Game.Get.progressTracking.life.SetCount(0);
 		EngineLoop.SendApplicationPause(true);
 		EngineLoop.RunFrames(30);
-		Assert.Equal(nScheduled, RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification")).Count);
+		Assert.Single(RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification") && c.Contains("#Notification_ComeBack")));
+		Assert.Single(RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification") && c.Contains("#Notification_LivesFull")));
+		EngineLoop.SendApplicationPause(false);
+		EngineLoop.RunFrames(30);
+
+		// turned off in the settings, it is not
+		Click("settings_expand");
+		GameObject.Find("SettingsPane").transform.Find("LivesRefilledNotifications").gameObject.SendMessage("OnClick");
+		Assert.False(LocalSaveData.getBool("EnableLocalNotifications_LivesRefilled", true));
+		EngineLoop.SendApplicationPause(true);
+		EngineLoop.RunFrames(30);
+		Assert.Single(RenrobexAndroidPlugin.Calls.FindAll(c => c.StartsWith("scheduleNotification") && c.Contains("#Notification_LivesFull")));
 		ParseServer.Stop();
 	}
 
