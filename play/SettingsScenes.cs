@@ -22,7 +22,8 @@ public static class SettingsScenes
 
 	public static void Register()
 	{
-		Add("boot", Audio);
+		RenrobexAndroidPlugin.Install();
+		Add("boot", () => { Audio(); Services(); });
 		Add("map", () => Pane(null));
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
@@ -30,6 +31,16 @@ public static class SettingsScenes
 			GameObject oText = Scenes.Obj(oDisplay.transform, "Text", "UILabel");
 			Scenes.Set(oDisplay, "UISettingsChangeDisplay", "m_TextLabel", oText.GetComponent("UILabel"));
 			return oDisplay;
+		});
+		EngineLoop.RegisterResource("DynamicMessagePopup", DynamicMessagePopup);
+		EngineLoop.RegisterResource("UpdateRequiredPopup", UpdateRequiredPopup);
+		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
+		EngineLoop.RegisterResource("UIGlobal", () =>
+		{
+			GameObject oGlobal = (GameObject)oUI();
+			Scenes.Set(oGlobal, "UIGlobal", "m_UI.m_UpdateRequiredPrefab", Resources.Load("UpdateRequiredPopup"));
+			return oGlobal;
 		});
 	}
 
@@ -75,7 +86,43 @@ public static class SettingsScenes
 		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
 	}
 
-	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out
+	// the notifications, the support desk, the credits and the server's messages under Game; the device's screen
+	static void Services()
+	{
+		Transform tGame = GameObject.Find("Game").transform;
+		Scenes.Obj(tGame, "zLocalNotification", "zLocalNotification");
+		Scenes.Obj(tGame, "HelpshiftGame", "HelpshiftGame");
+		Scenes.Obj(tGame, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
+		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");
+		GameObject oScreen = new GameObject("DeviceScreen");
+		oScreen.AddComponent<DeviceScreen>();
+		UnityEngine.Object.DontDestroyOnLoad(oScreen);
+	}
+
+	// a server message's popup: its text (the "Body" that the message's strings replace) and the seen button
+	static GameObject DynamicMessagePopup()
+	{
+		GameObject oPopup = Scenes.Obj("DynamicMessagePopup", "UIDynamicMessagePopup");
+		GameObject oBody = Scenes.Obj(oPopup.transform, "Body", "UILabel");
+		Scenes.Obj(oPopup.transform, "Seen", "UIButtonZ m_ClickCommand=message_seen");
+		object oLabel = Activator.CreateInstance(Scenes.Find("UIDynamicMessagePopup").GetNestedType("DynamicLabel"));
+		Scenes.Set(oLabel, "m_Key", "Body");
+		Scenes.Set(oLabel, "m_Label", oBody.GetComponent("UILabel"));
+		((System.Collections.IList)Scenes.Find("UIDynamicMessagePopup").GetField("m_DynamicLabels").GetValue(oPopup.GetComponent("UIDynamicMessagePopup"))).Add(oLabel);
+		return oPopup;
+	}
+
+	// the required-update popup: its download button calls the popup's OnDownloadPressed
+	static GameObject UpdateRequiredPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UpdateRequiredPopup", "UIAppUpdateRequiredPopup");
+		GameObject oDownload = Scenes.Obj(oPopup.transform, "Download", "UIButtonMessage functionName=OnDownloadPressed");
+		Scenes.Set(oDownload, "UIButtonMessage", "target", oPopup);
+		return oPopup;
+	}
+
+	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out, support,
+	// the notification settings
 	static void Pane(Transform tParent)
 	{
 		GameObject oPane = Scenes.Obj(tParent, "SettingsPane", "UISettingsPane");
@@ -87,12 +134,19 @@ public static class SettingsScenes
 		GameObject oSfx = Scenes.Obj(t, "Sfx", "UIButtonZ m_ClickCommand=SFXControl", "UISprite");
 		GameObject oVersion = Scenes.Obj(t, "Version", "UIButtonZ m_ClickCommand=ShowVersionAndUserId");
 		GameObject oLogout = Scenes.Obj(t, "Logout", "UIButtonZ m_ClickCommand=logout");
+		GameObject oSupport = Scenes.Obj(t, "Support", "UIHelpshiftButton m_Action=ShowConversation");
 		Scenes.Set(oPane, "UISettingsPane", "m_ExpandButton", oExpand);
 		Scenes.Set(oPane, "UISettingsPane", "m_CollapseButton", oCollapse);
 		Scenes.Set(oPane, "UISettingsPane", "m_MusicImage", oMusic.GetComponent("UISprite"));
 		Scenes.Set(oPane, "UISettingsPane", "m_SfxImage", oSfx.GetComponent("UISprite"));
 		Scenes.Set(oPane, "UISettingsPane", "m_SettingsChangedPrefab", Resources.Load("SettingsChangeDisplay"));
-		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout };
+		List<GameObject> oExpanded = new List<GameObject> { oMusic, oSfx, oVersion, oLogout, oSupport };
+		foreach (string sType in new[] { "LivesRefilled", "NextQuest", "NextDailyReward" })
+		{
+			GameObject oSetting = Scenes.Obj(t, sType + "Notifications", "UIToggle", "UINotificationSetting m_NotificationType=" + sType);
+			Scenes.Set(oSetting, "UINotificationSetting", "m_CheckBox", oSetting.GetComponent("UIToggle"));
+			oExpanded.Add(oSetting);
+		}
 		Scenes.Set(oPane, "UISettingsPane", "m_ActiveOnlyWhenExpandedList", oExpanded);
 		oExpanded.ForEach(o => o.SetActive(false));
 	}
@@ -128,5 +182,30 @@ public class Speaker : MonoBehaviour
 		float fDb;
 		string sParameter = oSource.outputAudioMixerGroup != null && oSource.outputAudioMixerGroup.name == "Music" ? "MusicVolume" : "SfxVolume";
 		return oSource.volume > 0f && (!oMixer.GetFloat(sParameter, out fDb) || fDb > -80f);
+	}
+}
+
+// The device's screen: what the native plug-ins show (dialogs, web views, notifications, the support desk),
+// one line for each call that the game made to them.
+public class DeviceScreen : MonoBehaviour
+{
+	readonly Dictionary<List<string>, int> m_Shown = new Dictionary<List<string>, int>();
+
+	void LateUpdate()
+	{
+		Show("device", Prime31.EtceteraAndroid.Calls);
+		Show("plugin", RenrobexAndroidPlugin.Calls);
+		Show("helpshift", Helpshift.HelpshiftSdk.Calls);
+	}
+
+	void Show(string sWho, List<string> oCalls)
+	{
+		int n;
+		m_Shown.TryGetValue(oCalls, out n);
+		for (; n < oCalls.Count; n++)
+		{
+			Console.WriteLine(sWho + ": " + oCalls[n]);
+		}
+		m_Shown[oCalls] = n;
 	}
 }
