@@ -27,7 +27,7 @@ public static class Scenes
 	{
 		EngineLoop.RegisterScene("init", Init);
 		EngineLoop.RegisterScene("boot", () => Obj("Boot", "Boot"));
-		EngineLoop.RegisterScene("relaunch", () => Obj("Relaunch", "Relaunch"));
+		EngineLoop.RegisterScene("relaunch", () => Obj("Relaunch", "Relaunch", "StageSet"));
 		EngineLoop.RegisterScene("login", () => Obj("Login", "Login"));
 		EngineLoop.RegisterScene("title", Title);
 		EngineLoop.RegisterScene("map", () => Obj("Map", "Map", "StageSet"));
@@ -78,6 +78,10 @@ public static class Scenes
 		Obj(tGame, "IAPManager", "IAPManager");
 		Obj(tGame, "ZProcessor", "ZProcessor");
 		Obj(tGame, "AssetBundleFetcher", "AssetBundleFetcher");
+		// the bundle server's root is a setting (the scene's own root names the maker's server)
+		GameObject oBundles = Obj(tGame, "ZAssetBundleSystem", "ZAssetBundleSystem m_ServerRoot=" + System.Environment.GetEnvironmentVariable("ASSET_BUNDLE_URL"));
+		Set(oBundles, "ZAssetBundleSystem", "m_ManifestKey", Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
+		Set(oBundles, "ZAssetBundleSystem", "m_ManifestIV", Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
 
 		Obj("InitialFlow", "InitialFlow");
 	}

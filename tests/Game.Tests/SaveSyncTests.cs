@@ -173,4 +173,81 @@ public class SaveSyncTests
 		Assert.Equal(File.ReadAllText(BucketFile), GameConfig.Get.serverStr);
 		ParseServer.Stop();
 	}
+
+	static string Root { get { return System.Environment.GetEnvironmentVariable("UNITY_DATA_ROOT"); } }
+
+	// boots with the bundle server at sServer and GameData naming the "theme" bundle, runs pfnRun, and
+	// leaves the settings as they were
+	static void WithBundleServer(string sServer, Action pfnRun)
+	{
+		string sServerData = Root + "-parse.json";
+		string sGameConfig = JsonSerializer.Serialize(new[] { new { Parameter = "Game AssetBundleFetcher", Value = "theme" } });
+		File.WriteAllText(sServerData, JsonSerializer.Serialize(new { classes = new { GameData = new[] { new { objectId = "gamedata1", updatedAt = "2026-12-01T00:00:00.000Z", Credits = "[]", Qualifications = "[]", GameConfig = sGameConfig } } } }));
+		System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", sServerData);
+		System.Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", sServer);
+		try
+		{
+			pfnRun();
+		}
+		finally
+		{
+			System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", null);
+			System.Environment.SetEnvironmentVariable("ASSET_BUNDLE_URL", null);
+			ParseServer.Stop();
+		}
+	}
+
+	static string BundleServer { get { return new Uri(Root + "-bundles").AbsoluteUri; } }
+
+	// the first run fetches the manifest and the bundle from the (file://) server, caches them and relaunches
+	// into the map; the next run, with the server gone, boots only once the cached bundle is loaded;
+	// a fresh install without the server keeps the built-in content
+	[Fact]
+	public void BundlesAreFetchedCachedAndWaitedForAtBoot()
+	{
+		if (FreshStart.Elsewhere(this) && FreshStart.Elsewhere(this, nameof(NextRunBootsWithTheCachedBundle)) && FreshStart.Elsewhere(this, nameof(FreshInstallWithoutTheServerKeepsTheBuiltInContent))) return;
+		string sBundles = Directory.CreateDirectory(Path.Combine(Root + "-bundles", "android")).FullName;
+		File.WriteAllText(Path.Combine(sBundles, "manifest_" + TrackedBundleVersion.version + ".txt"), "theme,0000ABCD\n");
+		File.WriteAllText(Path.Combine(sBundles, "theme_0000ABCD.ab"), "bundle");
+		WithBundleServer(BundleServer, () =>
+		{
+			Scenes.Start();
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+			Assert.True(EngineLoop.RunUntil(() => ZAssetBundleSystem.IsCached("theme"), 600), "not cached");
+			EngineLoop.RunFrames(60);
+			Scenes.Click("play");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "relaunch", 300), "state: " + Scenes.GameState());
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+			Assert.True(ZAssetBundleSystem.IsLoaded("theme"));
+		});
+	}
+
+	public void NextRunBootsWithTheCachedBundle()
+	{
+		Directory.Delete(Root + "-bundles", true); // the server is gone from here on
+		WithBundleServer(BundleServer, () =>
+		{
+			Scenes.Start();
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+			Assert.True(ZAssetBundleSystem.HasManifest);
+			Assert.True(ZAssetBundleSystem.IsLoaded("theme"));
+			// loaded at boot, so no relaunch on the way to the map
+			EngineLoop.RunFrames(60);
+			Scenes.Click("play");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() != "title", 300), "state: " + Scenes.GameState());
+			Assert.Equal("map", Scenes.GameState());
+		});
+	}
+
+	public void FreshInstallWithoutTheServerKeepsTheBuiltInContent()
+	{
+		string sServer = BundleServer;
+		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Root + "-fresh");
+		WithBundleServer(sServer, () =>
+		{
+			ToMap();
+			Assert.False(ZAssetBundleSystem.IsCached("theme"));
+			Assert.Equal("Default", AssetBundleFetcher.LoadAsset("@theme/Background", "Default").name);
+		});
+	}
 }

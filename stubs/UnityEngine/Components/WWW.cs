@@ -52,7 +52,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient s_Http = new HttpClient();
-        static readonly HashSet<string> s_Cached = new HashSet<string>();
         readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
         readonly Task m_Task;
         byte[] m_Bytes;
@@ -60,9 +59,10 @@ namespace UnityEngine
         Texture2D m_Texture;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, null) { }
+        WWW(string url, byte[] postData, Dictionary<string, string> headers, string cacheFile)
         {
-            m_Task = Task.Run(() => Fetch(url, postData, headers));
+            m_Task = Task.Run(async () => { await Fetch(url, postData, headers); if (cacheFile != null && m_Error == null) File.WriteAllBytes(cacheFile, m_Bytes); });
         }
 
         async Task Fetch(string sUrl, byte[] postData, Dictionary<string, string> headers)
@@ -111,13 +111,14 @@ namespace UnityEngine
 
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 
+        // the cache is a folder under temporaryCachePath, so it lasts from run to run as the device's does
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc = 0)
         {
-            var w = new WWW(url);
-            w.m_Task.ContinueWith(t => { if (w.m_Error == null) lock (s_Cached) s_Cached.Add(url); });
-            return w;
+            string sFile = CacheFile(url);
+            return File.Exists(sFile) ? new WWW(new Uri(sFile).AbsoluteUri) : new WWW(url, null, null, sFile);
         }
-        internal static bool IsCached(string url) { lock (s_Cached) return s_Cached.Contains(url); }
+        internal static bool IsCached(string url) { return File.Exists(CacheFile(url)); }
+        static string CacheFile(string url) { return Path.Combine(Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "bundles")).FullName, Uri.EscapeDataString(url)); }
     }
 
     public static class Caching
