@@ -21,7 +21,7 @@ public static class PhotoScenes
 		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		EngineLoop.RegisterResource("LocalFriendAvatar", () => Button(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator"), "EditUser").transform.parent.gameObject);
-		EngineLoop.RegisterResource("ChefAvatar", () => Scenes.Obj("ChefAvatar", "Animator"));
+		EngineLoop.RegisterResource("ChefAvatar", () => Button(Scenes.Obj("ChefAvatar", "Animator"), "EditUser").transform.parent.gameObject);
 		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
 		Func<UnityEngine.Object> oHud = oResources["UIMapHUD"];
 		EngineLoop.RegisterResource("UIMapHUD", () =>
@@ -93,6 +93,16 @@ public static class PhotoScenes
 		oFriends.m_FriendCount = Scenes.Obj(oList.transform, "FriendCount", "UILabel").GetComponent<UILabel>();
 		oFriends.m_FriendReward = Child(oList, "FriendReward");
 		Child(oList, "Buttons", "backbutton", "localfriendlistshare", "showHelp");
+	}
+
+	// the global UI's tutorial dialog (the help tips): its text, the chef that says it
+	public static GameObject Tutorial()
+	{
+		GameObject oDialog = Scenes.Obj("FTUE", "UITutorialDialog", "TweenScale");
+		UITutorialDialog oTutorial = oDialog.GetComponent<UITutorialDialog>();
+		oTutorial.m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+		oTutorial.m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "ZenneRix");
+		return oDialog;
 	}
 
 	// the photo booth popup

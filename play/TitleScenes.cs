@@ -22,7 +22,7 @@ public static class TitleScenes
 		{
 			GameObject oGlobal = (GameObject)oUI();
 			Scenes.Set(oGlobal, "UIGlobal", "m_UI.facebookDialogPrefab", Resources.Load("FacebookLoggingInDialog"));
-			Scenes.Set(oGlobal, "UIGlobal", "m_UI.ftuePrefab", Scenes.Obj("FTUE"));
+			Scenes.Set(oGlobal, "UIGlobal", "m_UI.ftuePrefab", PhotoScenes.Tutorial());
 			return oGlobal;
 		});
 	}

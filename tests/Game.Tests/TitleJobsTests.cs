@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -20,8 +21,9 @@ public class TitleJobsTests
 		EngineLoop.RunFrames(30);
 	}
 
-	// logged out (the stand-in's default) the login is cancelled and the title comes back; then the test's
-	// own login goes through Parse to LoginComplete (CParseWrapper keeps its login for the process: one test)
+	// logged out (the stand-in's default) the login is cancelled and the title comes back; the test's own login is
+	// cancelled from the logging-in dialog; then, as an incentivized login (the flag the offer sets), it goes through
+	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected
 	[Fact]
 	public void LoginCancelledThenOwnLoginReachesLoginComplete()
 	{
@@ -38,9 +40,21 @@ public class TitleJobsTests
 		FB.GraphAnswers["/me"] = "{\"id\":\"10001\",\"first_name\":\"Ann\",\"last_name\":\"Lee\"}";
 		try
 		{
+			Scenes.Click("facebooklogin");
+			Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == "cancel_facebook_login" && b.gameObject.activeInHierarchy), 600));
+			Click("cancel_facebook_login");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
+			EngineLoop.RunFrames(60);
+			Assert.False(CParseWrapper.IsLoggedIn);
+
+			int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+			Login.m_IsIncentivizedLogin = true;
 			Click("facebooklogin");
 			Assert.True(EngineLoop.RunUntil(() => CParseWrapper.IsLoggedIn, 1200), "state: " + Scenes.GameState());
 			EngineLoop.RunFrames(30);
+			Click("collectincentivizedloginreward");
+			EngineLoop.RunFrames(120);
+			Assert.Equal(nCoins + 30, zFriendFlixUser.coins(zCurrentUser.instance));
 			Assert.Equal("10001", zCurrentUser.instance.getString(zUser.data.FacebookId, string.Empty, UserDataStore.LocalAndServer));
 			Assert.Equal("Ann", zCurrentUser.instance.getString(zUser.data.FirstName, string.Empty, UserDataStore.LocalAndServer));
 			Assert.True(LocalSaveData.getBool("HasLoggedInAtLeastOnce", false));
@@ -55,7 +69,7 @@ public class TitleJobsTests
 
 	static PhotoBooth Booth()
 	{
-		return Object.FindObjectOfType<PhotoBooth>();
+		return UnityEngine.Object.FindObjectOfType<PhotoBooth>();
 	}
 
 	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
@@ -100,5 +114,38 @@ public class TitleJobsTests
 			FB.GraphAnswers.Clear();
 			ParseServer.Stop();
 		}
+	}
+
+	// the map's local friends button opens the local friends screen; its first visit adds a friend through the photo
+	// booth; EditUser puts the booth away and the back button leaves; on the next start the friend is loaded again
+	[Fact]
+	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToTitle();
+		Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("showlocalfriendslist");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("take_or_choose_takephoto");
+		EngineLoop.RunFrames(90);
+		Click("take_or_choose_takephoto");
+		Click("snap");
+		Click("finishcrop");
+		EngineLoop.RunFrames(60);
+		Assert.Equal("1", GameObject.Find("LocalFriends/FriendCount").GetComponent<UILabel>().text);
+		Click("EditUser");
+		Assert.Null(Booth());
+		Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+
+		ToTitle();
+		zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
+		Assert.NotNull(oFriend);
+		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(oFriend));
+		ParseServer.Stop();
 	}
 }
