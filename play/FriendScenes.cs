@@ -25,7 +25,10 @@ public static class FriendScenes
 		{
 			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "facebooksettings");
 			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "friends_stats_screen");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AppRequests", "UIReceiveAppRequests");
 		});
+		EngineLoop.RegisterResource("UIReceiveAppRequests", AppRequests);
+		EngineLoop.RegisterResource("FriendGift", FriendGift);
 		EngineLoop.RegisterScene("friends_stats_screen", () =>
 		{
 			GameObject oScreen = Scenes.Obj("FriendSettings", "FacebookFriendSettingsLauncher", "StageSet m_NextState=map");
@@ -95,6 +98,7 @@ public static class FriendScenes
 	static GameObject Hud(GameObject oHud)
 	{
 		Scenes.Obj(oHud.transform, "InviteFriends", "UIButtonZ m_ClickCommand=invitefriends m_ButtonLocation=MapHUD");
+		Scenes.Obj(oHud.transform, "AppRequests", "UIButtonZ m_ClickCommand=apprequests", "UIAppRequestsButton");
 		Friend(Scenes.Obj(oHud.transform, "FacebookSettings", "UIButtonZ m_ClickCommand=facebooksettings", "UIFacebookFriend", "UIFacebookSettings"));
 		return oHud;
 	}
@@ -116,6 +120,51 @@ public static class FriendScenes
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_FriendSettingPrefab", Resources.Load("FriendSetting") as GameObject);
 		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
 		return oUI;
+	}
+
+	// the player's messages: the list of gifts and requests, its groups and labels, collect all, send all, close
+	static GameObject AppRequests()
+	{
+		GameObject oUI = Scenes.Obj("UIReceiveAppRequests", "UIReceiveAppRequests");
+		Transform t = oUI.transform;
+		Scenes.Set(oUI, "UIReceiveAppRequests", "friendGiftPrefab", Resources.Load("FriendGift") as GameObject);
+		Scenes.Set(oUI, "UIReceiveAppRequests", "grid", Scenes.Obj(t, "Grid", "UIGrid").GetComponent("UIGrid"));
+		Scenes.Set(oUI, "UIReceiveAppRequests", "m_Title", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIReceiveAppRequests", "centerLabel", Scenes.Obj(t, "CenterLabel", "UILabel"));
+		foreach (string sGroup in new[] { "noMessagesGroup", "noMessagesFriendsGroup", "newGiftsGroup", "newRequestsGroup", "newGiftsAndRequestsGroup", "loginGroup", "friendsStatsButton", "loadingIcon", "m_InviteButton" })
+		{
+			Scenes.Set(oUI, "UIReceiveAppRequests", sGroup, Scenes.Obj(t, sGroup));
+		}
+		foreach (string sGroup in new[] { "newGiftsGroup", "newGiftsAndRequestsGroup" })
+		{
+			Scenes.Obj(oUI.transform.Find(sGroup), "CollectAll", "UIButtonZ m_ClickCommand=collectall");
+		}
+		foreach (string sGroup in new[] { "newRequestsGroup", "newGiftsAndRequestsGroup" })
+		{
+			Scenes.Obj(oUI.transform.Find(sGroup), "SendAll", "UIButtonZ m_ClickCommand=sendall");
+		}
+		Scenes.Set(oUI, "UIReceiveAppRequests", "cancel", Scenes.Obj(t, "Cancel", "UIButtonZ m_ClickCommand=cancel").GetComponent("UIButtonZ"));
+		return oUI;
+	}
+
+	// a gift or request from a friend: his photo, the texts, the gift's kind, its button and whether it's done
+	static GameObject FriendGift()
+	{
+		GameObject oGift = Friend(Scenes.Obj("FriendGift", "UIFriendGift"));
+		Transform t = oGift.transform;
+		foreach (string sLabel in new[] { "titleLabel", "descriptionLabel" })
+		{
+			Scenes.Set(oGift, "UIFriendGift", sLabel, Scenes.Obj(t, sLabel, "UILabel").GetComponent<UILabel>());
+		}
+		foreach (string sGroup in new[] { "giftHearts", "giftGate", "fulfilledGroup", "inventoryFullGroup", "inventoryNotFullGroup" })
+		{
+			Scenes.Set(oGift, "UIFriendGift", sGroup, Scenes.Obj(t, sGroup));
+		}
+		GameObject oUnfulfilled = Scenes.Obj(t, "unfulfilledGroup");
+		Scenes.Set(oGift, "UIFriendGift", "unfulfilledGroup", oUnfulfilled);
+		GameObject oButton = Scenes.Obj(oUnfulfilled.transform, "Button", "UIButtonZ m_ClickCommand=fulfillrequest");
+		Scenes.Set(oGift, "UIFriendGift", "buttonLabel", Scenes.Obj(oButton.transform, "Label", "UILabel").GetComponent<UILabel>());
+		return oGift;
 	}
 
 	// a friend's place (a level node, a friend in a list): the marker its friend's icon is built on

@@ -178,4 +178,36 @@ public class FriendJobsTests
 		Assert.Equal("map", Scenes.GameState());
 		ParseServer.Stop();
 	}
+
+	// the player's messages (the mail button on the map): a friend's gift of coins and another's request for a life;
+	// collect all credits the gift once (through its acceptGift) and removes it, send all answers the request
+	[Fact]
+	public void MessagesCollectTheGiftOnceAndSendAllAnswersTheRequest()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FacebookSettings.AppId = "app-1";
+		string sApp = "\"application\":{\"id\":\"app-1\"},\"created_time\":\"2026-12-10T10:00:00\"";
+		FB.GraphAnswers["/me/apprequests"] = "{\"data\":[" +
+			"{\"id\":\"r1\",\"message\":\"coins\",\"from\":{\"id\":\"10002\",\"name\":\"F0 Ray\"}," + sApp + ",\"data\":\"{\\\"Coins\\\":50,\\\"isrequest\\\":false}\"}," +
+			"{\"id\":\"r2\",\"message\":\"a life?\",\"from\":{\"id\":\"10003\",\"name\":\"F1 Ray\"}," + sApp + ",\"data\":\"{\\\"life\\\":1,\\\"isrequest\\\":true}\"}]}";
+		LogInWithFriendsToMap(2);
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.getNumUnreadApprequests() == 2, 1200));
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("apprequests");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<UIFriendGift>().Length == 2 && Active("collectall"), 600));
+		Scenes.Click("collectall");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(1, zFriendFlixUser.getNumUnreadApprequests());
+		Assert.False(Active("collectall"));
+
+		FB.AppRequestAnswer = "{\"request\":\"r9\",\"to\":[\"10003\"]}";
+		Scenes.Click("sendall");
+		EngineLoop.RunFrames(60);
+		Assert.Contains("AppRequest(#Facebook_SendGiftMessage_life, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(0, zFriendFlixUser.getNumUnreadApprequests());
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		ParseServer.Stop();
+	}
 }

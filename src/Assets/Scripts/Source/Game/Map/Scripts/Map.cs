@@ -18,6 +18,7 @@ public class Map : MonoBehaviour
 		public string m_TreasureChestRight;
 		public string m_DailyScratcherPopup;
 		public string m_OutOfLives;
+		public string m_AppRequests;
 	}
 
 	// how a level node shows the level's objective
@@ -130,6 +131,15 @@ public class Map : MonoBehaviour
 			}
 			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
+		}
+		else if (e.buttonZ.m_ClickCommand == "apprequests")
+		{
+			GameObject pPopup = UIPrefabber.Build(Resources.Load(m_UI.m_AppRequests) as GameObject);
+			if (pPopup != null)
+			{
+				UIGlobal.instance.pushPopup(pPopup);
+				pPopup.GetComponentInChildren<UIReceiveAppRequests>(true).Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
+			}
 		}
 		else if (e.buttonZ.m_ClickCommand == "cancel lives")
 		{
