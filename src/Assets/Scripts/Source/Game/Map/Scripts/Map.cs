@@ -24,6 +24,7 @@ public class Map : MonoBehaviour
 		public string m_MapNavigation;
 		public string m_OutfitReward;
 		public string m_CreditConfirmation;
+		public string m_AppRequests;
 	}
 
 	// how a level node shows the level's objective
@@ -154,6 +155,15 @@ public class Map : MonoBehaviour
 			}
 			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
+		}
+		else if (e.buttonZ.m_ClickCommand == "apprequests")
+		{
+			GameObject pPopup = UIPrefabber.Build(Resources.Load(m_UI.m_AppRequests) as GameObject);
+			if (pPopup != null)
+			{
+				UIGlobal.instance.pushPopup(pPopup);
+				pPopup.GetComponentInChildren<UIReceiveAppRequests>(true).Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
+			}
 		}
 		else if (e.buttonZ.m_ClickCommand == "cancel lives")
 		{
