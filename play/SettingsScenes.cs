@@ -86,7 +86,7 @@ public static class SettingsScenes
 		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
 	}
 
-	// the notifications, the support desk, the credits and the server's messages under Game; the device's screen
+	// the notifications, the support desk, the credits, the server's messages and strings under Game; the device's screen
 	static void Services()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
@@ -94,6 +94,7 @@ public static class SettingsScenes
 		Scenes.Obj(tGame, "HelpshiftGame", "HelpshiftGame");
 		Scenes.Obj(tGame, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
 		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");
+		Scenes.Obj(tGame, "DynamicStringSystem", "DynamicStringSystem");
 		GameObject oScreen = new GameObject("DeviceScreen");
 		oScreen.AddComponent<DeviceScreen>();
 		UnityEngine.Object.DontDestroyOnLoad(oScreen);

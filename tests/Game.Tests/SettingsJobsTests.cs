@@ -149,7 +149,7 @@ public class SettingsJobsTests
 	}
 
 	// a message that the server's game data schedules now shows on the map with its text; seen, its gift is
-	// credited once and the seen-state is saved
+	// credited once and the seen-state is saved; the server's strings replace the game's
 	[Fact]
 	public void ServerMessageShownSeenAndGiftCreditedOnce()
 	{
@@ -158,7 +158,9 @@ public class SettingsJobsTests
 			"\"ShowFrequencyHours\":24,\"TotalNumberTimesShownMax\":3,\"PrefabName\":\"DynamicMessagePopup\"," +
 			"\"PrefabStrings\":[{\"StringID\":\"Body\",\"NewString\":{\"English\":\"Welcome back, chef!\"}}]," +
 			"\"GiftedItems\":[{\"gift\":\"Coins\",\"quantity\":50,\"GiftMessage\":{\"English\":\"A welcome gift\"}}]}";
-		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage });
+		string sStrings = "{\"StringVersionID\":1,\"Strings\":[{\"StringID\":\"#SettingsChange_Music_Off\",\"NewString\":{\"English\":\"Quiet kitchen\"}}]}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage },
+			new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicString Settings", ["Value"] = sStrings });
 		ToMap();
 
 		GameObject oPopup = GameObject.Find("DynamicMessagePopup(Clone)");
@@ -171,6 +173,11 @@ public class SettingsJobsTests
 		string sCredits = LocalSaveData.getString("CreditsEarned", string.Empty);
 		Assert.Contains("Coins|50|A welcome gift", sCredits);
 		Assert.Contains("\"HasReceivedGifts\":true", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
+
+		// the server's strings replace the game's own
+		Click("settings_expand");
+		Click("MusicControl");
+		Assert.Equal("Quiet kitchen", Object.FindObjectOfType<UISettingsChangeDisplay>().m_TextLabel.text);
 		ParseServer.Stop();
 	}
 
