@@ -24,7 +24,7 @@ public static class SettingsScenes
 	{
 		RenrobexAndroidPlugin.Install();
 		Add("boot", () => { Audio(); Services(); });
-		Add("map", () => Pane(null));
+		Add("map", () => { Pane(null); CrossPromotionsButton(); });
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
 			GameObject oDisplay = Scenes.Obj("SettingsChangeDisplay", "UISettingsChangeDisplay");
@@ -86,7 +86,8 @@ public static class SettingsScenes
 		UnityEngine.Object.DontDestroyOnLoad(oSpeaker);
 	}
 
-	// the notifications, the support desk, the credits, the server's messages and strings under Game; the device's screen
+	// the notifications, the support desk, the credits, the server's messages, strings and cross-promotions under
+	// Game; the device's screen
 	static void Services()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
@@ -95,6 +96,7 @@ public static class SettingsScenes
 		Scenes.Obj(tGame, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
 		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");
 		Scenes.Obj(tGame, "DynamicStringSystem", "DynamicStringSystem");
+		Scenes.Obj(tGame, "CrossPromotionApps", "CrossPromotionApps");
 		GameObject oScreen = new GameObject("DeviceScreen");
 		oScreen.AddComponent<DeviceScreen>();
 		UnityEngine.Object.DontDestroyOnLoad(oScreen);
@@ -120,6 +122,17 @@ public static class SettingsScenes
 		GameObject oDownload = Scenes.Obj(oPopup.transform, "Download", "UIButtonMessage functionName=OnDownloadPressed");
 		Scenes.Set(oDownload, "UIButtonMessage", "target", oPopup);
 		return oPopup;
+	}
+
+	// the map's cross-promotion button with its picture (set before the button wakes)
+	static void CrossPromotionsButton()
+	{
+		GameObject oButton = new GameObject("CrossPromotionsMapButton");
+		oButton.SetActive(false);
+		GameObject oPicture = Scenes.Obj(oButton.transform, "Picture", "UITexture");
+		oButton.AddComponent(Scenes.Find("UICrossPromotionsMapButton"));
+		Scenes.Set(oButton, "UICrossPromotionsMapButton", "m_Texture", oPicture.GetComponent("UITexture"));
+		oButton.SetActive(true);
 	}
 
 	// the settings pane: expand/collapse, music and sound toggles with their images, version, log-out, support,

@@ -217,4 +217,29 @@ public class SettingsJobsTests
 		Assert.Contains("market://details?id=" + TrackedBundleVersion.identifier, Application.OpenedURLs);
 		ParseServer.Stop();
 	}
+
+	// a cross-promotion that the server's config holds for the map shows the map's button with its picture once
+	// the pictures are downloaded
+	[Fact]
+	public void CrossPromotionShownOnTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sPicture;
+		using (var oClient = new System.Net.Http.HttpClient())
+		{
+			string sAnswer = oClient.PostAsync(ParseServer.Start() + "files/promo.png", new System.Net.Http.ByteArrayContent(new Texture2D(4, 4).EncodeToPNG())).Result.Content.ReadAsStringAsync().Result;
+			sPicture = (string)System.Text.Json.Nodes.JsonNode.Parse(sAnswer)["url"];
+		}
+		string sText = "{\"English\":\"Try it\"}";
+		string sApp = "{\"DisplayName\":" + sText + ",\"ImageDownload\":" + sText.Replace("Try it", sPicture) + ",\"ImagePlay\":" + sText.Replace("Try it", sPicture) +
+			",\"UseSpecifiedURLsOnly\":false,\"CanLaunchApp\":true,\"BundleID\":\"com.example.soup\",\"IncentivizedGiftType\":\"Coins\",\"IncentivizedGiftQuantity\":20}";
+		string sPromo = "{\"Name\":\"Soup\",\"Events\":[{\"EventName\":\"map_screen\",\"MapIcon\":\"" + sPicture + "\",\"TitleText\":" + sText + ",\"Text\":" + sText +
+			",\"PopupType\":\"Fullsize\",\"Creatives\":[" + sApp + "]}]}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "CrossPromotionAppsDynamic Soup", ["Value"] = sPromo });
+		ToMap();
+		GameObject oButton = GameObject.Find("CrossPromotionsMapButton");
+		Assert.True(oButton.activeSelf);
+		Assert.NotNull(oButton.transform.Find("Picture").GetComponent<UITexture>().mainTexture);
+		ParseServer.Stop();
+	}
 }
