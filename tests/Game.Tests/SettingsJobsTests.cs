@@ -149,7 +149,7 @@ public class SettingsJobsTests
 	}
 
 	// a message that the server's game data schedules now shows on the map with its text; seen, its gift is
-	// credited once and the seen-state is saved
+	// credited once and the seen-state is saved; the server's strings replace the game's
 	[Fact]
 	public void ServerMessageShownSeenAndGiftCreditedOnce()
 	{
@@ -158,7 +158,9 @@ public class SettingsJobsTests
 			"\"ShowFrequencyHours\":24,\"TotalNumberTimesShownMax\":3,\"PrefabName\":\"DynamicMessagePopup\"," +
 			"\"PrefabStrings\":[{\"StringID\":\"Body\",\"NewString\":{\"English\":\"Welcome back, chef!\"}}]," +
 			"\"GiftedItems\":[{\"gift\":\"Coins\",\"quantity\":50,\"GiftMessage\":{\"English\":\"A welcome gift\"}}]}";
-		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage });
+		string sStrings = "{\"StringVersionID\":1,\"Strings\":[{\"StringID\":\"#SettingsChange_Music_Off\",\"NewString\":{\"English\":\"Quiet kitchen\"}}]}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage },
+			new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicString Settings", ["Value"] = sStrings });
 		ToMap();
 
 		GameObject oPopup = GameObject.Find("DynamicMessagePopup(Clone)");
@@ -171,6 +173,11 @@ public class SettingsJobsTests
 		string sCredits = LocalSaveData.getString("CreditsEarned", string.Empty);
 		Assert.Contains("Coins|50|A welcome gift", sCredits);
 		Assert.Contains("\"HasReceivedGifts\":true", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
+
+		// the server's strings replace the game's own
+		Click("settings_expand");
+		Click("MusicControl");
+		Assert.Equal("Quiet kitchen", Object.FindObjectOfType<UISettingsChangeDisplay>().m_TextLabel.text);
 		ParseServer.Stop();
 	}
 
@@ -208,6 +215,31 @@ public class SettingsJobsTests
 		GameObject.Find("UpdateRequiredPopup(Clone)").transform.Find("Download").gameObject.SendMessage("OnClick");
 		EngineLoop.RunFrames(60);
 		Assert.Contains("market://details?id=" + TrackedBundleVersion.identifier, Application.OpenedURLs);
+		ParseServer.Stop();
+	}
+
+	// a cross-promotion that the server's config holds for the map shows the map's button with its picture once
+	// the pictures are downloaded
+	[Fact]
+	public void CrossPromotionShownOnTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sPicture;
+		using (var oClient = new System.Net.Http.HttpClient())
+		{
+			string sAnswer = oClient.PostAsync(ParseServer.Start() + "files/promo.png", new System.Net.Http.ByteArrayContent(new Texture2D(4, 4).EncodeToPNG())).Result.Content.ReadAsStringAsync().Result;
+			sPicture = (string)System.Text.Json.Nodes.JsonNode.Parse(sAnswer)["url"];
+		}
+		string sText = "{\"English\":\"Try it\"}";
+		string sApp = "{\"DisplayName\":" + sText + ",\"ImageDownload\":" + sText.Replace("Try it", sPicture) + ",\"ImagePlay\":" + sText.Replace("Try it", sPicture) +
+			",\"UseSpecifiedURLsOnly\":false,\"CanLaunchApp\":true,\"BundleID\":\"com.example.soup\",\"IncentivizedGiftType\":\"Coins\",\"IncentivizedGiftQuantity\":20}";
+		string sPromo = "{\"Name\":\"Soup\",\"Events\":[{\"EventName\":\"map_screen\",\"MapIcon\":\"" + sPicture + "\",\"TitleText\":" + sText + ",\"Text\":" + sText +
+			",\"PopupType\":\"Fullsize\",\"Creatives\":[" + sApp + "]}]}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "CrossPromotionAppsDynamic Soup", ["Value"] = sPromo });
+		ToMap();
+		GameObject oButton = GameObject.Find("CrossPromotionsMapButton");
+		Assert.True(oButton.activeSelf);
+		Assert.NotNull(oButton.transform.Find("Picture").GetComponent<UITexture>().mainTexture);
 		ParseServer.Stop();
 	}
 }
