@@ -38,6 +38,7 @@ public static class Program
 				case "at": At(sArg); break;
 				case "wait": Frames(int.Parse(sArg)); break;
 				case "state": Console.WriteLine("state: " + Scenes.GameState()); break;
+				case "calls": foreach (string sCall in Upsight.Calls.Concat(KontagentBinding.Calls)) Console.WriteLine("call: " + sCall); break;
 				case "": break;
 				default: Console.WriteLine("unknown command: " + sLine); break;
 			}

@@ -19,6 +19,7 @@ public static class Scenes
 		EngineLoop.Reset();
 		Missing.Clear();
 		System.Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
+		System.Environment.SetEnvironmentVariable("NTP_SERVER", NtpServer.Start());
 		Register();
 		Application.LoadLevel("init");
 	}
@@ -82,6 +83,10 @@ public static class Scenes
 		GameObject oBundles = Obj(tGame, "ZAssetBundleSystem", "ZAssetBundleSystem m_ServerRoot=" + System.Environment.GetEnvironmentVariable("ASSET_BUNDLE_URL"));
 		Set(oBundles, "ZAssetBundleSystem", "m_ManifestKey", Enumerable.Range(1, 32).Select(i => (byte)i).ToArray());
 		Set(oBundles, "ZAssetBundleSystem", "m_ManifestIV", Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
+		Obj(tGame, "NetworkTime", "NetworkTime");
+		// the analytics keys are this build's own (the game's are in its scene file)
+		Set(Obj(tGame, "CKUpsightWrapper", "CKUpsightWrapper"), "CKUpsightWrapper", "m_UpsightDataSets", Enum.GetValues(typeof(zApplication.BuildType)).Cast<zApplication.BuildType>()
+			.Select(e => new zUpsightWrapper.zUpsightData { m_Build = e, googleAPIKey = "standin-key", googleAppToken = "standin-token", googleAppSecret = "standin-secret" }).ToList());
 
 		Obj("InitialFlow", "InitialFlow");
 	}

@@ -250,4 +250,20 @@ public class SaveSyncTests
 			Assert.Equal("Default", AssetBundleFetcher.LoadAsset("@theme/Background", "Default").name);
 		});
 	}
+
+	// the boot, once NetworkTime has the (stand-in) server's time, starts the analytics: the launch and each
+	// state change become the Kontagent events and Upsight content requests that zUpsightWrapper builds
+	[Fact]
+	public void GameEventsBecomeAnalyticsCalls()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToMap();
+		Assert.NotNull(GameConfig.Get.firstBootDate);
+		Assert.Contains("init(standin-token, standin-secret, )", Upsight.Calls);
+		Assert.Contains("customEvent(FirstBoot)", KontagentBinding.Calls);
+		Assert.Contains("customEvent(AppLaunched)", KontagentBinding.Calls);
+		Assert.Contains("sendContentRequest(exit_title_to_map, False, True)", Upsight.Calls);
+		Assert.Contains("sendContentRequest(enter_map, False, True)", Upsight.Calls);
+		ParseServer.Stop();
+	}
 }
