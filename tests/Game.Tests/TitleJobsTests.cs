@@ -23,7 +23,8 @@ public class TitleJobsTests
 
 	// logged out (the stand-in's default) the login is cancelled and the title comes back; the test's own login is
 	// cancelled from the logging-in dialog; then, as an incentivized login (the flag the offer sets), it goes through
-	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected
+	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected; the next start's
+	// own login fails and the title's buttons show it (UIPlayConnectedButton, UIPlayLocalButton)
 	[Fact]
 	public void LoginCancelledThenOwnLoginReachesLoginComplete()
 	{
@@ -65,6 +66,12 @@ public class TitleJobsTests
 			FB.GraphAnswers.Clear();
 			ParseServer.Stop();
 		}
+
+		// the next start logs in by itself and fails (logged out): the connected button says log in, the local one play
+		ToTitle();
+		Assert.Equal("#Facebook_Login", GameObject.Find("Title/facebooklogin").GetComponent<UILabel>().text);
+		Assert.Equal("#Play", GameObject.Find("PlayButton").GetComponent<UILabel>().text);
+		ParseServer.Stop();
 	}
 
 	static PhotoBooth Booth()
