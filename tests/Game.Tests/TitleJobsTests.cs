@@ -81,7 +81,8 @@ public class TitleJobsTests
 
 	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
 	// photo); the camera permission is declined first (the error path), then the web-cam's blank frame is snapped,
-	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised
+	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised;
+	// the booth's delete removes the friend again
 	[Fact]
 	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
 	{
@@ -114,6 +115,10 @@ public class TitleJobsTests
 			zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
 			Assert.Equal(640, oFriend.getTexture2D("HeadTexture").width);
 			Assert.NotEmpty(oFriend.getString("HeadTextureCoordinates", string.Empty, UserDataStore.LocalAndServer));
+
+			Click("delete");
+			Assert.Equal(PhotoboothDoneEvent.Result.DeleteRequested, aDone.Last());
+			Assert.Null(zFriendFlixUser.getLocalFriendBySlot(0));
 		}
 		finally
 		{
