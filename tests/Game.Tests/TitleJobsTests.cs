@@ -23,7 +23,8 @@ public class TitleJobsTests
 
 	// logged out (the stand-in's default) the login is cancelled and the title comes back; the test's own login is
 	// cancelled from the logging-in dialog; then, as an incentivized login (the flag the offer sets), it goes through
-	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected
+	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected; the next start's
+	// own login fails and the title's buttons show it (UIPlayConnectedButton, UIPlayLocalButton)
 	[Fact]
 	public void LoginCancelledThenOwnLoginReachesLoginComplete()
 	{
@@ -65,6 +66,12 @@ public class TitleJobsTests
 			FB.GraphAnswers.Clear();
 			ParseServer.Stop();
 		}
+
+		// the next start logs in by itself and fails (logged out): the connected button says log in, the local one play
+		ToTitle();
+		Assert.Equal("#Facebook_Login", GameObject.Find("Title/facebooklogin").GetComponent<UILabel>().text);
+		Assert.Equal("#Play", GameObject.Find("PlayButton").GetComponent<UILabel>().text);
+		ParseServer.Stop();
 	}
 
 	static PhotoBooth Booth()
@@ -74,7 +81,8 @@ public class TitleJobsTests
 
 	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
 	// photo); the camera permission is declined first (the error path), then the web-cam's blank frame is snapped,
-	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised
+	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised;
+	// the booth's delete removes the friend again
 	[Fact]
 	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
 	{
@@ -107,6 +115,10 @@ public class TitleJobsTests
 			zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
 			Assert.Equal(640, oFriend.getTexture2D("HeadTexture").width);
 			Assert.NotEmpty(oFriend.getString("HeadTextureCoordinates", string.Empty, UserDataStore.LocalAndServer));
+
+			Click("delete");
+			Assert.Equal(PhotoboothDoneEvent.Result.DeleteRequested, aDone.Last());
+			Assert.Null(zFriendFlixUser.getLocalFriendBySlot(0));
 		}
 		finally
 		{
