@@ -60,8 +60,9 @@ public static class PuzzleScenes
 		oGame.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
 	}
 
-	// a chapter's level data: its piece prefabs, its restaurant and three 4x4 puzzles: ten moves to score 100,
-	// but the second puzzle gives three moves to score 1000
+	// a chapter's level data: its piece prefabs, its restaurant and tutorial dialog, and three 4x4 puzzles: ten
+	// moves to score 100, the first with a tutorial step; the second gives three moves to score 200 (chains of three
+	// score 60, longer ones more)
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
@@ -79,6 +80,8 @@ public static class PuzzleScenes
 		{
 			PuzzleLevelSetRes oSetRes = (PuzzleLevelSetRes)Scenes.Asset("PuzzleLevelSetRes");
 			oSetRes.m_Restaurant = Scenes.Obj("Restaurant");
+			oSetRes.m_FTUEInstructions = Tutorial();
+			oSetRes.m_FTUEFinger = Scenes.Obj("FTUEFinger");
 			return oSetRes;
 		});
 		for (int i = 1; i <= 3; i++)
@@ -89,11 +92,31 @@ public static class PuzzleScenes
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
 				oLevel.m_Map = new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
-				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 1000, 1500, 2000 } : new List<int> { 100, 200, 300 };
+				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
+				if (nLevel == 1)
+				{
+					oLevel.m_FTUESteps = new List<PuzzleFTUESteps>
+					{
+						new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.infoOn, m_Text = "#FTUE_Match3" },
+						new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.hintFTUE },
+						new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.infoOff },
+					};
+				}
 				oLevel.m_Fills = new List<FillerData> { new FillerData { m_Coordinates = new string[0], m_Fill = new string[0], m_FillLoop = new[] { "A" } } };
 				return oLevel;
 			});
 		}
+	}
+
+	// the tutorial dialog: its instruction label and the chef beside it
+	static GameObject Tutorial()
+	{
+		GameObject oDialog = Scenes.Obj("FTUEInstructions", "UITutorialDialog");
+		UITutorialDialog oUI = oDialog.GetComponent<UITutorialDialog>();
+		oUI.m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+		oUI.m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "Chef");
+		oUI.m_defaultZenneRixBuilder.SetActive(false);
+		return oDialog;
 	}
 
 	// the piece set "A" of the level maps: three kinds of piece, no mods

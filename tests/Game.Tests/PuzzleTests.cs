@@ -61,6 +61,30 @@ public class PuzzleTests
 		return new List<PuzzlePiece>();
 	}
 
+	// the pieces a tutorial step leaves lit, in a row of neighbours from the one it lets the finger start on
+	static List<PuzzlePiece> Lit(Puzzle oPuzzle)
+	{
+		List<PuzzlePiece> lit = oPuzzle.inViewPieces.Where(pp => !pp.boardSpot.darken.activeSelf).ToList();
+		return Path(new List<PuzzlePiece> { lit.Single(pp => !pp.disableSelection) }, lit);
+	}
+
+	static List<PuzzlePiece> Path(List<PuzzlePiece> path, List<PuzzlePiece> pieces)
+	{
+		if (path.Count == pieces.Count)
+		{
+			return path;
+		}
+		foreach (PuzzlePiece pp in pieces.Where(pp => !path.Contains(pp) && pp.coordinates.IsAdjacent(path.Last().coordinates)))
+		{
+			List<PuzzlePiece> longer = Path(path.Concat(new[] { pp }).ToList(), pieces);
+			if (longer != null)
+			{
+				return longer;
+			}
+		}
+		return null;
+	}
+
 	// the finger through the pieces' screen points, as the camera projects them
 	static void Drag(List<PuzzlePiece> pieces)
 	{
@@ -85,14 +109,14 @@ public class PuzzleTests
 	public void ALevelStartsWithItsBoardMovesAndGoal()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Puzzle oPuzzle = ToPuzzle(1);
+		Puzzle oPuzzle = ToPuzzle(2);
 
-		Assert.Equal(0, Game.Get.selectedLevelIndex);
+		Assert.Equal(1, Game.Get.selectedLevelIndex);
 		Assert.All(oPuzzle.inViewPieces, pp => Assert.StartsWith("P", pp.name));
-		Assert.Equal("10", Label("Moves"));
+		Assert.Equal("3", Label("Moves"));
 		Assert.Equal("0", Label("Score"));
-		Assert.Equal("100", Label("GoalLabel"));
-		Assert.Equal(10, oPuzzle.movesEvent.movesLeft);
+		Assert.Equal("200", Label("GoalLabel"));
+		Assert.Equal(3, oPuzzle.movesEvent.movesLeft);
 		ParseServer.Stop();
 	}
 
@@ -100,7 +124,7 @@ public class PuzzleTests
 	public void AChainScoresAndUsesAMoveAndABrokenOneChangesNothing()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Puzzle oPuzzle = ToPuzzle(1);
+		Puzzle oPuzzle = ToPuzzle(2);
 		List<PuzzlePiece> chain = Chain(oPuzzle);
 		Assert.True(chain.Count == 3, "no chain on the board");
 
@@ -109,14 +133,13 @@ public class PuzzleTests
 		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[1].coordinates) && !block.Contains(pp));
 		Drag(new List<PuzzlePiece> { chain[0], chain[1], ppOther });
 		EngineLoop.RunFrames(200);
-		Assert.Equal(10, oPuzzle.movesEvent.movesLeft);
+		Assert.Equal(3, oPuzzle.movesEvent.movesLeft);
 		Assert.Equal("0", Label("Score"));
 		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.IsDying));
 
 		Move(oPuzzle);
-		Assert.Equal("9", Label("Moves"));
-		Assert.Equal(oPuzzle.progressEvent.score.ToString(), Label("Score"));
-		Assert.True(oPuzzle.progressEvent.score > 0, "no score");
+		Assert.Equal("2", Label("Moves"));
+		Assert.Equal("60", Label("Score"));
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		Assert.All(chain, pp => Assert.True(pp == null || pp.IsDying, "a chain piece is still on the board"));
 		ParseServer.Stop();
@@ -127,6 +150,8 @@ public class PuzzleTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(1);
+		Drag(Lit(oPuzzle));
+		EngineLoop.RunFrames(300);
 		while (oPuzzle.progressEvent.score < 100)
 		{
 			Move(oPuzzle);
@@ -173,7 +198,7 @@ public class PuzzleTests
 	public void PauseResumesRetriesAndQuitsToTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Puzzle oPuzzle = ToPuzzle(1);
+		Puzzle oPuzzle = ToPuzzle(2);
 		Click("pause");
 		Assert.True(UIGlobal.instance.isModalDialogActive());
 		Click("pause resume");
@@ -184,7 +209,7 @@ public class PuzzleTests
 		Click("pause retry");
 		Click("quit confirm");
 		EngineLoop.RunFrames(300);
-		Assert.Equal("10", Label("Moves"));
+		Assert.Equal("3", Label("Moves"));
 		Assert.Equal(UIPrePostFailCommon.eMode.pregame, Object.FindObjectOfType<UIPrePostGame>().mode);
 		Click("play");
 		EngineLoop.RunFrames(300);
@@ -193,6 +218,28 @@ public class PuzzleTests
 		Click("pause quit");
 		Click("quit confirm");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
+
+	[Fact]
+	public void TheFirstLevelsTutorialWaitsForTheMoveItShows()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		Assert.Equal("#FTUE_Match3", Label("Instruction"));
+		List<PuzzlePiece> lit = Lit(oPuzzle);
+		Assert.True(lit.Count >= 3, "no lit chain");
+
+		// the same chain from its other end, not as the tutorial shows it: nothing changes
+		Drag(Enumerable.Reverse(lit).ToList());
+		EngineLoop.RunFrames(200);
+		Assert.Equal(10, oPuzzle.movesEvent.movesLeft);
+
+		Drag(lit);
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == 9, 600), "the shown move was not made");
+		EngineLoop.RunFrames(300);
+		Assert.Null(Object.FindObjectOfType<UITutorialDialog>());
+		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.boardSpot.darken.activeSelf));
 		ParseServer.Stop();
 	}
 }
