@@ -61,7 +61,7 @@ public static class PuzzleScenes
 	}
 
 	// a chapter's level data: its piece prefabs, its restaurant and tutorial dialog, and three 4x4 puzzles: ten
-	// moves to score 100, the first with a tutorial step; the second gives three moves to score 200 (chains of three
+	// moves to score 100, the first with a tutorial step and score x3 add-ons; the second gives three moves to score 200 (chains of three
 	// score 60, longer ones more)
 	public static void Level(string sFolder)
 	{
@@ -95,6 +95,7 @@ public static class PuzzleScenes
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
 				{
+					oLevel.m_PieceAddOns = new List<PuzzleLevel.WeightedPieceModLimited> { new PuzzleLevel.WeightedPieceModLimited { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3, m_Percentage = 20, m_MaxOnBoard = 2 } };
 					oLevel.m_FTUESteps = new List<PuzzleFTUESteps>
 					{
 						new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.infoOn, m_Text = "#FTUE_Match3" },
@@ -129,6 +130,8 @@ public static class PuzzleScenes
 		oGameRes.m_Sets = new[] { oSet };
 		oGameRes.m_Blockers = new GameObject[3];
 		oGameRes.m_LongChainBonus.m_MinChain = 10;
+		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();
 		return oGameRes;
 	}
 

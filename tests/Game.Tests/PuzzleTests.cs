@@ -242,4 +242,22 @@ public class PuzzleTests
 		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.boardSpot.darken.activeSelf));
 		ParseServer.Stop();
 	}
+
+	// the first level's score x3 add-on: a piece carrying it scores three times its share of the chain (its score
+	// times its place in the chain)
+	[Fact]
+	public void AScoreX3PieceInAClearedChainTriplesItsShare()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		List<PuzzlePiece> lit = Lit(oPuzzle);
+		int[] aMultipliers = lit.Select(pp => pp.scoreMultiplier).ToArray();
+		Assert.Contains(3, aMultipliers);
+
+		Drag(lit);
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == 9, 600), "no move used");
+		EngineLoop.RunFrames(300);
+		Assert.Equal(Enumerable.Range(0, lit.Count).Sum(i => 10 * aMultipliers[i] * (i + 1)), oPuzzle.progressEvent.score);
+		ParseServer.Stop();
+	}
 }
