@@ -22,6 +22,15 @@ public static class PowerupScenes
 				Scenes.Obj("StageSet", "StageSet");
 			}
 			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_PowerupConfirm", "PowerupConfirm");
+			// the pause menu's retry and the pregame it leads to, when the puzzle scene names none of its own yet
+			foreach (string sField in new[] { "m_PauseScreen=UIPauseScreen", "m_QuitConfirm=UIQuitConfirm", "m_RetryPregame=UIPrePostGame", "m_PuzzleLine=PuzzleLine" })
+			{
+				string[] a = sField.Split('=');
+				if (string.IsNullOrEmpty((string)typeof(Puzzle.ui).GetField(a[0]).GetValue(oPuzzle.GetComponent<Puzzle>().m_UI)))
+				{
+					Scenes.Set(oPuzzle, "Puzzle", "m_UI." + a[0], a[1]);
+				}
+			}
 		});
 		Add("Resources", "GameHUD", o =>
 		{
@@ -37,12 +46,25 @@ public static class PowerupScenes
 		{
 			PuzzleLevelGameRes oRes = (PuzzleLevelGameRes)o;
 			oRes.m_SinglePieceHammerMod = Scenes.Obj("SinglePieceHammer", "PuzzlePieceMod m_Type=SinglePieceHammer").GetComponent<PuzzlePieceMod>();
-			GlobalLogic.SpecialPieceLogic oHammer = new GlobalLogic.SpecialPieceLogic();
-			Scenes.Set(oHammer, "m_ID", "SinglePieceHammer");
-			Scenes.Set(oHammer, "m_Types", new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.SinglePieceHammer });
-			Scenes.Set(oHammer, "m_PieceScore", 10);
-			oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oHammer);
+			foreach (PuzzlePieceMod.eTypes e in new[] { PuzzlePieceMod.eTypes.SinglePieceHammer, PuzzlePieceMod.eTypes.ChainBoost4Line })
+			{
+				GlobalLogic.SpecialPieceLogic oLogic = new GlobalLogic.SpecialPieceLogic();
+				Scenes.Set(oLogic, "m_ID", e.ToString());
+				Scenes.Set(oLogic, "m_Types", new List<PuzzlePieceMod.eTypes> { e });
+				Scenes.Set(oLogic, "m_PieceScore", 10);
+				oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oLogic);
+			}
 		});
+		Add("Resources", "GameHUD", o => ((GameObject)o).GetComponent<UIGameHUD>().m_MovesAddTarget = Scenes.Obj(((GameObject)o).transform, "MovesAddTarget"));
+		for (int i = 1; i <= 2; i++)
+		{
+			Add("Resources", "PuzzleSets/Chapter" + i + "/CommonLevelSetRes", o =>
+			{
+				CommonLevelSetRes oCommon = (CommonLevelSetRes)o;
+				oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.ChainBooster4] = Scenes.Obj("ChainBooster4", "PuzzlePieceMod m_Type=ChainBoost4Line");
+			});
+		}
+		Pregame();
 		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
 		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
 		foreach (string sName in InGame)
@@ -88,12 +110,24 @@ public static class PowerupScenes
 			Scenes.Set(oPowerup, "m_PresActivationScreen", Resources.Load("PowerupActivationScreen"));
 			oDB.m_Powerups.Add(oPowerup);
 		}
+		Powerup oBooster = new Powerup();
+		Scenes.Set(oBooster, "m_DisplayName", "#Powerup_Booster_Title");
+		Scenes.Set(oBooster, "m_CoinProductID", "powerup_Booster");
+		Scenes.Set(oBooster, "m_GiftType", "PowerupRocket");
+		Scenes.Set(oBooster, "m_PreGame", true);
+		Scenes.Set(oBooster, "m_Purchaseable", true);
+		Scenes.Set(oBooster, "m_UnlockCount", 3);
+		Scenes.Set(oBooster, "m_ButtonPrefab", Resources.Load("Powerups/BoosterButton"));
+		Scenes.Set(oBooster, "m_PresPregame", Resources.Load("Powerups/BoosterPregame"));
+		oDB.m_Powerups.Add(oBooster);
 		Powerup oGiveAway = new Powerup();
 		Scenes.Set(oGiveAway, "m_DisplayName", "#Powerup_ExtraMoves_Title");
 		Scenes.Set(oGiveAway, "m_CoinProductID", "powerup_ExtraMoves");
 		Scenes.Set(oGiveAway, "m_GiftType", "PowerupExtraMoves");
 		Scenes.Set(oGiveAway, "m_PreGame", true);
 		Scenes.Set(oGiveAway, "m_IsGiveAway", true);
+		Scenes.Set(oGiveAway, "m_Prefab", Resources.Load("Powerups/ExtraMovesIcon"));
+		Scenes.Set(oGiveAway, "m_PresPregame", Resources.Load("Powerups/ExtraMovesPregame"));
 		oDB.m_Powerups.Add(oGiveAway);
 		CoinPurchaseProducts oProducts = oGame.GetComponentInChildren<CoinPurchaseProducts>();
 		foreach (Powerup oPowerup in oDB.m_Powerups)
@@ -101,6 +135,80 @@ public static class PowerupScenes
 			oProducts.m_Products.Add(CoinScenes.CoinProduct(oPowerup.m_CoinProductID, 30, 3));
 		}
 		oProducts.SendMessage("Awake");
+	}
+
+	// the pregame's powerups: the booster's button and setup, the give-away's icon and setup; the pregame popup's
+	// powerup slots, give-away marker and check box (and the popup, the pause menu and its retry when no builder has them)
+	static void Pregame()
+	{
+		EngineLoop.RegisterResource("Powerups/BoosterButton", () => Button("Booster", "buypowerup"));
+		EngineLoop.RegisterResource("Powerups/BoosterPregame", () => Presentation("BoosterPregame", "PowerupSetupSingleBooster"));
+		EngineLoop.RegisterResource("Powerups/ExtraMovesIcon", () =>
+		{
+			GameObject oIcon = Scenes.Obj("ExtraMovesIcon", "GiveAwayIcon m_eGiftType=PowerupExtraMoves", "GiveAwayExtraMoves");
+			oIcon.GetComponent<GiveAwayExtraMoves>().m_NumberOfMovesLabel = Scenes.Obj(oIcon.transform, "Moves", "UILabel").GetComponent<UILabel>();
+			return oIcon;
+		});
+		EngineLoop.RegisterResource("Powerups/ExtraMovesPregame", () =>
+		{
+			GameObject oPres = Presentation("ExtraMovesPregame", "PowerupSetupExtraMoves");
+			PowerupSetupExtraMoves oSetup = oPres.GetComponent<PowerupSetupExtraMoves>();
+			oSetup.m_MainDisplayGroup = Scenes.Obj(oPres.transform, "Display");
+			oSetup.m_ExtraMovesLabel = Scenes.Obj(oSetup.m_MainDisplayGroup.transform, "ExtraMoves", "UILabel").GetComponent<UILabel>();
+			oSetup.m_ImpactPrefab = Scenes.Obj("Impact");
+			oSetup.m_PopPrefab = Scenes.Obj("Pop", "UIExtraMovesPop");
+			oSetup.m_PopPrefab.GetComponent<UIExtraMovesPop>().m_Label = Scenes.Obj(oSetup.m_PopPrefab.transform, "Label", "UILabel").GetComponent<UILabel>();
+			return oPres;
+		});
+		Dictionary<string, Func<UnityEngine.Object>> oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		if (!oResources.ContainsKey("UIPrePostGame"))
+		{
+			EngineLoop.RegisterResource("UIPauseScreen", () => Popup("UIPauseScreen", "pause retry", "pause resume"));
+			EngineLoop.RegisterResource("UIQuitConfirm", () => Popup("UIQuitConfirm", "quit confirm", "quit cancel"));
+			EngineLoop.RegisterResource("UIPrePostGame", () =>
+			{
+				GameObject oPopup = Popup("UIPrePostGame", "play");
+				UIPrePostGame oUI = oPopup.AddComponent<UIPrePostGame>();
+				oUI.m_PreGame = Scenes.Obj(oPopup.transform, "PreGame");
+				oUI.m_Success = Scenes.Obj(oPopup.transform, "Success");
+				oUI.m_Fail = Scenes.Obj(oPopup.transform, "Fail");
+				oUI.m_Stars = new Transform[0];
+				oUI.m_SnapAnytimeButton = Scenes.Obj(oPopup.transform, "SnapAnytime");
+				return oPopup;
+			});
+			Add("Resources", "GameHUD", o => Scenes.Obj(((GameObject)o).transform, "Pause", "UIButtonZ m_ClickCommand=pause"));
+			EngineLoop.RegisterResource("PuzzleLine", () =>
+			{
+				GameObject oLine = Scenes.Obj("PuzzleLine", "PuzzleLine");
+				PuzzleLine oUI = oLine.GetComponent<PuzzleLine>();
+				oUI.m_Line = Scenes.Obj("Line", "MeshRenderer");
+				oUI.m_Diagonal = Scenes.Obj("Diagonal", "MeshRenderer");
+				oUI.m_Spot = Scenes.Obj("Spot", "MeshRenderer");
+				return oLine;
+			});
+		}
+		Add("Resources", "UIPrePostGame", o =>
+		{
+			UIPrePostGame oUI = ((GameObject)o).GetComponent<UIPrePostGame>();
+			Transform t = oUI.m_PreGame.transform;
+			oUI.m_Powerups = new[] { Scenes.Obj(t, "PowerupSlot0").transform };
+			oUI.m_PowerupButton = Scenes.Obj("PregamePowerup", "UIPowerup");
+			oUI.m_PowerupButton.GetComponent<UIPowerup>().m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			oUI.m_ConfirmPowerupPrefab = (GameObject)Resources.Load("PowerupConfirm");
+			oUI.m_GiveAwayPowerupMarker = Scenes.Obj(t, "GiveAway").transform;
+			oUI.m_GiveAwayPowerupCheckBox = Scenes.Obj(t, "GiveAwayCheckBox", "UIButtonZ m_ClickCommand=toggleGiveAway");
+			oUI.m_GiveAwayPowerupCheckMark = Scenes.Obj(oUI.m_GiveAwayPowerupCheckBox.transform, "CheckMark");
+		});
+	}
+
+	static GameObject Popup(string sName, params string[] aCommands)
+	{
+		GameObject oPopup = Scenes.Obj(sName, "UIPanel");
+		foreach (string sCommand in aCommands)
+		{
+			Scenes.Obj(oPopup.transform, sCommand, "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = sCommand;
+		}
+		return oPopup;
 	}
 
 	// a powerup's button: its count, lock and plus; its click command

@@ -48,6 +48,52 @@ public class PowerupTests
 		ParseServer.Stop();
 	}
 
+	// the pause menu's retry opens the pregame: the give-away (+3 moves) is on and toggles off and on; the booster
+	// asks for coins (too few: the coin store), then is bought; play sets both up on the board and uses them up
+	[Fact]
+	public void PregamePowerupsAreBoughtAndSetUpOnPlay()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToPuzzle();
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupExtraMoves, 1, false, "test", 3);
+		LocalSaveData.setBool("HasSeenGiveAwayFTUE", true); // the give-aways' explanation (a tutorial dialog) was seen before
+		Scenes.Click("pause");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("pause retry");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("quit confirm");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 600), "no pregame");
+		EngineLoop.RunFrames(60);
+		PowerupInventoryEvent.Inventory oGiveAway = Game.Get.powerupInventory.getInv(zFriendFlixUser.GiftTypes.PowerupExtraMoves);
+		Assert.True(oGiveAway.enabled);
+		Scenes.Click("toggleGiveAway");
+		EngineLoop.RunFrames(60);
+		Assert.False(oGiveAway.enabled);
+		Scenes.Click("toggleGiveAway");
+		EngineLoop.RunFrames(60);
+		Assert.True(oGiveAway.enabled);
+
+		Scenes.Click("buypowerup");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(30);
+		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
+		Scenes.Click("cancelbank");
+		EngineLoop.RunFrames(30);
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(3, Available("Booster"));
+
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get.movesEvent != null && Puzzle.get.movesEvent.movesLeft == 13, 1200), "no extra moves");
+		EngineLoop.RunFrames(100);
+		Assert.Equal(2, Available("Booster"));
+		Assert.Equal(0, Game.Get.powerupInventory.NumQueuedGiveAwayPowerups());
+		Assert.Contains(Object.FindObjectsOfType<PuzzlePieceMod>(), m => m.m_Type == PuzzlePieceMod.eTypes.ChainBoost4Line);
+		ParseServer.Stop();
+	}
+
 	static int Available(string sName)
 	{
 		return Game.Get.powerupInventory.getInv("#Powerup_" + sName + "_Title").available;

@@ -24,6 +24,7 @@ public partial class Puzzle : MonoBehaviour
 				tTarget = ppTarget.transform;
 			}
 
+			PowerupInventoryEvent.GiveAwayPowerupQueueEntry oGiveAway = inv.IsGiveAway() ? Game.Get.powerupInventory.PeekGiveAwayPowerup() : null;
 			UsePowerup(inv);
 			inv.ForceDisabled();
 
@@ -36,6 +37,7 @@ public partial class Puzzle : MonoBehaviour
 			PowerupSetup pPowerupSetup = pup.uiGameObject != null ? pup.uiGameObject.GetComponent<PowerupSetup>() : null;
 			if (pPowerupSetup != null)
 			{
+				pPowerupSetup.PreSetup(inv, oGiveAway != null ? oGiveAway.m_GiftParameter : 0);
 				pPowerupSetup.DoSetup(inv, ppTarget != null ? ppTarget.boardSpot : null, tTarget, this);
 				while (pPowerupSetup != null && pPowerupSetup.m_bWaitingForSetupDone)
 				{
