@@ -21,7 +21,10 @@ public static class CoinScenes
 		{
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
+			// the sales that the game config holds, set up as the map opens
+			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
 		});
+		EngineLoop.RegisterResource("UICoinPromotionOffer", CoinPromotionOffer);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
@@ -96,6 +99,10 @@ public static class CoinScenes
 		if (UnityEngine.Object.FindObjectOfType<zCrazyKitchenCredits>() == null)
 		{
 			Scenes.Obj(oGame.transform, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
+		}
+		if (UnityEngine.Object.FindObjectOfType<DynamicMessagingSystem>() == null)
+		{
+			Scenes.Obj(oGame.transform, "DynamicMessagingSystem", "DynamicMessagingSystem");
 		}
 		if (UnityEngine.Object.FindObjectOfType<Analytics>() == null)
 		{
@@ -278,6 +285,19 @@ public static class CoinScenes
 		oCredit.m_AmountLabel = Label(oCredit.m_AmountParent.transform, "AmountLabel");
 		oCredit.m_Icon = Scenes.Obj(oPopup.transform, "Icon", "UISprite").GetComponent<UISprite>();
 		Scenes.Obj(oPopup.transform, "Ok", "UIButtonZ m_ClickCommand=creditconfirm_complete");
+		return oPopup;
+	}
+
+	// the coin sale's popup, a server message: the coins with the sale's bonus, the price, the buy button
+	static GameObject CoinPromotionOffer()
+	{
+		GameObject oPopup = Scenes.Obj("UICoinPromotionOffer", "UIDynamicMessagePopup", "UICoinPromotionOffer");
+		UICoinPromotionOffer oOffer = oPopup.GetComponent<UICoinPromotionOffer>();
+		oOffer.m_AmountLabel = Label(oPopup.transform, "Amount");
+		oOffer.m_OldAmountLabel = Label(oPopup.transform, "OldAmount");
+		oOffer.m_BonusCoinsLabel = Label(oPopup.transform, "Bonus");
+		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
+		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = "buy coin promotion offer now";
 		return oPopup;
 	}
 }

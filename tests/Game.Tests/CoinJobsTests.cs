@@ -209,4 +209,44 @@ public class CoinJobsTests
 		Assert.Equal(nCoins + 25, Coins());
 		ParseServer.Stop();
 	}
+
+	// the server's game config: a coin sale (20% more coins) announced by a message inside its time window, and a
+	// message whose window has passed. The map shows only the sale's popup, whose buy goes to billing (unpaid)
+	[Fact]
+	public void ASaleShowsOnlyInsideItsWindowAndGoesToBilling()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		System.Func<int, string> Day = n => System.DateTime.UtcNow.AddDays(n).ToString("o");
+		System.Func<string, int, int, string> Message = (sID, nFrom, nTo) => ZMiniJSON.Encode(new System.Collections.Hashtable
+		{
+			{ "MessageID", sID }, { "StartDate", Day(nFrom) }, { "EndDate", Day(nTo) }, { "HardEndDate", Day(nTo) }, { "TotalNumberTimesShownMax", 1 }, { "PrefabName", "UICoinPromotionOffer" },
+		});
+		System.Collections.ArrayList aConfig = new System.Collections.ArrayList
+		{
+			new System.Collections.Hashtable { { "Parameter", "Game CoinSalePromotionRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions CoinSalePromotion" }, { "Value", "coins.small,20" } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage oldsale" }, { "Value", Message("oldsale", -3, -2) } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage coinsale" }, { "Value", Message("coinsale", -1, 1) } },
+		};
+		System.Collections.Hashtable oGameData = new System.Collections.Hashtable { { "GameConfig", ZMiniJSON.Encode(aConfig) }, { "Qualifications", "[]" }, { "Credits", "[]" } };
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(ZMiniJSON.Encode(oGameData))).Result.EnsureSuccessStatusCode();
+		}
+		ToMap();
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy coin promotion offer now"), 300), "no sale");
+		string sSeen = zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer);
+		Assert.Contains("coinsale", sSeen);
+		Assert.DoesNotContain("oldsale", sSeen);
+		Assert.Equal(new[] { "0.99" }, Labels("Price"));
+		Assert.Equal(120, IAPManager.instance.getIAPProduct("coins.small").quantityTotal);
+		int nCoins = Coins();
+
+		Scenes.Click("buy coin promotion offer now");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Assert.Equal(nCoins, Coins());
+		ParseServer.Stop();
+	}
 }
