@@ -25,6 +25,7 @@ public static class CoinScenes
 			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
 		});
 		EngineLoop.RegisterResource("UICoinPromotionOffer", CoinPromotionOffer);
+		EngineLoop.RegisterResource("UIOutfitSpecialOffer", OutfitSpecialOffer);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
@@ -298,6 +299,25 @@ public static class CoinScenes
 		oOffer.m_BonusCoinsLabel = Label(oPopup.transform, "Bonus");
 		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
 		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = "buy coin promotion offer now";
+		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
+		return oPopup;
+	}
+
+	// the outfit sale's popup, a server message: the outfit's price and discount, its hearts and daily coins, the buy,
+	// chef shop and cancel buttons
+	static GameObject OutfitSpecialOffer()
+	{
+		GameObject oPopup = Scenes.Obj("UIOutfitSpecialOffer", "UIDynamicMessagePopup", "UIOutfitSpecialOffer");
+		UIOutfitSpecialOffer oOffer = oPopup.GetComponent<UIOutfitSpecialOffer>();
+		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
+		oOffer.m_PercentOffLabel = Label(oPopup.transform, "PercentOff");
+		oOffer.m_HeartsLabel = Label(oPopup.transform, "Hearts");
+		oOffer.m_CoinBonusLabel = Label(oPopup.transform, "CoinBonus");
+		oOffer.m_BuyNowButton = Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ");
+		oOffer.m_BuyNowButton.GetComponent<UIButtonZ>().m_ClickCommand = "buy special offer outfit now";
+		oOffer.m_ChefShopButton = Scenes.Obj(oPopup.transform, "ChefShop", "UIButtonZ");
+		oOffer.m_ChefShopButton.GetComponent<UIButtonZ>().m_ClickCommand = "outfit special offer confirm";
+		oOffer.m_CancelButton = Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
 		return oPopup;
 	}
 }

@@ -210,10 +210,11 @@ public class CoinJobsTests
 		ParseServer.Stop();
 	}
 
-	// the server's game config: a coin sale (20% more coins) announced by a message inside its time window, and a
-	// message whose window has passed. The map shows only the sale's popup, whose buy goes to billing (unpaid)
+	// the server's game config: a coin sale (20% more coins) and an outfit sale (40% off), each announced by a message
+	// inside its time window, and a message whose window has passed. The map shows the sales' popups one a visit and
+	// never the old one; the coin sale's buy goes to billing (unpaid), the outfit sale's is paid with coins
 	[Fact]
-	public void ASaleShowsOnlyInsideItsWindowAndGoesToBilling()
+	public void SalesShowOnlyInsideTheirWindowsAndGoThroughBillingOrCoins()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		System.Func<int, string> Day = n => System.DateTime.UtcNow.AddDays(n).ToString("o");
@@ -227,6 +228,9 @@ public class CoinJobsTests
 			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions CoinSalePromotion" }, { "Value", "coins.small,20" } },
 			new System.Collections.Hashtable { { "Parameter", "DynamicMessage oldsale" }, { "Value", Message("oldsale", -3, -2) } },
 			new System.Collections.Hashtable { { "Parameter", "DynamicMessage coinsale" }, { "Value", Message("coinsale", -1, 1) } },
+			new System.Collections.Hashtable { { "Parameter", "Game OutfitSpecialOfferPromotionRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions OutfitSpecialOfferPromotion" }, { "Value", "chef_space,40" } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage outfitsale" }, { "Value", Message("outfitsale", -1, 1).Replace("UICoinPromotionOffer", "UIOutfitSpecialOffer") } },
 		};
 		System.Collections.Hashtable oGameData = new System.Collections.Hashtable { { "GameConfig", ZMiniJSON.Encode(aConfig) }, { "Qualifications", "[]" }, { "Credits", "[]" } };
 		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
@@ -247,6 +251,19 @@ public class CoinJobsTests
 		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
 		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
 		Assert.Equal(nCoins, Coins());
+
+		// the next time on the map: the outfit sale (40% off), bought with coins
+		Scenes.Click("cancelsystemdialog");
+		Scenes.Click("message_seen");
+		EngineLoop.RunFrames(60);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy special offer outfit now"), 600), "no outfit sale");
+		Assert.Equal(new[] { "90" }, Labels("Price"));
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 90 - Coins());
+		Scenes.Click("buy special offer outfit now");
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1), 600));
+		Assert.Equal(0, Coins());
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && !Shown("buy special offer outfit now"), 600));
 		ParseServer.Stop();
 	}
 }
