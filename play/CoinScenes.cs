@@ -23,9 +23,12 @@ public static class CoinScenes
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
 			// the sales that the game config holds, set up as the map opens
 			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
+			Scenes.Obj(GameObject.Find("Map").transform, "DynamicSaleSystem", "DynamicSaleSystem");
 		});
 		EngineLoop.RegisterResource("UICoinPromotionOffer", CoinPromotionOffer);
 		EngineLoop.RegisterResource("UIOutfitSpecialOffer", OutfitSpecialOffer);
+		EngineLoop.RegisterResource("UIDynamicSalePopup", DynamicSale);
+		EngineLoop.RegisterResource("DynamicSaleItem", DynamicSaleItem);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
@@ -319,5 +322,28 @@ public static class CoinScenes
 		oOffer.m_ChefShopButton.GetComponent<UIButtonZ>().m_ClickCommand = "outfit special offer confirm";
 		oOffer.m_CancelButton = Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
 		return oPopup;
+	}
+
+	// the dynamic sale's popup: its title, one product's place, the cancel button
+	static GameObject DynamicSale()
+	{
+		GameObject oPopup = Scenes.Obj("UIDynamicSalePopup", "UIDynamicSalePopup");
+		UIDynamicSalePopup oSale = oPopup.GetComponent<UIDynamicSalePopup>();
+		UIDynamicSalePopup.Layout oLayout = new UIDynamicSalePopup.Layout { m_GameObject = Scenes.Obj(oPopup.transform, "OneProduct") };
+		oLayout.m_Slots = new List<UIDynamicSalePopup.Layout.Slot> { new UIDynamicSalePopup.Layout.Slot { m_SlotPrefab = (GameObject)Resources.Load("DynamicSaleItem"), m_Transform = oLayout.m_GameObject.transform } };
+		oSale.m_Layouts.Add(oLayout);
+		oSale.m_DynamicLabels.Add(new UIDynamicSalePopup.DynamicLabel { m_Key = "Title", m_Label = Label(oPopup.transform, "Title") });
+		oSale.m_CancelButton = Scenes.Obj(oPopup.transform, "Cancel", "UIButtonZ m_ClickCommand=cancel_sale").GetComponent<UIButtonZ>();
+		return oPopup;
+	}
+
+	static GameObject DynamicSaleItem()
+	{
+		GameObject oItem = Scenes.Obj("Item", "UIDynamicSaleItemSlot");
+		UIDynamicSaleItemSlot oSlot = oItem.GetComponent<UIDynamicSaleItemSlot>();
+		oSlot.m_PriceLabel = Label(oItem.transform, "Price");
+		oSlot.m_CoinIcons.Add(new UIDynamicSaleItemSlot.CoinIcon { m_GameObject = Scenes.Obj(oItem.transform, "Coins"), m_Key = "", m_AmountLabel = Label(oItem.transform, "Quantity") });
+		Scenes.Obj(oItem.transform, "Buy", "UIButtonZ m_ClickCommand=buy_sale_item").GetComponent<UIButtonZ>().m_Owner = oItem;
+		return oItem;
 	}
 }

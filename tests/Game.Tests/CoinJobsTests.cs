@@ -210,9 +210,9 @@ public class CoinJobsTests
 		ParseServer.Stop();
 	}
 
-	// the server's game config: a coin sale (20% more coins) and an outfit sale (40% off), each announced by a message
-	// inside its time window, and a message whose window has passed. The map shows the sales' popups one a visit and
-	// never the old one; the coin sale's buy goes to billing (unpaid), the outfit sale's is paid with coins
+	// the server's game config: a dynamic sale, a coin sale (20% more coins) and an outfit sale (40% off), each inside its
+	// time window, and a message whose window has passed. The map shows the sales' popups one a visit and never the old
+	// one; the dynamic and coin sales' buys go to billing (unpaid), the outfit sale's is paid with coins
 	[Fact]
 	public void SalesShowOnlyInsideTheirWindowsAndGoThroughBillingOrCoins()
 	{
@@ -228,6 +228,13 @@ public class CoinJobsTests
 			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions CoinSalePromotion" }, { "Value", "coins.small,20" } },
 			new System.Collections.Hashtable { { "Parameter", "DynamicMessage oldsale" }, { "Value", Message("oldsale", -3, -2) } },
 			new System.Collections.Hashtable { { "Parameter", "DynamicMessage coinsale" }, { "Value", Message("coinsale", -1, 1) } },
+			new System.Collections.Hashtable { { "Parameter", "Game DynamicSalesRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "Game DynamicSalesCurrentSale" }, { "Value", ZMiniJSON.Encode(new System.Collections.Hashtable
+			{
+				{ "SaleID", "bigsale" }, { "PrefabName", "UIDynamicSalePopup" }, { "MaxPurchases", 1 },
+				{ "Dates", new System.Collections.Hashtable { { "Method", "StartAndEndDates" }, { "Data", new System.Collections.Hashtable { { "StartDate", Day(-1) }, { "EndDate", Day(1) } } } } },
+				{ "SaleProducts", new System.Collections.Hashtable { { "Method", "ProductList" }, { "Data", new System.Collections.Hashtable { { "Products", new System.Collections.ArrayList { "coins.large" } } } } } },
+			}) } },
 			new System.Collections.Hashtable { { "Parameter", "Game OutfitSpecialOfferPromotionRequiredLevel" }, { "Value", "0" } },
 			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions OutfitSpecialOfferPromotion" }, { "Value", "chef_space,40" } },
 			new System.Collections.Hashtable { { "Parameter", "DynamicMessage outfitsale" }, { "Value", Message("outfitsale", -1, 1).Replace("UICoinPromotionOffer", "UIOutfitSpecialOffer") } },
@@ -238,7 +245,18 @@ public class CoinJobsTests
 			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(ZMiniJSON.Encode(oGameData))).Result.EnsureSuccessStatusCode();
 		}
 		ToMap();
-		Assert.True(EngineLoop.RunUntil(() => Shown("buy coin promotion offer now"), 300), "no sale");
+		// first the current sale's popup: its product goes to billing (unpaid)
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy_sale_item"), 300), "no dynamic sale");
+		Assert.Equal(new[] { "4.99" }, Labels("Price"));
+		Scenes.Click("buy_sale_item");
+		EngineLoop.RunFrames(30);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Scenes.Click("cancelsystemdialog");
+		Scenes.Click("cancel_sale");
+		EngineLoop.RunFrames(60);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy coin promotion offer now"), 600), "no coin sale");
 		string sSeen = zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer);
 		Assert.Contains("coinsale", sSeen);
 		Assert.DoesNotContain("oldsale", sSeen);

@@ -104,6 +104,17 @@ public class Map : MonoBehaviour
 				pCredit.GetComponent<UICreditConfirmation>().setup(zCrazyKitchenCredits.GetNextGiftCredit());
 			}
 		}
+		else if (DynamicSaleSystem.instance != null && DynamicSaleSystem.instance.GetCurrentAvailableSale() != null
+			&& LocalSaveData.getString("DynamicSaleLastSeenPopupSaleID", string.Empty) != DynamicSaleSystem.instance.GetCurrentAvailableSale().SaleID)
+		{
+			// the current sale's popup, once a sale
+			DynamicSaleSystem.Sale oSale = DynamicSaleSystem.instance.GetCurrentAvailableSale();
+			GameObject pSale = ShowPopup(oSale.PrefabName);
+			if (pSale != null)
+			{
+				pSale.GetComponent<UIDynamicSalePopup>().Setup(oSale, "map");
+			}
+		}
 		else
 		{
 			ShowDynamicMessagePopup();
@@ -147,7 +158,7 @@ public class Map : MonoBehaviour
 			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives")
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale")
 		{
 			UIGlobal.instance.popPopup();
 		}
