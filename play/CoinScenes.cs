@@ -21,7 +21,14 @@ public static class CoinScenes
 		{
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
+			// the sales that the game config holds, set up as the map opens
+			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
+			Scenes.Obj(GameObject.Find("Map").transform, "DynamicSaleSystem", "DynamicSaleSystem");
 		});
+		EngineLoop.RegisterResource("UICoinPromotionOffer", CoinPromotionOffer);
+		EngineLoop.RegisterResource("UIOutfitSpecialOffer", OutfitSpecialOffer);
+		EngineLoop.RegisterResource("UIDynamicSalePopup", DynamicSale);
+		EngineLoop.RegisterResource("DynamicSaleItem", DynamicSaleItem);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
@@ -96,6 +103,10 @@ public static class CoinScenes
 		if (UnityEngine.Object.FindObjectOfType<zCrazyKitchenCredits>() == null)
 		{
 			Scenes.Obj(oGame.transform, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
+		}
+		if (UnityEngine.Object.FindObjectOfType<DynamicMessagingSystem>() == null)
+		{
+			Scenes.Obj(oGame.transform, "DynamicMessagingSystem", "DynamicMessagingSystem");
 		}
 		if (UnityEngine.Object.FindObjectOfType<Analytics>() == null)
 		{
@@ -279,5 +290,60 @@ public static class CoinScenes
 		oCredit.m_Icon = Scenes.Obj(oPopup.transform, "Icon", "UISprite").GetComponent<UISprite>();
 		Scenes.Obj(oPopup.transform, "Ok", "UIButtonZ m_ClickCommand=creditconfirm_complete");
 		return oPopup;
+	}
+
+	// the coin sale's popup, a server message: the coins with the sale's bonus, the price, the buy button
+	static GameObject CoinPromotionOffer()
+	{
+		GameObject oPopup = Scenes.Obj("UICoinPromotionOffer", "UIDynamicMessagePopup", "UICoinPromotionOffer");
+		UICoinPromotionOffer oOffer = oPopup.GetComponent<UICoinPromotionOffer>();
+		oOffer.m_AmountLabel = Label(oPopup.transform, "Amount");
+		oOffer.m_OldAmountLabel = Label(oPopup.transform, "OldAmount");
+		oOffer.m_BonusCoinsLabel = Label(oPopup.transform, "Bonus");
+		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
+		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = "buy coin promotion offer now";
+		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
+		return oPopup;
+	}
+
+	// the outfit sale's popup, a server message: the outfit's price and discount, its hearts and daily coins, the buy,
+	// chef shop and cancel buttons
+	static GameObject OutfitSpecialOffer()
+	{
+		GameObject oPopup = Scenes.Obj("UIOutfitSpecialOffer", "UIDynamicMessagePopup", "UIOutfitSpecialOffer");
+		UIOutfitSpecialOffer oOffer = oPopup.GetComponent<UIOutfitSpecialOffer>();
+		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
+		oOffer.m_PercentOffLabel = Label(oPopup.transform, "PercentOff");
+		oOffer.m_HeartsLabel = Label(oPopup.transform, "Hearts");
+		oOffer.m_CoinBonusLabel = Label(oPopup.transform, "CoinBonus");
+		oOffer.m_BuyNowButton = Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ");
+		oOffer.m_BuyNowButton.GetComponent<UIButtonZ>().m_ClickCommand = "buy special offer outfit now";
+		oOffer.m_ChefShopButton = Scenes.Obj(oPopup.transform, "ChefShop", "UIButtonZ");
+		oOffer.m_ChefShopButton.GetComponent<UIButtonZ>().m_ClickCommand = "outfit special offer confirm";
+		oOffer.m_CancelButton = Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
+		return oPopup;
+	}
+
+	// the dynamic sale's popup: its title, one product's place, the cancel button
+	static GameObject DynamicSale()
+	{
+		GameObject oPopup = Scenes.Obj("UIDynamicSalePopup", "UIDynamicSalePopup");
+		UIDynamicSalePopup oSale = oPopup.GetComponent<UIDynamicSalePopup>();
+		UIDynamicSalePopup.Layout oLayout = new UIDynamicSalePopup.Layout { m_GameObject = Scenes.Obj(oPopup.transform, "OneProduct") };
+		oLayout.m_Slots = new List<UIDynamicSalePopup.Layout.Slot> { new UIDynamicSalePopup.Layout.Slot { m_SlotPrefab = (GameObject)Resources.Load("DynamicSaleItem"), m_Transform = oLayout.m_GameObject.transform } };
+		oSale.m_Layouts.Add(oLayout);
+		oSale.m_DynamicLabels.Add(new UIDynamicSalePopup.DynamicLabel { m_Key = "Title", m_Label = Label(oPopup.transform, "Title") });
+		oSale.m_CancelButton = Scenes.Obj(oPopup.transform, "Cancel", "UIButtonZ m_ClickCommand=cancel_sale").GetComponent<UIButtonZ>();
+		return oPopup;
+	}
+
+	static GameObject DynamicSaleItem()
+	{
+		GameObject oItem = Scenes.Obj("Item", "UIDynamicSaleItemSlot");
+		UIDynamicSaleItemSlot oSlot = oItem.GetComponent<UIDynamicSaleItemSlot>();
+		oSlot.m_PriceLabel = Label(oItem.transform, "Price");
+		oSlot.m_CoinIcons.Add(new UIDynamicSaleItemSlot.CoinIcon { m_GameObject = Scenes.Obj(oItem.transform, "Coins"), m_Key = "", m_AmountLabel = Label(oItem.transform, "Quantity") });
+		Scenes.Obj(oItem.transform, "Buy", "UIButtonZ m_ClickCommand=buy_sale_item").GetComponent<UIButtonZ>().m_Owner = oItem;
+		return oItem;
 	}
 }

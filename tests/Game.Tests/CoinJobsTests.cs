@@ -209,4 +209,79 @@ public class CoinJobsTests
 		Assert.Equal(nCoins + 25, Coins());
 		ParseServer.Stop();
 	}
+
+	// the server's game config: a dynamic sale, a coin sale (20% more coins) and an outfit sale (40% off), each inside its
+	// time window, and a message whose window has passed. The map shows the sales' popups one a visit and never the old
+	// one; the dynamic and coin sales' buys go to billing (unpaid), the outfit sale's is paid with coins
+	[Fact]
+	public void SalesShowOnlyInsideTheirWindowsAndGoThroughBillingOrCoins()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		System.Func<int, string> Day = n => System.DateTime.UtcNow.AddDays(n).ToString("o");
+		System.Func<string, int, int, string> Message = (sID, nFrom, nTo) => ZMiniJSON.Encode(new System.Collections.Hashtable
+		{
+			{ "MessageID", sID }, { "StartDate", Day(nFrom) }, { "EndDate", Day(nTo) }, { "HardEndDate", Day(nTo) }, { "TotalNumberTimesShownMax", 1 }, { "PrefabName", "UICoinPromotionOffer" },
+		});
+		System.Collections.ArrayList aConfig = new System.Collections.ArrayList
+		{
+			new System.Collections.Hashtable { { "Parameter", "Game CoinSalePromotionRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions CoinSalePromotion" }, { "Value", "coins.small,20" } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage oldsale" }, { "Value", Message("oldsale", -3, -2) } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage coinsale" }, { "Value", Message("coinsale", -1, 1) } },
+			new System.Collections.Hashtable { { "Parameter", "Game DynamicSalesRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "Game DynamicSalesCurrentSale" }, { "Value", ZMiniJSON.Encode(new System.Collections.Hashtable
+			{
+				{ "SaleID", "bigsale" }, { "PrefabName", "UIDynamicSalePopup" }, { "MaxPurchases", 1 },
+				{ "Dates", new System.Collections.Hashtable { { "Method", "StartAndEndDates" }, { "Data", new System.Collections.Hashtable { { "StartDate", Day(-1) }, { "EndDate", Day(1) } } } } },
+				{ "SaleProducts", new System.Collections.Hashtable { { "Method", "ProductList" }, { "Data", new System.Collections.Hashtable { { "Products", new System.Collections.ArrayList { "coins.large" } } } } } },
+			}) } },
+			new System.Collections.Hashtable { { "Parameter", "Game OutfitSpecialOfferPromotionRequiredLevel" }, { "Value", "0" } },
+			new System.Collections.Hashtable { { "Parameter", "LimitedTimePromotions OutfitSpecialOfferPromotion" }, { "Value", "chef_space,40" } },
+			new System.Collections.Hashtable { { "Parameter", "DynamicMessage outfitsale" }, { "Value", Message("outfitsale", -1, 1).Replace("UICoinPromotionOffer", "UIOutfitSpecialOffer") } },
+		};
+		System.Collections.Hashtable oGameData = new System.Collections.Hashtable { { "GameConfig", ZMiniJSON.Encode(aConfig) }, { "Qualifications", "[]" }, { "Credits", "[]" } };
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(ZMiniJSON.Encode(oGameData))).Result.EnsureSuccessStatusCode();
+		}
+		ToMap();
+		// first the current sale's popup: its product goes to billing (unpaid)
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy_sale_item"), 300), "no dynamic sale");
+		Assert.Equal(new[] { "4.99" }, Labels("Price"));
+		Scenes.Click("buy_sale_item");
+		EngineLoop.RunFrames(30);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Scenes.Click("cancelsystemdialog");
+		Scenes.Click("cancel_sale");
+		EngineLoop.RunFrames(60);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy coin promotion offer now"), 600), "no coin sale");
+		string sSeen = zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer);
+		Assert.Contains("coinsale", sSeen);
+		Assert.DoesNotContain("oldsale", sSeen);
+		Assert.Equal(new[] { "0.99" }, Labels("Price"));
+		Assert.Equal(120, IAPManager.instance.getIAPProduct("coins.small").quantityTotal);
+		int nCoins = Coins();
+
+		Scenes.Click("buy coin promotion offer now");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Assert.Equal(nCoins, Coins());
+
+		// the next time on the map: the outfit sale (40% off), bought with coins
+		Scenes.Click("cancelsystemdialog");
+		Scenes.Click("message_seen");
+		EngineLoop.RunFrames(60);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Shown("buy special offer outfit now"), 600), "no outfit sale");
+		Assert.Equal(new[] { "90" }, Labels("Price"));
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 90 - Coins());
+		Scenes.Click("buy special offer outfit now");
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1), 600));
+		Assert.Equal(0, Coins());
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && !Shown("buy special offer outfit now"), 600));
+		ParseServer.Stop();
+	}
 }

@@ -113,6 +113,17 @@ public class Map : MonoBehaviour
 				pCredit.GetComponent<UICreditConfirmation>().setup(zCrazyKitchenCredits.GetNextGiftCredit());
 			}
 		}
+		else if (DynamicSaleSystem.instance != null && DynamicSaleSystem.instance.GetCurrentAvailableSale() != null
+			&& LocalSaveData.getString("DynamicSaleLastSeenPopupSaleID", string.Empty) != DynamicSaleSystem.instance.GetCurrentAvailableSale().SaleID)
+		{
+			// the current sale's popup, once a sale
+			DynamicSaleSystem.Sale oSale = DynamicSaleSystem.instance.GetCurrentAvailableSale();
+			GameObject pSale = ShowPopup(oSale.PrefabName);
+			if (pSale != null)
+			{
+				pSale.GetComponent<UIDynamicSalePopup>().Setup(oSale, "map");
+			}
+		}
 		else
 		{
 			ShowDynamicMessagePopup();
@@ -165,7 +176,7 @@ public class Map : MonoBehaviour
 				pPopup.GetComponentInChildren<UIReceiveAppRequests>(true).Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
 			}
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives")
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale")
 		{
 			UIGlobal.instance.popPopup();
 		}
