@@ -29,6 +29,7 @@ public static class FriendScenes
 		});
 		EngineLoop.RegisterResource("UIReceiveAppRequests", AppRequests);
 		EngineLoop.RegisterResource("FriendGift", FriendGift);
+		EngineLoop.RegisterResource("HighScoreFriend", HighScoreFriend);
 		EngineLoop.RegisterScene("friends_stats_screen", () =>
 		{
 			GameObject oScreen = Scenes.Obj("FriendSettings", "FacebookFriendSettingsLauncher", "StageSet m_NextState=map");
@@ -99,6 +100,7 @@ public static class FriendScenes
 	{
 		Scenes.Obj(oHud.transform, "InviteFriends", "UIButtonZ m_ClickCommand=invitefriends m_ButtonLocation=MapHUD");
 		Scenes.Obj(oHud.transform, "AppRequests", "UIButtonZ m_ClickCommand=apprequests", "UIAppRequestsButton");
+		HighScores(oHud.transform);
 		Friend(Scenes.Obj(oHud.transform, "FacebookSettings", "UIButtonZ m_ClickCommand=facebooksettings", "UIFacebookFriend", "UIFacebookSettings"));
 		return oHud;
 	}
@@ -120,6 +122,31 @@ public static class FriendScenes
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_FriendSettingPrefab", Resources.Load("FriendSetting") as GameObject);
 		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
 		return oUI;
+	}
+
+	// the level's high scores among friends: their list, its title, the no-scores sign, the ask-permission sign
+	static void HighScores(Transform tParent)
+	{
+		GameObject oScores = Scenes.Obj(tParent, "HighScores", "UILoggedInObjects", "UIHighScore");
+		Transform t = oScores.transform;
+		Scenes.Set(oScores, "UIHighScore", "m_HighScoreRoot", Scenes.Obj(t, "Scores", "UIGrid").GetComponent("UIGrid"));
+		Scenes.Set(oScores, "UIHighScore", "highScoreFriendPrefab", Resources.Load("HighScoreFriend") as GameObject);
+		Scenes.Set(oScores, "UIHighScore", "highScoreTitle", Scenes.Obj(t, "Title"));
+		Scenes.Set(oScores, "UIHighScore", "noHighScores", Scenes.Obj(t, "NoScores"));
+		Scenes.Set(oScores, "UIHighScore", "m_RequestPermissionsRoot", Scenes.Obj(t, "RequestPermissions", "UIButtonZ m_ClickCommand=requestfriendspermissions"));
+	}
+
+	// a friend's (or the player's) high score: rank, score, and the invite for a friend without a score
+	static GameObject HighScoreFriend()
+	{
+		GameObject oFriend = Friend(Scenes.Obj("HighScoreFriend", "UIHighScoreFriend"));
+		Transform t = oFriend.transform;
+		Scenes.Set(oFriend, "UIHighScoreFriend", "rankLabel", Scenes.Obj(t, "Rank", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oFriend, "UIHighScoreFriend", "scoreLabel", Scenes.Obj(t, "Score", "UILabel").GetComponent<UILabel>());
+		GameObject oInvite = Scenes.Obj(t, "Invite");
+		Scenes.Set(oFriend, "UIHighScoreFriend", "inviteRoot", oInvite);
+		Scenes.Obj(oInvite.transform, "Button", "UIButtonZ m_ClickCommand=invitehighscorefriend").GetComponent<UIButtonZ>().m_Owner = oFriend;
+		return oFriend;
 	}
 
 	// the player's messages: the list of gifts and requests, its groups and labels, collect all, send all, close

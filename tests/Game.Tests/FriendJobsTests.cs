@@ -23,8 +23,8 @@ public class FriendJobsTests
 	}
 
 	// the test's own login (Ann, 10001) through the title's login button, with friends who play (10002 on: the server
-	// keeps their game data; the first has passed two levels), then the map
-	static void LogInWithFriendsToMap(int nFriends)
+	// keeps their game data, with their scores per level), then the map
+	static void LogInWithFriendsToMap(int nFriends, params string[] aScores)
 	{
 		ToTitle();
 		// a player who has played the first level and skipped the photo: the login brings him back, not to the puzzle or the photo booth
@@ -36,7 +36,7 @@ public class FriendJobsTests
 			for (int i = 0; i < nFriends; i++)
 			{
 				string sId = (10002 + i).ToString();
-				string sData = "{\"FacebookId\":\"" + sId + "\",\"FirstName\":\"F" + i + "\"" + (i == 0 ? ",\"HighScorePerLevel\":[900,700]" : "") + "}";
+				string sData = "{\"FacebookId\":\"" + sId + "\",\"FirstName\":\"F" + i + "\"" + (i < aScores.Length ? ",\"HighScorePerLevel\":" + aScores[i] : "") + "}";
 				Assert.True(oHttp.PostAsync(ParseServer.Url + "classes/UserData", new StringContent(sData)).Result.IsSuccessStatusCode);
 				sFriends += (i > 0 ? "," : "") + "{\"id\":\"" + sId + "\",\"first_name\":\"F" + i + "\",\"name\":\"F" + i + " Ray\"}";
 			}
@@ -66,7 +66,7 @@ public class FriendJobsTests
 	public void FriendsWithTheAppAreLoadedAndShownOnTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		LogInWithFriendsToMap(6);
+		LogInWithFriendsToMap(6, "[900,700]");
 		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
 		EngineLoop.RunFrames(60);
 		Assert.Equal(6, zFriendFlixFriendDataManager.instance.getFriendsWithAppCount());
@@ -208,6 +208,32 @@ public class FriendJobsTests
 		Assert.Contains("AppRequest(#Facebook_SendGiftMessage_life, #UI_GameTitle)", FB.Calls);
 		Assert.Equal(0, zFriendFlixUser.getNumUnreadApprequests());
 		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		ParseServer.Stop();
+	}
+
+	// the map's high scores for the level at hand: the friends' and the player's scores, best first (the player
+	// first among no scores); a friend who doesn't play yet gets an invite
+	[Fact]
+	public void HighScoresAreSortedAndAFriendWithoutOneIsInvited()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		LogInWithFriendsToMap(2, "[900,700]", "[500,950]");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<UIHighScoreFriend>().Length == 4, 1200));
+		EngineLoop.RunFrames(10);
+		UIHighScoreFriend[] aScores = Object.FindObjectOfType<UIHighScore>().m_HighScoreRoot.GetComponentsInChildren<UIHighScoreFriend>();
+		string[] aIds = aScores.Select(f => f.friend.getString(zUser.data.FacebookId, string.Empty)).ToArray();
+		Assert.Equal(new[] { "10003", "10002", "10001", "inv-10003" }, aIds);
+		Assert.Equal(new[] { "1", "2", "3", "4" }, aScores.Select(f => f.rankLabel.text));
+		Assert.Equal(new[] { "950", "700" }, aScores.Take(2).Select(f => f.scoreLabel.text));
+
+		// the friend who doesn't play yet (Cy): his invite sends him the request
+		UIHighScoreFriend oCy = aScores.First(f => f.friend.getString(zUser.data.FacebookId, string.Empty) == "inv-10003");
+		Assert.True(oCy.inviteRoot.activeSelf);
+		FB.AppRequestAnswer = "{\"request\":\"r5\",\"to\":[\"inv-10003\"]}";
+		oCy.GetComponentInChildren<UIButtonZ>().simulateClick();
+		EngineLoop.RunFrames(30);
+		Assert.Contains("AppRequest(#UI_GameTitlePlay, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(1, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
 		ParseServer.Stop();
 	}
 }
