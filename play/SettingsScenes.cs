@@ -5,8 +5,9 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 
-// The settings pane and the audio controller as the game's scenes hold them: the components and children
-// that the code looks up, blank clips under the audio ids the code plays, and the player's speakers.
+// The settings pane, the audio controller, the notification, support, message and cross-promotion services and
+// their popups as the game's scenes hold them: the components and children that the code looks up, blank clips
+// under the audio ids the code plays; and the player's speakers and the device's screen.
 public static class SettingsScenes
 {
 	// the audio ids that the game's code plays (blank clips: the art isn't here)
