@@ -4,7 +4,8 @@ using System.Reflection;
 using UnityEngine;
 
 // The title and login scenes as the game's scene files hold them, and the prefabs their code shows: the title's
-// log-in button, the login scene's incentive popup, the Facebook "logging in" dialog with its cancel button.
+// log-in button and its Stage's play button prefabber, the login scene's incentive popup, the Facebook "logging in"
+// dialog with its cancel button.
 // Only the objects and serialized fields the code looks up. No art.
 public static class TitleScenes
 {
