@@ -24,6 +24,8 @@ public static class CoinScenes
 			// the sales that the game config holds, set up as the map opens
 			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
 			Scenes.Obj(GameObject.Find("Map").transform, "DynamicSaleSystem", "DynamicSaleSystem");
+			// the chef shop's door: the map stage's exit by the HUD's chef shop button
+			Scenes.Obj(GameObject.Find("Map").transform, "ChefShopExit", "StageSet m_ButtonZExit=chefshop m_NextState=chefshop");
 		});
 		EngineLoop.RegisterResource("UICoinPromotionOffer", CoinPromotionOffer);
 		EngineLoop.RegisterResource("UIOutfitSpecialOffer", OutfitSpecialOffer);
@@ -41,8 +43,7 @@ public static class CoinScenes
 		Add("Resources", "UIMapHUD", oHud =>
 		{
 			Bank(((GameObject)oHud).transform, "showcoinstore_map");
-			// the chef shop's door: the stage's exit by this button
-			Scenes.Obj(((GameObject)oHud).transform, "ChefShopButton", "UIButtonZ m_ClickCommand=chefshop", "StageSet m_ButtonZExit=chefshop m_NextState=chefshop");
+			Scenes.Obj(((GameObject)oHud).transform, "ChefShopButton", "UIButtonZ m_ClickCommand=chefshop");
 		});
 		Add("Resources", "UIGlobal", oUI =>
 		{

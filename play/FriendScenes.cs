@@ -23,8 +23,7 @@ public static class FriendScenes
 		Add("UIMapHUD", Hud);
 		AddScene("map", () =>
 		{
-			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "facebooksettings");
-			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "friends_stats_screen");
+			Scenes.Obj(GameObject.Find("Map").transform, "FriendSettingsExit", "StageSet m_ButtonZExit=facebooksettings m_NextState=friends_stats_screen");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AppRequests", "UIReceiveAppRequests");
 		});
 		EngineLoop.RegisterResource("UIReceiveAppRequests", AppRequests);

@@ -12,10 +12,8 @@ public static class PhotoScenes
 
 	public static void Register()
 	{
-		AndroidPermissions.Install();
 		Add("init", Init);
-		Add("map", () => Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "showlocalfriendslist"));
-		Add("map", () => Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "photobooth"));
+		Add("map", () => Scenes.Obj(GameObject.Find("Map").transform, "LocalFriendsExit", "StageSet m_ButtonZExit=showlocalfriendslist m_NextState=photobooth"));
 		EngineLoop.RegisterScene("photobooth", LocalFriends);
 		EngineLoop.RegisterResource("PhotoBooth", Booth);
 		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);

@@ -1,22 +1,32 @@
 // Stands in for the game's Android plug-in (com.renrobexplugin.RenrobexPlugin) on the device: it records each
 // call, hands out an id for each scheduled notification, and shows nothing (no notification fires here).
+// Run-time permissions: nothing is granted at first; the system prompt is declined the first time it is shown
+// for a permission and allowed the next time (the player changed their mind).
 using System.Collections.Generic;
 using UnityEngine;
 
 public class RenrobexAndroidPlugin : AndroidJavaObject
 {
 	static readonly RenrobexAndroidPlugin ms_oPlugin = new RenrobexAndroidPlugin();
+	static readonly HashSet<string> ms_oAsked = new HashSet<string>();
+	static readonly HashSet<string> ms_oGranted = new HashSet<string>();
 	static int ms_nLastID;
 
 	/// <summary>The calls the game made to the plug-in, in order, with their arguments.</summary>
 	public static readonly List<string> Calls = new List<string>();
 
-	/// <summary>Puts the plug-in on the device.</summary>
+	/// <summary>The permission prompts shown, in order ("permission: answer").</summary>
+	public static readonly List<string> Prompts = new List<string>();
+
+	/// <summary>Puts the plug-in on the device, with no permission granted.</summary>
 	public static void Install()
 	{
 		Plugins["com.renrobexplugin.RenrobexPlugin"] = ms_oPlugin;
 		ms_nLastID = 0;
 		Calls.Clear();
+		ms_oAsked.Clear();
+		ms_oGranted.Clear();
+		Prompts.Clear();
 	}
 
 	public override void Call(string method, params object[] args)
@@ -32,6 +42,16 @@ public class RenrobexAndroidPlugin : AndroidJavaObject
 			int nID = (int)args[7] >= 0 ? (int)args[7] : ++ms_nLastID;
 			return (T)(object)nID;
 		}
-		return default(T);
+		if (method == "requestPermission" && !ms_oGranted.Contains((string)args[0]))
+		{
+			bool bAllow = !ms_oAsked.Add((string)args[0]);
+			if (bAllow)
+			{
+				ms_oGranted.Add((string)args[0]);
+			}
+			Prompts.Add(args[0] + ": " + (bAllow ? "allowed" : "declined"));
+			Debug.Log("permission prompt " + Prompts[Prompts.Count - 1]);
+		}
+		return method == "checkPermission" ? (T)(object)ms_oGranted.Contains((string)args[0]) : default(T);
 	}
 }

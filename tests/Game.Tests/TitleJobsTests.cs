@@ -98,7 +98,7 @@ public class TitleJobsTests
 			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 1800), "state: " + Scenes.GameState());
 			EngineLoop.RunFrames(60);
 			Click("take_or_choose_takephoto");
-			Assert.Equal(new[] { "android.permission.CAMERA: declined" }, AndroidPermissions.Prompts);
+			Assert.Equal(new[] { "android.permission.CAMERA: declined" }, RenrobexAndroidPlugin.Prompts);
 			Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
 			EngineLoop.RunFrames(90);
 			Click("take_or_choose_takephoto");
