@@ -26,10 +26,21 @@ public static class FriendScenes
 			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_ButtonZExit", "facebooksettings");
 			Scenes.Set(GameObject.Find("Map"), "StageSet", "m_NextState", "friends_stats_screen");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AppRequests", "UIReceiveAppRequests");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AskFriends", "UIInviteFriends");
 		});
 		EngineLoop.RegisterResource("UIReceiveAppRequests", AppRequests);
 		EngineLoop.RegisterResource("FriendGift", FriendGift);
 		EngineLoop.RegisterResource("HighScoreFriend", HighScoreFriend);
+		EngineLoop.RegisterResource("UIInviteFriends", InviteFriends);
+		EngineLoop.RegisterResource("InviteFriendItem", InviteFriendItem);
+		Add("UINoMoreLivesPopup", oPopup =>
+		{
+			GameObject oAsk = Scenes.Obj(oPopup.transform, "AskFriendsForLife", "UIButtonZ");
+			oAsk.GetComponent<UIButtonZ>().m_ClickCommand = "ask friends for life";
+			oAsk.SetActive(false);
+			Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_AskFriendsForLifeButtonZ", oAsk.GetComponent<UIButtonZ>());
+			return oPopup;
+		});
 		EngineLoop.RegisterScene("friends_stats_screen", () =>
 		{
 			GameObject oScreen = Scenes.Obj("FriendSettings", "FacebookFriendSettingsLauncher", "StageSet m_NextState=map");
@@ -147,6 +158,51 @@ public static class FriendScenes
 		Scenes.Set(oFriend, "UIHighScoreFriend", "inviteRoot", oInvite);
 		Scenes.Obj(oInvite.transform, "Button", "UIButtonZ m_ClickCommand=invitehighscorefriend").GetComponent<UIButtonZ>().m_Owner = oFriend;
 		return oFriend;
+	}
+
+	// the friends to ask or invite: title, search (its submit filters the list), select all, the scrolling list of
+	// friends in a clipped panel, send all, cancel
+	static GameObject InviteFriends()
+	{
+		GameObject oUI = Scenes.Obj("UIInviteFriends", "UIInviteFriends");
+		Transform t = oUI.transform;
+		UIInviteFriends oInvite = oUI.GetComponent<UIInviteFriends>();
+		Scenes.Set(oUI, "UIInviteFriends", "friendGiftPrefab", Resources.Load("InviteFriendItem") as GameObject);
+		Scenes.Set(oUI, "UIInviteFriends", "title", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIInviteFriends", "SelectAllToggle", Scenes.Obj(t, "SelectAll", "UIToggle").GetComponent<UIToggle>());
+		foreach (string sPart in new[] { "AllFriendsTab", "GameFriendsTab", "loadingIcon" })
+		{
+			Scenes.Set(oUI, "UIInviteFriends", sPart, Scenes.Obj(t, sPart));
+		}
+		Scenes.Set(oUI, "UIInviteFriends", "cancelButton", Scenes.Obj(t, "Cancel", "UIButtonZ m_ClickCommand=cancel").GetComponent<UIButtonZ>());
+		Scenes.Set(oUI, "UIInviteFriends", "sendAllButton", Scenes.Obj(t, "SendAll", "UIButtonZ m_ClickCommand=sendall_invites").GetComponent<UIButtonZ>());
+		UIInput oSearch = Scenes.Obj(t, "Search", "UIInput").GetComponent<UIInput>();
+		oSearch.onSubmit.Add(new EventDelegate(oInvite.OnSearchInputChanged));
+		Scenes.Set(oUI, "UIInviteFriends", "m_SearchInput", oSearch);
+		GameObject oCancelSearch = Scenes.Obj(t, "CancelSearch", "UIButtonZ");
+		oCancelSearch.GetComponent<UIButtonZ>().m_ClickCommand = "cancel facebook invite search";
+		Scenes.Set(oUI, "UIInviteFriends", "m_CancelSearchButton", oCancelSearch);
+		GameObject oPanel = Scenes.Obj(t, "List", "UIPanel");
+		oPanel.GetComponent<UIPanel>().baseClipRegion = new Vector4(0f, 0f, 400f, 500f);
+		Scenes.Set(oUI, "UIInviteFriends", "grid", Scenes.Obj(oPanel.transform, "Grid", "UIDynamicScrollGrid m_ItemHeight=100 m_ItemWidth=400 m_Columns=1").GetComponent("UIDynamicScrollGrid"));
+		return oUI;
+	}
+
+	// a friend in the invite list: name, photo (or the loading sign), the kind of ask, the box that picks him
+	static GameObject InviteFriendItem()
+	{
+		GameObject oItem = Scenes.Obj("InviteFriendItem", "UIInviteFriendItem");
+		Transform t = oItem.transform;
+		Scenes.Set(oItem, "UIInviteFriendItem", "m_NameLabel", Scenes.Obj(t, "Name", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oItem, "UIInviteFriendItem", "m_FacebookIcon", Scenes.Obj(t, "Photo", "UITexture").GetComponent("UITexture"));
+		foreach (string sPart in new[] { "m_LoadingRoot", "m_GateIcon", "m_HeartIcon" })
+		{
+			Scenes.Set(oItem, "UIInviteFriendItem", sPart, Scenes.Obj(t, sPart));
+		}
+		UIToggle oToggle = Scenes.Obj(t, "Pick", "UIToggle").GetComponent<UIToggle>();
+		oToggle.onChange.Add(new EventDelegate(oItem.GetComponent<UIInviteFriendItem>().OnToggle));
+		Scenes.Set(oItem, "UIInviteFriendItem", "m_Toggle", oToggle);
+		return oItem;
 	}
 
 	// the player's messages: the list of gifts and requests, its groups and labels, collect all, send all, close

@@ -236,4 +236,42 @@ public class FriendJobsTests
 		Assert.Equal(1, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
 		ParseServer.Stop();
 	}
+
+	static string[] InviteList()
+	{
+		return Object.FindObjectsOfType<UIInviteFriendItem>().Where(i => i.gameObject.activeInHierarchy).Select(i => i.m_NameLabel.text).OrderBy(n => n).ToArray();
+	}
+
+	// out of lives on the map, the lives popup's ask-friends (logged in) opens the friends to ask: a search narrows
+	// the list, a search that matches no one finds nothing, and send all asks the friends in the list
+	[Fact]
+	public void AskFriendsForLivesSearchesAndSendsAll()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		LogInWithFriendsToMap(2);
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
+		Game.Get.progressTracking.life.SetCount(0);
+		Scenes.Click("mapnode");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("ask friend");
+		Assert.True(EngineLoop.RunUntil(() => InviteList().Length == 3, 600));
+		Assert.Equal(new[] { "Cy Dee", "F0 Ray", "F1 Ray" }, InviteList());
+
+		Object.FindObjectOfType<UIInput>().Submit("f1");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(new[] { "F1 Ray" }, InviteList());
+		Object.FindObjectOfType<UIInput>().Submit("zz");
+		EngineLoop.RunFrames(30);
+		Assert.Empty(InviteList());
+		Object.FindObjectOfType<UIInput>().Submit("");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(3, InviteList().Length);
+
+		FB.AppRequestAnswer = "{\"request\":\"r7\",\"to\":[\"inv-10003\",\"10002\",\"10003\"]}";
+		Scenes.Click("sendall_invites");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("AppRequest(#Facebook_RequestGiftMessage_life, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(3, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
+		ParseServer.Stop();
+	}
 }

@@ -89,6 +89,8 @@ namespace UnityEngine
 			{
 				case null: return null;
 				case Object o: return map.TryGetValue(o, out Object n) ? n : o;
+				// a callback to a component of the tree (as NGUI keeps its target) calls the copy's component
+				case Delegate d when d.Target is Object to && map.TryGetValue(to, out Object nt): return Delegate.CreateDelegate(d.GetType(), nt, d.Method);
 				case string _: return v;
 				case Array a:
 					Array c = (Array)a.Clone();

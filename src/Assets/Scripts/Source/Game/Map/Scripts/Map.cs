@@ -19,6 +19,7 @@ public class Map : MonoBehaviour
 		public string m_DailyScratcherPopup;
 		public string m_OutOfLives;
 		public string m_AppRequests;
+		public string m_AskFriends;
 	}
 
 	// how a level node shows the level's objective
@@ -139,6 +140,16 @@ public class Map : MonoBehaviour
 			{
 				UIGlobal.instance.pushPopup(pPopup);
 				pPopup.GetComponentInChildren<UIReceiveAppRequests>(true).Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
+			}
+		}
+		else if (e.buttonZ.m_ClickCommand == "ask friends for life")
+		{
+			UIGlobal.instance.popPopup();
+			GameObject pPopup = UIPrefabber.Build(Resources.Load(m_UI.m_AskFriends) as GameObject);
+			if (pPopup != null)
+			{
+				UIGlobal.instance.pushPopup(pPopup);
+				pPopup.GetComponentInChildren<UIInviteFriends>(true).Setup(UIInviteFriends.MessageType.RequestLife);
 			}
 		}
 		else if (e.buttonZ.m_ClickCommand == "cancel lives")
