@@ -51,7 +51,9 @@ public static class FriendScenes
 		{
 			GameObject oSetting = Friend(Scenes.Obj("FriendSetting", "UIFriendSetting"));
 			Scenes.Set(oSetting, "UIFriendSetting", "nameLabel", Scenes.Obj(oSetting.transform, "Name", "UILabel").GetComponent<UILabel>());
-			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", Scenes.Obj(oSetting.transform, "ShowPhoto", "UIToggle").GetComponent<UIToggle>());
+			UIToggle oShow = Scenes.Obj(oSetting.transform, "ShowPhoto", "UIToggle").GetComponent<UIToggle>();
+			oShow.onChange.Add(new EventDelegate(oSetting.GetComponent<UIFriendSetting>().onCheckboxToggled));
+			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", oShow);
 			return oSetting;
 		});
 		Add("UIGlobal", oUI =>

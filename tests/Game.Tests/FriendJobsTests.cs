@@ -86,12 +86,11 @@ public class FriendJobsTests
 		EngineLoop.RunFrames(5);
 		Assert.Equal(5, Object.FindObjectsOfType<UIFriendSetting>().Length);
 
-		// a tap on a friend's box (NGUI's onChange calls the setting) hides his photo: his id joins the list the head sync leaves out
+		// a tap on a friend's box hides his photo: his id joins the list the head sync leaves out
 		UIFriendSetting oSetting = Object.FindObjectsOfType<UIFriendSetting>().First();
 		string sHidden = oSetting.friend.getString(zUser.data.FacebookId, string.Empty);
 		Assert.True(oSetting.checkBox.value);
-		oSetting.checkBox.value = false;
-		oSetting.onCheckboxToggled();
+		oSetting.checkBox.SendMessage("OnClick");
 		Assert.Equal(new[] { sHidden }, zCurrentUser.instance.getListString("ExcludeFriendPhotosList"));
 		Scenes.Click("backbutton");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
