@@ -207,6 +207,7 @@ public class FriendJobsTests
 		Assert.Contains("AppRequest(#Facebook_SendGiftMessage_life, #UI_GameTitle)", FB.Calls);
 		Assert.Equal(0, zFriendFlixUser.getNumUnreadApprequests());
 		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIReceiveAppRequests>() == null, 300)); // nothing left: the messages close
 		ParseServer.Stop();
 	}
 

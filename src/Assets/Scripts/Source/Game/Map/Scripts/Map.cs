@@ -152,7 +152,7 @@ public class Map : MonoBehaviour
 				pPopup.GetComponentInChildren<UIInviteFriends>(true).Setup(UIInviteFriends.MessageType.RequestLife);
 			}
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives")
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel")
 		{
 			UIGlobal.instance.popPopup();
 		}
