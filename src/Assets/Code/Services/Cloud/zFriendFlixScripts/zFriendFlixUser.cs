@@ -144,7 +144,7 @@ public class zFriendFlixUser : MonoBehaviour
     }
 
     #region Sync
-    // sends the user's data to the server and brings back the app requests sent to the user
+    // sends the user's data to the server, refreshes the friends' data and brings back the app requests sent to the user
     public void startSync(syncCallback oCallback, bool bForce = false)
     {
         if (!zCurrentUser.instance.isLoggedIn())
