@@ -56,6 +56,16 @@ public class FriendJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 	}
 
+	// what the end of a puzzle round leaves for the game when the level is passed for the first time (the progress
+	// recorded, its event raised), before the puzzle moves on to Game.CalcPostPuzzleState()'s state
+	static void PassForTheFirstTime(int nLevel)
+	{
+		LevelInfo oLevel = Game.Get.progressTracking.GetMakeLevel(nLevel).levelInfo;
+		Game.Get.SetSelected(oLevel);
+		bool bUnplayed = Game.Get.progressTracking.SetLevelResult(nLevel, 1000, 3, true);
+		ZEventSystem.Raise(new ProgressRoundOverCalculated(oLevel, true, bUnplayed));
+	}
+
 	static bool Active(string sCommand)
 	{
 		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == sCommand && b.gameObject.activeInHierarchy);
@@ -97,15 +107,16 @@ public class FriendJobsTests
 		ParseServer.Stop();
 	}
 
-	// the chapter's mid-level cutscene (as a first pass of its mid level asks for it) plays its scene, freezes
+	// the chapter's mid-level cutscene (where a first pass of its mid level goes) plays its scene, freezes
 	// on its last frame with the story stop popup, and its next button moves on through Game.Get.Next()
 	[Fact]
 	public void MidLevelCutscenePlaysAndNextGoesBackToTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToMap();
-		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(1).levelInfo);
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chaptermidlevel, Game.eStates.map));
+		PassForTheFirstTime(1);
+		Assert.Equal(Game.eStates.chaptermidlevel, Game.Get.CalcPostPuzzleState());
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chaptermidlevel", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(5);
 		Assert.NotNull(GameObject.Find("ChapterScene(Clone)"));
@@ -127,8 +138,9 @@ public class FriendJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToMap();
-		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(2).levelInfo);
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chapteroutro, Game.eStates.map));
+		PassForTheFirstTime(2);
+		Assert.Equal(Game.eStates.chapteroutro, Game.Get.CalcPostPuzzleState());
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
 		Assert.True(EngineLoop.RunUntil(() => Active("tweetscreenshot"), 1500), "state: " + Scenes.GameState());
 
 		Scenes.Click("tweetscreenshot");
