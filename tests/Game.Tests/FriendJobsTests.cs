@@ -56,6 +56,16 @@ public class FriendJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 	}
 
+	// what the end of a puzzle round leaves for the game when the level is passed for the first time (the progress
+	// recorded, its event raised), before the puzzle moves on to Game.CalcPostPuzzleState()'s state
+	static void PassForTheFirstTime(int nLevel)
+	{
+		LevelInfo oLevel = Game.Get.progressTracking.GetMakeLevel(nLevel).levelInfo;
+		Game.Get.SetSelected(oLevel);
+		bool bUnplayed = Game.Get.progressTracking.SetLevelResult(nLevel, 1000, 3, true);
+		ZEventSystem.Raise(new ProgressRoundOverCalculated(oLevel, true, bUnplayed));
+	}
+
 	static bool Active(string sCommand)
 	{
 		return Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == sCommand && b.gameObject.activeInHierarchy);
@@ -86,27 +96,27 @@ public class FriendJobsTests
 		EngineLoop.RunFrames(5);
 		Assert.Equal(5, Object.FindObjectsOfType<UIFriendSetting>().Length);
 
-		// a tap on a friend's box (NGUI's onChange calls the setting) hides his photo: his id joins the list the head sync leaves out
+		// a tap on a friend's box hides his photo: his id joins the list the head sync leaves out
 		UIFriendSetting oSetting = Object.FindObjectsOfType<UIFriendSetting>().First();
 		string sHidden = oSetting.friend.getString(zUser.data.FacebookId, string.Empty);
 		Assert.True(oSetting.checkBox.value);
-		oSetting.checkBox.value = false;
-		oSetting.onCheckboxToggled();
+		oSetting.checkBox.SendMessage("OnClick");
 		Assert.Equal(new[] { sHidden }, zCurrentUser.instance.getListString("ExcludeFriendPhotosList"));
 		Scenes.Click("backbutton");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 	}
 
-	// the chapter's mid-level cutscene (as a first pass of its mid level asks for it) plays its scene, freezes
+	// the chapter's mid-level cutscene (where a first pass of its mid level goes) plays its scene, freezes
 	// on its last frame with the story stop popup, and its next button moves on through Game.Get.Next()
 	[Fact]
 	public void MidLevelCutscenePlaysAndNextGoesBackToTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToMap();
-		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(1).levelInfo);
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chaptermidlevel, Game.eStates.map));
+		PassForTheFirstTime(1);
+		Assert.Equal(Game.eStates.chaptermidlevel, Game.Get.CalcPostPuzzleState());
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chaptermidlevel", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(5);
 		Assert.NotNull(GameObject.Find("ChapterScene(Clone)"));
@@ -128,8 +138,9 @@ public class FriendJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToMap();
-		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(2).levelInfo);
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chapteroutro, Game.eStates.map));
+		PassForTheFirstTime(2);
+		Assert.Equal(Game.eStates.chapteroutro, Game.Get.CalcPostPuzzleState());
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
 		Assert.True(EngineLoop.RunUntil(() => Active("tweetscreenshot"), 1500), "state: " + Scenes.GameState());
 
 		Scenes.Click("tweetscreenshot");
@@ -208,6 +219,7 @@ public class FriendJobsTests
 		Assert.Contains("AppRequest(#Facebook_SendGiftMessage_life, #UI_GameTitle)", FB.Calls);
 		Assert.Equal(0, zFriendFlixUser.getNumUnreadApprequests());
 		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIReceiveAppRequests>() == null, 300)); // nothing left: the messages close
 		ParseServer.Stop();
 	}
 
@@ -234,6 +246,44 @@ public class FriendJobsTests
 		EngineLoop.RunFrames(30);
 		Assert.Contains("AppRequest(#UI_GameTitlePlay, #UI_GameTitle)", FB.Calls);
 		Assert.Equal(1, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
+		ParseServer.Stop();
+	}
+
+	static string[] InviteList()
+	{
+		return Object.FindObjectsOfType<UIInviteFriendItem>().Where(i => i.gameObject.activeInHierarchy).Select(i => i.m_NameLabel.text).OrderBy(n => n).ToArray();
+	}
+
+	// out of lives on the map, the lives popup's ask-friends (logged in) opens the friends to ask: a search narrows
+	// the list, a search that matches no one finds nothing, and send all asks the friends in the list
+	[Fact]
+	public void AskFriendsForLivesSearchesAndSendsAll()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		LogInWithFriendsToMap(2);
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixFriendDataManager.instance.HasSyncedAtLeastOnce, 1200));
+		Game.Get.progressTracking.life.SetCount(0);
+		Scenes.Click("mapnode");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("ask friend");
+		Assert.True(EngineLoop.RunUntil(() => InviteList().Length == 3, 600));
+		Assert.Equal(new[] { "Cy Dee", "F0 Ray", "F1 Ray" }, InviteList());
+
+		Object.FindObjectOfType<UIInput>().Submit("f1");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(new[] { "F1 Ray" }, InviteList());
+		Object.FindObjectOfType<UIInput>().Submit("zz");
+		EngineLoop.RunFrames(30);
+		Assert.Empty(InviteList());
+		Object.FindObjectOfType<UIInput>().Submit("");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(3, InviteList().Length);
+
+		FB.AppRequestAnswer = "{\"request\":\"r7\",\"to\":[\"inv-10003\",\"10002\",\"10003\"]}";
+		Scenes.Click("sendall_invites");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("AppRequest(#Facebook_RequestGiftMessage_life, #UI_GameTitle)", FB.Calls);
+		Assert.Equal(3, zCurrentUser.instance.getInt("InvitedFriendsCount", 0));
 		ParseServer.Stop();
 	}
 }

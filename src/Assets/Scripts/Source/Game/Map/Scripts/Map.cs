@@ -25,6 +25,7 @@ public class Map : MonoBehaviour
 		public string m_OutfitReward;
 		public string m_CreditConfirmation;
 		public string m_AppRequests;
+		public string m_AskFriends;
 	}
 
 	// how a level node shows the level's objective
@@ -176,7 +177,17 @@ public class Map : MonoBehaviour
 				pPopup.GetComponentInChildren<UIReceiveAppRequests>(true).Setup(UIReceiveAppRequests.State.SendOrCollectGifts);
 			}
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale")
+		else if (e.buttonZ.m_ClickCommand == "ask friends for life")
+		{
+			UIGlobal.instance.popPopup();
+			GameObject pPopup = UIPrefabber.Build(Resources.Load(m_UI.m_AskFriends) as GameObject);
+			if (pPopup != null)
+			{
+				UIGlobal.instance.pushPopup(pPopup);
+				pPopup.GetComponentInChildren<UIInviteFriends>(true).Setup(UIInviteFriends.MessageType.RequestLife);
+			}
+		}
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale" || e.buttonZ.m_ClickCommand == "cancel")
 		{
 			UIGlobal.instance.popPopup();
 		}
