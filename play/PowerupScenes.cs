@@ -181,9 +181,13 @@ public static class PowerupScenes
 			{
 				GameObject oLine = Scenes.Obj("PuzzleLine", "PuzzleLine");
 				PuzzleLine oUI = oLine.GetComponent<PuzzleLine>();
-				oUI.m_Line = Scenes.Obj("Line", "MeshRenderer");
-				oUI.m_Diagonal = Scenes.Obj("Diagonal", "MeshRenderer");
-				oUI.m_Spot = Scenes.Obj("Spot", "MeshRenderer");
+				foreach (string sPart in new[] { "m_Line", "m_Diagonal", "m_Spot" })
+				{
+					GameObject oPart = Scenes.Obj(sPart, "MeshRenderer", "PuzzleLinePooled");
+					oPart.GetComponent<PuzzleLinePooled>().m_Line = oPart.GetComponent<MeshRenderer>();
+					Scenes.Set(oUI, sPart, oPart);
+				}
+				oUI.m_SelectedFX = Scenes.Obj("SelectedFX", "ParticlePop");
 				return oLine;
 			});
 		}
