@@ -172,7 +172,13 @@ public static class PowerupScenes
 				oUI.m_PreGame = Scenes.Obj(oPopup.transform, "PreGame");
 				oUI.m_Success = Scenes.Obj(oPopup.transform, "Success");
 				oUI.m_Fail = Scenes.Obj(oPopup.transform, "Fail");
-				oUI.m_Stars = new Transform[0];
+				oUI.m_Stars = new Transform[3];
+				for (int i = 0; i < 3; i++)
+				{
+					oUI.m_Stars[i] = Scenes.Obj(oPopup.transform, "Star" + (i + 1)).transform;
+					Scenes.Obj(oUI.m_Stars[i], "Off");
+				}
+				oUI.m_StarPrefab = Scenes.Obj("StarOn");
 				oUI.m_SnapAnytimeButton = Scenes.Obj(oPopup.transform, "SnapAnytime");
 				return oPopup;
 			});

@@ -1,6 +1,7 @@
 // Stand-in for NGUI's EventDelegate: a callback kept in a list and called by widgets.
 using System.Collections.Generic;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();

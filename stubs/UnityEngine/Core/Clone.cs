@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Instantiate's copy of a GameObject tree and its serialized fields.
+// Stand-in for the Unity engine: Instantiate's copy of a GameObject tree and its serialized fields (a callback on an
+// object of the tree calls the copy's object, as a serialized event's target does).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,6 +91,7 @@ namespace UnityEngine
 				case null: return null;
 				case Object o: return map.TryGetValue(o, out Object n) ? n : o;
 				case string _: return v;
+				case Delegate d when d.Target is Object o && map.ContainsKey(o): return Delegate.CreateDelegate(d.GetType(), map[o], d.Method);
 				case Array a:
 					Array c = (Array)a.Clone();
 					for (int i = 0; i < a.Length; i++) c.SetValue(CopyValue(a.GetValue(i), map, nDepth), i);
