@@ -65,6 +65,24 @@ public static class PowerupScenes
 			});
 		}
 		Pregame();
+		// the booster's unlock level: the second level places it on the board when it's on
+		Add("Resources", "PuzzleSets/Chapter1/Puzzles/Puzzle_02", o =>
+		{
+			PuzzleFTUESteps oStep = new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.placePowerup, m_Powerup = "#Powerup_Booster_Title", m_BoardCoords = "b1" };
+			((PuzzleLevel)o).m_FTUESteps.Add(oStep);
+		});
+		Add("Resources", "UIGlobal", o =>
+		{
+			UIGlobal oUI = ((GameObject)o).GetComponent<UIGlobal>();
+			if (oUI.m_UI.ftuePrefab == null)
+			{
+				// the tutorial dialog (when no builder has one yet)
+				GameObject oDialog = Scenes.Obj("FTUE", "UITutorialDialog", "TweenScale");
+				oDialog.GetComponent<UITutorialDialog>().m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+				oDialog.GetComponent<UITutorialDialog>().m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "ZenneRix");
+				oUI.m_UI.ftuePrefab = oDialog;
+			}
+		});
 		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
 		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
 		foreach (string sName in InGame)
@@ -112,6 +130,8 @@ public static class PowerupScenes
 		}
 		Powerup oBooster = new Powerup();
 		Scenes.Set(oBooster, "m_DisplayName", "#Powerup_Booster_Title");
+		Scenes.Set(oBooster, "m_Description", "#Powerup_Booster_Desc");
+		Scenes.Set(oBooster, "m_UnlockDesc", "#Powerup_Booster_Unlock");
 		Scenes.Set(oBooster, "m_CoinProductID", "powerup_Booster");
 		Scenes.Set(oBooster, "m_GiftType", "PowerupRocket");
 		Scenes.Set(oBooster, "m_PreGame", true);
@@ -203,7 +223,12 @@ public static class PowerupScenes
 			Transform t = oUI.m_PreGame.transform;
 			oUI.m_Powerups = new[] { Scenes.Obj(t, "PowerupSlot0").transform };
 			oUI.m_PowerupButton = Scenes.Obj("PregamePowerup", "UIPowerup");
-			oUI.m_PowerupButton.GetComponent<UIPowerup>().m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			UIPowerup oPowerup = oUI.m_PowerupButton.GetComponent<UIPowerup>();
+			oPowerup.m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			oPowerup.m_UnlockPresentation = Scenes.Obj(oUI.m_PowerupButton.transform, "Unlock", "UIPowerupUnlock");
+			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle = Scenes.Obj(oPowerup.m_UnlockPresentation.transform, "UnlockParticle");
+			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle.SetActive(false);
+			oPowerup.m_UnlockPresentation.SetActive(false);
 			oUI.m_ConfirmPowerupPrefab = (GameObject)Resources.Load("PowerupConfirm");
 			oUI.m_GiveAwayPowerupMarker = Scenes.Obj(t, "GiveAway").transform;
 			oUI.m_GiveAwayPowerupCheckBox = Scenes.Obj(t, "GiveAwayCheckBox", "UIButtonZ m_ClickCommand=toggleGiveAway");

@@ -94,6 +94,54 @@ public class PowerupTests
 		ParseServer.Stop();
 	}
 
+	// the second level is the booster's unlock level: its pregame presents the booster (particle, the unlock text in
+	// the tutorial dialog) and grants its three free ones; play places one on the board (two left); the next pregame
+	// presents it no more
+	[Fact]
+	public void TheUnlockLevelPresentsThePowerupOnceAndGrantsItsFreeOnes()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToTitle();
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(100);
+		Scenes.Click("cancelsystemdialog");
+		TestSetup.get.m_SkipPresentations = true;
+		Scenes.Click("2:mapnode");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
+		EngineLoop.RunFrames(200);
+		Assert.Equal(0, Available("Booster"));
+
+		Retry();
+		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 3, 300), "no free boosters");
+		Assert.True(Object.FindObjectOfType<UIPowerupUnlock>().m_UnlockParticle.activeSelf);
+		Assert.Equal(Localization.Get("#Powerup_Booster_Unlock"), Object.FindObjectOfType<UITutorialDialog>().m_InstructionLabel.text);
+		ZEventSystem.Raise(new DismissFTUE()); // the device's back button
+		EngineLoop.RunFrames(60);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 2, 600), "booster not used");
+		EngineLoop.RunFrames(100);
+		Assert.Contains(Object.FindObjectsOfType<PuzzlePieceMod>(), m => m.m_Type == PuzzlePieceMod.eTypes.ChainBoost4Line);
+
+		Retry();
+		EngineLoop.RunFrames(120);
+		Assert.Null(Object.FindObjectOfType<UITutorialDialog>());
+		ParseServer.Stop();
+	}
+
+	// the pause menu's retry, to the pregame
+	static void Retry()
+	{
+		Scenes.Click("pause");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("pause retry");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("quit confirm");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 600), "no pregame");
+		EngineLoop.RunFrames(30);
+	}
+
 	static int Available(string sName)
 	{
 		return Game.Get.powerupInventory.getInv("#Powerup_" + sName + "_Title").available;
