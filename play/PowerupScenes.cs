@@ -5,7 +5,8 @@ using UnityEngine;
 
 // The powerups as the game's Powerups asset and prefabs hold them: this build's own powerup list (the game's is in
 // an asset that isn't here) with their coin products, the HUD's powerup slots and buttons, the buy confirmation, the
-// activation presentations (an animation whose events say "on target" and "done") and the hammer's piece mod. No art.
+// presentations (an animation whose events say "on target" and "done"), the hammer's and booster's piece mods, the
+// pregame's powerup slot, give-away and unlock presentation, and the booster's unlock level (the second). No art.
 public static class PowerupScenes
 {
 	public static readonly string[] InGame = { "Mixer", "SinglePieceHammer", "PieceSwap" };
@@ -41,6 +42,7 @@ public static class PowerupScenes
 				oHud.m_Powerups.Add(Scenes.Obj(oHud.transform, "PowerupSlot" + i).transform);
 			}
 			oHud.m_PowerupPrefab = PowerupSlot();
+			oHud.m_MovesAddTarget = Scenes.Obj(oHud.transform, "MovesAddTarget");
 		});
 		Add("Resources", "PuzzleLevelGameRes", o =>
 		{
@@ -55,7 +57,6 @@ public static class PowerupScenes
 				oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oLogic);
 			}
 		});
-		Add("Resources", "GameHUD", o => ((GameObject)o).GetComponent<UIGameHUD>().m_MovesAddTarget = Scenes.Obj(((GameObject)o).transform, "MovesAddTarget"));
 		for (int i = 1; i <= 2; i++)
 		{
 			Add("Resources", "PuzzleSets/Chapter" + i + "/CommonLevelSetRes", o =>
