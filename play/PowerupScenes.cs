@@ -5,7 +5,8 @@ using UnityEngine;
 
 // The powerups as the game's Powerups asset and prefabs hold them: this build's own powerup list (the game's is in
 // an asset that isn't here) with their coin products, the HUD's powerup slots and buttons, the buy confirmation, the
-// activation presentations (an animation whose events say "on target" and "done") and the hammer's piece mod. No art.
+// presentations (an animation whose events say "on target" and "done"), the hammer's and booster's piece mods, the
+// pregame's powerup slot, give-away and unlock presentation, and the booster's unlock level (the second). No art.
 public static class PowerupScenes
 {
 	public static readonly string[] InGame = { "Mixer", "SinglePieceHammer", "PieceSwap" };
@@ -41,6 +42,7 @@ public static class PowerupScenes
 				oHud.m_Powerups.Add(Scenes.Obj(oHud.transform, "PowerupSlot" + i).transform);
 			}
 			oHud.m_PowerupPrefab = PowerupSlot();
+			oHud.m_MovesAddTarget = Scenes.Obj(oHud.transform, "MovesAddTarget");
 		});
 		Add("Resources", "PuzzleLevelGameRes", o =>
 		{
@@ -55,7 +57,6 @@ public static class PowerupScenes
 				oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oLogic);
 			}
 		});
-		Add("Resources", "GameHUD", o => ((GameObject)o).GetComponent<UIGameHUD>().m_MovesAddTarget = Scenes.Obj(((GameObject)o).transform, "MovesAddTarget"));
 		for (int i = 1; i <= 2; i++)
 		{
 			Add("Resources", "PuzzleSets/Chapter" + i + "/CommonLevelSetRes", o =>
@@ -65,6 +66,24 @@ public static class PowerupScenes
 			});
 		}
 		Pregame();
+		// the booster's unlock level: the second level places it on the board when it's on
+		Add("Resources", "PuzzleSets/Chapter1/Puzzles/Puzzle_02", o =>
+		{
+			PuzzleFTUESteps oStep = new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.placePowerup, m_Powerup = "#Powerup_Booster_Title", m_BoardCoords = "b1" };
+			((PuzzleLevel)o).m_FTUESteps.Add(oStep);
+		});
+		Add("Resources", "UIGlobal", o =>
+		{
+			UIGlobal oUI = ((GameObject)o).GetComponent<UIGlobal>();
+			if (oUI.m_UI.ftuePrefab == null)
+			{
+				// the tutorial dialog (when no builder has one yet)
+				GameObject oDialog = Scenes.Obj("FTUE", "UITutorialDialog", "TweenScale");
+				oDialog.GetComponent<UITutorialDialog>().m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+				oDialog.GetComponent<UITutorialDialog>().m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "ZenneRix");
+				oUI.m_UI.ftuePrefab = oDialog;
+			}
+		});
 		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
 		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
 		foreach (string sName in InGame)
@@ -112,6 +131,8 @@ public static class PowerupScenes
 		}
 		Powerup oBooster = new Powerup();
 		Scenes.Set(oBooster, "m_DisplayName", "#Powerup_Booster_Title");
+		Scenes.Set(oBooster, "m_Description", "#Powerup_Booster_Desc");
+		Scenes.Set(oBooster, "m_UnlockDesc", "#Powerup_Booster_Unlock");
 		Scenes.Set(oBooster, "m_CoinProductID", "powerup_Booster");
 		Scenes.Set(oBooster, "m_GiftType", "PowerupRocket");
 		Scenes.Set(oBooster, "m_PreGame", true);
@@ -172,7 +193,13 @@ public static class PowerupScenes
 				oUI.m_PreGame = Scenes.Obj(oPopup.transform, "PreGame");
 				oUI.m_Success = Scenes.Obj(oPopup.transform, "Success");
 				oUI.m_Fail = Scenes.Obj(oPopup.transform, "Fail");
-				oUI.m_Stars = new Transform[0];
+				oUI.m_Stars = new Transform[3];
+				for (int i = 0; i < 3; i++)
+				{
+					oUI.m_Stars[i] = Scenes.Obj(oPopup.transform, "Star" + (i + 1)).transform;
+					Scenes.Obj(oUI.m_Stars[i], "Off");
+				}
+				oUI.m_StarPrefab = Scenes.Obj("StarOn");
 				oUI.m_SnapAnytimeButton = Scenes.Obj(oPopup.transform, "SnapAnytime");
 				return oPopup;
 			});
@@ -181,9 +208,13 @@ public static class PowerupScenes
 			{
 				GameObject oLine = Scenes.Obj("PuzzleLine", "PuzzleLine");
 				PuzzleLine oUI = oLine.GetComponent<PuzzleLine>();
-				oUI.m_Line = Scenes.Obj("Line", "MeshRenderer");
-				oUI.m_Diagonal = Scenes.Obj("Diagonal", "MeshRenderer");
-				oUI.m_Spot = Scenes.Obj("Spot", "MeshRenderer");
+				foreach (string sPart in new[] { "m_Line", "m_Diagonal", "m_Spot" })
+				{
+					GameObject oPart = Scenes.Obj(sPart, "MeshRenderer", "PuzzleLinePooled");
+					oPart.GetComponent<PuzzleLinePooled>().m_Line = oPart.GetComponent<MeshRenderer>();
+					Scenes.Set(oUI, sPart, oPart);
+				}
+				oUI.m_SelectedFX = Scenes.Obj("SelectedFX", "ParticlePop");
 				return oLine;
 			});
 		}
@@ -193,7 +224,12 @@ public static class PowerupScenes
 			Transform t = oUI.m_PreGame.transform;
 			oUI.m_Powerups = new[] { Scenes.Obj(t, "PowerupSlot0").transform };
 			oUI.m_PowerupButton = Scenes.Obj("PregamePowerup", "UIPowerup");
-			oUI.m_PowerupButton.GetComponent<UIPowerup>().m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			UIPowerup oPowerup = oUI.m_PowerupButton.GetComponent<UIPowerup>();
+			oPowerup.m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			oPowerup.m_UnlockPresentation = Scenes.Obj(oUI.m_PowerupButton.transform, "Unlock", "UIPowerupUnlock");
+			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle = Scenes.Obj(oPowerup.m_UnlockPresentation.transform, "UnlockParticle");
+			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle.SetActive(false);
+			oPowerup.m_UnlockPresentation.SetActive(false);
 			oUI.m_ConfirmPowerupPrefab = (GameObject)Resources.Load("PowerupConfirm");
 			oUI.m_GiveAwayPowerupMarker = Scenes.Obj(t, "GiveAway").transform;
 			oUI.m_GiveAwayPowerupCheckBox = Scenes.Obj(t, "GiveAwayCheckBox", "UIButtonZ m_ClickCommand=toggleGiveAway");
