@@ -90,7 +90,7 @@ public static class PuzzleScenes
 			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
 			{
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
-				oLevel.m_Map = new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
+				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
@@ -127,8 +127,14 @@ public static class PuzzleScenes
 		oSet.m_Pieces = new[] { CommonLevelSetRes.ePrefabTypes.P1, CommonLevelSetRes.ePrefabTypes.P2, CommonLevelSetRes.ePrefabTypes.P3 }
 			.Select(e => new PuzzlePieceSet.WeightedPiece { m_PieceType = e }).ToArray();
 		PuzzleLevelGameRes oGameRes = (PuzzleLevelGameRes)Scenes.Asset("PuzzleLevelGameRes");
-		oGameRes.m_Sets = new[] { oSet };
-		oGameRes.m_Blockers = new GameObject[3];
+		PuzzlePieceSet oBlocked = new PuzzlePieceSet { m_ID = "B", m_Inherit = "A", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Block = 1, m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_PieceAddOns = new PuzzlePieceSet.WeightedPieceMod[0] };
+		oBlocked.m_Pieces = oSet.m_Pieces;
+		oGameRes.m_Sets = new[] { oSet, oBlocked };
+		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
+		foreach (GameObject oBlocker in oGameRes.m_Blockers)
+		{
+			oBlocker.GetComponent<PuzzleBoardMod>().m_DestroyFX = Scenes.Obj(oBlocker.name + "FX", "ParticlePop");
+		}
 		oGameRes.m_LongChainBonus.m_MinChain = 10;
 		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();

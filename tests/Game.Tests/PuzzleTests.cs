@@ -21,7 +21,7 @@ public class PuzzleTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == nLevel.ToString()).m_ButtonZ.simulateClick();
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		return Puzzle.get;
 	}
@@ -38,12 +38,12 @@ public class PuzzleTests
 		return Object.FindObjectsOfType<UILabel>().Where(l => l.name == sName).Select(l => l.text).LastOrDefault();
 	}
 
-	// three pieces of one kind in a row of neighbours, as the board's own blocks find them
-	static List<PuzzlePiece> Chain(Puzzle oPuzzle)
+	// three pieces of one kind in a row of neighbours, as the board's own blocks find them (from one touching something)
+	static List<PuzzlePiece> Chain(Puzzle oPuzzle, System.Func<PuzzlePiece, bool> bTouching = null)
 	{
-		foreach (HashSet<PuzzlePiece> block in oPuzzle.contiguousBlocks.blocks.Where(b => b.Count >= 3))
+		foreach (HashSet<PuzzlePiece> block in oPuzzle.contiguousBlocks.blocks.Where(b => b.Count >= 3 && (bTouching == null || b.Any(bTouching))))
 		{
-			List<PuzzlePiece> chain = new List<PuzzlePiece> { block.First() };
+			List<PuzzlePiece> chain = new List<PuzzlePiece> { bTouching == null ? block.First() : block.First(bTouching) };
 			while (chain.Count < 3)
 			{
 				PuzzlePiece ppNext = block.FirstOrDefault(pp => !chain.Contains(pp) && pp.coordinates.IsAdjacent(chain.Last().coordinates));
@@ -97,10 +97,10 @@ public class PuzzleTests
 	}
 
 	// a chain dragged, and the frames until the move is counted and the board settles
-	static void Move(Puzzle oPuzzle)
+	static void Move(Puzzle oPuzzle, List<PuzzlePiece> chain = null)
 	{
 		int nMovesLeft = oPuzzle.movesEvent.movesLeft;
-		Drag(Chain(oPuzzle));
+		Drag(chain ?? Chain(oPuzzle));
 		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft != nMovesLeft, 600), "no move used");
 		EngineLoop.RunFrames(300);
 	}
@@ -159,13 +159,14 @@ public class PuzzleTests
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no round over popup");
 		EngineLoop.RunFrames(300);
 		Assert.Equal(UIPrePostFailCommon.eMode.success, Object.FindObjectOfType<UIPrePostGame>().mode);
-		Assert.Equal(oPuzzle.progressEvent.score.ToString(), Label("Score"));
+		Assert.Equal(oPuzzle.progressEvent.score.ToString("N0"), Label("Score"));
+		int nStars = new[] { 100, 200, 300 }.Count(n => oPuzzle.progressEvent.score >= n);
 
 		Scenes.Click("next");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
-		Assert.Equal(1, Game.Get.progressTracking.GetLevel(0).stars);
-		Assert.True(Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_Stars[0].activeSelf);
+		Assert.Equal(nStars, Game.Get.progressTracking.GetLevel(0).stars);
+		Assert.Equal(nStars, Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_Stars.Count(s => s.activeSelf));
 		Assert.False(Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").m_Lock.activeSelf);
 		ParseServer.Stop();
 	}
@@ -258,6 +259,26 @@ public class PuzzleTests
 		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == 9, 600), "no move used");
 		EngineLoop.RunFrames(300);
 		Assert.Equal(Enumerable.Range(0, lit.Count).Sum(i => 10 * aMultipliers[i] * (i + 1)), oPuzzle.progressEvent.score);
+		ParseServer.Stop();
+	}
+
+	// the first level's blocked spot: a chain cleared beside it breaks the block, and a piece falls in its place
+	[Fact]
+	public void AChainClearedBesideABlockBreaksIt()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(1);
+		BoardSpot bsBlocked = oPuzzle.board.Single(bs => bs != null && bs.m_Block > 0);
+		Assert.Null(bsBlocked.puzzlePiece);
+		Drag(Lit(oPuzzle));
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == 9, 600), "no move used");
+		EngineLoop.RunFrames(300);
+		Assert.Equal(1, bsBlocked.m_Block);
+
+		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.IsSides(bsBlocked.coordinates)));
+		Assert.Equal(0, bsBlocked.m_Block);
+		Assert.NotNull(bsBlocked.puzzlePiece);
+		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
 }
