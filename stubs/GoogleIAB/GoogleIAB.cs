@@ -7,8 +7,9 @@ public class GoogleIAB : AndroidJavaObject
 	static readonly GoogleIAB ms_oPlugin = new GoogleIAB();
 	static int ms_nPaid;
 	static int ms_nOrders;
-	// the app's licence key that the Play console shares with the game's server: each receipt is signed with it
-	const string LICENCE_KEY = "crazy-kitchen-licence";
+	// the store signs each receipt it hands out (an HMAC here, where Google Play uses its RSA key), and the
+	// game's server checks the signature
+	const string STORE_SIGNATURE_KEY = "play-store-receipts";
 
 	/// <summary>The calls the game made to the plug-in, in order.</summary>
 	public static readonly List<string> Calls = new List<string>();
@@ -77,7 +78,7 @@ public class GoogleIAB : AndroidJavaObject
 
 	static string Sign(string sReceipt)
 	{
-		return System.Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(System.Text.Encoding.UTF8.GetBytes(LICENCE_KEY), System.Text.Encoding.UTF8.GetBytes(sReceipt)));
+		return System.Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(System.Text.Encoding.UTF8.GetBytes(STORE_SIGNATURE_KEY), System.Text.Encoding.UTF8.GetBytes(sReceipt)));
 	}
 
 	// the plug-in answers through UnitySendMessage to the wrapper's object

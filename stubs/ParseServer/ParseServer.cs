@@ -320,9 +320,9 @@ public static class ParseServer
 		switch (sName)
 		{
 			case "validateReceipt_GooglePlay":
-				// The Play store signs each receipt with the app's licence key: a receipt is valid when its signature matches.
+				// The Play store signs each receipt it hands out: a receipt is valid when its signature matches.
 				string sReceipt = (string)oParams["receipt"] ?? "";
-				bool bValid = (string)oParams["signature"] == Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(Encoding.UTF8.GetBytes("crazy-kitchen-licence"), Encoding.UTF8.GetBytes(sReceipt)));
+				bool bValid = (string)oParams["signature"] == Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(Encoding.UTF8.GetBytes("play-store-receipts"), Encoding.UTF8.GetBytes(sReceipt)));
 				return new JsonObject { ["status"] = bValid ? 0 : 1, ["uniqueID"] = oParams["uniqueID"]?.DeepClone(), ["purchaseToken"] = bValid ? JsonNode.Parse(sReceipt)["purchaseToken"]?.DeepClone() : null };
 
 			case "finishGooglePlayPurchase":
