@@ -18,7 +18,6 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("Share/CommonScene", ShareScene);
 		EngineLoop.RegisterResource("Share/UIShare", ShareUI);
 		EngineLoop.RegisterResource("Share/ShareReward", () => Scenes.Obj("ShareReward", "UIButtonZ m_ClickCommand=collectsharereward"));
-		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		Add("MapButton", Friend);
 		Add("UIMapHUD", Hud);
 		AddScene("map", () =>
@@ -203,17 +202,6 @@ public static class FriendScenes
 		}
 		oHelper.prefabMarkers.Add(new UIPrefabMarker { m_Prefab = Resources.Load("FacebookIcon") as GameObject, m_Marker = Scenes.Obj(oFriend.transform, "FriendIcon") });
 		return oFriend;
-	}
-
-	// a friend's icon: the photo, the loading sign, the stack border for several friends
-	static GameObject Icon()
-	{
-		GameObject oIcon = Scenes.Obj("FacebookIcon", "UIFacebookIcon", "UIPrefabHelper");
-		Transform t = oIcon.transform;
-		Scenes.Set(oIcon, "UIFacebookIcon", "iconTexture", Scenes.Obj(t, "Photo", "UITexture").GetComponent("UITexture"));
-		Scenes.Set(oIcon, "UIFacebookIcon", "loadingIconRoot", Scenes.Obj(t, "Loading"));
-		Scenes.Set(oIcon, "UIFacebookIcon", "m_BoarderStack", Scenes.Obj(t, "BoarderStack"));
-		return oIcon;
 	}
 
 	// the managers under Game: friends' pictures, sharing, photos

@@ -135,13 +135,14 @@ public static class PhotoScenes
 		return oBooth;
 	}
 
-	// the friend's icon: its texture, and a marker where the 3D head is built
+	// the friend's icon (the booth's and the friends' lists'): its texture, the stack border, and a marker where the 3D head is built
 	static GameObject Icon()
 	{
 		GameObject oIcon = Scenes.Obj("FacebookIcon", "UIPrefabHelper", "UIFacebookIcon");
 		UIFacebookIcon oFacebookIcon = oIcon.GetComponent<UIFacebookIcon>();
 		oFacebookIcon.iconTexture = Scenes.Obj(oIcon.transform, "IconTexture", "UITexture").GetComponent<UITexture>();
 		oFacebookIcon.loadingIconRoot = Scenes.Obj(oIcon.transform, "Loading");
+		oFacebookIcon.m_BoarderStack = Scenes.Obj(oIcon.transform, "BoarderStack");
 		Marker(oIcon, "BoothHead");
 		return oIcon;
 	}
