@@ -17,21 +17,7 @@ public static class PowerupScenes
 		Add("Scenes", "puzzle", o =>
 		{
 			GameObject oPuzzle = UnityEngine.Object.FindObjectOfType<Puzzle>().gameObject;
-			// the scene's stage, which takes the screen wipe down (when the puzzle scene has none of its own yet)
-			if (UnityEngine.Object.FindObjectOfType<StageSet>() == null)
-			{
-				Scenes.Obj("StageSet", "StageSet");
-			}
 			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_PowerupConfirm", "PowerupConfirm");
-			// the pause menu's retry and the pregame it leads to, when the puzzle scene names none of its own yet
-			foreach (string sField in new[] { "m_PauseScreen=UIPauseScreen", "m_QuitConfirm=UIQuitConfirm", "m_RetryPregame=UIPrePostGame", "m_PuzzleLine=PuzzleLine" })
-			{
-				string[] a = sField.Split('=');
-				if (string.IsNullOrEmpty((string)typeof(Puzzle.ui).GetField(a[0]).GetValue(oPuzzle.GetComponent<Puzzle>().m_UI)))
-				{
-					Scenes.Set(oPuzzle, "Puzzle", "m_UI." + a[0], a[1]);
-				}
-			}
 		});
 		Add("Resources", "GameHUD", o =>
 		{
@@ -71,18 +57,6 @@ public static class PowerupScenes
 		{
 			PuzzleFTUESteps oStep = new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.placePowerup, m_Powerup = "#Powerup_Booster_Title", m_BoardCoords = "b1" };
 			((PuzzleLevel)o).m_FTUESteps.Add(oStep);
-		});
-		Add("Resources", "UIGlobal", o =>
-		{
-			UIGlobal oUI = ((GameObject)o).GetComponent<UIGlobal>();
-			if (oUI.m_UI.ftuePrefab == null)
-			{
-				// the tutorial dialog (when no builder has one yet)
-				GameObject oDialog = Scenes.Obj("FTUE", "UITutorialDialog", "TweenScale");
-				oDialog.GetComponent<UITutorialDialog>().m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
-				oDialog.GetComponent<UITutorialDialog>().m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "ZenneRix");
-				oUI.m_UI.ftuePrefab = oDialog;
-			}
 		});
 		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
 		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
@@ -159,7 +133,7 @@ public static class PowerupScenes
 	}
 
 	// the pregame's powerups: the booster's button and setup, the give-away's icon and setup; the pregame popup's
-	// powerup slots, give-away marker and check box (and the popup, the pause menu and its retry when no builder has them)
+	// powerup slots, give-away marker and check box
 	static void Pregame()
 	{
 		EngineLoop.RegisterResource("Powerups/BoosterButton", () => Button("Booster", "buypowerup"));
@@ -181,43 +155,6 @@ public static class PowerupScenes
 			oSetup.m_PopPrefab.GetComponent<UIExtraMovesPop>().m_Label = Scenes.Obj(oSetup.m_PopPrefab.transform, "Label", "UILabel").GetComponent<UILabel>();
 			return oPres;
 		});
-		Dictionary<string, Func<UnityEngine.Object>> oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		if (!oResources.ContainsKey("UIPrePostGame"))
-		{
-			EngineLoop.RegisterResource("UIPauseScreen", () => Popup("UIPauseScreen", "pause retry", "pause resume"));
-			EngineLoop.RegisterResource("UIQuitConfirm", () => Popup("UIQuitConfirm", "quit confirm", "quit cancel"));
-			EngineLoop.RegisterResource("UIPrePostGame", () =>
-			{
-				GameObject oPopup = Popup("UIPrePostGame", "play");
-				UIPrePostGame oUI = oPopup.AddComponent<UIPrePostGame>();
-				oUI.m_PreGame = Scenes.Obj(oPopup.transform, "PreGame");
-				oUI.m_Success = Scenes.Obj(oPopup.transform, "Success");
-				oUI.m_Fail = Scenes.Obj(oPopup.transform, "Fail");
-				oUI.m_Stars = new Transform[3];
-				for (int i = 0; i < 3; i++)
-				{
-					oUI.m_Stars[i] = Scenes.Obj(oPopup.transform, "Star" + (i + 1)).transform;
-					Scenes.Obj(oUI.m_Stars[i], "Off");
-				}
-				oUI.m_StarPrefab = Scenes.Obj("StarOn");
-				oUI.m_SnapAnytimeButton = Scenes.Obj(oPopup.transform, "SnapAnytime");
-				return oPopup;
-			});
-			Add("Resources", "GameHUD", o => Scenes.Obj(((GameObject)o).transform, "Pause", "UIButtonZ m_ClickCommand=pause"));
-			EngineLoop.RegisterResource("PuzzleLine", () =>
-			{
-				GameObject oLine = Scenes.Obj("PuzzleLine", "PuzzleLine");
-				PuzzleLine oUI = oLine.GetComponent<PuzzleLine>();
-				foreach (string sPart in new[] { "m_Line", "m_Diagonal", "m_Spot" })
-				{
-					GameObject oPart = Scenes.Obj(sPart, "MeshRenderer", "PuzzleLinePooled");
-					oPart.GetComponent<PuzzleLinePooled>().m_Line = oPart.GetComponent<MeshRenderer>();
-					Scenes.Set(oUI, sPart, oPart);
-				}
-				oUI.m_SelectedFX = Scenes.Obj("SelectedFX", "ParticlePop");
-				return oLine;
-			});
-		}
 		Add("Resources", "UIPrePostGame", o =>
 		{
 			UIPrePostGame oUI = ((GameObject)o).GetComponent<UIPrePostGame>();
@@ -235,16 +172,6 @@ public static class PowerupScenes
 			oUI.m_GiveAwayPowerupCheckBox = Scenes.Obj(t, "GiveAwayCheckBox", "UIButtonZ m_ClickCommand=toggleGiveAway");
 			oUI.m_GiveAwayPowerupCheckMark = Scenes.Obj(oUI.m_GiveAwayPowerupCheckBox.transform, "CheckMark");
 		});
-	}
-
-	static GameObject Popup(string sName, params string[] aCommands)
-	{
-		GameObject oPopup = Scenes.Obj(sName, "UIPanel");
-		foreach (string sCommand in aCommands)
-		{
-			Scenes.Obj(oPopup.transform, sCommand, "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = sCommand;
-		}
-		return oPopup;
 	}
 
 	// a powerup's button: its count, lock and plus; its click command

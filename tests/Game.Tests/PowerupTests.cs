@@ -5,7 +5,7 @@ using Xunit;
 // The powerups as play/ joins them: the HUD's powerup buttons in a puzzle, bought with coins, used on the board.
 public class PowerupTests
 {
-	// boot, title, map, the first level's puzzle (its board filled and waiting for the finger)
+	// boot, title, map, the first level's puzzle (its board filled: fifteen pieces beside the blocked spot, waiting for the finger)
 	static void ToPuzzle()
 	{
 		Scenes.Start();
@@ -17,7 +17,7 @@ public class PowerupTests
 		Scenes.Click("cancelsystemdialog");
 		TestSetup.get.m_SkipPresentations = true;
 		Scenes.Click("mapnode");
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 15 && !Puzzle.get.anyMoving, 3000), "board not filled");
 		EngineLoop.RunFrames(200);
 	}
 
@@ -204,7 +204,7 @@ public class PowerupTests
 		Assert.True(EngineLoop.RunUntil(() => Available("SinglePieceHammer") == 2, 600), "hammer not used");
 		EngineLoop.RunFrames(200);
 		Assert.True(ppTarget == null || ppTarget.IsDying, "the hammered piece is still on the board");
-		Assert.Equal(16, oPuzzle.inViewPieces.Count);
+		Assert.Equal(15, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
 }
