@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The coin store's scene parts: the Play store's billing on the device, the products that the game
@@ -16,8 +15,8 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("SystemDialog", SystemDialog);
 		EngineLoop.RegisterResource("IAPGiftBundleConfirm", GiftConfirm);
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
-		Add("Scenes", "init", o => Products());
-		Add("Scenes", "map", o =>
+		EngineLoop.AddToScene("init", Products);
+		EngineLoop.AddToScene("map", () =>
 		{
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
@@ -40,14 +39,14 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("UIOutfitReward", OutfitReward);
 		EngineLoop.RegisterResource("OutfitRewardEntry", OutfitRewardEntry);
 		// the prefabs that these parts add to, each registered once, after the builders before it
-		Add("Resources", "UIMapHUD", oHud =>
+		EngineLoop.AddToResource("UIMapHUD", oHud =>
 		{
-			Bank(((GameObject)oHud).transform, "showcoinstore_map");
-			Scenes.Obj(((GameObject)oHud).transform, "ChefShopButton", "UIButtonZ m_ClickCommand=chefshop");
+			Bank(oHud.transform, "showcoinstore_map");
+			Scenes.Obj(oHud.transform, "ChefShopButton", "UIButtonZ m_ClickCommand=chefshop");
 		});
-		Add("Resources", "UIGlobal", oUI =>
+		EngineLoop.AddToResource("UIGlobal", oUI =>
 		{
-			UIGlobal.ui oParts = ((GameObject)oUI).GetComponent<UIGlobal>().m_UI;
+			UIGlobal.ui oParts = oUI.GetComponent<UIGlobal>().m_UI;
 			oParts.m_CoinStorePrefab = (GameObject)Resources.Load("CoinStore");
 			oParts.dialogPrefab = oParts.dialogPrefab ?? (GameObject)Resources.Load("SystemDialog");
 			oParts.m_IAPGiftBundleConfirmPrefab = (GameObject)Resources.Load("IAPGiftBundleConfirm");
@@ -70,24 +69,6 @@ public static class CoinScenes
 		oPopup.GetComponent<UIIAPGiftConfirmation>().m_AnimatedDisplayRoot = Scenes.Obj(oPopup.transform, "Display");
 		Scenes.Obj(oPopup.transform, "Collect", "UIButtonZ m_ClickCommand=collect_confirm");
 		return oPopup;
-	}
-
-	// a scene or prefab registered before, followed by more
-	static void Add(string sRegistry, string sName, Action<object> pfnMore)
-	{
-		System.Collections.IDictionary oRegistry = (System.Collections.IDictionary)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_" + sRegistry, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		if (!oRegistry.Contains(sName))
-		{
-			return;
-		}
-		if (sRegistry == "Scenes")
-		{
-			Action pfnFirst = (Action)oRegistry[sName];
-			EngineLoop.RegisterScene(sName, () => { pfnFirst(); pfnMore(null); });
-			return;
-		}
-		Func<UnityEngine.Object> pfnBuild = (Func<UnityEngine.Object>)oRegistry[sName];
-		EngineLoop.RegisterResource(sName, () => { UnityEngine.Object o = pfnBuild(); pfnMore(o); return o; });
 	}
 
 	// this build's own products (the game's are in a scene file that isn't here)

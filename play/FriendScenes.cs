@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The friends, sharing and cutscene scenes and prefabs as the game's scene files hold them: the game's
@@ -18,9 +17,9 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("Share/CommonScene", ShareScene);
 		EngineLoop.RegisterResource("Share/UIShare", ShareUI);
 		EngineLoop.RegisterResource("Share/ShareReward", () => Scenes.Obj("ShareReward", "UIButtonZ m_ClickCommand=collectsharereward"));
-		Add("MapButton", Friend);
-		Add("UIMapHUD", Hud);
-		AddScene("map", () =>
+		EngineLoop.AddToResource("MapButton", o => Friend(o));
+		EngineLoop.AddToResource("UIMapHUD", o => Hud(o));
+		EngineLoop.AddToScene("map", () =>
 		{
 			Scenes.Obj(GameObject.Find("Map").transform, "FriendSettingsExit", "StageSet m_ButtonZExit=facebooksettings m_NextState=friends_stats_screen");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AppRequests", "UIReceiveAppRequests");
@@ -31,13 +30,12 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("HighScoreFriend", HighScoreFriend);
 		EngineLoop.RegisterResource("UIInviteFriends", InviteFriends);
 		EngineLoop.RegisterResource("InviteFriendItem", InviteFriendItem);
-		Add("UINoMoreLivesPopup", oPopup =>
+		EngineLoop.AddToResource("UINoMoreLivesPopup", oPopup =>
 		{
 			GameObject oAsk = Scenes.Obj(oPopup.transform, "AskFriendsForLife", "UIButtonZ");
 			oAsk.GetComponent<UIButtonZ>().m_ClickCommand = "ask friends for life";
 			oAsk.SetActive(false);
 			Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_AskFriendsForLifeButtonZ", oAsk.GetComponent<UIButtonZ>());
-			return oPopup;
 		});
 		EngineLoop.RegisterScene("friends_stats_screen", () =>
 		{
@@ -54,10 +52,9 @@ public static class FriendScenes
 			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", oShow);
 			return oSetting;
 		});
-		Add("UIGlobal", oUI =>
+		EngineLoop.AddToResource("UIGlobal", oUI =>
 		{
 			Scenes.Set(oUI, "UIGlobal", "m_UI.bannerNotificationPrefab", Resources.Load("BannerNotification") as GameObject);
-			return oUI;
 		});
 		EngineLoop.RegisterResource("BannerNotification", () =>
 		{
@@ -65,23 +62,7 @@ public static class FriendScenes
 			Scenes.Set(oBanner, "UIBannerNotification", "m_Msg", Scenes.Obj(oBanner.transform, "Msg", "UILabel").GetComponent<UILabel>());
 			return oBanner;
 		});
-		AddScene("init", Managers);
-	}
-
-	// a scene builder registered before, followed by ours
-	static void AddScene(string sScene, Action oMore)
-	{
-		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Action oFirst = oScenes[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
-	}
-
-	// a prefab builder registered before, followed by ours
-	static void Add(string sPath, Func<GameObject, GameObject> oMore)
-	{
-		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Func<UnityEngine.Object> oFirst = oResources[sPath];
-		EngineLoop.RegisterResource(sPath, () => oMore((GameObject)oFirst()));
+		EngineLoop.AddToScene("init", Managers);
 	}
 
 	// the common share scene: the camera that takes the picture and the picture's corners

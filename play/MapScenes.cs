@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The map as the game's map scene and prefabs hold it: the Map's serialized fields, each chapter's map wall
@@ -12,9 +11,9 @@ public static class MapScenes
 
 	public static void Register()
 	{
-		Add("init", Chapters);
-		Add("init", Rewards);
-		Add("map", Map);
+		EngineLoop.AddToScene("init", Chapters);
+		EngineLoop.AddToScene("init", Rewards);
+		EngineLoop.AddToScene("map", Map);
 		EngineLoop.RegisterResource("MapButton", Node);
 		EngineLoop.RegisterResource("UIMapHUD", Hud);
 		EngineLoop.RegisterResource("UINoMoreLivesPopup", LivesPopup);
@@ -57,14 +56,6 @@ public static class MapScenes
 		GameObject oScratchers = Scenes.Obj(tGame, "ScratcherRewards", "ScratcherRewards");
 		Scenes.Set(oScratchers, "ScratcherRewards", "m_JSON_TierRewards", "{\"Epic\":[{\"Gift\":\"Coins\",\"PackQuantity\":300,\"GiftParameter\":0}],"
 			+ "\"Rare\":[{\"Gift\":\"Coins\",\"PackQuantity\":100,\"GiftParameter\":0}],\"Common\":[{\"Gift\":\"Coins\",\"PackQuantity\":20,\"GiftParameter\":0}]}");
-	}
-
-	// a scene builder registered before, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Action oFirst = oScenes[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
 	// the chapters of the Game's PuzzleLevelGame asset, when no level data put them there: two of three puzzles

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The photo booth state's scene (the local friends screen: the chef's and the friends' slots) and its prefabs: the
@@ -12,36 +11,20 @@ public static class PhotoScenes
 
 	public static void Register()
 	{
-		Add("init", Init);
-		Add("map", () => Scenes.Obj(GameObject.Find("Map").transform, "LocalFriendsExit", "StageSet m_ButtonZExit=showlocalfriendslist m_NextState=photobooth"));
+		EngineLoop.AddToScene("init", Init);
+		EngineLoop.AddToScene("map", () => Scenes.Obj(GameObject.Find("Map").transform, "LocalFriendsExit", "StageSet m_ButtonZExit=showlocalfriendslist m_NextState=photobooth"));
 		EngineLoop.RegisterScene("photobooth", LocalFriends);
 		EngineLoop.RegisterResource("PhotoBooth", Booth);
 		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
 		EngineLoop.RegisterResource("LocalFriendAvatar", () => Button(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator"), "EditUser").transform.parent.gameObject);
 		EngineLoop.RegisterResource("ChefAvatar", () => Button(Scenes.Obj("ChefAvatar", "Animator"), "EditUser").transform.parent.gameObject);
-		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
-		Func<UnityEngine.Object> oHud = oResources["UIMapHUD"];
-		EngineLoop.RegisterResource("UIMapHUD", () =>
+		EngineLoop.AddToResource("UIMapHUD", oMapHud =>
 		{
-			GameObject oMapHud = (GameObject)oHud();
 			GameObject oButton = Button(oMapHud, "showlocalfriendslist", "UILocalFriendButton");
 			oButton.GetComponent<UILocalFriendButton>().badgeRoot = Scenes.Obj(oButton.transform, "Badge");
 			oButton.GetComponent<UILocalFriendButton>().m_BadgeLabel = Scenes.Obj(oButton.transform, "BadgeCount", "UILabel").GetComponent<UILabel>();
-			return oMapHud;
 		});
-	}
-
-	static object Engine(string sField)
-	{
-		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
-	// a scene builder registered before, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
 	static GameObject Button(GameObject oParent, string sCommand, params string[] aMore)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -24,8 +23,8 @@ public static class SettingsScenes
 	public static void Register()
 	{
 		RenrobexAndroidPlugin.Install();
-		Add("boot", () => { Audio(); Services(); });
-		Add("map", () => { Pane(null); CrossPromotionsButton(); });
+		EngineLoop.AddToScene("boot", () => { Audio(); Services(); });
+		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); });
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
 			GameObject oDisplay = Scenes.Obj("SettingsChangeDisplay", "UISettingsChangeDisplay");
@@ -35,22 +34,10 @@ public static class SettingsScenes
 		});
 		EngineLoop.RegisterResource("DynamicMessagePopup", DynamicMessagePopup);
 		EngineLoop.RegisterResource("UpdateRequiredPopup", UpdateRequiredPopup);
-		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
-		EngineLoop.RegisterResource("UIGlobal", () =>
+		EngineLoop.AddToResource("UIGlobal", oGlobal =>
 		{
-			GameObject oGlobal = (GameObject)oUI();
 			Scenes.Set(oGlobal, "UIGlobal", "m_UI.m_UpdateRequiredPrefab", Resources.Load("UpdateRequiredPopup"));
-			return oGlobal;
 		});
-	}
-
-	// a scene builder that game-core's Scenes registered, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Action oFirst = oScenes[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
 	// the audio controller and the game's audio script under Game (which stays from scene to scene), the mixer and its two groups

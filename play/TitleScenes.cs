@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The title and login scenes as the game's scene files hold them, and the prefabs their code shows: the title's
@@ -11,33 +10,17 @@ public static class TitleScenes
 {
 	public static void Register()
 	{
-		Add("init", () => Scenes.Obj(GameObject.Find("Game").transform, "ZFacebookWrapper", "ZFacebookWrapper"));
-		Add("title", Title);
-		Add("login", Login);
+		EngineLoop.AddToScene("init", () => Scenes.Obj(GameObject.Find("Game").transform, "ZFacebookWrapper", "ZFacebookWrapper"));
+		EngineLoop.AddToScene("title", Title);
+		EngineLoop.AddToScene("login", Login);
 		EngineLoop.RegisterResource("UIFacebookIncentivizedPopup", IncentivizedPopup);
 		EngineLoop.RegisterResource("pfPlayButton", PlayPrefabber);
 		EngineLoop.RegisterResource("FacebookLoggingInDialog", () => Button(Scenes.Obj("FacebookLoggingInDialog"), "cancel_facebook_login", "#Cancel").transform.parent.gameObject);
-		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
-		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
-		EngineLoop.RegisterResource("UIGlobal", () =>
+		EngineLoop.AddToResource("UIGlobal", oGlobal =>
 		{
-			GameObject oGlobal = (GameObject)oUI();
 			Scenes.Set(oGlobal, "UIGlobal", "m_UI.facebookDialogPrefab", Resources.Load("FacebookLoggingInDialog"));
 			Scenes.Set(oGlobal, "UIGlobal", "m_UI.ftuePrefab", PhotoScenes.Tutorial());
-			return oGlobal;
 		});
-	}
-
-	static object Engine(string sField)
-	{
-		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
-	// a scene builder registered before, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
 	static GameObject Button(GameObject oParent, string sCommand, string sText, params string[] aMore)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the player's frame loop (lifecycle, coroutines, Invoke, destroys, scene loads) and Time.
+// Stand-in for the Unity engine: the player's frame loop (lifecycle, coroutines, Invoke, destroys, scene loads), its
+// registered scenes and prefabs (a builder may be added after one registered before) and Time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -75,6 +76,8 @@ namespace UnityEngine
 		}
 		public static void RegisterScene(string name, Action build) { Engine.s_Scenes[name] = build; }
 		public static void RegisterResource(string path, Func<Object> build) { Engine.s_Resources[path] = build; Engine.s_Assets.Remove(path); }
+		public static void AddToScene(string name, Action more) { Engine.s_Scenes.TryGetValue(name, out Action first); RegisterScene(name, first == null ? more : () => { first(); more(); }); }
+		public static void AddToResource(string path, Action<GameObject> more) { Func<Object> first = Engine.s_Resources[path]; RegisterResource(path, () => { GameObject o = (GameObject)first(); more(o); return o; }); }
 		public static void SendApplicationPause(bool paused)
 		{
 			Engine.Broadcast("OnApplicationPause", paused, true);
