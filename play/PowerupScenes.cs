@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The powerups as the game's Powerups asset and prefabs hold them: this build's own powerup list (the game's is in
@@ -13,15 +12,15 @@ public static class PowerupScenes
 
 	public static void Register()
 	{
-		Add("Scenes", "init", o => Powerups());
-		Add("Scenes", "puzzle", o =>
+		EngineLoop.AddToScene("init", Powerups);
+		EngineLoop.AddToScene("puzzle", () =>
 		{
 			GameObject oPuzzle = UnityEngine.Object.FindObjectOfType<Puzzle>().gameObject;
 			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_PowerupConfirm", "PowerupConfirm");
 		});
-		Add("Resources", "GameHUD", o =>
+		EngineLoop.AddToResource("GameHUD", o =>
 		{
-			UIGameHUD oHud = ((GameObject)o).GetComponent<UIGameHUD>();
+			UIGameHUD oHud = o.GetComponent<UIGameHUD>();
 			oHud.m_Powerups = new List<Transform>();
 			for (int i = 0; i < InGame.Length; i++)
 			{
@@ -30,9 +29,8 @@ public static class PowerupScenes
 			oHud.m_PowerupPrefab = PowerupSlot();
 			oHud.m_MovesAddTarget = Scenes.Obj(oHud.transform, "MovesAddTarget");
 		});
-		Add("Resources", "PuzzleLevelGameRes", o =>
+		EngineLoop.AddToResource<PuzzleLevelGameRes>("PuzzleLevelGameRes", oRes =>
 		{
-			PuzzleLevelGameRes oRes = (PuzzleLevelGameRes)o;
 			oRes.m_SinglePieceHammerMod = Scenes.Obj("SinglePieceHammer", "PuzzlePieceMod m_Type=SinglePieceHammer").GetComponent<PuzzlePieceMod>();
 			foreach (PuzzlePieceMod.eTypes e in new[] { PuzzlePieceMod.eTypes.SinglePieceHammer, PuzzlePieceMod.eTypes.ChainBoost4Line })
 			{
@@ -45,18 +43,17 @@ public static class PowerupScenes
 		});
 		for (int i = 1; i <= 2; i++)
 		{
-			Add("Resources", "PuzzleSets/Chapter" + i + "/CommonLevelSetRes", o =>
+			EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon =>
 			{
-				CommonLevelSetRes oCommon = (CommonLevelSetRes)o;
 				oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.ChainBooster4] = Scenes.Obj("ChainBooster4", "PuzzlePieceMod m_Type=ChainBoost4Line");
 			});
 		}
 		Pregame();
 		// the booster's unlock level: the second level places it on the board when it's on
-		Add("Resources", "PuzzleSets/Chapter1/Puzzles/Puzzle_02", o =>
+		EngineLoop.AddToResource<PuzzleLevel>("PuzzleSets/Chapter1/Puzzles/Puzzle_02", oLevel =>
 		{
 			PuzzleFTUESteps oStep = new PuzzleFTUESteps { m_Step = PuzzleFTUESteps.eSteps.placePowerup, m_Powerup = "#Powerup_Booster_Title", m_BoardCoords = "b1" };
-			((PuzzleLevel)o).m_FTUESteps.Add(oStep);
+			oLevel.m_FTUESteps.Add(oStep);
 		});
 		EngineLoop.RegisterResource("PowerupConfirm", Confirm);
 		EngineLoop.RegisterResource("PowerupActivationScreen", ActivationScreen);
@@ -66,20 +63,6 @@ public static class PowerupScenes
 			EngineLoop.RegisterResource("Powerups/" + s + "Button", () => Button(s, null));
 			EngineLoop.RegisterResource("Powerups/" + s + "Activation", () => Presentation(s + "Activation", null));
 		}
-	}
-
-	// a scene or prefab registered before, followed by more
-	static void Add(string sRegistry, string sName, Action<object> pfnMore)
-	{
-		System.Collections.IDictionary oRegistry = (System.Collections.IDictionary)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_" + sRegistry, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		if (sRegistry == "Scenes")
-		{
-			Action pfnFirst = (Action)oRegistry[sName];
-			EngineLoop.RegisterScene(sName, () => { pfnFirst(); pfnMore(null); });
-			return;
-		}
-		Func<UnityEngine.Object> pfnBuild = (Func<UnityEngine.Object>)oRegistry[sName];
-		EngineLoop.RegisterResource(sName, () => { UnityEngine.Object o = pfnBuild(); pfnMore(o); return o; });
 	}
 
 	// the Game's powerup list and the coin products that sell them: three for 30 coins
@@ -155,9 +138,9 @@ public static class PowerupScenes
 			oSetup.m_PopPrefab.GetComponent<UIExtraMovesPop>().m_Label = Scenes.Obj(oSetup.m_PopPrefab.transform, "Label", "UILabel").GetComponent<UILabel>();
 			return oPres;
 		});
-		Add("Resources", "UIPrePostGame", o =>
+		EngineLoop.AddToResource("UIPrePostGame", o =>
 		{
-			UIPrePostGame oUI = ((GameObject)o).GetComponent<UIPrePostGame>();
+			UIPrePostGame oUI = o.GetComponent<UIPrePostGame>();
 			Transform t = oUI.m_PreGame.transform;
 			oUI.m_Powerups = new[] { Scenes.Obj(t, "PowerupSlot0").transform };
 			oUI.m_PowerupButton = Scenes.Obj("PregamePowerup", "UIPowerup");

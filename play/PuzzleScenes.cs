@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 // The puzzle scene as the game's scene file holds it (the environment, the board's view parent, the Puzzle with
@@ -11,7 +10,7 @@ public static class PuzzleScenes
 {
 	public static void Register()
 	{
-		Add("init", Init);
+		EngineLoop.AddToScene("init", Init);
 		EngineLoop.RegisterScene("puzzle", Puzzle);
 		EngineLoop.RegisterResource("ScorePop", ScorePop);
 		EngineLoop.RegisterResource("GameHUD", Hud);
@@ -26,30 +25,11 @@ public static class PuzzleScenes
 		EngineLoop.RegisterResource("UIPauseScreen", () => Popup("UIPauseScreen", "UIPanel", "pause resume", "pause retry", "pause quit"));
 		EngineLoop.RegisterResource("UIQuitConfirm", QuitConfirm);
 		EngineLoop.RegisterResource("PuzzleLine", Line);
-		var oResources = (Dictionary<string, Func<UnityEngine.Object>>)Engine("s_Resources");
-		Func<UnityEngine.Object> oUI = oResources["UIGlobal"];
-		EngineLoop.RegisterResource("UIGlobal", () =>
-		{
-			GameObject oGlobal = (GameObject)oUI();
-			oGlobal.GetComponentInChildren<Camera>().orthographic = true;
-			return oGlobal;
-		});
+		EngineLoop.AddToResource("UIGlobal", oGlobal => oGlobal.GetComponentInChildren<Camera>().orthographic = true);
 		for (int i = 1; i <= 2; i++)
 		{
 			Level("Chapter" + i);
 		}
-	}
-
-	static object Engine(string sField)
-	{
-		return typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField(sField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
-	// a scene builder registered before, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		Action oFirst = ((Dictionary<string, Action>)Engine("s_Scenes"))[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 
 	// the init scene's input tracker; its main camera looks at the board flat on

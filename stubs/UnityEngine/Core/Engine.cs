@@ -77,7 +77,8 @@ namespace UnityEngine
 		public static void RegisterScene(string name, Action build) { Engine.s_Scenes[name] = build; }
 		public static void RegisterResource(string path, Func<Object> build) { Engine.s_Resources[path] = build; Engine.s_Assets.Remove(path); }
 		public static void AddToScene(string name, Action more) { Engine.s_Scenes.TryGetValue(name, out Action first); RegisterScene(name, first == null ? more : () => { first(); more(); }); }
-		public static void AddToResource(string path, Action<GameObject> more) { Func<Object> first = Engine.s_Resources[path]; RegisterResource(path, () => { GameObject o = (GameObject)first(); more(o); return o; }); }
+		public static void AddToResource(string path, Action<GameObject> more) { AddToResource<GameObject>(path, more); }
+		public static void AddToResource<T>(string path, Action<T> more) where T : Object { Func<Object> first = Engine.s_Resources[path]; RegisterResource(path, () => { T o = (T)first(); more(o); return o; }); }
 		public static void SendApplicationPause(bool paused)
 		{
 			Engine.Broadcast("OnApplicationPause", paused, true);
