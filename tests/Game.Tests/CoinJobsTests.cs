@@ -9,12 +9,7 @@ public class CoinJobsTests
 {
 	static void ToMap()
 	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(100);
+		FromTheStart.ToMap(100);
 		if (Labels("Description").Length > 0)
 		{
 			Scenes.Click("cancelsystemdialog"); // the logged-out Facebook's "login failed"

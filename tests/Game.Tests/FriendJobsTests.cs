@@ -7,26 +7,11 @@ using Xunit;
 // Issue 16's jobs as the start joins them: friends, requests and gifts, high scores, sharing and cutscenes.
 public class FriendJobsTests
 {
-	static void ToTitle()
-	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-	}
-
-	static void ToMap()
-	{
-		ToTitle();
-		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-	}
-
 	// the test's own login (Ann, 10001) through the title's login button, with friends who play (10002 on: the server
 	// keeps their game data, with their scores per level), then the map
 	static void LogInWithFriendsToMap(int nFriends, params string[] aScores)
 	{
-		ToTitle();
+		FromTheStart.ToTitle();
 		// a player who has played the first level and skipped the photo: the login brings him back, not to the puzzle or the photo booth
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
 		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local);
@@ -113,7 +98,7 @@ public class FriendJobsTests
 	public void MidLevelCutscenePlaysAndNextGoesBackToTheMap()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap();
 		PassForTheFirstTime(1);
 		Assert.Equal(Game.eStates.chaptermidlevel, Game.Get.CalcPostPuzzleState());
 		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
@@ -137,7 +122,7 @@ public class FriendJobsTests
 	public void OutroSharesItsStoryAndNoThanksMovesOn()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap();
 		PassForTheFirstTime(2);
 		Assert.Equal(Game.eStates.chapteroutro, Game.Get.CalcPostPuzzleState());
 		ZEventSystem.Raise(new GameRequestStateEvent(Game.Get.CalcPostPuzzleState(), Game.eStates.map));
@@ -171,7 +156,7 @@ public class FriendJobsTests
 	public void InviteFriendsAsksForALoginThenSendsTheRequest()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap();
 		zCurrentUser.instance.setBool("DidSkipPhoto", true, UserDataStore.Local); // else a login sends a player without a photo to the photo booth
 		Scenes.Click("invitefriends");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "login", 600), "state: " + Scenes.GameState());

@@ -8,24 +8,12 @@ public class PowerupTests
 	// boot, title, map, the first level's puzzle (its board filled: fifteen pieces beside the blocked spot, waiting for the finger)
 	static void ToPuzzle()
 	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(100);
+		FromTheStart.ToMap(100);
 		Scenes.Click("cancelsystemdialog");
 		TestSetup.get.m_SkipPresentations = true;
 		Scenes.Click("mapnode");
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 15 && !Puzzle.get.anyMoving, 3000), "board not filled");
 		EngineLoop.RunFrames(200);
-	}
-
-	static void ToTitle()
-	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
 	}
 
 	// gifted powerups (a mixer pair, two give-away extra moves of +3) are saved as "Powerups_V2" and
@@ -34,14 +22,14 @@ public class PowerupTests
 	public void TheInventorySurvivesARestart()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToTitle();
+		FromTheStart.ToTitle();
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupMixer, 2, false, "test");
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupExtraMoves, 2, false, "test", 3);
 		Assert.Equal("2,True,False,2,2,0,0,0", zCurrentUser.instance.getDictionary("Powerups_V2", UserDataStore.Local)["#Powerup_Mixer_Title"]);
 		Assert.Equal(2, zCurrentUser.instance.getListInt("GiveAwayPowerupQueue", UserDataStore.Local).Count);
 		ParseServer.Stop();
 
-		ToTitle();
+		FromTheStart.ToTitle();
 		Assert.Equal(2, Available("Mixer"));
 		Assert.Equal(new[] { 3, 3 }, Game.Get.powerupInventory.m_GiveAwayQueue.Select(e => e.m_GiftParameter));
 		Assert.Equal(zFriendFlixUser.GiftTypes.PowerupExtraMoves, Game.Get.powerupInventory.PeekGiveAwayPowerup().m_Powerup.m_GiftType);
@@ -101,7 +89,7 @@ public class PowerupTests
 	public void TheUnlockLevelPresentsThePowerupOnceAndGrantsItsFreeOnes()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToTitle();
+		FromTheStart.ToTitle();
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
 		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());

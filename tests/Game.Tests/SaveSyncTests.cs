@@ -14,16 +14,6 @@ public class SaveSyncTests
 	const int SCORE = 23456;
 	const int COINS_EARNED = 50;
 
-	static void ToMap()
-	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(30);
-	}
-
 	static void Click(string sCommand)
 	{
 		Scenes.Click(sCommand);
@@ -41,7 +31,7 @@ public class SaveSyncTests
 	public void ProgressCoinsAndSettingsComeBackInTheNextRun()
 	{
 		if (FreshStart.Elsewhere(this) && FreshStart.Elsewhere(this, nameof(NextRunWithTheNewestFileDamaged))) return;
-		ToMap();
+		FromTheStart.ToMap(30);
 		Click("settings_expand");
 		Click("MusicControl");
 		zFriendFlixUser.EarnCoinsFromGrind("ShareReward", 1, zCurrentUser.instance, COINS_EARNED);
@@ -62,7 +52,7 @@ public class SaveSyncTests
 		File.SetLastWriteTimeUtc(sNewest, System.DateTime.UtcNow.AddMinutes(1));
 
 		Speaker.Heard.Clear();
-		ToMap();
+		FromTheStart.ToMap(30);
 		Assert.False(LocalSaveData.getBool("EnableMusic", true));
 		Assert.DoesNotContain("MapMusic", Speaker.Heard);
 		Assert.Equal(StartingCoins() + COINS_EARNED, zFriendFlixUser.coins(zCurrentUser.instance));
@@ -150,7 +140,7 @@ public class SaveSyncTests
 		System.Environment.SetEnvironmentVariable("PARSE_SERVER_DATA", sServerData);
 		try
 		{
-			ToMap();
+			FromTheStart.ToMap(30);
 			Assert.True(EngineLoop.RunUntil(() => zGameData.hasData, 600), "no GameData");
 			EngineLoop.RunFrames(30);
 			Click("showcoinstore_map");
@@ -169,7 +159,7 @@ public class SaveSyncTests
 	public void NextRunKeepsTheBuckets()
 	{
 		UnityEngine.Random.InitState(1); // a draw now would differ from the first run's
-		ToMap();
+		FromTheStart.ToMap(30);
 		Assert.Equal(File.ReadAllText(BucketFile), GameConfig.Get.serverStr);
 		ParseServer.Stop();
 	}
@@ -245,7 +235,7 @@ public class SaveSyncTests
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Root + "-fresh");
 		WithBundleServer(sServer, () =>
 		{
-			ToMap();
+			FromTheStart.ToMap(30);
 			Assert.False(ZAssetBundleSystem.IsCached("theme"));
 			Assert.Equal("Default", AssetBundleFetcher.LoadAsset("@theme/Background", "Default").name);
 		});
@@ -257,7 +247,7 @@ public class SaveSyncTests
 	public void GameEventsBecomeAnalyticsCalls()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap(30);
 		Assert.NotNull(GameConfig.Get.firstBootDate);
 		Assert.Contains("init(standin-token, standin-secret, )", Upsight.Calls);
 		Assert.Contains("customEvent(FirstBoot)", KontagentBinding.Calls);

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
+using UnityEngine;
 using Xunit;
 using Xunit.Sdk;
 
@@ -52,5 +53,24 @@ public class FreshStart : AssemblyLoadContext
 			ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 		}
 		return true;
+	}
+}
+
+// the start as play/ joins it: the boot chain to the title, and on through the title's play button to the map
+public static class FromTheStart
+{
+	public static void ToTitle()
+	{
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+	}
+
+	public static void ToMap(int nFrames = 60)
+	{
+		ToTitle();
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(nFrames);
 	}
 }

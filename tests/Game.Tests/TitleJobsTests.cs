@@ -7,13 +7,6 @@ using Xunit;
 // Issue 11's jobs as the start joins them: boot to the title, then the title's own buttons and the login scene.
 public class TitleJobsTests
 {
-	static void ToTitle()
-	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-	}
-
 	// as the start does: the click, then 30 frames
 	static void Click(string sCommand)
 	{
@@ -29,7 +22,7 @@ public class TitleJobsTests
 	public void LoginCancelledThenOwnLoginReachesLoginComplete()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToTitle();
+		FromTheStart.ToTitle();
 		Click("facebooklogin");
 		Assert.Equal("login", Scenes.GameState());
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
@@ -68,7 +61,7 @@ public class TitleJobsTests
 		}
 
 		// the next start logs in by itself and fails (logged out): the connected button says log in, the local one play
-		ToTitle();
+		FromTheStart.ToTitle();
 		Assert.Equal("#Facebook_Login", GameObject.Find("Title/facebooklogin").GetComponent<UILabel>().text);
 		Assert.Equal("#Play", GameObject.Find("PlayButton").GetComponent<UILabel>().text);
 		ParseServer.Stop();
@@ -87,7 +80,7 @@ public class TitleJobsTests
 	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToTitle();
+		FromTheStart.ToTitle();
 		FB.TestLogIn("10002", "token-10002", "public_profile", "user_friends");
 		FB.GraphAnswers["/me"] = "{\"id\":\"10002\",\"first_name\":\"Bo\",\"last_name\":\"Kim\"}";
 		List<PhotoboothDoneEvent.Result> aDone = new List<PhotoboothDoneEvent.Result>();
@@ -134,7 +127,7 @@ public class TitleJobsTests
 	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToTitle();
+		FromTheStart.ToTitle();
 		Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
@@ -154,7 +147,7 @@ public class TitleJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 
-		ToTitle();
+		FromTheStart.ToTitle();
 		zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
 		Assert.NotNull(oFriend);
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(oFriend));
