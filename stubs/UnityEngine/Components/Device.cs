@@ -17,7 +17,7 @@ namespace UnityEngine
     {
         AndroidJavaObject m_oPlugin;
         public AndroidJavaClass(string className) { Plugins.TryGetValue(className, out m_oPlugin); }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
+        public IntPtr GetRawClass() { return m_oPlugin != null ? new IntPtr(1) : IntPtr.Zero; }
         public void CallStatic(string method, params object[] args) { if (m_oPlugin != null) m_oPlugin.Call(method, args); }
         public T CallStatic<T>(string method, params object[] args) { return m_oPlugin != null ? m_oPlugin.Call<T>(method, args) : default(T); }
         public T GetStatic<T>(string field) { return m_oPlugin != null ? m_oPlugin.Call<T>(field) : default(T); }

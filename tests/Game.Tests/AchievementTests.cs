@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Issue 18's job 6 as the start joins it: level wins report to GameMetaPlatform, which sends to Google Play Games
+// through the game's plug-in only while signed in (the settings pane's trophy button signs in).
+public class AchievementTests
+{
+	// the puzzle tests' own steps: boot to a level's board, the finger's drags, a move
+	static object Step(string sStep, params object[] aArgs)
+	{
+		return typeof(PuzzleTests).GetMethod(sStep, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, aArgs);
+	}
+
+	// level 1: its tutorial's move, then chains until the goal
+	static void WinRound(Puzzle oPuzzle)
+	{
+		Step("Drag", Step("Lit", oPuzzle));
+		EngineLoop.RunFrames(300);
+		while (oPuzzle.progressEvent.score < 100)
+		{
+			Step("Move", oPuzzle, null);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no round over popup");
+		EngineLoop.RunFrames(300);
+	}
+
+	static string Sent(string sWhat)
+	{
+		return string.Join(" ", PlayGamesClientManager.Calls.Where(s => s.StartsWith(sWhat)));
+	}
+
+	[Fact]
+	public void SignedOutAWinsScoreIsKeptLocallyAndSignedInItIsSent()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = (Puzzle)Step("ToPuzzle", 1);
+		WinRound(oPuzzle);
+		// signed out: the round end's report is tried and dropped; the pieces stay in the local save
+		int nPieces = oPuzzle.movesEvent.piecesScored;
+		Assert.Contains("isConnected()", PlayGamesClientManager.Calls);
+		Assert.Equal("", Sent("submitLeaderboardScore") + Sent("unlockAchievement"));
+		Assert.True(nPieces > 0);
+		Assert.Equal(nPieces, LocalSaveData.getLong("LeaderboardReportValue_TotalPieces", 0));
+
+		// the test's own account; the trophy button signs in, and the stars are sent (the dropped pieces are not)
+		Scenes.Click("next");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		PlayGamesClientManager.TestSignIn();
+		Scenes.Click("settings_expand");
+		Scenes.Click("trophy");
+		EngineLoop.RunFrames(30);
+		Assert.Equal("submitLeaderboardScore(TotalStars, " + Game.Get.progressTracking.GetLevel(0).stars + ")", Sent("submitLeaderboardScore"));
+
+		// signed in, the next win's pieces go out with the kept ones
+		Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get != oPuzzle && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		EngineLoop.RunFrames(300);
+		WinRound(Puzzle.get);
+		Assert.Contains("submitLeaderboardScore(TotalPieces, " + (nPieces + Puzzle.get.movesEvent.piecesScored) + ")", PlayGamesClientManager.Calls);
+		ParseServer.Stop();
+	}
+}
