@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // Issue 18's job 6 as the start joins it: level wins report to GameMetaPlatform, which sends to Google Play Games
-// through the game's plug-in only while signed in (the settings pane's trophy button signs in).
+// through the game's plug-in only while signed in (the settings pane's trophy button signs in); and job 5's telemetry.
 public class AchievementTests
 {
 	// the puzzle tests' own steps: boot to a level's board, the finger's drags, a move
@@ -60,6 +60,20 @@ public class AchievementTests
 		EngineLoop.RunFrames(300);
 		WinRound(Puzzle.get);
 		Assert.Contains("submitLeaderboardScore(TotalPieces, " + (nPieces + Puzzle.get.movesEvent.piecesScored) + ")", PlayGamesClientManager.Calls);
+		ParseServer.Stop();
+	}
+
+	// issue 18's job 5, telemetry: the boot's Nanigans client, once the device gives its advertising id, reports the
+	// install and the day's visit of the analytics customer to the attribution server (a loopback stand-in)
+	[Fact]
+	public void TheBootReportsTheInstallAndTheDaysVisitToNanigans()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		string sCommon = "/mobile.php?fb_app_id=standin-facebook-app&app_id=standin-app&nan_advert=" + AdvertisingIdClient.ADVERTISING_ID;
+		Assert.True(EngineLoop.RunUntil(() => NanigansServer.Events.Count == 2, 600), string.Join(" ", NanigansServer.Events));
+		Assert.Equal(new[] { sCommon + "&type=install&name=main", sCommon + "&type=visit&name=dau&user_id=" + Analytics.customerID }, NanigansServer.Events);
 		ParseServer.Stop();
 	}
 }
