@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,20 +6,14 @@ using Xunit;
 // through the game's plug-in only while signed in (the settings pane's trophy button signs in); and job 5's telemetry.
 public class AchievementTests
 {
-	// the puzzle tests' own steps: boot to a level's board, the finger's drags, a move
-	static object Step(string sStep, params object[] aArgs)
-	{
-		return typeof(PuzzleTests).GetMethod(sStep, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, aArgs);
-	}
-
 	// level 1: its tutorial's move, then chains until the goal
 	static void WinRound(Puzzle oPuzzle)
 	{
-		Step("Drag", Step("Lit", oPuzzle));
+		PuzzleTests.Drag(PuzzleTests.Lit(oPuzzle));
 		EngineLoop.RunFrames(300);
 		while (oPuzzle.progressEvent.score < 100)
 		{
-			Step("Move", oPuzzle, null);
+			PuzzleTests.Move(oPuzzle);
 		}
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no round over popup");
 		EngineLoop.RunFrames(300);
@@ -35,7 +28,7 @@ public class AchievementTests
 	public void SignedOutAWinsScoreIsKeptLocallyAndSignedInItIsSent()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Puzzle oPuzzle = (Puzzle)Step("ToPuzzle", 1);
+		Puzzle oPuzzle = PuzzleTests.ToPuzzle(1);
 		WinRound(oPuzzle);
 		// signed out: the round end's report is tried and dropped; the pieces stay in the local save
 		int nPieces = oPuzzle.movesEvent.piecesScored;

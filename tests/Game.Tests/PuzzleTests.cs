@@ -8,7 +8,7 @@ using Xunit;
 public class PuzzleTests
 {
 	// boot to the map, then the level node's own button; the board filled and the screen wipe gone
-	static Puzzle ToPuzzle(int nLevel)
+	internal static Puzzle ToPuzzle(int nLevel)
 	{
 		Scenes.Start();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
@@ -62,7 +62,7 @@ public class PuzzleTests
 	}
 
 	// the pieces a tutorial step leaves lit, in a row of neighbours from the one it lets the finger start on
-	static List<PuzzlePiece> Lit(Puzzle oPuzzle)
+	internal static List<PuzzlePiece> Lit(Puzzle oPuzzle)
 	{
 		List<PuzzlePiece> lit = oPuzzle.inViewPieces.Where(pp => !pp.boardSpot.darken.activeSelf).ToList();
 		return Path(new List<PuzzlePiece> { lit.Single(pp => !pp.disableSelection) }, lit);
@@ -86,7 +86,7 @@ public class PuzzleTests
 	}
 
 	// the finger through the pieces' screen points, as the camera projects them
-	static void Drag(List<PuzzlePiece> pieces)
+	internal static void Drag(List<PuzzlePiece> pieces)
 	{
 		foreach (PuzzlePiece pp in pieces)
 		{
@@ -97,7 +97,7 @@ public class PuzzleTests
 	}
 
 	// a chain dragged, and the frames until the move is counted and the board settles
-	static void Move(Puzzle oPuzzle, List<PuzzlePiece> chain = null)
+	internal static void Move(Puzzle oPuzzle, List<PuzzlePiece> chain = null)
 	{
 		int nMovesLeft = oPuzzle.movesEvent.movesLeft;
 		Drag(chain ?? Chain(oPuzzle));
