@@ -43,6 +43,7 @@ public static class Scenes
 		PhotoScenes.Register();
 		PowerupScenes.Register();
 		FriendScenes.Register();
+		SettingsScenes.RegisterPuzzleParts();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene

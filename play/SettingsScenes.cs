@@ -40,6 +40,51 @@ public static class SettingsScenes
 		});
 	}
 
+	// after the puzzle's scene and prefabs: the round's rating, and the popups of the out-of-lives flow
+	public static void RegisterPuzzleParts()
+	{
+		EngineLoop.AddToResource("UIPrePostGame", Rating);
+		EngineLoop.RegisterResource("UICrossPromotionsPopup", CrossPromotionsPopup);
+		EngineLoop.AddToScene("puzzle", () =>
+		{
+			GameObject oPuzzle = GameObject.Find("Puzzle");
+			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_OutOfLives", "UINoMoreLivesPopup");
+			Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_CrossPromotionsPopup", "UICrossPromotionsPopup");
+		});
+	}
+
+	// the rating on the round's success part: like and dislike, each a button with its picture, and the colours they turn
+	static void Rating(GameObject oPopup)
+	{
+		GameObject oRating = Scenes.Obj(oPopup.GetComponent<UIPrePostGame>().m_Success.transform, "Rating", "UIRatingSystem");
+		UIRatingSystem oUI = oRating.GetComponent<UIRatingSystem>();
+		oUI.m_likeTexture = Scenes.Obj(oRating.transform, "Like", "UIButtonZ m_ClickCommand=rating_like", "UITexture").GetComponent<UITexture>();
+		oUI.m_dislikeTexture = Scenes.Obj(oRating.transform, "Dislike", "UIButtonZ m_ClickCommand=rating_dislike", "UITexture").GetComponent<UITexture>();
+		oUI.m_rateDefaultColor = Color.white;
+		oUI.m_rateLikeColor = Color.green;
+		oUI.m_rateDislikeColor = Color.red;
+	}
+
+	// the cross-promotion popup: title, text, the full-size layout with its one app's picture (a button) and gift, and cancel
+	static GameObject CrossPromotionsPopup()
+	{
+		GameObject oPopup = Scenes.Obj("UICrossPromotionsPopup", "UICrossPromotionsPopup");
+		UICrossPromotionsPopup oUI = oPopup.GetComponent<UICrossPromotionsPopup>();
+		Transform t = oPopup.transform;
+		oUI.m_Title = Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>();
+		oUI.m_BottomText = Scenes.Obj(t, "Text", "UILabel").GetComponent<UILabel>();
+		GameObject oGroup = Scenes.Obj(t, "Fullsize");
+		GameObject oApp = Scenes.Obj(oGroup.transform, "App", "UITexture", "UIButtonMessage functionName=OnFirstSelected");
+		Scenes.Set(oApp, "UIButtonMessage", "target", oPopup);
+		UICrossPromotionsPopup.Layout.AdPlacement oPlacement = new UICrossPromotionsPopup.Layout.AdPlacement { m_Texture = oApp.GetComponent<UITexture>(), m_Gift = Scenes.Obj(oApp.transform, "Gift") };
+		oUI.m_Layouts = new[] { new UICrossPromotionsPopup.Layout { m_PopupType = CrossPromotionApps.EPopupType.Fullsize, m_Group = oGroup, m_Placements = new[] { oPlacement } } };
+		oUI.m_LaunchedAppButtonZ = Scenes.Obj(t, "Launched", "UIButtonZ").GetComponent<UIButtonZ>();
+		oUI.m_LaunchedAppButtonZ.m_ClickCommand = "cancel cross promotion app popup";
+		oUI.m_LaunchedAppButtonZ.gameObject.SetActive(false);
+		Scenes.Obj(t, "Cancel", "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = "cancel cross promotion app popup";
+		return oPopup;
+	}
+
 	// the audio controller and the game's audio script under Game (which stays from scene to scene), the mixer and its two groups
 	static void Audio()
 	{

@@ -23,6 +23,9 @@ public class GoogleIAB : AndroidJavaObject
 		Calls.Clear();
 	}
 
+	/// <summary>A test's own call: the apps installed on the device beside the game (by package name).</summary>
+	internal static readonly HashSet<string> Packages = new HashSet<string>();
+
 	/// <summary>A test's own call: the next purchase is paid.</summary>
 	internal static void PayNextPurchase()
 	{
@@ -48,6 +51,8 @@ public class GoogleIAB : AndroidJavaObject
 				return (T)(object)this;
 			case "getPackageInfo":
 				return (string)args[0] == "com.android.vending" ? (T)(object)this : default(T);
+			case "getLaunchIntentForPackage":
+				return Packages.Contains((string)args[0]) ? (T)(object)this : default(T);
 			case "IsBillingSupported":
 				return (T)(object)true;
 			case "Init":

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -240,6 +241,68 @@ public class SettingsJobsTests
 		GameObject oButton = GameObject.Find("CrossPromotionsMapButton");
 		Assert.True(oButton.activeSelf);
 		Assert.NotNull(oButton.transform.Find("Picture").GetComponent<UITexture>().mainTexture);
+		ParseServer.Stop();
+	}
+
+	// the level node's own button on the map; the board filled and the screen wipe gone
+	static Puzzle ToLevel(int nLevel)
+	{
+		FromTheStart.ToTitle();
+		if (nLevel > 1)
+		{
+			Game.Get.progressTracking.SetLevelResult(nLevel - 2, 500, 1, true);
+		}
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		System.Linq.Enumerable.First(Object.FindObjectsOfType<MapNode>(), n => n.name == nLevel.ToString()).m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		EngineLoop.RunFrames(300);
+		return Puzzle.get;
+	}
+
+	// the finger through a chain of three neighbours of one kind (or the pieces the tutorial leaves lit), and the frames until the move counts
+	static void Move(Puzzle oPuzzle)
+	{
+		int nMovesLeft = oPuzzle.movesEvent.movesLeft;
+		List<PuzzlePiece> lit = oPuzzle.inViewPieces.Where(pp => !pp.boardSpot.darken.activeSelf).ToList();
+		IEnumerable<IEnumerable<PuzzlePiece>> blocks = lit.Count < oPuzzle.inViewPieces.Count ? new[] { lit } : oPuzzle.contiguousBlocks.blocks;
+		PuzzlePiece[] chain = System.Linq.Enumerable.First(from b in blocks from p1 in b where !p1.disableSelection from p2 in b where p2.coordinates.IsAdjacent(p1.coordinates)
+			from p3 in b where p3 != p1 && p3.coordinates.IsAdjacent(p2.coordinates) select new[] { p1, p2, p3 });
+		foreach (PuzzlePiece pp in chain)
+		{
+			Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
+			EngineLoop.RunFrames(2);
+		}
+		Input.SimulateRelease();
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft != nMovesLeft, 600), "no move used");
+		EngineLoop.RunFrames(300);
+	}
+
+	// the config's rating level reached: the won round's screen shows the rating; the player's like turns its picture
+	// and is posted when the screen closes
+	[Fact]
+	public void ARoundIsRatedOnItsEndScreen()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "Game RatingSystemMinimumLevel", ["Value"] = "1" });
+		List<object> aRatings = new List<object>();
+		Puzzle oPuzzle = ToLevel(1);
+		ZEventSystem.AddListener<AnalyticsEvent>(e => { foreach (var o in e.soList) if (o.Key == "rating") aRatings.Add(o.Value); });
+		while (oPuzzle.progressEvent.score < 100)
+		{
+			Move(oPuzzle);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIRatingSystem>() != null, 1200), "no rating on the round's screen");
+		EngineLoop.RunFrames(300);
+		Click("rating_dislike");
+		Click("rating_like");
+		UIRatingSystem oRating = Object.FindObjectOfType<UIRatingSystem>();
+		Assert.Equal(oRating.m_rateLikeColor, oRating.m_likeTexture.color);
+		Assert.Equal(oRating.m_rateDefaultColor, oRating.m_dislikeTexture.color);
+		Click("next");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		Assert.Equal(new object[] { 1 }, aRatings);
 		ParseServer.Stop();
 	}
 }
