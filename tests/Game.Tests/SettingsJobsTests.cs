@@ -219,12 +219,9 @@ public class SettingsJobsTests
 		ParseServer.Stop();
 	}
 
-	// a cross-promotion that the server's config holds for the map shows the map's button with its picture once
-	// the pictures are downloaded
-	[Fact]
-	public void CrossPromotionShownOnTheMap()
+	// a cross-promotion of one app (incentivized with 20 coins) that the server's config holds for the event, its picture on the server
+	static void Promote(string sEvent)
 	{
-		if (FreshStart.Elsewhere(this)) return;
 		string sPicture;
 		using (var oClient = new System.Net.Http.HttpClient())
 		{
@@ -234,9 +231,18 @@ public class SettingsJobsTests
 		string sText = "{\"English\":\"Try it\"}";
 		string sApp = "{\"DisplayName\":" + sText + ",\"ImageDownload\":" + sText.Replace("Try it", sPicture) + ",\"ImagePlay\":" + sText.Replace("Try it", sPicture) +
 			",\"UseSpecifiedURLsOnly\":false,\"CanLaunchApp\":true,\"BundleID\":\"com.example.soup\",\"IncentivizedGiftType\":\"Coins\",\"IncentivizedGiftQuantity\":20}";
-		string sPromo = "{\"Name\":\"Soup\",\"Events\":[{\"EventName\":\"map_screen\",\"MapIcon\":\"" + sPicture + "\",\"TitleText\":" + sText + ",\"Text\":" + sText +
+		string sPromo = "{\"Name\":\"Soup\",\"Events\":[{\"EventName\":\"" + sEvent + "\",\"MapIcon\":\"" + sPicture + "\",\"TitleText\":" + sText + ",\"Text\":" + sText +
 			",\"PopupType\":\"Fullsize\",\"Creatives\":[" + sApp + "]}]}";
 		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "CrossPromotionAppsDynamic Soup", ["Value"] = sPromo });
+	}
+
+	// a cross-promotion that the server's config holds for the map shows the map's button with its picture once
+	// the pictures are downloaded
+	[Fact]
+	public void CrossPromotionShownOnTheMap()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Promote("map_screen");
 		ToMap();
 		GameObject oButton = GameObject.Find("CrossPromotionsMapButton");
 		Assert.True(oButton.activeSelf);
@@ -303,6 +309,42 @@ public class SettingsJobsTests
 		Click("next");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		Assert.Equal(new object[] { 1 }, aRatings);
+		ParseServer.Stop();
+	}
+
+	// out of lives, the puzzle's cancel shows the config's cross-promotion with its gift; the app installed, the game's
+	// next start credits the gift, and only once
+	[Fact]
+	public void OutOfLivesCrossPromotionsInstallIsCreditedOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Promote("out_of_lives");
+		Puzzle oPuzzle = ToLevel(2);
+		Game.Get.progressTracking.life.SetCount(1);
+		for (int i = 0; i < 3; i++)
+		{
+			Move(oPuzzle);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIOutOfMoves>() != null, 1200), "no out of moves popup");
+		EngineLoop.RunFrames(30);
+		Click("OutOfMovesQuit");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no fail popup");
+		EngineLoop.RunFrames(60);
+		Click("retry");
+		Click("cancel lives");
+		UICrossPromotionsPopup oPopup = Object.FindObjectOfType<UICrossPromotionsPopup>();
+		Assert.NotNull(oPopup);
+		Assert.Equal("Try it", oPopup.m_Title.text);
+		Assert.True(oPopup.transform.Find("Fullsize/App/Gift").gameObject.activeSelf);
+		Click("cancel cross promotion app popup");
+		Assert.Null(Object.FindObjectOfType<UICrossPromotionsPopup>());
+
+		GoogleIAB.Packages.Add("com.example.soup");
+		for (int i = 0; i < 2; i++)
+		{
+			FromTheStart.ToTitle();
+			Assert.Single(LocalSaveData.getString("CreditsEarned", string.Empty).Split(','), s => s.StartsWith("Coins|20|"));
+		}
 		ParseServer.Stop();
 	}
 }
