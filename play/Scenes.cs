@@ -44,6 +44,7 @@ public static class Scenes
 		PowerupScenes.Register();
 		FriendScenes.Register();
 		MetaScenes.Register();
+		SettingsScenes.RegisterPuzzleParts();
 	}
 
 	// the first scene: the managers live under Game, which stays from scene to scene
