@@ -12,6 +12,7 @@ public static class FriendScenes
 		EngineLoop.RegisterScene("chaptermidlevel", () => Cutscene(null));
 		EngineLoop.RegisterScene("chapteroutro", () => Cutscene(Resources.Load("Cutscenes/ChapterShare") as GameObject));
 		EngineLoop.RegisterResource("Cutscenes/ChapterScene", () => Scenes.Obj("ChapterScene", "CutsceneEffects"));
+		EngineLoop.AddToResource("Cutscenes/ChapterScene", ChapterClip);
 		EngineLoop.RegisterResource("Cutscenes/ChapterShare", () => Scenes.Obj("ChapterShare", "ShareFromCutsceneActor"));
 		EngineLoop.RegisterResource("Cutscenes/ContinueUI", ContinueUI);
 		EngineLoop.RegisterResource("Share/CommonScene", ShareScene);
@@ -63,6 +64,53 @@ public static class FriendScenes
 			return oBanner;
 		});
 		EngineLoop.AddToScene("init", Managers);
+		EngineLoop.RegisterResource("Heads/BaseHead", BaseHead);
+		EngineLoop.RegisterResource("CharHeads/Head1", () => Scenes.Obj("Head1", "HeadBase"));
+		EngineLoop.RegisterResource("Share/SocialSlidein", ShareUI);
+		EngineLoop.AddToResource("UIPrePostGame", PostGameShare);
+		EngineLoop.AddToResource<PostGameAnims>("WinLoseAnims/PostGameAnims", oAnims =>
+		{
+			for (int i = 1; i <= 3; i++)
+			{
+				oAnims.m_PostGameAnims.Add(new PostGameAnim { prefabName = "Win" + i, starCount = i, minLevel = 1, maxLevel = 999 });
+			}
+		});
+		for (int i = 1; i <= 3; i++)
+		{
+			string sName = "Win" + i;
+			EngineLoop.RegisterResource("WinLoseAnims/" + sName, () => Scenes.Obj(sName));
+		}
+		EngineLoop.RegisterResource("Share/ScoreScene", () =>
+		{
+			GameObject oScene = Scenes.Obj("ScoreScene", "PostGameScoreScene");
+			Scenes.Set(oScene, "PostGameScoreScene", "m_ScoreLabel", Scenes.Obj(oScene.transform, "Score", "UILabel").GetComponent<UILabel>());
+			return oScene;
+		});
+		EngineLoop.RegisterScene("levelend_score_share", () =>
+		{
+			GameObject oShare = Scenes.Obj("LevelEndScoreShare", "LevelEndShareCreator", "LevelEndScoreShare", "StageSet m_NextState=map");
+			LevelEndShareCreator.ShareInfo oInfo = new LevelEndShareCreator.ShareInfo { m_ScenePrefab = "Share/ScoreScene", m_ShareText = new SocialShareText(), m_AssociatedPostGameAnims = new List<string> { "Win1", "Win2", "Win3" } };
+			Scenes.Set(oShare, "LevelEndShareCreator", "m_ShareInfoList", new List<LevelEndShareCreator.ShareInfo> { oInfo });
+		});
+		EngineLoop.RegisterScene("levelend_share", () =>
+		{
+			GameObject oShare = Scenes.Obj("LevelEndShare", "StagedShareCreator", "LevelEndIntermittentShare", "StageSet m_NextState=map");
+			StagedShareCreator.ShareInfo oInfo = new StagedShareCreator.ShareInfo { m_ScenePrefab = Resources.Load("Share/ScoreScene") as GameObject };
+			Scenes.Set(oShare, "StagedShareCreator", "m_ShareInfoList", new List<StagedShareCreator.ShareInfo> { oInfo });
+		});
+	}
+
+	// the round's post game popup: its share buttons (the share popup over the round, the score's own share stage),
+	// the screenshot plane and what hides while sharing
+	static void PostGameShare(GameObject oPopup)
+	{
+		UIPrePostGame oUI = oPopup.GetComponent<UIPrePostGame>();
+		Transform t = oUI.m_Success.transform;
+		oUI.m_ShareButton = Scenes.Obj(t, "sharescore", "UIButtonZ m_ClickCommand=sharescore");
+		oUI.m_DisableForShareObjects.Add(oUI.m_ShareButton);
+		oUI.m_DisableForShareObjects.Add(Scenes.Obj(t, "sharescore_new", "UIButtonZ m_ClickCommand=sharescore_new"));
+		oUI.m_ScreenShotPlane = Scenes.Obj(oPopup.transform, "ScreenShotPlane");
+		oUI.m_ScreenShotPlane.SetActive(false);
 	}
 
 	// the common share scene: the camera that takes the picture and the picture's corners
@@ -249,8 +297,23 @@ public static class FriendScenes
 		Transform tGame = GameObject.Find("Game").transform;
 		Scenes.Obj(tGame, "zFacebookImageCache", "zFacebookImageCache");
 		Scenes.Obj(tGame, "IntermittentShareManager", "IntermittentShareManager m_CommonScenePrefab=Share/CommonScene m_CommonUIPrefab=Share/UIShare");
-		Scenes.Obj(tGame, "zSocial", "zSocial m_ShareRewardPrefab=Share/ShareReward");
+		Scenes.Obj(tGame, "zSocial", "zSocial m_ShareRewardPrefab=Share/ShareReward m_SocialSlideinPrefab=Share/SocialSlidein");
 		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
+		Scenes.Set(tGame.gameObject, "Game", "m_PFBaseHead", Resources.Load("Heads/BaseHead") as GameObject);
+		Scenes.Set(tGame.gameObject, "Game", "m_HeadAssets", new List<string> { "Head1" });
+	}
+
+	// the head a user's photo is the face of: its face part (mesh and renderer), the head it sets up
+	static GameObject BaseHead()
+	{
+		GameObject oHead = Scenes.Obj("BaseHead", "HeadBase", "UserHead", "Head");
+		GameObject oFace = Scenes.Obj(oHead.transform, "Face", "MeshFilter", "MeshRenderer");
+		Scenes.Set(oHead, "Head", "m_FaceParts", new List<GameObject> { oFace });
+		Scenes.Set(oHead, "Head", "uiMaterial", new Material((Shader)null));
+		Scenes.Set(oHead, "HeadBase", "m_TAccessories", Scenes.Obj(oHead.transform, "Accessories").transform);
+		Scenes.Set(oHead, "UserHead", "m_HeadBase", oHead.GetComponent<HeadBase>());
+		Scenes.Set(oHead, "UserHead", "m_Head", oHead.GetComponent<Head>());
+		return oHead;
 	}
 
 	// a chapter cutscene: one scene (with its share scene, if any), then the continue popup; the stage goes back to the map
@@ -260,6 +323,16 @@ public static class FriendScenes
 		ChapterCutscene.Cutscene.Scene oScene = new ChapterCutscene.Cutscene.Scene { m_ScenePrefab = Resources.Load("Cutscenes/ChapterScene") as GameObject, m_SharePrefab = oShare };
 		Scenes.Set(oCutscene, "ChapterCutscene", "m_Cutscene.m_Scenes", new List<ChapterCutscene.Cutscene.Scene> { oScene });
 		Scenes.Set(oCutscene, "ChapterCutscene", "m_ContinueUI", Resources.Load("Cutscenes/ContinueUI") as GameObject);
+	}
+
+	// the chapter scene's clip, played as the scene starts: it ends on its last frame, whose event freezes the cutscene
+	static void ChapterClip(GameObject oScene)
+	{
+		AnimationClip oClip = new AnimationClip { name = "Cutscene", length = 5f };
+		oClip.AddEvent(new AnimationEvent { functionName = "RaiseAnimatorEvent", stringParameter = "FreezeFrame", time = 5f });
+		oScene.AddComponent<Animation>().clip = oClip;
+		oScene.AddComponent<AnimatorEventListener>();
+		oScene.AddComponent<AnimationHelper>().m_Sequence = new List<AnimationHelper.AnimData> { new AnimationHelper.AnimData { m_Animation = "Cutscene", m_Speed = 1f } };
 	}
 
 	// the story stop popup: title, chapter stars, its next button
