@@ -28,6 +28,8 @@ public static class MapScenes
 		EngineLoop.RegisterResource("UIScratcherNode", ScratcherNode);
 		EngineLoop.RegisterResource("ScratcherRewards/ScratcherRewardsRes", ScratcherRes);
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
+		EngineLoop.RegisterResource("TutorialDialog", Tutorial);
+		EngineLoop.RegisterResource("AnimateToTarget", AnimateToTarget);
 		for (int i = 1; i <= 2; i++)
 		{
 			int nChapter = i;
@@ -36,13 +38,13 @@ public static class MapScenes
 	}
 
 	// this build's own game config (the game's comes from its server): the 7 days of login rewards and their chest,
-	// a map reward at level 1, scratchers from the start; the managers of rewards and network time under Game
+	// a map reward at level 1, scratchers once two levels are passed; the managers of rewards and network time under Game
 	static void Rewards()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
 		GameConfig oConfig = tGame.GetComponentInChildren<GameConfig>();
 		var oValues = new List<string[]> { new[] { "Game DailyReturnBonusMinLevel", "0" }, new[] { "DailyReward Chest 1", "1,PowerupSpatula" },
-			new[] { "Game ScratchersMinLevel", "0" }, new[] { "MapRewardGifts 1", "50,Coins" } };
+			new[] { "Game ScratchersMinLevel", "2" }, new[] { "MapRewardGifts 1", "50,Coins" } };
 		for (int i = 1; i <= 7; i++)
 		{
 			oValues.Add(new[] { "DailyReward Day " + i, (i * 10) + ",Coins" });
@@ -95,6 +97,15 @@ public static class MapScenes
 		Scenes.Set(oMap, "Map", "m_UI.m_LoginRewards", "UILoginRewards");
 		Scenes.Set(oMap, "Map", "m_UI.m_MapNavigation", "UIMapNavigationPopup");
 		Scenes.Set(oMap, "Map", "m_UI.m_DailyScratcherPopup", "UIScratcherPopup");
+
+		// the tutorial dialog that the scratchers' tutorial shows (its steps and its last one): a tap dismisses it;
+		// the animation that carries a scratcher's reward to its place
+		UIGlobal oGlobal = UIGlobal.instance;
+		if (oGlobal != null && oGlobal.m_UI.scratchersFTUEPrefab == null)
+		{
+			oGlobal.m_UI.ftuePrefab = oGlobal.m_UI.scratchersFTUEPrefab = Resources.Load("TutorialDialog") as GameObject;
+			oGlobal.m_UI.m_AnimateToTarget = Resources.Load("AnimateToTarget") as GameObject;
+		}
 
 		// this build's own lives products (the game's are in a scene file that isn't here); Awake reads them
 		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
@@ -330,6 +341,26 @@ public static class MapScenes
 		Scenes.Set(oNode, "UIScratcherNode", "m_RewardSpawnMarker", Scenes.Obj(t, "RewardSpawn").transform);
 		Scenes.Set(oNode, "UIScratcherNode", "m_TempCounter", Scenes.Obj(t, "Scratches", "UILabel").GetComponent<UILabel>());
 		return oNode;
+	}
+
+	// the tutorial dialog: the chef's text in its bubble, the tweens that take the chef away, the background a tap dismisses it on
+	static GameObject Tutorial()
+	{
+		GameObject oDialog = PhotoScenes.Tutorial();
+		oDialog.AddComponent<TweenPosition>();
+		UITutorialDialog oTutorial = oDialog.GetComponent<UITutorialDialog>();
+		oTutorial.m_Bubble = Scenes.Obj(oDialog.transform, "Bubble");
+		oTutorial.m_Background = Scenes.Obj(oDialog.transform, "TutorialBackground", "BoxCollider", "UIButtonMessage functionName=OnDialogTapped");
+		oTutorial.m_Background.GetComponent<UIButtonMessage>().target = oDialog;
+		return oDialog;
+	}
+
+	// the animation that carries a prop from point a to point b
+	static GameObject AnimateToTarget()
+	{
+		GameObject oAnim = Scenes.Obj("AnimateToTarget", "Animation", "AnimationConnector");
+		Scenes.Set(oAnim, "AnimationConnector", "m_Path", new List<Transform> { Scenes.Obj(oAnim.transform, "a").transform, Scenes.Obj(oAnim.transform, "b").transform });
+		return oAnim;
 	}
 
 	// what a scratcher's coin reward looks like on a node

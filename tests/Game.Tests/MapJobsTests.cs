@@ -178,13 +178,20 @@ public class MapJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Boot();
-		zCurrentUser.instance.setBool("HasSeenScratchersFTUE", true, UserDataStore.LocalAndServer);
+		// the first two levels passed (this build's scratchers come from the second level on)
+		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
+		Game.Get.progressTracking.SetLevelResult(1, 500, 2, true);
 		ToMap();
 		Assert.True(EngineLoop.RunUntil(() => NetworkTime.now != null, 600), "no network time");
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
-		Scenes.Click("dailyscratcher");
-		EngineLoop.RunFrames(60);
+		// the player's scratchers tutorial: its first tip, then the next step opens the daily scratcher
+		Assert.True(EngineLoop.RunUntil(() => Tip() == "#FTUE_Intro_ScratcherRewards", 300), "tip: " + Tip());
+		Assert.False(Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy);
+		TapTip();
+		Assert.Equal("#FTUE_Ticket_ScratcherRewards", Tip());
+		TapTip();
+		Assert.Null(Tip());
 		UIScratcherNode[] aNodes = Object.FindObjectsOfType<UIScratcherNode>();
 		Assert.Equal(9, aNodes.Length);
 		int nReward = aNodes[0].m_pRewardItem.m_PackQuantity;
@@ -201,11 +208,30 @@ public class MapJobsTests
 
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == "ConfirmScratcherReward" && b.gameObject.activeInHierarchy), 600), "no collect button");
 		Scenes.Click("ConfirmScratcherReward");
-		EngineLoop.RunFrames(120);
+		EngineLoop.RunFrames(10);
+		// the tutorial's last tip shows the map's scratcher button, which goes once it is dismissed: today's is collected
+		Assert.Equal("#FTUE_Outro_ScratcherRewards", Tip());
+		Assert.True(Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy);
+		TapTip();
+		Assert.True(zCurrentUser.instance.getBool("HasSeenScratchersFTUE", false, UserDataStore.LocalAndServer));
 		Assert.False(ScratcherRewards.instance.IsDailyScratcherAvailable());
 		Assert.False(Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy);
 		Assert.Equal(nCoins + nReward, zFriendFlixUser.coins(zCurrentUser.instance));
 		ParseServer.Stop();
+	}
+
+	// the tutorial dialog's text, if one is up
+	static string Tip()
+	{
+		UITutorialDialog oDialog = Object.FindObjectOfType<UITutorialDialog>();
+		return oDialog != null && oDialog.m_InstructionLabel != null ? oDialog.m_InstructionLabel.text : null;
+	}
+
+	// a tap on the tutorial dialog's background, as the start's tap
+	static void TapTip()
+	{
+		GameObject.Find("TutorialBackground").SendMessage("OnClick");
+		EngineLoop.RunFrames(60);
 	}
 
 	static void Drag(params Vector2[] aPoints)

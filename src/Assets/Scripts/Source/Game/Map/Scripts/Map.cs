@@ -71,7 +71,9 @@ public class Map : MonoBehaviour
 			ZEventBank.Listener<CreateTreasurePopupEvent>(OnCreateTreasurePopupEvent),
 			ZEventBank.Listener<ClosePopupEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<UILoginRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()),
-			ZEventBank.Listener<UIScratcherRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()));
+			ZEventBank.Listener<GameStateEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
+			ZEventBank.Listener<ModalDialogEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
+			ZEventBank.Listener<UIScratcherRewardsPopupExitEvent>(e => { UIGlobal.instance.popPopup(); Invoke("ShowScratcherFTUEStep", 0f); }));
 	}
 
 	void OnDisable()
@@ -256,6 +258,15 @@ public class Map : MonoBehaviour
 	public void ShowDailyScratcherPopup()
 	{
 		ShowPopup(m_UI.m_DailyScratcherPopup);
+	}
+
+	// the scratchers' tutorial takes its next step on the map while no popup or dialog is up
+	void ShowScratcherFTUEStep()
+	{
+		if (ScratcherRewards.instance != null && UIGlobal.instance.getActivePopupCount() == 0 && !UIGlobal.instance.isInFTUE())
+		{
+			ScratcherRewards.instance.TryShowFTUEStep();
+		}
 	}
 
 	// the first message the server has for the player, if any
