@@ -263,7 +263,7 @@ public class Map : MonoBehaviour
 	// the scratchers' tutorial takes its next step on the map while no popup or dialog is up
 	void ShowScratcherFTUEStep()
 	{
-		if (ScratcherRewards.instance != null && UIGlobal.instance.getActivePopupCount() == 0 && !UIGlobal.instance.isInFTUE())
+		if (ScratcherRewards.instance != null && UIGlobal.instance.topPopup() == null && !UIGlobal.instance.isInFTUE())
 		{
 			ScratcherRewards.instance.TryShowFTUEStep();
 		}
