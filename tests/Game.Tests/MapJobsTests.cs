@@ -217,6 +217,15 @@ public class MapJobsTests
 		Assert.False(ScratcherRewards.instance.IsDailyScratcherAvailable());
 		Assert.False(Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy);
 		Assert.Equal(nCoins + nReward, zFriendFlixUser.coins(zCurrentUser.instance));
+
+		// a day later, back on the map: the HUD's button opens the day's scratcher
+		zCurrentUser.instance.setString("LastConsecutiveDailyScratcherRewardDate", NetworkTime.DateTimeToString(NetworkTime.now.Value.AddDays(-1)), UserDataStore.LocalAndServer);
+		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIMapHUD>() != null && Object.FindObjectOfType<UIMapHUD>().m_ActiveScratcherButton.activeInHierarchy, 600), "no scratcher button");
+		Scenes.Click("dailyscratcher");
+		EngineLoop.RunFrames(60);
+		Assert.Null(Tip());
+		Assert.Equal(9, Object.FindObjectsOfType<UIScratcherNode>().Length);
 		ParseServer.Stop();
 	}
 
