@@ -17,8 +17,8 @@ public static class PhotoScenes
 		EngineLoop.RegisterResource("PhotoBooth", Booth);
 		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
-		EngineLoop.RegisterResource("LocalFriendAvatar", () => Button(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator"), "EditUser").transform.parent.gameObject);
-		EngineLoop.RegisterResource("ChefAvatar", () => Button(Scenes.Obj("ChefAvatar", "Animator"), "EditUser").transform.parent.gameObject);
+		EngineLoop.RegisterResource("LocalFriendAvatar", () => Avatar(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator", "AnimatorUtils")));
+		EngineLoop.RegisterResource("ChefAvatar", () => Avatar(Scenes.Obj("ChefAvatar", "Animator", "AnimatorUtils")));
 		EngineLoop.AddToResource("UIMapHUD", oMapHud =>
 		{
 			GameObject oButton = Button(oMapHud, "showlocalfriendslist", "UILocalFriendButton");
@@ -32,6 +32,22 @@ public static class PhotoScenes
 		List<string> aComponents = new List<string> { "UIButtonZ m_ClickCommand=" + sCommand };
 		aComponents.AddRange(aMore);
 		return Scenes.Obj(oParent.transform, sCommand, aComponents.ToArray());
+	}
+
+	// an avatar of the local friends screen: its edit button, its animator's controller with the booth's outro and intro
+	// (the triggers the list sets), whose ends send the events the list waits for
+	static GameObject Avatar(GameObject oAvatar)
+	{
+		Button(oAvatar, "EditUser");
+		oAvatar.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { Clip("TriggerLocalFriendOutro", "BoothExitComplete"), Clip("TriggerLocalFriendIntro", "BoothEntranceComplete") } };
+		return oAvatar;
+	}
+
+	static AnimationClip Clip(string sName, string sEndEvent)
+	{
+		AnimationClip oClip = new AnimationClip { name = sName, length = 0.5f };
+		oClip.AddEvent(new AnimationEvent { functionName = "RaiseAnimatorEvent", stringParameter = sEndEvent, time = oClip.length });
+		return oClip;
 	}
 
 	static GameObject Child(GameObject oParent, string sName, params string[] aButtons)

@@ -75,7 +75,7 @@ public class TitleJobsTests
 	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
 	// photo); the camera permission is declined first (the error path), then the web-cam's blank frame is snapped,
 	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised;
-	// the booth's delete removes the friend again
+	// the booth's delete removes the friend again and the back button leaves the local friends screen for the map
 	[Fact]
 	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
 	{
@@ -112,6 +112,8 @@ public class TitleJobsTests
 			Click("delete");
 			Assert.Equal(PhotoboothDoneEvent.Result.DeleteRequested, aDone.Last());
 			Assert.Null(zFriendFlixUser.getLocalFriendBySlot(0));
+			Click("backbutton");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		}
 		finally
 		{
@@ -122,7 +124,8 @@ public class TitleJobsTests
 	}
 
 	// the map's local friends button opens the local friends screen; its first visit adds a friend through the photo
-	// booth; EditUser puts the booth away and the back button leaves; on the next start the friend is loaded again
+	// booth; EditUser swaps the chef back into the edited slot (the avatars' outro and intro events) and opens the booth
+	// there; on the next start the friend is loaded again
 	[Fact]
 	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
 	{
@@ -141,10 +144,13 @@ public class TitleJobsTests
 		Click("finishcrop");
 		EngineLoop.RunFrames(60);
 		Assert.Equal("1", GameObject.Find("LocalFriends/FriendCount").GetComponent<UILabel>().text);
-		Click("EditUser");
+		Assert.NotNull(GameObject.Find("LocalFriends/MyAvatar").GetComponentInChildren<FriendBuilder>());
+		Scenes.Click("EditUser");
 		Assert.Null(Booth());
-		Click("backbutton");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		Assert.True(EngineLoop.RunUntil(() => Booth() != null, 300));
+		Assert.Null(GameObject.Find("LocalFriends/MyAvatar").GetComponentInChildren<FriendBuilder>());
+		EngineLoop.RunFrames(30);
+		Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
 		ParseServer.Stop();
 
 		FromTheStart.ToTitle();

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Animation/Animator: clips play for their length on the stand-in's Time (isPlaying, time), nothing moves;
-// a clip's animation events call their function on the object (SendMessage) as the clip's time passes them.
+// a clip's animation events call their function on the object (SendMessage) as the clip's time passes them. An Animator's
+// trigger enters its controller's state of that name: the controller's clip of that name plays and sends its events the same way.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -56,6 +57,18 @@ namespace UnityEngine
         }
         internal int m_nFired;
         internal bool m_bWasOn;
+        internal void Fire(GameObject go)
+        {
+            if (clip == null || !m_bWasOn) return;
+            bool bOn = enabled;
+            float t = bOn ? time : float.MaxValue;
+            m_bWasOn = bOn;
+            while (m_nFired < clip.m_Events.Count && clip.m_Events[m_nFired].time <= t)
+            {
+                AnimationEvent e = clip.m_Events[m_nFired++];
+                go.SendMessage(e.functionName, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
+            }
+        }
         internal void Start(float delay) { Sync(); m_Enabled = true; m_Since = Time.time + delay; m_nFired = 0; m_bWasOn = true; }
         internal float Remaining { get { return !enabled || Holds || speed == 0 ? 0 : (speed > 0 ? length - m_Time : m_Time) / System.Math.Abs(speed); } }
     }
@@ -119,22 +132,11 @@ namespace UnityEngine
         // the events that the clips' time passed this frame (all that are left when a clip ran off its end)
         void Update()
         {
-            foreach (var s in m_States.ToArray())
-            {
-                if (s.clip == null || !s.m_bWasOn) continue;
-                bool bOn = s.enabled;
-                float t = bOn ? s.time : float.MaxValue;
-                s.m_bWasOn = bOn;
-                while (s.m_nFired < s.clip.m_Events.Count && s.clip.m_Events[s.m_nFired].time <= t)
-                {
-                    AnimationEvent e = s.clip.m_Events[s.m_nFired++];
-                    gameObject.SendMessage(e.functionName, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
-                }
-            }
+            foreach (var s in m_States.ToArray()) s.Fire(gameObject);
         }
     }
 
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips { get; set; } }
 
     public class Animator : Behaviour
     {
@@ -164,8 +166,16 @@ namespace UnityEngine
         public int GetInteger(int id) { return Get<int>(id); }
         public void SetInteger(string name, int n) { m_Params[StringToHash(name)] = n; }
         public void SetInteger(int id, int n) { m_Params[id] = n; }
-        public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { m_Params[id] = true; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id)
+        {
+            m_Params[id] = true;
+            if (runtimeAnimatorController == null || runtimeAnimatorController.animationClips == null) return;
+            foreach (var c in runtimeAnimatorController.animationClips)
+                if (StringToHash(c.name) == id) { var s = new AnimationState { clip = c, name = c.name }; s.Start(0); m_Playing.Add(s); }
+        }
+        readonly List<AnimationState> m_Playing = new List<AnimationState>();
+        void Update() { foreach (var s in m_Playing.ToArray()) { s.Fire(gameObject); if (!s.m_bWasOn) m_Playing.Remove(s); } }
         public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
         public void ResetTrigger(int id) { m_Params[id] = false; }
         public void SetLayerWeight(int layer, float w) { m_LayerWeights[layer] = w; }
