@@ -17,7 +17,11 @@ public static class PhotoScenes
 		EngineLoop.RegisterResource("PhotoBooth", Booth);
 		EngineLoop.RegisterResource("BoothHead", () => Head(Scenes.Obj("BoothHead")).gameObject);
 		EngineLoop.RegisterResource("FacebookIcon", Icon);
-		EngineLoop.RegisterResource("LocalFriendAvatar", () => Avatar(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_BuildImmediately=False m_FriendType=Local", "Animator", "AnimatorUtils")));
+		EngineLoop.RegisterResource("LocalFriendAvatar", () => Avatar(Scenes.Obj("LocalFriendAvatar", "FriendBuilder m_FriendType=Local", "Animator", "AnimatorUtils")));
+		EngineLoop.RegisterResource("BaseHead", () => Head("BaseHead", true));
+		EngineLoop.RegisterResource("CharHeads/Head", () => Head("Head", false));
+		EngineLoop.RegisterResource("CharBodies/Body", Body);
+		EngineLoop.RegisterResource("ControllerMappings", () => new ControllerMappings { m_ControllerMappings = new List<ControllerMapping>(), m_DefaultController = new RuntimeAnimatorController() });
 		EngineLoop.RegisterResource("ChefAvatar", () => Avatar(Scenes.Obj("ChefAvatar", "Animator", "AnimatorUtils")));
 		EngineLoop.AddToResource("UIMapHUD", oMapHud =>
 		{
@@ -64,6 +68,10 @@ public static class PhotoScenes
 	static void Init()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
+		Game oGame = tGame.GetComponent<Game>();
+		oGame.m_PFBaseHead = (GameObject)Resources.Load("BaseHead");
+		oGame.m_HeadAssets = new List<string> { "Head" };
+		oGame.m_BodyAssets = new List<BodyAsset> { new BodyAsset { m_AssetName = "Body" } };
 		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
 		Scenes.Obj(tGame, "ZGooglePlayGamesClient", "ZGooglePlayGamesClient");
 		foreach (GameMetaPlatform.Achievement eAchievement in Enum.GetValues(typeof(GameMetaPlatform.Achievement)))
@@ -152,6 +160,31 @@ public static class PhotoScenes
 		UIPrefabHelper oHelper = oObject.GetComponent<UIPrefabHelper>();
 		oHelper.prefabMarkers.Add(new UIPrefabMarker { m_Marker = Scenes.Obj(oObject.transform, "Marker"), m_Prefab = sPrefab == null ? null : (GameObject)Resources.Load(sPrefab) });
 		return oHelper;
+	}
+
+	// the body pool's body: its animator, its neck (where the head goes)
+	static GameObject Body()
+	{
+		GameObject oBody = Scenes.Obj("Body", "Animator");
+		oBody.AddComponent<MecanimEventEmitter>();
+		Scenes.Obj(oBody.transform, "neck_joint");
+		oBody.AddComponent<BodyBase>();
+		oBody.AddComponent<Actor>().m_Attachments = new List<Body.Attachment>();
+		return oBody;
+	}
+
+	// the body and head pools' prefabs: a head with its accessories' anchor (a user's head shows the user's photo)
+	static GameObject Head(string sName, bool bUser)
+	{
+		GameObject oHead = Scenes.Obj(sName, "HeadBase");
+		oHead.GetComponent<HeadBase>().m_TAccessories = Scenes.Obj(oHead.transform, "Accessories").transform;
+		if (bUser)
+		{
+			UserHead oUserHead = Scenes.Obj(oHead.transform, "UserHead", "UserHead").GetComponent<UserHead>();
+			oUserHead.m_HeadBase = oHead.GetComponent<HeadBase>();
+			oUserHead.m_Head = Head(Scenes.Obj(oUserHead.transform, "Head"));
+		}
+		return oHead;
 	}
 
 	// a head: its face (a mesh the photo is mapped on) and its mouth

@@ -125,7 +125,8 @@ public class TitleJobsTests
 
 	// the map's local friends button opens the local friends screen; its first visit adds a friend through the photo
 	// booth; EditUser swaps the chef back into the edited slot (the avatars' outro and intro events) and opens the booth
-	// there; on the next start the friend is loaded again
+	// there; the share collects the friends' built heads and bodies for the cutscene; on the next start the friend is
+	// loaded again
 	[Fact]
 	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
 	{
@@ -151,6 +152,9 @@ public class TitleJobsTests
 		Assert.Null(GameObject.Find("LocalFriends/MyAvatar").GetComponentInChildren<FriendBuilder>());
 		EngineLoop.RunFrames(30);
 		Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
+		Click("localfriendlistshare");
+		Assert.Equal("LocalFriends", Game.Get.m_pCurrentCutsceneAnimInfo.m_sPrefabName);
+		Assert.NotNull(Game.Get.m_pCurrentCutsceneAnimInfo.GetActorInfo("friend" + PhotoScenes.FRIEND_SLOTS).m_pBodyPrefab);
 		ParseServer.Stop();
 
 		FromTheStart.ToTitle();
