@@ -162,12 +162,12 @@ public static class PhotoScenes
 		return oHelper;
 	}
 
-	// the body pool's body: its animator, its neck (where the head goes)
+	// the body pool's body: its animator, its root joint and neck (where the head goes)
 	static GameObject Body()
 	{
 		GameObject oBody = Scenes.Obj("Body", "Animator");
 		oBody.AddComponent<MecanimEventEmitter>();
-		Scenes.Obj(oBody.transform, "neck_joint");
+		Scenes.Obj(Scenes.Obj(oBody.transform, "root_joint").transform, "neck_joint");
 		oBody.AddComponent<BodyBase>();
 		oBody.AddComponent<Actor>().m_Attachments = new List<Body.Attachment>();
 		return oBody;
