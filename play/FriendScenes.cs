@@ -64,8 +64,6 @@ public static class FriendScenes
 			return oBanner;
 		});
 		EngineLoop.AddToScene("init", Managers);
-		EngineLoop.RegisterResource("Heads/BaseHead", BaseHead);
-		EngineLoop.RegisterResource("CharHeads/Head1", () => Scenes.Obj("Head1", "HeadBase"));
 		EngineLoop.RegisterResource("Share/SocialSlidein", ShareUI);
 		EngineLoop.AddToResource("UIPrePostGame", PostGameShare);
 		EngineLoop.AddToResource<PostGameAnims>("WinLoseAnims/PostGameAnims", oAnims =>
@@ -298,22 +296,6 @@ public static class FriendScenes
 		Scenes.Obj(tGame, "zFacebookImageCache", "zFacebookImageCache");
 		Scenes.Obj(tGame, "IntermittentShareManager", "IntermittentShareManager m_CommonScenePrefab=Share/CommonScene m_CommonUIPrefab=Share/UIShare");
 		Scenes.Obj(tGame, "zSocial", "zSocial m_ShareRewardPrefab=Share/ShareReward m_SocialSlideinPrefab=Share/SocialSlidein");
-		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
-		Scenes.Set(tGame.gameObject, "Game", "m_PFBaseHead", Resources.Load("Heads/BaseHead") as GameObject);
-		Scenes.Set(tGame.gameObject, "Game", "m_HeadAssets", new List<string> { "Head1" });
-	}
-
-	// the head a user's photo is the face of: its face part (mesh and renderer), the head it sets up
-	static GameObject BaseHead()
-	{
-		GameObject oHead = Scenes.Obj("BaseHead", "HeadBase", "UserHead", "Head");
-		GameObject oFace = Scenes.Obj(oHead.transform, "Face", "MeshFilter", "MeshRenderer");
-		Scenes.Set(oHead, "Head", "m_FaceParts", new List<GameObject> { oFace });
-		Scenes.Set(oHead, "Head", "uiMaterial", new Material((Shader)null));
-		Scenes.Set(oHead, "HeadBase", "m_TAccessories", Scenes.Obj(oHead.transform, "Accessories").transform);
-		Scenes.Set(oHead, "UserHead", "m_HeadBase", oHead.GetComponent<HeadBase>());
-		Scenes.Set(oHead, "UserHead", "m_Head", oHead.GetComponent<Head>());
-		return oHead;
 	}
 
 	// a chapter cutscene: one scene (with its share scene, if any), then the continue popup; the stage goes back to the map
