@@ -70,7 +70,7 @@ public static class PuzzleScenes
 			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
 			{
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
-				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
+				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A A", "D C D A", "A A A A", "A A A G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
@@ -109,7 +109,14 @@ public static class PuzzleScenes
 		PuzzleLevelGameRes oGameRes = (PuzzleLevelGameRes)Scenes.Asset("PuzzleLevelGameRes");
 		PuzzlePieceSet oBlocked = new PuzzlePieceSet { m_ID = "B", m_Inherit = "A", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Block = 1, m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_PieceAddOns = new PuzzlePieceSet.WeightedPieceMod[0] };
 		oBlocked.m_Pieces = oSet.m_Pieces;
-		oGameRes.m_Sets = new[] { oSet, oBlocked };
+		// the third level's chain booster (set "C") between two pieces of its kind (set "D"), its line up and down
+		PuzzlePieceSet oBooster = new PuzzlePieceSet { m_ID = "C", m_BoardMods = oSet.m_BoardMods, m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.P1 } } };
+		oBooster.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ChainBooster1, m_Parameter = "U", m_Percentage = 100 } };
+		PuzzlePieceSet oKind = new PuzzlePieceSet { m_ID = "D", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBooster.m_Pieces, m_PieceAddOns = oSet.m_PieceAddOns };
+		// and its grease bomb (set "G") in the far corner, two moves to go
+		PuzzlePieceSet oGrease = new PuzzlePieceSet { m_ID = "G", m_BoardMods = oSet.m_BoardMods, m_Pieces = oSet.m_Pieces };
+		oGrease.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb, m_Parameter = "2", m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
@@ -118,7 +125,31 @@ public static class PuzzleScenes
 		oGameRes.m_LongChainBonus.m_MinChain = 10;
 		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ChainBooster1] = ChainBooster();
+		GameObject oGreaseBomb = Scenes.Obj("GreaseBomb", "PuzzlePieceMod m_Type=GreaseBomb", "GreaseBomb");
+		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_NumberLabel", Scenes.Obj(oGreaseBomb.transform, "Number", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_IntenseFXChild", Scenes.Obj(oGreaseBomb.transform, "IntenseFX"));
+		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_StartFXChild", Scenes.Obj(oGreaseBomb.transform, "StartFX"));
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb] = oGreaseBomb.GetComponent<PuzzlePieceMod>();
+		oGameRes.m_Special = new[] { Scenes.Obj("Fire", "PuzzleBoardMod") };
+		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "ChainBooster", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.ChainBoost1Line }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post, m_TriggerOnDirectHit = eTriggerType.post });
 		return oGameRes;
+	}
+
+	// a chain booster: its mod, its selected animation, the line preview and the pooled line it shoots when set off
+	static PuzzlePieceMod ChainBooster()
+	{
+		GameObject oBooster = Scenes.Obj("ChainBooster1", "PuzzlePieceMod m_Type=ChainBoost1Line", "ChainBooster");
+		ChainBooster oUI = oBooster.GetComponent<ChainBooster>();
+		oUI.m_SelectedAnim = Scenes.Obj(oBooster.transform, "Selected", "Animation").GetComponent<Animation>();
+		oUI.m_EnableBeforeDestruction = new GameObject[0];
+		oUI.m_Directions = new List<int> { 0, 180 };
+		oUI.m_PreviewFX = Scenes.Obj("ChainPreview");
+		oUI.m_ActivateFX = Scenes.Obj("ChainActivate", "ZPoolObject", "Animation", "ChainBoosterActivateFX");
+		ChainBoosterActivateFX oFX = oUI.m_ActivateFX.GetComponent<ChainBoosterActivateFX>();
+		oFX.m_SilverwareChild = Scenes.Obj(oUI.m_ActivateFX.transform, "Silverware").transform;
+		oFX.m_BlurChild = Scenes.Obj(oUI.m_ActivateFX.transform, "Blur").transform;
+		return oBooster.GetComponent<PuzzlePieceMod>();
 	}
 
 	static UnityEngine.Object Assistance()

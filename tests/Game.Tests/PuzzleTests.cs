@@ -281,4 +281,46 @@ public class PuzzleTests
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
+
+	// the third level's chain booster between two pieces of its kind: cleared in their chain, it sets off its line
+	// (up and down) and every piece in its column goes too
+	[Fact]
+	public void AChainBoosterInAClearedChainClearsItsLine()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(3);
+		PuzzlePiece ppBooster = oPuzzle.inViewPieces.Single(pp => pp.GetComponentInChildren<ChainBooster>() != null);
+		List<PuzzlePiece> column = oPuzzle.inViewPieces.Where(pp => pp.coordinates.col == ppBooster.coordinates.col && pp != ppBooster).ToList();
+		List<PuzzlePiece> chain = new[] { -1, 0, 1 }.Select(n => oPuzzle.GetPiece(ppBooster.coordinates + new CRPair(n, 0))).ToList();
+
+		Move(oPuzzle, chain);
+		Assert.All(chain.Concat(column), pp => Assert.True(pp == null || pp.IsDying, "a piece of the chain or the line is still on the board"));
+		// the chain scores 60; the booster's line scores its logic's 100 a spot: its own spot and the three others of its column
+		Assert.Equal(60 + 100 * (column.Count + 1), oPuzzle.progressEvent.score);
+		Assert.Equal(16, oPuzzle.inViewPieces.Count);
+		ParseServer.Stop();
+	}
+
+	// the third level's grease bomb counts down the moves on its label; when it runs out its spot and its sides burn:
+	// their pieces go and the spots are blocked while they burn
+	[Fact]
+	public void AGreaseBombBurnsItsSpotAndSidesWhenItsMovesRunOut()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(3);
+		PuzzlePiece ppGrease = oPuzzle.inViewPieces.Single(pp => pp.GetComponentInChildren<GreaseBomb>() != null);
+		UILabel oNumber = ppGrease.GetComponentInChildren<GreaseBomb>().m_NumberLabel;
+		Assert.Equal("2", oNumber.text);
+
+		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.col == 0));
+		Assert.Equal("1", oNumber.text);
+		Assert.DoesNotContain(oPuzzle.board, bs => bs != null && bs.isBurning);
+
+		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.col == 0));
+		BoardSpot bsGrease = oPuzzle.GetBoardSpot(new CRPair(3, 3));
+		List<BoardSpot> burning = oPuzzle.board.Where(bs => bs != null && bs.isBurning).ToList();
+		Assert.True(new HashSet<BoardSpot>(burning).SetEquals(oPuzzle.BoardSpotsSidesIV(bsGrease.coordinates).Concat(new[] { bsGrease })), "burning: " + string.Join(" ", burning.Select(bs => bs.coordinates)));
+		Assert.All(burning, bs => Assert.True(bs.blocked && bs.puzzlePiece == null));
+		ParseServer.Stop();
+	}
 }
