@@ -32,11 +32,12 @@ public static class PuzzleScenes
 		}
 	}
 
-	// the init scene's input tracker; its main camera looks at the board flat on
+	// the init scene's input tracker and tweener; its main camera looks at the board flat on
 	static void Init()
 	{
 		GameObject oGame = GameObject.Find("Game");
 		Scenes.Obj(oGame.transform, "InputTracker", "InputTracker");
+		Scenes.Obj(oGame.transform, "zTweener", "zTweener");
 		oGame.transform.Find("Main Camera").GetComponent<Camera>().orthographic = true;
 	}
 
@@ -70,7 +71,7 @@ public static class PuzzleScenes
 			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
 			{
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
-				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A A", "D C D A", "A A A A", "A A A G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
+				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A A", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
@@ -116,7 +117,11 @@ public static class PuzzleScenes
 		// and its grease bomb (set "G") in the far corner, two moves to go
 		PuzzlePieceSet oGrease = new PuzzlePieceSet { m_ID = "G", m_BoardMods = oSet.m_BoardMods, m_Pieces = oSet.m_Pieces };
 		oGrease.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb, m_Parameter = "2", m_Percentage = 100 } };
-		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease };
+		// and its piece bomb (set "P") beside two of its kind (set "E")
+		PuzzlePieceSet oBombKind = new PuzzlePieceSet { m_ID = "E", m_BoardMods = oSet.m_BoardMods, m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.P2 } }, m_PieceAddOns = oSet.m_PieceAddOns };
+		PuzzlePieceSet oBomb = new PuzzlePieceSet { m_ID = "P", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
+		oBomb.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb, m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
@@ -132,6 +137,11 @@ public static class PuzzleScenes
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_StartFXChild", Scenes.Obj(oGreaseBomb.transform, "StartFX"));
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb] = oGreaseBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_Special = new[] { Scenes.Obj("Fire", "PuzzleBoardMod") };
+		GameObject oPieceBomb = Scenes.Obj("PieceBomb", "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = oPieceBomb.GetComponent<PuzzlePieceMod>();
+		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "PieceBomb", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.PieceBomb }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post });
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "ChainBooster", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.ChainBoost1Line }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post, m_TriggerOnDirectHit = eTriggerType.post });
 		return oGameRes;
 	}
@@ -333,6 +343,7 @@ public static class PuzzleScenes
 		Scenes.Set(oPuzzle, "Puzzle", "m_HintTransform", oView.transform);
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarken", Scenes.Obj(oView.transform, "Darken"));
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarkenContainer", oView.transform);
+		Scenes.Set(oPuzzle, "Puzzle", "m_PieceBombTargetFloatAnimClip", new AnimationClip { name = "PieceBombFloat", length = 0.5f });
 		oView.SetActive(true);
 	}
 }

@@ -312,15 +312,33 @@ public class PuzzleTests
 		UILabel oNumber = ppGrease.GetComponentInChildren<GreaseBomb>().m_NumberLabel;
 		Assert.Equal("2", oNumber.text);
 
-		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.col == 0));
+		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.row == 0));
 		Assert.Equal("1", oNumber.text);
 		Assert.DoesNotContain(oPuzzle.board, bs => bs != null && bs.isBurning);
 
-		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.col == 0));
+		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.row == 0));
 		BoardSpot bsGrease = oPuzzle.GetBoardSpot(new CRPair(3, 3));
 		List<BoardSpot> burning = oPuzzle.board.Where(bs => bs != null && bs.isBurning).ToList();
 		Assert.True(new HashSet<BoardSpot>(burning).SetEquals(oPuzzle.BoardSpotsSidesIV(bsGrease.coordinates).Concat(new[] { bsGrease })), "burning: " + string.Join(" ", burning.Select(bs => bs.coordinates)));
 		Assert.All(burning, bs => Assert.True(bs.blocked && bs.puzzlePiece == null));
+		ParseServer.Stop();
+	}
+
+	// the third level's piece bomb beside two of its kind: cleared in their chain, it zaps every other piece of its
+	// kind on the board and they go too
+	[Fact]
+	public void APieceBombInAClearedChainClearsEveryPieceOfItsKind()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(3);
+		PuzzlePiece ppBomb = oPuzzle.inViewPieces.Single(pp => pp.GetComponentInChildren<PieceBomb>() != null);
+		List<PuzzlePiece> chain = new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(ppBomb.coordinates + new CRPair(n, 0))).ToList();
+		List<PuzzlePiece> kind = oPuzzle.inViewPieces.Where(pp => pp.prefab == ppBomb.prefab && !chain.Contains(pp)).ToList();
+		Assert.NotEmpty(kind);
+
+		Move(oPuzzle, chain);
+		Assert.All(chain.Concat(kind), pp => Assert.True(pp == null || pp.IsDying, "a piece of the bomb's kind is still on the board"));
+		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
 }
