@@ -71,7 +71,7 @@ public static class PuzzleScenes
 			EngineLoop.RegisterResource(sPath + "Puzzles/Puzzle_" + i.ToString("00"), () =>
 			{
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
-				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A A", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
+				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A J", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
@@ -121,7 +121,10 @@ public static class PuzzleScenes
 		PuzzlePieceSet oBombKind = new PuzzlePieceSet { m_ID = "E", m_BoardMods = oSet.m_BoardMods, m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.P2 } }, m_PieceAddOns = oSet.m_PieceAddOns };
 		PuzzlePieceSet oBomb = new PuzzlePieceSet { m_ID = "P", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
 		oBomb.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb, m_Percentage = 100 } };
-		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb };
+		// and its jello bomb (set "J") in the other corner, two moves to go
+		PuzzlePieceSet oJelloSet = new PuzzlePieceSet { m_ID = "J", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBooster.m_Pieces };
+		oJelloSet.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb, m_Parameter = "2", m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
@@ -136,7 +139,11 @@ public static class PuzzleScenes
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_IntenseFXChild", Scenes.Obj(oGreaseBomb.transform, "IntenseFX"));
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_StartFXChild", Scenes.Obj(oGreaseBomb.transform, "StartFX"));
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb] = oGreaseBomb.GetComponent<PuzzlePieceMod>();
-		oGameRes.m_Special = new[] { Scenes.Obj("Fire", "PuzzleBoardMod") };
+		oGameRes.m_Special = new[] { Scenes.Obj("Fire", "PuzzleBoardMod"), Scenes.Obj("PendingJello", "PuzzleBoardMod") };
+		GameObject oJelloBomb = Scenes.Obj("JelloBomb", "PuzzlePieceMod m_Type=JelloBomb", "JelloBomb");
+		Scenes.Set(oJelloBomb, "JelloBomb", "m_CountdownLabel", Scenes.Obj(oJelloBomb.transform, "Countdown", "UILabel").GetComponent<UILabel>());
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb] = oJelloBomb.GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.Jello] = Scenes.Obj("Jello", "PuzzlePieceMod m_Type=Jello", "Jello").GetComponent<PuzzlePieceMod>();
 		GameObject oPieceBomb = Scenes.Obj("PieceBomb", "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
 		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
 		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));

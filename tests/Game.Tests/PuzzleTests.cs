@@ -38,11 +38,17 @@ public class PuzzleTests
 		return Object.FindObjectsOfType<UILabel>().Where(l => l.name == sName).Select(l => l.text).LastOrDefault();
 	}
 
-	// three pieces of one kind in a row of neighbours, as the board's own blocks find them (from one touching something)
-	static List<PuzzlePiece> Chain(Puzzle oPuzzle, System.Func<PuzzlePiece, bool> bTouching = null)
+	// three pieces of one kind in a row of neighbours, as the board's own blocks find them (from one touching something;
+	// plain: of no special pieces)
+	static List<PuzzlePiece> Chain(Puzzle oPuzzle, System.Func<PuzzlePiece, bool> bTouching = null, bool bPlain = false)
 	{
-		foreach (HashSet<PuzzlePiece> block in oPuzzle.contiguousBlocks.blocks.Where(b => b.Count >= 3 && (bTouching == null || b.Any(bTouching))))
+		foreach (HashSet<PuzzlePiece> blockAll in oPuzzle.contiguousBlocks.blocks.Where(b => b.Count >= 3 && (bTouching == null || b.Any(bTouching))))
 		{
+			HashSet<PuzzlePiece> block = new HashSet<PuzzlePiece>(blockAll.Where(pp => !bPlain || pp.GetComponentInChildren<PuzzlePieceMod>() == null));
+			if (block.Count == 0)
+			{
+				continue;
+			}
 			List<PuzzlePiece> chain = new List<PuzzlePiece> { bTouching == null ? block.First() : block.First(bTouching) };
 			while (chain.Count < 3)
 			{
@@ -301,26 +307,36 @@ public class PuzzleTests
 		ParseServer.Stop();
 	}
 
-	// the third level's grease bomb counts down the moves on its label; when it runs out its spot and its sides burn:
-	// their pieces go and the spots are blocked while they burn
+	// the third level's grease and jello bombs count down the moves on their labels; when the grease bomb's run out
+	// its spot and its sides burn (their pieces go and the spots are blocked while they burn); when the jello bomb's
+	// run out it goes and puts the pieces around it in jello
 	[Fact]
-	public void AGreaseBombBurnsItsSpotAndSidesWhenItsMovesRunOut()
+	public void GreaseAndJelloBombsGoOffWhenTheirMovesRunOut()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(3);
 		PuzzlePiece ppGrease = oPuzzle.inViewPieces.Single(pp => pp.GetComponentInChildren<GreaseBomb>() != null);
 		UILabel oNumber = ppGrease.GetComponentInChildren<GreaseBomb>().m_NumberLabel;
 		Assert.Equal("2", oNumber.text);
+		PuzzlePiece ppJelloBomb = oPuzzle.inViewPieces.Single(pp => pp.GetComponentInChildren<JelloBomb>() != null);
+		CRPair crJelloBomb = ppJelloBomb.coordinates;
+		UILabel oCountdown = ppJelloBomb.GetComponentInChildren<JelloBomb>().m_CountdownLabel;
+		Assert.Equal("2", oCountdown.text);
 
-		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.row == 0));
+		Move(oPuzzle, Chain(oPuzzle, null, true));
 		Assert.Equal("1", oNumber.text);
+		Assert.Equal("1", oCountdown.text);
 		Assert.DoesNotContain(oPuzzle.board, bs => bs != null && bs.isBurning);
 
-		Move(oPuzzle, Chain(oPuzzle, pp => pp.coordinates.row == 0));
+		Move(oPuzzle, Chain(oPuzzle, null, true));
 		BoardSpot bsGrease = oPuzzle.GetBoardSpot(new CRPair(3, 3));
 		List<BoardSpot> burning = oPuzzle.board.Where(bs => bs != null && bs.isBurning).ToList();
 		Assert.True(new HashSet<BoardSpot>(burning).SetEquals(oPuzzle.BoardSpotsSidesIV(bsGrease.coordinates).Concat(new[] { bsGrease })), "burning: " + string.Join(" ", burning.Select(bs => bs.coordinates)));
 		Assert.All(burning, bs => Assert.True(bs.blocked && bs.puzzlePiece == null));
+
+		// the jello bomb in the other corner counted down the same two moves: it is gone and the pieces around its spot are in jello
+		Assert.True(ppJelloBomb == null, "the jello bomb is still on the board");
+		Assert.All(oPuzzle.BoardSpotsAdjacentIV(crJelloBomb), bs => Assert.NotNull(bs.puzzlePiece.GetComponentInChildren<Jello>()));
 		ParseServer.Stop();
 	}
 
