@@ -43,7 +43,8 @@ public static class PuzzleScenes
 
 	// a chapter's level data: its piece prefabs, its restaurant and tutorial dialog, and three 4x4 puzzles: ten
 	// moves to score 100, the first with a tutorial step and score x3 add-ons; the second gives three moves to score 200 (chains of three
-	// score 60, longer ones more)
+	// score 60, longer ones more); the third gives ten moves to score 1000 on a board with a chain booster, a piece bomb, a grease
+	// bomb and a jello bomb
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
@@ -73,7 +74,7 @@ public static class PuzzleScenes
 				PuzzleLevel oLevel = (PuzzleLevel)Scenes.Asset("PuzzleLevel");
 				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A J", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
-				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : new List<int> { 100, 200, 300 };
+				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : nLevel == 3 ? new List<int> { 1000, 2000, 3000 } : new List<int> { 100, 200, 300 };
 				if (nLevel == 1)
 				{
 					oLevel.m_PieceAddOns = new List<PuzzleLevel.WeightedPieceModLimited> { new PuzzleLevel.WeightedPieceModLimited { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3, m_Percentage = 20, m_MaxOnBoard = 2 } };
