@@ -16,6 +16,8 @@ public class PuzzleTests
 		if (nLevel > 1)
 		{
 			Game.Get.progressTracking.SetLevelResult(nLevel - 2, 500, 1, true);
+			// a returning player: the map's scratchers tutorial (after two levels) was seen before
+			zCurrentUser.instance.setBool("HasSeenScratchersFTUE", true, UserDataStore.LocalAndServer);
 		}
 		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
