@@ -34,7 +34,7 @@ public static class CoinScenes
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
 		EngineLoop.RegisterResource("ChefShopHelpPopup", ChefShopHelp);
-		EngineLoop.RegisterResource("Outfits/SpaceChef", () => Scenes.Obj("SpaceChef"));
+		EngineLoop.RegisterResource("Outfits/SpaceChef", () => ChefModel("SpaceChef"));
 		EngineLoop.RegisterResource("Outfits/SpaceHat", () => Scenes.Obj("SpaceHat"));
 		EngineLoop.RegisterResource("UIOutfitReward", OutfitReward);
 		EngineLoop.RegisterResource("OutfitRewardEntry", OutfitRewardEntry);
@@ -94,6 +94,19 @@ public static class CoinScenes
 		{
 			Scenes.Obj(oGame.transform, "Analytics", "Analytics");
 		}
+		// the heads that the chef models wear (ChefShop's ChefBuilders): the player's head and a default one, blank
+		Game oGameParts = oGame.GetComponent<Game>();
+		if (oGameParts.m_PFBaseHead == null)
+		{
+			EngineLoop.RegisterResource("CharHeads/Blank", Head);
+			oGameParts.m_PFBaseHead = (GameObject)Resources.Load("CharHeads/Blank");
+			oGameParts.m_HeadAssets.Add("Blank");
+			// the default chef model, which the map's level set gives
+			for (int i = 1; i <= 2; i++)
+			{
+				EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon => oCommon.m_Chef = ChefModel("Chef"));
+			}
+		}
 		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
 		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
 
@@ -107,6 +120,27 @@ public static class CoinScenes
 			oOutfit.m_Variations.Add(new ChefShopManager.ChefOutfit.Variation { m_ChefOutfitPrefabName = "Outfits/SpaceChef", m_FriendOutfitPrefabName = "", m_HatPrefabName = "Outfits/SpaceHat", m_Color = oColor });
 		}
 		Scenes.Obj(oGame.transform, "ChefShopManager", "ChefShopManager").GetComponent<ChefShopManager>().m_ChefOutfits.Add(oOutfit);
+	}
+
+	static GameObject ChefModel(string sName)
+	{
+		GameObject oChef = Scenes.Obj(sName, "Chef");
+		Scenes.Obj(oChef.transform, "neck_joint");
+		return oChef;
+	}
+
+	static GameObject Head()
+	{
+		GameObject oHead = Scenes.Obj("BaseHead", "HeadBase", "UserHead");
+		UserHead oUserHead = oHead.GetComponent<UserHead>();
+		oHead.GetComponent<HeadBase>().m_TAccessories = Scenes.Obj(oHead.transform, "Accessories").transform;
+		oUserHead.m_HeadBase = oHead.GetComponent<HeadBase>();
+		oUserHead.m_Head = Scenes.Obj(oHead.transform, "Head", "Head").GetComponent<Head>();
+		oUserHead.m_Head.m_FaceParts.Add(Scenes.Obj(oUserHead.m_Head.transform, "Face", "MeshRenderer", "MeshFilter"));
+		oUserHead.m_Head.uiMaterial = new Material((Shader)null);
+		oUserHead.m_HatAnchor = Scenes.Obj(oHead.transform, "HatAnchor").transform;
+		oUserHead.m_Hat = Scenes.Obj(oHead.transform, "Hat");
+		return oHead;
 	}
 
 	static IAPManager.zIAPProduct IAP(string sID, string sQuantity, string sPrice)
@@ -191,9 +225,9 @@ public static class CoinScenes
 			GameObject oAvatar = Scenes.Obj(oSlot.transform, "pf_local_friend_avatar");
 			Scenes.Obj(oAvatar.transform, "owned_fx", "ParticleSystem");
 			Scenes.Obj(oAvatar.transform, "unlock_fx");
-			// the colours' places (the chef model needs the head art, which isn't here)
-			Scenes.Obj(oAvatar.transform, "position01");
-			Scenes.Obj(oAvatar.transform, "position02");
+			// the colours' places, each with the builder of its chef model
+			Scenes.Obj(Scenes.Obj(oAvatar.transform, "position01").transform, "Chef", "ChefBuilder m_BuildImmediately=false");
+			Scenes.Obj(Scenes.Obj(oAvatar.transform, "position02").transform, "Chef", "ChefBuilder m_BuildImmediately=false");
 		}
 		oChefShop.m_EquipButton = Scenes.Obj(t, "Equip", "UIButtonZ m_ClickCommand=equipcharacter");
 		oChefShop.m_EquipButtonCheck = Scenes.Obj(oChefShop.m_EquipButton.transform, "Check");

@@ -151,10 +151,13 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(60);
 		Assert.Equal(nCoins - 150, Coins());
 		Assert.True(zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1));
+		// the bought outfit's chef cheers and it is equipped
+		int nOutfit, nVariation;
+		Assert.True(zFriendFlixUser.GetEquippedOutfit(zCurrentUser.instance, out nOutfit, out nVariation));
+		Assert.Equal((1, 0), (nOutfit, nVariation));
 		Object.FindObjectsOfType<UIButtonZ>().Single(b => b.m_ClickCommand == "selectOutfitVariation" && b.m_IntData == 1).simulateClick();
 		Scenes.Click("equipcharacter");
 		EngineLoop.RunFrames(30);
-		int nOutfit, nVariation;
 		Assert.True(zFriendFlixUser.GetEquippedOutfit(zCurrentUser.instance, out nOutfit, out nVariation));
 		Assert.Equal((1, 1), (nOutfit, nVariation));
 
