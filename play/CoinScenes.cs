@@ -31,6 +31,9 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("UIDynamicSalePopup", DynamicSale);
 		EngineLoop.RegisterResource("DynamicSaleItem", DynamicSaleItem);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
+		EngineLoop.RegisterResource("UIStarterPack", StarterPack);
+		EngineLoop.RegisterResource("UILimitedTimeMummyCatOutfitPromotion", MummyCatPromotion);
+		EngineLoop.RegisterResource("UIAmazonCoinsPromotionPopup", AmazonCoinsPromotion);
 		EngineLoop.RegisterScene("chefshop", () => Scenes.Obj("ChefShopLauncher", "ChefShopLauncher", "StageSet m_NextState=map").GetComponent<ChefShopLauncher>().m_ShopPrefab = (GameObject)Resources.Load("ChefShop"));
 		EngineLoop.RegisterResource("ChefShop", ChefShop);
 		EngineLoop.RegisterResource("ChefShopHelpPopup", ChefShopHelp);
@@ -81,6 +84,11 @@ public static class CoinScenes
 		Scenes.Set(oSmall, "m_BundledGifts", new List<IAPManager.zIAPProduct.BundledGift> { new IAPManager.zIAPProduct.BundledGift { m_GiftType = zFriendFlixUser.GiftTypes.Coins, m_Quantity = 50, m_MaxClaims = 1 } });
 		oIAP.m_IAPProducts.Add(oSmall);
 		oIAP.m_IAPProducts.Add(IAP("coins.large", "550", "4.99"));
+		// the starter pack that the puzzle's out-of-moves flow offers (not in the coin store)
+		IAPManager.zIAPProduct oStarter = IAP(UIStarterPack.IAP_ID_STARTERPACK, "500", "1.99");
+		oStarter.m_DisplayInStore = false;
+		oIAP.m_IAPProducts.Add(oStarter);
+		EngineLoop.AddToScene("puzzle", () => Scenes.Set(UnityEngine.Object.FindObjectOfType<Puzzle>().gameObject, "Puzzle", "m_UI.m_StarterPackOffer", "UIStarterPack"));
 
 		if (UnityEngine.Object.FindObjectOfType<zCrazyKitchenCredits>() == null)
 		{
@@ -119,7 +127,12 @@ public static class CoinScenes
 		{
 			oOutfit.m_Variations.Add(new ChefShopManager.ChefOutfit.Variation { m_ChefOutfitPrefabName = "Outfits/SpaceChef", m_FriendOutfitPrefabName = "", m_HatPrefabName = "Outfits/SpaceHat", m_Color = oColor });
 		}
-		Scenes.Obj(oGame.transform, "ChefShopManager", "ChefShopManager").GetComponent<ChefShopManager>().m_ChefOutfits.Add(oOutfit);
+		ChefShopManager oChefShopManager = Scenes.Obj(oGame.transform, "ChefShopManager", "ChefShopManager").GetComponent<ChefShopManager>();
+		oChefShopManager.m_ChefOutfits.Add(oOutfit);
+		// the limited time outfit that the Halloween promotion gives away (owned by all), off until the promotion's window
+		ChefShopManager.ChefOutfit oMummyCat = new ChefShopManager.ChefOutfit { m_Identifier = 2, m_CoinProductIdentifier = "outfit_mummy_cat", m_DisplayName = "#Outfit_MummyCat", m_LimitedTime = true, m_Enabled = false, m_AlwaysOwned = true };
+		oMummyCat.m_Variations = new List<ChefShopManager.ChefOutfit.Variation> { oOutfit.m_Variations[0] };
+		oChefShopManager.m_ChefOutfits.Add(oMummyCat);
 	}
 
 	static GameObject ChefModel(string sName)
@@ -292,6 +305,56 @@ public static class CoinScenes
 		oReward.m_PlusSign = Label(oEntry.transform, "Plus");
 		oReward.m_Checkmark = Scenes.Obj(oEntry.transform, "Checkmark");
 		return oEntry;
+	}
+
+	// an NGUI button that sends its click to the popup's method (UIButtonMessage)
+	static void Send(GameObject oPopup, string sName, string sFunction)
+	{
+		GameObject oButton = Scenes.Obj(oPopup.transform, sName);
+		oButton.AddComponent<UIButton>();
+		UIButtonMessage oMessage = oButton.AddComponent<UIButtonMessage>();
+		oMessage.target = oPopup;
+		oMessage.functionName = sFunction;
+	}
+
+	// the Halloween promotion's server message: the outfit's chef model, equip now / no / cancel
+	static GameObject MummyCatPromotion()
+	{
+		GameObject oPopup = Scenes.Obj("UILimitedTimeMummyCatOutfitPromotion", "UIDynamicMessagePopup", "UILimitedTimeMummyCatOutfitPromotion");
+		UILimitedTimeMummyCatOutfitPromotion oPromotion = oPopup.GetComponent<UILimitedTimeMummyCatOutfitPromotion>();
+		oPromotion.m_ChefBuilder = Scenes.Obj(oPopup.transform, "Chef", "ChefBuilder m_BuildImmediately=false").GetComponent<ChefBuilder>();
+		Send(oPopup, "EquipNow", "OnEquipNow");
+		Send(oPopup, "Unequip", "OnUnequip");
+		Send(oPopup, "Close", "OnClose");
+		oPromotion.m_YesButton = oPopup.transform.Find("EquipNow").gameObject;
+		oPromotion.m_NoButton = oPopup.transform.Find("Unequip").gameObject;
+		oPromotion.m_CancelButton = oPopup.transform.Find("Close").gameObject;
+		return oPopup;
+	}
+
+	// the Amazon coins sale's server message: its ok opens the coin store
+	static GameObject AmazonCoinsPromotion()
+	{
+		GameObject oPopup = Scenes.Obj("UIAmazonCoinsPromotionPopup", "UIDynamicMessagePopup", "UIAmazonCoinsPromotionPopup");
+		Send(oPopup, "Ok", "OnOkButtonClicked");
+		return oPopup;
+	}
+
+	// the starter pack's offer: the product's entry, the extras it adds, the buy and cancel buttons
+	static GameObject StarterPack()
+	{
+		GameObject oPopup = Scenes.Obj("UIStarterPack", "UIStarterPack");
+		UIStarterPack oPack = oPopup.GetComponent<UIStarterPack>();
+		GameObject oEntry = Scenes.Obj(oPopup.transform, "Pack", "UICoinIAP");
+		oPack.m_IAPSetup = oEntry.GetComponent<UICoinIAP>();
+		oPack.m_IAPSetup.m_Title = Label(oEntry.transform, "Title");
+		oPack.m_IAPSetup.m_Quantity = Label(oEntry.transform, "Quantity");
+		oPack.m_IAPSetup.m_Price = Label(oEntry.transform, "Price");
+		oPack.m_ExtrasCount = Label(oPopup.transform, "ExtrasCount");
+		oPack.m_ExtrasMessage = Label(oPopup.transform, "ExtrasMessage");
+		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ m_ClickCommand=buystarterpack");
+		Scenes.Obj(oPopup.transform, "Cancel", "UIButtonZ m_ClickCommand=cancelstarterpack");
+		return oPopup;
 	}
 
 	// a queued credit's confirmation: what it gives, how many, the button that takes it

@@ -282,4 +282,112 @@ public class CoinJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && !Shown("buy special offer outfit now"), 600));
 		ParseServer.Stop();
 	}
+
+	static void SeedConfig(params (string, string)[] aConfig)
+	{
+		System.Collections.ArrayList aEntries = new System.Collections.ArrayList();
+		foreach ((string sParameter, string sValue) in aConfig)
+		{
+			aEntries.Add(new System.Collections.Hashtable { { "Parameter", sParameter }, { "Value", sValue } });
+		}
+		System.Collections.Hashtable oGameData = new System.Collections.Hashtable { { "GameConfig", ZMiniJSON.Encode(aEntries) }, { "Qualifications", "[]" }, { "Credits", "[]" } };
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(ZMiniJSON.Encode(oGameData))).Result.EnsureSuccessStatusCode();
+		}
+	}
+
+	// the starter pack, from level 2 on (the game config's StarterPackMinLevel): out of moves, the puzzle offers it
+	// before the extra moves; buying goes to billing (unpaid: no coins), cancelling shows the out-of-moves popup
+	[Fact]
+	public void OutOfMovesOffersTheStarterPackThroughBilling()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		SeedConfig(("Game StarterPackMinLevel", "2"));
+		FromTheStart.ToTitle();
+		Game.Get.progressTracking.SetLevelResult(0, 500, 1, true);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		EngineLoop.RunFrames(300);
+		for (int i = 0; i < 3 && !Shown("buystarterpack"); i++)
+		{
+			// three of a kind in a row of neighbours, dragged
+			PuzzlePiece[] aPath = (from b in Puzzle.get.contiguousBlocks.blocks where b.Count >= 3 from p in b from q in b where q.coordinates.IsAdjacent(p.coordinates)
+				from r in b where r != p && r.coordinates.IsAdjacent(q.coordinates) select new[] { p, q, r }).First();
+			foreach (PuzzlePiece pp in aPath)
+			{
+				Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
+				EngineLoop.RunFrames(2);
+			}
+			Input.SimulateRelease();
+			EngineLoop.RunFrames(300);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Shown("buystarterpack"), 1200), "no starter pack");
+		Assert.Equal("1.99", Object.FindObjectOfType<UIStarterPack>().m_IAPSetup.m_Price.text);
+		int nCoins = Coins();
+
+		Scenes.Click("buystarterpack");
+		EngineLoop.RunFrames(30);
+		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Assert.Equal(nCoins, Coins());
+		Scenes.Click("cancelsystemdialog");
+		Scenes.Click("cancelstarterpack");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIOutOfMoves>() != null, 600), "no out of moves popup");
+		Assert.False(Shown("buystarterpack"));
+		ParseServer.Stop();
+	}
+
+	static string Message(string sID, string sPrefab, int nFromDays, int nToDays)
+	{
+		System.Func<int, string> Day = n => System.DateTime.UtcNow.AddDays(n).ToString("o");
+		return ZMiniJSON.Encode(new System.Collections.Hashtable
+		{
+			{ "MessageID", sID }, { "StartDate", Day(nFromDays) }, { "EndDate", Day(nToDays) }, { "HardEndDate", Day(nToDays) }, { "TotalNumberTimesShownMax", 1 }, { "PrefabName", sPrefab },
+		});
+	}
+
+	// the Halloween promotion inside its window (LimitedTimePromotions FreeHolloweenMummyCatOutfitPromotion_2015) and its
+	// server message: the map shows the popup, whose NGUI button (OnEquipNow) equips the free outfit, saved
+	[Fact]
+	public void TheHalloweenPromotionEquipsItsFreeOutfit()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sWindow = System.DateTime.UtcNow.AddDays(-1).ToString("o") + "," + System.DateTime.UtcNow.AddDays(1).ToString("o");
+		SeedConfig(("Game FreeHolloweenMummyCatPromotionRequiredLevel", "0"), ("LimitedTimePromotions FreeHolloweenMummyCatOutfitPromotion_2015", "outfit_mummy_cat," + sWindow),
+			("DynamicMessage mummycat", Message("mummycat", "UILimitedTimeMummyCatOutfitPromotion", -1, 1)));
+		ToMap();
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UILimitedTimeMummyCatOutfitPromotion>() != null, 300), "no promotion");
+		Assert.True(LimitedTimePromotions.instance.IsPromotionAvailable("FreeHolloweenMummyCatOutfitPromotion_2015"));
+		EngineLoop.RunFrames(60);
+
+		Scenes.Click("EquipNow");
+		int nOutfit = 0, nVariation;
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.GetEquippedOutfit(zCurrentUser.instance, out nOutfit, out nVariation) && nOutfit == 2, 600), "outfit " + nOutfit);
+		EngineLoop.RunFrames(120);
+		Assert.Equal("map", Scenes.GameState());
+		Assert.True(zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 2));
+		ParseServer.Stop();
+	}
+
+	// the Amazon coins sale's server message inside its window: its NGUI ok button (OnOkButtonClicked) opens the coin store;
+	// a message whose window has passed shows nothing
+	[Fact]
+	public void TheAmazonCoinsPromotionOpensTheCoinStore()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		SeedConfig(("DynamicMessage oldamazon", Message("oldamazon", "UIAmazonCoinsPromotionPopup", -3, -2)), ("DynamicMessage amazon", Message("amazon", "UIAmazonCoinsPromotionPopup", -1, 1)));
+		ToMap();
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIAmazonCoinsPromotionPopup>() != null, 300), "no promotion");
+		Assert.DoesNotContain("oldamazon", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
+
+		Scenes.Click("Ok");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(new[] { "0.99", "4.99" }, Labels("Price"));
+		Assert.Null(Object.FindObjectOfType<UIAmazonCoinsPromotionPopup>());
+		ParseServer.Stop();
+	}
 }

@@ -349,7 +349,8 @@ public class zFriendFlixUser : MonoBehaviour
 
     public static bool OwnsChefOutfit(zUser user, int nOutfit)
     {
-        return GetOwnedOutfits(user).Contains(nOutfit);
+        ChefShopManager.ChefOutfit oOutfit = ChefShopManager.Get != null ? ChefShopManager.Get.GetOutfit(nOutfit) : null;
+        return GetOwnedOutfits(user).Contains(nOutfit) || (oOutfit != null && oOutfit.m_AlwaysOwned);
     }
 
     // the outfit is kept with the daily coin bonus it was bought with
