@@ -102,18 +102,10 @@ public static class CoinScenes
 		{
 			Scenes.Obj(oGame.transform, "Analytics", "Analytics");
 		}
-		// the heads that the chef models wear (ChefShop's ChefBuilders): the player's head and a default one, blank
-		Game oGameParts = oGame.GetComponent<Game>();
-		if (oGameParts.m_PFBaseHead == null)
+		// the default chef model that ChefShop's ChefBuilders dress (the heads are the photo scenes' head pool), which the map's level set gives
+		for (int i = 1; i <= 2; i++)
 		{
-			EngineLoop.RegisterResource("CharHeads/Blank", Head);
-			oGameParts.m_PFBaseHead = (GameObject)Resources.Load("CharHeads/Blank");
-			oGameParts.m_HeadAssets.Add("Blank");
-			// the default chef model, which the map's level set gives
-			for (int i = 1; i <= 2; i++)
-			{
-				EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon => oCommon.m_Chef = ChefModel("Chef"));
-			}
+			EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon => oCommon.m_Chef = ChefModel("Chef"));
 		}
 		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
 		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
@@ -140,20 +132,6 @@ public static class CoinScenes
 		GameObject oChef = Scenes.Obj(sName, "Chef");
 		Scenes.Obj(oChef.transform, "neck_joint");
 		return oChef;
-	}
-
-	static GameObject Head()
-	{
-		GameObject oHead = Scenes.Obj("BaseHead", "HeadBase", "UserHead");
-		UserHead oUserHead = oHead.GetComponent<UserHead>();
-		oHead.GetComponent<HeadBase>().m_TAccessories = Scenes.Obj(oHead.transform, "Accessories").transform;
-		oUserHead.m_HeadBase = oHead.GetComponent<HeadBase>();
-		oUserHead.m_Head = Scenes.Obj(oHead.transform, "Head", "Head").GetComponent<Head>();
-		oUserHead.m_Head.m_FaceParts.Add(Scenes.Obj(oUserHead.m_Head.transform, "Face", "MeshRenderer", "MeshFilter"));
-		oUserHead.m_Head.uiMaterial = new Material((Shader)null);
-		oUserHead.m_HatAnchor = Scenes.Obj(oHead.transform, "HatAnchor").transform;
-		oUserHead.m_Hat = Scenes.Obj(oHead.transform, "Hat");
-		return oHead;
 	}
 
 	static IAPManager.zIAPProduct IAP(string sID, string sQuantity, string sPrice)
