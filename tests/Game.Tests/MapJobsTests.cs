@@ -90,6 +90,35 @@ public class MapJobsTests
 	}
 
 	[Fact]
+	public void AGoldenHeartBoughtWithCoinsGivesUnlimitedLivesAndTooFewCoinsOpenTheCoinStore()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		Game.Get.progressTracking.life.SetCount(0);
+		ToMap();
+		Scenes.Click("mapnode");
+		EngineLoop.RunFrames(60);
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("confirmBuyGoldenHeart_1");
+		EngineLoop.RunFrames(120);
+		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
+		Assert.False(zFriendFlixUser.isGoldenHeartActive(zCurrentUser.instance));
+
+		zFriendFlixUser.EarnCoinsFromGrind("test", 1, zCurrentUser.instance, 100 - nCoins);
+		Scenes.Click("confirmBuyGoldenHeart_1");
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.isGoldenHeartActive(zCurrentUser.instance), 600), "no golden heart");
+		Assert.Equal(0, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.True(zFriendFlixUser.getGoldenHeartTimeRemaining(zCurrentUser.instance) > System.TimeSpan.FromHours(23));
+		Assert.False(Game.Get.progressTracking.life.outOfLives);
+
+		// no lives, but the golden heart plays a level
+		Node("1").m_ButtonZ.simulateClick();
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "puzzle", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
+
+	[Fact]
 	public void ChapterNavigationListsTheChaptersStarsAndJumpsToAChapter()
 	{
 		if (FreshStart.Elsewhere(this)) return;
