@@ -8,7 +8,7 @@ using UnityEngine;
 // pregame's powerup slot, give-away and unlock presentation, and the booster's unlock level (the second). No art.
 public static class PowerupScenes
 {
-	public static readonly string[] InGame = { "Mixer", "SinglePieceHammer", "PieceSwap" };
+	public static readonly string[] InGame = { "Mixer", "SinglePieceHammer", "PieceSwap", "DoubleSpatula" };
 
 	public static void Register()
 	{
@@ -32,7 +32,8 @@ public static class PowerupScenes
 		EngineLoop.AddToResource<PuzzleLevelGameRes>("PuzzleLevelGameRes", oRes =>
 		{
 			oRes.m_SinglePieceHammerMod = Scenes.Obj("SinglePieceHammer", "PuzzlePieceMod m_Type=SinglePieceHammer").GetComponent<PuzzlePieceMod>();
-			foreach (PuzzlePieceMod.eTypes e in new[] { PuzzlePieceMod.eTypes.SinglePieceHammer, PuzzlePieceMod.eTypes.ChainBoost4Line })
+			oRes.m_DoubleSpatulaMod = Scenes.Obj("DoubleSpatula", "PuzzlePieceMod m_Type=DoubleSpatula").GetComponent<PuzzlePieceMod>();
+			foreach (PuzzlePieceMod.eTypes e in new[] { PuzzlePieceMod.eTypes.SinglePieceHammer, PuzzlePieceMod.eTypes.DoubleSpatula, PuzzlePieceMod.eTypes.ChainBoost4Line })
 			{
 				GlobalLogic.SpecialPieceLogic oLogic = new GlobalLogic.SpecialPieceLogic();
 				Scenes.Set(oLogic, "m_ID", e.ToString());
@@ -73,7 +74,7 @@ public static class PowerupScenes
 		foreach (string sName in InGame)
 		{
 			Powerup oPowerup = new Powerup();
-			Scenes.Set(oPowerup, "m_DisplayName", "#Powerup_" + sName + "_Title");
+			Scenes.Set(oPowerup, "m_DisplayName", sName == "DoubleSpatula" ? "#Powerup_Double_Spatula" : "#Powerup_" + sName + "_Title");
 			Scenes.Set(oPowerup, "m_Description", "#Powerup_" + sName + "_Desc");
 			Scenes.Set(oPowerup, "m_UnlockDesc", "#Powerup_" + sName + "_Unlock");
 			Scenes.Set(oPowerup, "m_Icon", sName);

@@ -143,7 +143,8 @@ public class PowerupTests
 	}
 
 	// too few coins open the coin store; with coins the mixer is bought (three), used on the board (the pieces
-	// move, one is used up); the hammer bought and cancelled keeps its three, and used it smashes the piece
+	// move, one is used up); the hammer bought and cancelled keeps its three, and used it smashes the piece;
+	// the spatula clears the tapped piece's row and column
 	[Fact]
 	public void InGamePowerupsAreBoughtUsedAndCancelled()
 	{
@@ -193,6 +194,20 @@ public class PowerupTests
 		EngineLoop.RunFrames(200);
 		Assert.True(ppTarget == null || ppTarget.IsDying, "the hammered piece is still on the board");
 		Assert.Equal(15, oPuzzle.inViewPieces.Count);
+
+		// the spatula, bought, clears the tapped piece's row and column
+		Scenes.Click("PowerupSlot3:InGamePowerup");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("confirmBuyPowerup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(10, zFriendFlixUser.coins(zCurrentUser.instance));
+		PowerupInventoryEvent.Inventory oSpatula = Game.Get.powerupInventory.getInv("#Powerup_Double_Spatula");
+		ppTarget = oPuzzle.inViewPieces.First();
+		var aLine = oPuzzle.inViewPieces.Where(pp => pp.coordinates.row == ppTarget.coordinates.row || pp.coordinates.col == ppTarget.coordinates.col).ToList();
+		Tap(ppTarget);
+		Assert.True(EngineLoop.RunUntil(() => oSpatula.available == 2, 600), "spatula not used");
+		EngineLoop.RunFrames(200);
+		Assert.All(aLine, pp => Assert.True(pp == null || pp.IsDying, "a piece of the spatula's row or column is still on the board"));
 		ParseServer.Stop();
 	}
 }
