@@ -56,6 +56,7 @@ public static class PuzzleScenes
 			{
 				oCommon.m_Prefabs[(int)e] = Scenes.Obj(e.ToString(), "PuzzlePiece m_Score=10");
 			}
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.IceBlock1] = IceBlock();
 			return oCommon;
 		});
 		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
@@ -75,7 +76,13 @@ public static class PuzzleScenes
 				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A J", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : nLevel == 3 ? new List<int> { 1000, 2000, 3000 } : new List<int> { 100, 200, 300 };
-				if (nLevel == 1)
+				if (nLevel == 1 && sFolder == "Chapter2")
+				{
+					// the fourth level: an ice block over the two left spots of the top row, broken by one hit, three of a kind below it
+					oLevel.m_Map = new[] { "A A A A", "D D D A", "A A A A", "A A A A" };
+					oLevel.m_IceBlocks = new List<PuzzleLevel.IceBlockData> { new PuzzleLevel.IceBlockData { m_TopLeft = "0,0", m_BottomRight = "1,0", m_HitsRequired = 1, m_IceBlock = PuzzleLevel.IceBlockData.eIceBlockTypes.IceBlock1 } };
+				}
+				else if (nLevel == 1)
 				{
 					oLevel.m_PieceAddOns = new List<PuzzleLevel.WeightedPieceModLimited> { new PuzzleLevel.WeightedPieceModLimited { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3, m_Percentage = 20, m_MaxOnBoard = 2 } };
 					oLevel.m_FTUESteps = new List<PuzzleFTUESteps>
@@ -89,6 +96,19 @@ public static class PuzzleScenes
 				return oLevel;
 			});
 		}
+	}
+
+	// an ice block: the block and the friend in it, its hit animation, the hits left label and its corner anchor
+	static GameObject IceBlock()
+	{
+		GameObject oIce = Scenes.Obj("IceBlock1", "IceBlock");
+		IceBlock oUI = oIce.GetComponent<IceBlock>();
+		oUI.m_Block = Scenes.Obj(oIce.transform, "Block").transform;
+		oUI.m_Character = Scenes.Obj(oIce.transform, "Character").transform;
+		oUI.m_AnimationParent = Scenes.Obj(oIce.transform, "Anim", "Animation");
+		oUI.m_HitsLabel = Scenes.Obj(oIce.transform, "Hits", "UILabel").GetComponent<UILabel>();
+		oUI.m_AnchorBottomLeft = Scenes.Obj(oIce.transform, "BottomLeft").transform;
+		return oIce;
 	}
 
 	// the tutorial dialog: its instruction label and the chef beside it

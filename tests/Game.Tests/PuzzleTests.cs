@@ -359,4 +359,22 @@ public class PuzzleTests
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
+
+	// the fourth level's ice block over the two left spots of the top row: a chain cleared beside it hits it, and
+	// one hit breaks it and frees its spots (three of a kind in the row below it)
+	[Fact]
+	public void AChainClearedBesideAnIceBlockBreaksIt()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(4);
+		IceBlock oIce = Object.FindObjectOfType<IceBlock>();
+		BoardSpot bsIce = oPuzzle.GetBoardSpot(new CRPair(0, 0));
+		Assert.True(bsIce.isInIceBlock && oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "the top left spots are not in ice");
+		Assert.Equal("1", oIce.m_HitsLabel.text);
+
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 1))).ToList());
+		Assert.True(oIce.destroyed, "the ice block is not broken");
+		Assert.False(bsIce.isInIceBlock || oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "a spot is still in ice");
+		ParseServer.Stop();
+	}
 }
