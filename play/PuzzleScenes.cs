@@ -57,6 +57,8 @@ public static class PuzzleScenes
 				oCommon.m_Prefabs[(int)e] = Scenes.Obj(e.ToString(), "PuzzlePiece m_Score=10");
 			}
 			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.IceBlock1] = IceBlock();
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key] = Scenes.Obj("Key", "PuzzlePiece m_Score=10 m_MatchingType=custom");
+			Scenes.Obj(oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key].transform, "KeyMod", "PuzzlePieceMod m_Type=Key");
 			return oCommon;
 		});
 		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
@@ -81,6 +83,11 @@ public static class PuzzleScenes
 					// the fourth level: an ice block over the two left spots of the top row, broken by one hit, three of a kind below it
 					oLevel.m_Map = new[] { "A A A A", "D D D A", "A A A A", "A A A A" };
 					oLevel.m_IceBlocks = new List<PuzzleLevel.IceBlockData> { new PuzzleLevel.IceBlockData { m_TopLeft = "0,0", m_BottomRight = "1,0", m_HitsRequired = 1, m_IceBlock = PuzzleLevel.IceBlockData.eIceBlockTypes.IceBlock1 } };
+				}
+				else if (nLevel == 2 && sFolder == "Chapter2")
+				{
+					// the fifth level: a key (set "K") in the top left corner, two pieces from its lock (set "L")
+					oLevel.m_Map = new[] { "K A L A", "A A A A", "A A A A", "A A A A" };
 				}
 				else if (nLevel == 1)
 				{
@@ -145,7 +152,12 @@ public static class PuzzleScenes
 		// and its jello bomb (set "J") in the other corner, two moves to go
 		PuzzlePieceSet oJelloSet = new PuzzlePieceSet { m_ID = "J", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBooster.m_Pieces };
 		oJelloSet.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb, m_Parameter = "2", m_Percentage = 100 } };
-		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet };
+		// the fifth level's key of lock group "a" (set "K") and a piece locked in that group (set "L")
+		PuzzlePieceSet oKey = new PuzzlePieceSet { m_ID = "K", m_BoardMods = oSet.m_BoardMods, m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.Key } } };
+		oKey.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup, m_Parameter = "a", m_Percentage = 100 } };
+		PuzzlePieceSet oLock = new PuzzlePieceSet { m_ID = "L", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
+		oLock.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn, m_Parameter = "a", m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet, oKey, oLock };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
@@ -155,6 +167,8 @@ public static class PuzzleScenes
 		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ChainBooster1] = ChainBooster();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup] = Scenes.Obj("KeyForLockGroup", "PuzzlePieceMod m_Type=LockGroup", "LockGroup").GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn] = Scenes.Obj("LockAddOn", "PuzzlePieceMod m_Type=LockAddOn", "LockGroup").GetComponent<PuzzlePieceMod>();
 		GameObject oGreaseBomb = Scenes.Obj("GreaseBomb", "PuzzlePieceMod m_Type=GreaseBomb", "GreaseBomb");
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_NumberLabel", Scenes.Obj(oGreaseBomb.transform, "Number", "UILabel").GetComponent<UILabel>());
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_IntenseFXChild", Scenes.Obj(oGreaseBomb.transform, "IntenseFX"));

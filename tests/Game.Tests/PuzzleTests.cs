@@ -377,4 +377,22 @@ public class PuzzleTests
 		Assert.False(bsIce.isInIceBlock || oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "a spot is still in ice");
 		ParseServer.Stop();
 	}
+
+	// the fifth level's key of lock group "a" dragged through a piece onto a piece locked in that group: the key goes
+	// and the lock comes off the piece, which stays
+	[Fact]
+	public void AKeyDraggedOntoItsLockUnlocksIt()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(5);
+		PuzzlePiece ppKey = oPuzzle.GetPiece(new CRPair(0, 0));
+		PuzzlePiece ppLocked = oPuzzle.GetPiece(new CRPair(2, 0));
+		Assert.True(ppKey.IsDraggableKey && ppLocked.IsDragTargetLock, "no key and lock");
+
+		Move(oPuzzle, new List<PuzzlePiece> { ppKey, oPuzzle.GetPiece(new CRPair(1, 0)), ppLocked });
+		Assert.True(ppKey == null || ppKey.IsDying, "the key is still on the board");
+		Assert.False(ppLocked.IsDragTargetLock, "the piece is still locked");
+		Assert.Same(ppLocked, oPuzzle.GetPiece(new CRPair(2, 0)));
+		ParseServer.Stop();
+	}
 }
