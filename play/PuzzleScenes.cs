@@ -59,6 +59,7 @@ public static class PuzzleScenes
 			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.IceBlock1] = IceBlock();
 			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key] = Scenes.Obj("Key", "PuzzlePiece m_Score=10 m_MatchingType=custom");
 			Scenes.Obj(oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key].transform, "KeyMod", "PuzzlePieceMod m_Type=Key");
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.ModPieceBomb] = PieceBomb("ModPieceBomb").gameObject;
 			return oCommon;
 		});
 		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
@@ -88,6 +89,11 @@ public static class PuzzleScenes
 				{
 					// the fifth level: a key (set "K") in the top left corner, two pieces from its lock (set "L")
 					oLevel.m_Map = new[] { "K A L A", "A A A A", "A A A A", "A A A A" };
+				}
+				else if (nLevel == 3 && sFolder == "Chapter2")
+				{
+					// the sixth level: a to-go box (set "T") at the end of three of its kind, three hits to go
+					oLevel.m_Map = new[] { "E E T A", "A A A A", "A A A A", "A A A A" };
 				}
 				else if (nLevel == 1)
 				{
@@ -157,7 +163,10 @@ public static class PuzzleScenes
 		oKey.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup, m_Parameter = "a", m_Percentage = 100 } };
 		PuzzlePieceSet oLock = new PuzzlePieceSet { m_ID = "L", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
 		oLock.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn, m_Parameter = "a", m_Percentage = 100 } };
-		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet, oKey, oLock };
+		// the sixth level's to-go box: three hits to go
+		PuzzlePieceSet oToGo = new PuzzlePieceSet { m_ID = "T", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
+		oToGo.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox, m_Parameter = "3", m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet, oKey, oLock, oToGo };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
@@ -179,13 +188,23 @@ public static class PuzzleScenes
 		Scenes.Set(oJelloBomb, "JelloBomb", "m_CountdownLabel", Scenes.Obj(oJelloBomb.transform, "Countdown", "UILabel").GetComponent<UILabel>());
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb] = oJelloBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.Jello] = Scenes.Obj("Jello", "PuzzlePieceMod m_Type=Jello", "Jello").GetComponent<PuzzlePieceMod>();
-		GameObject oPieceBomb = Scenes.Obj("PieceBomb", "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
-		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
-		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
-		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = oPieceBomb.GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = PieceBomb("PieceBomb");
+		GameObject oToGoBox = Scenes.Obj("ToGoBox", "PuzzlePieceMod m_Type=ToGoBox", "ToGoBox");
+		Scenes.Set(oToGoBox, "ToGoBox", "m_HitCountLabel", Scenes.Obj(oToGoBox.transform, "Hits", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oToGoBox, "ToGoBox", "m_DisplayPuzzlePieceMarker", Scenes.Obj(oToGoBox.transform, "Marker").transform);
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox] = oToGoBox.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "PieceBomb", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.PieceBomb }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post });
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "ChainBooster", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.ChainBoost1Line }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post, m_TriggerOnDirectHit = eTriggerType.post });
 		return oGameRes;
+	}
+
+	// a piece bomb: its mod, its selected animation and the zap it sends to each piece of its kind
+	static PuzzlePieceMod PieceBomb(string sName)
+	{
+		GameObject oPieceBomb = Scenes.Obj(sName, "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
+		return oPieceBomb.GetComponent<PuzzlePieceMod>();
 	}
 
 	// a chain booster: its mod, its selected animation, the line preview and the pooled line it shoots when set off

@@ -395,4 +395,22 @@ public class PuzzleTests
 		Assert.Same(ppLocked, oPuzzle.GetPiece(new CRPair(2, 0)));
 		ParseServer.Stop();
 	}
+
+	// the sixth level's to-go box with three hits to go, at the end of a chain of three of its kind: the chain's three
+	// hits fill it, it stays on the board and turns into a piece bomb
+	[Fact]
+	public void AToGoBoxFilledByAChainTurnsIntoAPieceBomb()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(6);
+		PuzzlePiece ppBox = oPuzzle.GetPiece(new CRPair(2, 0));
+		Assert.True(ppBox.IsToGoBox && ppBox.m_ToGoBoxRemainingHits == 3, "no to-go box");
+		Assert.Equal("3", ppBox.GetComponentInChildren<ToGoBox>().m_HitCountLabel.text);
+
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 0))).ToList());
+		Assert.False(ppBox == null || ppBox.IsDying, "the to-go box left the board");
+		Assert.False(ppBox.IsToGoBox, "the piece is still a to-go box");
+		Assert.True(ppBox.IsPieceBomb, "the to-go box did not turn into a piece bomb");
+		ParseServer.Stop();
+	}
 }
