@@ -189,6 +189,7 @@ public static class PuzzleScenes
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb] = oJelloBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.Jello] = Scenes.Obj("Jello", "PuzzlePieceMod m_Type=Jello", "Jello").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = PieceBomb("PieceBomb");
+		BoilingPot(oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb].transform);
 		GameObject oToGoBox = Scenes.Obj("ToGoBox", "PuzzlePieceMod m_Type=ToGoBox", "ToGoBox");
 		Scenes.Set(oToGoBox, "ToGoBox", "m_HitCountLabel", Scenes.Obj(oToGoBox.transform, "Hits", "UILabel").GetComponent<UILabel>());
 		Scenes.Set(oToGoBox, "ToGoBox", "m_DisplayPuzzlePieceMarker", Scenes.Obj(oToGoBox.transform, "Marker").transform);
@@ -205,6 +206,18 @@ public static class PuzzleScenes
 		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
 		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
 		return oPieceBomb.GetComponent<PuzzlePieceMod>();
+	}
+
+	// the piece bomb's boiling pot: its idle and selected animations and effects
+	static void BoilingPot(Transform tParent)
+	{
+		GameObject oPot = Scenes.Obj(tParent, "BoilingPot", "Animation", "BoilingPot m_Idle=Idle m_SelectedAnim=Boil");
+		foreach (string sClip in new[] { "Idle", "Boil" })
+		{
+			oPot.GetComponent<Animation>().AddClip(new AnimationClip { name = sClip, length = 1f, wrapMode = WrapMode.Loop }, sClip);
+		}
+		Scenes.Set(oPot, "BoilingPot", "fxIdle", Scenes.Obj(oPot.transform, "IdleFX"));
+		Scenes.Set(oPot, "BoilingPot", "fxActive", Scenes.Obj(oPot.transform, "ActiveFX"));
 	}
 
 	// a chain booster: its mod, its selected animation, the line preview and the pooled line it shoots when set off

@@ -413,4 +413,24 @@ public class PuzzleTests
 		Assert.True(ppBox.IsPieceBomb, "the to-go box did not turn into a piece bomb");
 		ParseServer.Stop();
 	}
+
+	// the third level's piece bomb's boiling pot: it boils (its selected animation and effect) while its piece is
+	// selected, and goes back to idle when the selection is let go
+	[Fact]
+	public void ABoilingPotBoilsWhileItsPieceIsSelected()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(3);
+		BoilingPot oPot = Object.FindObjectOfType<BoilingPot>();
+		PuzzlePiece ppBomb = oPot.GetComponentInParent<PuzzlePiece>();
+		Animation oAnim = oPot.GetComponent<Animation>();
+
+		Input.SimulateTouch(Camera.main.WorldToScreenPoint(ppBomb.transform.position));
+		EngineLoop.RunFrames(10);
+		Assert.True(oAnim.IsPlaying("Boil") && oPot.fxActive.activeSelf && !oPot.fxIdle.activeSelf, "the pot is not boiling");
+		Input.SimulateRelease();
+		EngineLoop.RunFrames(60);
+		Assert.True(oAnim.IsPlaying("Idle") && oPot.fxIdle.activeSelf && !oPot.fxActive.activeSelf, "the pot is not idle");
+		ParseServer.Stop();
+	}
 }
