@@ -83,7 +83,9 @@ public static class PuzzleScenes
 				{
 					// the fourth level: an ice block over the two left spots of the top row, broken by one hit, three of a kind below it
 					oLevel.m_Map = new[] { "A A A A", "D D D A", "A A A A", "A A A A" };
-					oLevel.m_IceBlocks = new List<PuzzleLevel.IceBlockData> { new PuzzleLevel.IceBlockData { m_TopLeft = "0,0", m_BottomRight = "1,0", m_HitsRequired = 1, m_IceBlock = PuzzleLevel.IceBlockData.eIceBlockTypes.IceBlock1 } };
+					// and a conveyor belt along the bottom row, left to right and round
+					oLevel.m_Transports = new List<Transport> { new Transport { m_Type = Transport.eTypes.ConveyorBelt, m_Coordinates = new List<string> { "a3", "b3", "c3", "d3" } } };
+					oLevel.m_IceBlocks = new List<PuzzleLevel.IceBlockData> { new PuzzleLevel.IceBlockData { m_TopLeft = "a0", m_BottomRight = "b0", m_HitsRequired = 1, m_IceBlock = PuzzleLevel.IceBlockData.eIceBlockTypes.IceBlock1 } };
 				}
 				else if (nLevel == 2 && sFolder == "Chapter2")
 				{
@@ -173,6 +175,8 @@ public static class PuzzleScenes
 			oBlocker.GetComponent<PuzzleBoardMod>().m_DestroyFX = Scenes.Obj(oBlocker.name + "FX", "ParticlePop");
 		}
 		oGameRes.m_LongChainBonus.m_MinChain = 10;
+		oGameRes.m_ConveyorBelts = new[] { "Straight", "Left", "UTurn", "Right" }.Select(ConveyorBelt).ToArray();
+		oGameRes.m_Portals = new[] { Scenes.Obj("PortalIn"), Scenes.Obj("PortalOut") };
 		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ChainBooster1] = ChainBooster();
@@ -218,6 +222,20 @@ public static class PuzzleScenes
 		}
 		Scenes.Set(oPot, "BoilingPot", "fxIdle", Scenes.Obj(oPot.transform, "IdleFX"));
 		Scenes.Set(oPot, "BoilingPot", "fxActive", Scenes.Obj(oPot.transform, "ActiveFX"));
+	}
+
+	// a conveyor belt's piece: its scrolling surface and its running animation
+	static GameObject ConveyorBelt(string sName)
+	{
+		GameObject oBelt = Scenes.Obj("ConveyorBelt" + sName, "ConveyorBelt");
+		ConveyorBelt oUI = oBelt.GetComponent<ConveyorBelt>();
+		oUI.scrollingElement = Scenes.Obj(oBelt.transform, "Surface", "MeshRenderer", "scrolling_uvs").GetComponent<scrolling_uvs>();
+		oUI.scrollingElement.enabled = false;
+		oUI.m_ScrollingUVs = new[] { oUI.scrollingElement };
+		Animation oAnim = Scenes.Obj(oBelt.transform, "Rollers", "Animation").GetComponent<Animation>();
+		oAnim.clip = new AnimationClip { name = "Roll", length = 1f, wrapMode = WrapMode.Loop };
+		oUI.m_Animations = new[] { oAnim };
+		return oBelt;
 	}
 
 	// a chain booster: its mod, its selected animation, the line preview and the pooled line it shoots when set off

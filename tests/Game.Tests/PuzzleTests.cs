@@ -361,9 +361,10 @@ public class PuzzleTests
 	}
 
 	// the fourth level's ice block over the two left spots of the top row: a chain cleared beside it hits it, and
-	// one hit breaks it and frees its spots (three of a kind in the row below it)
+	// one hit breaks it and frees its spots (three of a kind in the row below it); after the move the conveyor belt
+	// along the bottom row runs (fast, then slow again) and carries its pieces one spot right, the last round to the first
 	[Fact]
-	public void AChainClearedBesideAnIceBlockBreaksIt()
+	public void AChainClearedBesideAnIceBlockBreaksItAndTheBeltMovesOn()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(4);
@@ -372,9 +373,15 @@ public class PuzzleTests
 		Assert.True(bsIce.isInIceBlock && oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "the top left spots are not in ice");
 		Assert.Equal("1", oIce.m_HitsLabel.text);
 
+		List<PuzzlePiece> belt = Enumerable.Range(0, 4).Select(n => oPuzzle.GetPiece(new CRPair(n, 3))).ToList();
+		ConveyorBelt oBelt = Object.FindObjectOfType<ConveyorBelt>();
+		Assert.True(oBelt.scrollingElement.enabled, "the belt is not running");
+
 		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 1))).ToList());
 		Assert.True(oIce.destroyed, "the ice block is not broken");
 		Assert.False(bsIce.isInIceBlock || oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "a spot is still in ice");
+		Assert.Equal(Enumerable.Range(0, 4).Select(n => new CRPair((n + 1) % 4, 3)), belt.Select(pp => pp.coordinates));
+		Assert.Equal(-2f, oBelt.scrollingElement.scrollSpeedx);
 		ParseServer.Stop();
 	}
 
