@@ -44,7 +44,8 @@ public static class PuzzleScenes
 	// a chapter's level data: its piece prefabs, its restaurant and tutorial dialog, and three 4x4 puzzles: ten
 	// moves to score 100, the first with a tutorial step and score x3 add-ons; the second gives three moves to score 200 (chains of three
 	// score 60, longer ones more); the third gives ten moves to score 1000 on a board with a chain booster, a piece bomb, a grease
-	// bomb and a jello bomb
+	// bomb and a jello bomb; the second chapter's three (levels 4 to 6) hold an ice block and a conveyor belt, a key and its lock,
+	// and a to-go box
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
