@@ -44,7 +44,8 @@ public static class PuzzleScenes
 	// a chapter's level data: its piece prefabs, its restaurant and tutorial dialog, and three 4x4 puzzles: ten
 	// moves to score 100, the first with a tutorial step and score x3 add-ons; the second gives three moves to score 200 (chains of three
 	// score 60, longer ones more); the third gives ten moves to score 1000 on a board with a chain booster, a piece bomb, a grease
-	// bomb and a jello bomb
+	// bomb and a jello bomb; the second chapter's three (levels 4 to 6) hold an ice block and a conveyor belt, a key and its lock,
+	// and a to-go box
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
@@ -56,6 +57,10 @@ public static class PuzzleScenes
 			{
 				oCommon.m_Prefabs[(int)e] = Scenes.Obj(e.ToString(), "PuzzlePiece m_Score=10");
 			}
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.IceBlock1] = IceBlock();
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key] = Scenes.Obj("Key", "PuzzlePiece m_Score=10 m_MatchingType=custom");
+			Scenes.Obj(oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key].transform, "KeyMod", "PuzzlePieceMod m_Type=Key");
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.ModPieceBomb] = PieceBomb("ModPieceBomb").gameObject;
 			return oCommon;
 		});
 		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
@@ -75,7 +80,25 @@ public static class PuzzleScenes
 				oLevel.m_Map = nLevel == 1 ? new[] { "A A A A", "A A A A", "A B A A", "A A A A" } : nLevel == 3 ? new[] { "A A A J", "D C D A", "A A A A", "P E E G" } : new[] { "A A A A", "A A A A", "A A A A", "A A A A" };
 				oLevel.m_Moves = nLevel == 2 ? 3 : 10;
 				oLevel.m_StarScores = nLevel == 2 ? new List<int> { 200, 400, 600 } : nLevel == 3 ? new List<int> { 1000, 2000, 3000 } : new List<int> { 100, 200, 300 };
-				if (nLevel == 1)
+				if (nLevel == 1 && sFolder == "Chapter2")
+				{
+					// the fourth level: an ice block over the two left spots of the top row, broken by one hit, three of a kind below it
+					oLevel.m_Map = new[] { "A A A A", "D D D A", "A A A A", "A A A A" };
+					// and a conveyor belt along the bottom row, left to right and round
+					oLevel.m_Transports = new List<Transport> { new Transport { m_Type = Transport.eTypes.ConveyorBelt, m_Coordinates = new List<string> { "a3", "b3", "c3", "d3" } } };
+					oLevel.m_IceBlocks = new List<PuzzleLevel.IceBlockData> { new PuzzleLevel.IceBlockData { m_TopLeft = "a0", m_BottomRight = "b0", m_HitsRequired = 1, m_IceBlock = PuzzleLevel.IceBlockData.eIceBlockTypes.IceBlock1 } };
+				}
+				else if (nLevel == 2 && sFolder == "Chapter2")
+				{
+					// the fifth level: a key (set "K") in the top left corner, two pieces from its lock (set "L")
+					oLevel.m_Map = new[] { "K A L A", "A A A A", "A A A A", "A A A A" };
+				}
+				else if (nLevel == 3 && sFolder == "Chapter2")
+				{
+					// the sixth level: a to-go box (set "T") at the end of three of its kind, three hits to go
+					oLevel.m_Map = new[] { "E E T A", "A A A A", "A A A A", "A A A A" };
+				}
+				else if (nLevel == 1)
 				{
 					oLevel.m_PieceAddOns = new List<PuzzleLevel.WeightedPieceModLimited> { new PuzzleLevel.WeightedPieceModLimited { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3, m_Percentage = 20, m_MaxOnBoard = 2 } };
 					oLevel.m_FTUESteps = new List<PuzzleFTUESteps>
@@ -89,6 +112,19 @@ public static class PuzzleScenes
 				return oLevel;
 			});
 		}
+	}
+
+	// an ice block: the block and the friend in it, its hit animation, the hits left label and its corner anchor
+	static GameObject IceBlock()
+	{
+		GameObject oIce = Scenes.Obj("IceBlock1", "IceBlock");
+		IceBlock oUI = oIce.GetComponent<IceBlock>();
+		oUI.m_Block = Scenes.Obj(oIce.transform, "Block").transform;
+		oUI.m_Character = Scenes.Obj(oIce.transform, "Character").transform;
+		oUI.m_AnimationParent = Scenes.Obj(oIce.transform, "Anim", "Animation");
+		oUI.m_HitsLabel = Scenes.Obj(oIce.transform, "Hits", "UILabel").GetComponent<UILabel>();
+		oUI.m_AnchorBottomLeft = Scenes.Obj(oIce.transform, "BottomLeft").transform;
+		return oIce;
 	}
 
 	// the tutorial dialog: its instruction label and the chef beside it
@@ -125,16 +161,28 @@ public static class PuzzleScenes
 		// and its jello bomb (set "J") in the other corner, two moves to go
 		PuzzlePieceSet oJelloSet = new PuzzlePieceSet { m_ID = "J", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBooster.m_Pieces };
 		oJelloSet.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb, m_Parameter = "2", m_Percentage = 100 } };
-		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet };
+		// the fifth level's key of lock group "a" (set "K") and a piece locked in that group (set "L")
+		PuzzlePieceSet oKey = new PuzzlePieceSet { m_ID = "K", m_BoardMods = oSet.m_BoardMods, m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.Key } } };
+		oKey.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup, m_Parameter = "a", m_Percentage = 100 } };
+		PuzzlePieceSet oLock = new PuzzlePieceSet { m_ID = "L", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
+		oLock.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn, m_Parameter = "a", m_Percentage = 100 } };
+		// the sixth level's to-go box: three hits to go
+		PuzzlePieceSet oToGo = new PuzzlePieceSet { m_ID = "T", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
+		oToGo.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox, m_Parameter = "3", m_Percentage = 100 } };
+		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet, oKey, oLock, oToGo };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
 		foreach (GameObject oBlocker in oGameRes.m_Blockers)
 		{
 			oBlocker.GetComponent<PuzzleBoardMod>().m_DestroyFX = Scenes.Obj(oBlocker.name + "FX", "ParticlePop");
 		}
 		oGameRes.m_LongChainBonus.m_MinChain = 10;
+		oGameRes.m_ConveyorBelts = new[] { "Straight", "Left", "UTurn", "Right" }.Select(ConveyorBelt).ToArray();
+		oGameRes.m_Portals = new[] { Scenes.Obj("PortalIn"), Scenes.Obj("PortalOut") };
 		oGameRes.m_PieceAddOns = new PuzzlePieceMod[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb + 1];
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ScoreX3] = Scenes.Obj("ScoreX3", "PuzzlePieceMod m_Type=times3").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ChainBooster1] = ChainBooster();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup] = Scenes.Obj("KeyForLockGroup", "PuzzlePieceMod m_Type=LockGroup", "LockGroup").GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn] = Scenes.Obj("LockAddOn", "PuzzlePieceMod m_Type=LockAddOn", "LockGroup").GetComponent<PuzzlePieceMod>();
 		GameObject oGreaseBomb = Scenes.Obj("GreaseBomb", "PuzzlePieceMod m_Type=GreaseBomb", "GreaseBomb");
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_NumberLabel", Scenes.Obj(oGreaseBomb.transform, "Number", "UILabel").GetComponent<UILabel>());
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_IntenseFXChild", Scenes.Obj(oGreaseBomb.transform, "IntenseFX"));
@@ -145,13 +193,50 @@ public static class PuzzleScenes
 		Scenes.Set(oJelloBomb, "JelloBomb", "m_CountdownLabel", Scenes.Obj(oJelloBomb.transform, "Countdown", "UILabel").GetComponent<UILabel>());
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb] = oJelloBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.Jello] = Scenes.Obj("Jello", "PuzzlePieceMod m_Type=Jello", "Jello").GetComponent<PuzzlePieceMod>();
-		GameObject oPieceBomb = Scenes.Obj("PieceBomb", "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
-		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
-		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
-		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = oPieceBomb.GetComponent<PuzzlePieceMod>();
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = PieceBomb("PieceBomb");
+		BoilingPot(oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb].transform);
+		GameObject oToGoBox = Scenes.Obj("ToGoBox", "PuzzlePieceMod m_Type=ToGoBox", "ToGoBox");
+		Scenes.Set(oToGoBox, "ToGoBox", "m_HitCountLabel", Scenes.Obj(oToGoBox.transform, "Hits", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oToGoBox, "ToGoBox", "m_DisplayPuzzlePieceMarker", Scenes.Obj(oToGoBox.transform, "Marker").transform);
+		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox] = oToGoBox.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "PieceBomb", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.PieceBomb }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post });
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "ChainBooster", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.ChainBoost1Line }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post, m_TriggerOnDirectHit = eTriggerType.post });
 		return oGameRes;
+	}
+
+	// a piece bomb: its mod, its selected animation and the zap it sends to each piece of its kind
+	static PuzzlePieceMod PieceBomb(string sName)
+	{
+		GameObject oPieceBomb = Scenes.Obj(sName, "PuzzlePieceMod m_Type=PieceBomb", "PieceBomb");
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_SelectedAnim", Scenes.Obj(oPieceBomb.transform, "Selected", "Animation").GetComponent<Animation>());
+		Scenes.Set(oPieceBomb, "PieceBomb", "m_ZapFXPrefab", Scenes.Obj("Zap"));
+		return oPieceBomb.GetComponent<PuzzlePieceMod>();
+	}
+
+	// the piece bomb's boiling pot: its idle and selected animations and effects
+	static void BoilingPot(Transform tParent)
+	{
+		GameObject oPot = Scenes.Obj(tParent, "BoilingPot", "Animation", "BoilingPot m_Idle=Idle m_SelectedAnim=Boil");
+		foreach (string sClip in new[] { "Idle", "Boil" })
+		{
+			oPot.GetComponent<Animation>().AddClip(new AnimationClip { name = sClip, length = 1f, wrapMode = WrapMode.Loop }, sClip);
+		}
+		Scenes.Set(oPot, "BoilingPot", "fxIdle", Scenes.Obj(oPot.transform, "IdleFX"));
+		Scenes.Set(oPot, "BoilingPot", "fxActive", Scenes.Obj(oPot.transform, "ActiveFX"));
+	}
+
+	// a conveyor belt's piece: its scrolling surface and its running animation
+	static GameObject ConveyorBelt(string sName)
+	{
+		GameObject oBelt = Scenes.Obj("ConveyorBelt" + sName, "ConveyorBelt");
+		ConveyorBelt oUI = oBelt.GetComponent<ConveyorBelt>();
+		oUI.scrollingElement = Scenes.Obj(oBelt.transform, "Surface", "MeshRenderer", "scrolling_uvs").GetComponent<scrolling_uvs>();
+		oUI.scrollingElement.enabled = false;
+		oUI.m_ScrollingUVs = new[] { oUI.scrollingElement };
+		Animation oAnim = Scenes.Obj(oBelt.transform, "Rollers", "Animation").GetComponent<Animation>();
+		oAnim.clip = new AnimationClip { name = "Roll", length = 1f, wrapMode = WrapMode.Loop };
+		oUI.m_Animations = new[] { oAnim };
+		return oBelt;
 	}
 
 	// a chain booster: its mod, its selected animation, the line preview and the pooled line it shoots when set off

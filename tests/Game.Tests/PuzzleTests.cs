@@ -359,4 +359,85 @@ public class PuzzleTests
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);
 		ParseServer.Stop();
 	}
+
+	// the fourth level's ice block over the two left spots of the top row: a chain cleared beside it hits it, and
+	// one hit breaks it and frees its spots (three of a kind in the row below it); after the move the conveyor belt
+	// along the bottom row runs (fast, then slow again) and carries its pieces one spot right, the last round to the first
+	[Fact]
+	public void AChainClearedBesideAnIceBlockBreaksItAndTheBeltMovesOn()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(4);
+		IceBlock oIce = Object.FindObjectOfType<IceBlock>();
+		BoardSpot bsIce = oPuzzle.GetBoardSpot(new CRPair(0, 0));
+		Assert.True(bsIce.isInIceBlock && oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "the top left spots are not in ice");
+		Assert.Equal("1", oIce.m_HitsLabel.text);
+
+		List<PuzzlePiece> belt = Enumerable.Range(0, 4).Select(n => oPuzzle.GetPiece(new CRPair(n, 3))).ToList();
+		ConveyorBelt oBelt = Object.FindObjectOfType<ConveyorBelt>();
+		Assert.True(oBelt.scrollingElement.enabled, "the belt is not running");
+
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 1))).ToList());
+		Assert.True(oIce.destroyed, "the ice block is not broken");
+		Assert.False(bsIce.isInIceBlock || oPuzzle.GetBoardSpot(new CRPair(1, 0)).isInIceBlock, "a spot is still in ice");
+		Assert.Equal(Enumerable.Range(0, 4).Select(n => new CRPair((n + 1) % 4, 3)), belt.Select(pp => pp.coordinates));
+		Assert.Equal(-2f, oBelt.scrollingElement.scrollSpeedx);
+		ParseServer.Stop();
+	}
+
+	// the fifth level's key of lock group "a" dragged through a piece onto a piece locked in that group: the key goes
+	// and the lock comes off the piece, which stays
+	[Fact]
+	public void AKeyDraggedOntoItsLockUnlocksIt()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(5);
+		PuzzlePiece ppKey = oPuzzle.GetPiece(new CRPair(0, 0));
+		PuzzlePiece ppLocked = oPuzzle.GetPiece(new CRPair(2, 0));
+		Assert.True(ppKey.IsDraggableKey && ppLocked.IsDragTargetLock, "no key and lock");
+
+		Move(oPuzzle, new List<PuzzlePiece> { ppKey, oPuzzle.GetPiece(new CRPair(1, 0)), ppLocked });
+		Assert.True(ppKey == null || ppKey.IsDying, "the key is still on the board");
+		Assert.False(ppLocked.IsDragTargetLock, "the piece is still locked");
+		Assert.Same(ppLocked, oPuzzle.GetPiece(new CRPair(2, 0)));
+		ParseServer.Stop();
+	}
+
+	// the sixth level's to-go box with three hits to go, at the end of a chain of three of its kind: the chain's three
+	// hits fill it, it stays on the board and turns into a piece bomb
+	[Fact]
+	public void AToGoBoxFilledByAChainTurnsIntoAPieceBomb()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(6);
+		PuzzlePiece ppBox = oPuzzle.GetPiece(new CRPair(2, 0));
+		Assert.True(ppBox.IsToGoBox && ppBox.m_ToGoBoxRemainingHits == 3, "no to-go box");
+		Assert.Equal("3", ppBox.GetComponentInChildren<ToGoBox>().m_HitCountLabel.text);
+
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 0))).ToList());
+		Assert.False(ppBox == null || ppBox.IsDying, "the to-go box left the board");
+		Assert.False(ppBox.IsToGoBox, "the piece is still a to-go box");
+		Assert.True(ppBox.IsPieceBomb, "the to-go box did not turn into a piece bomb");
+		ParseServer.Stop();
+	}
+
+	// the third level's piece bomb's boiling pot: it boils (its selected animation and effect) while its piece is
+	// selected, and goes back to idle when the selection is let go
+	[Fact]
+	public void ABoilingPotBoilsWhileItsPieceIsSelected()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(3);
+		BoilingPot oPot = Object.FindObjectOfType<BoilingPot>();
+		PuzzlePiece ppBomb = oPot.GetComponentInParent<PuzzlePiece>();
+		Animation oAnim = oPot.GetComponent<Animation>();
+
+		Input.SimulateTouch(Camera.main.WorldToScreenPoint(ppBomb.transform.position));
+		EngineLoop.RunFrames(10);
+		Assert.True(oAnim.IsPlaying("Boil") && oPot.fxActive.activeSelf && !oPot.fxIdle.activeSelf, "the pot is not boiling");
+		Input.SimulateRelease();
+		EngineLoop.RunFrames(60);
+		Assert.True(oAnim.IsPlaying("Idle") && oPot.fxIdle.activeSelf && !oPot.fxActive.activeSelf, "the pot is not idle");
+		ParseServer.Stop();
+	}
 }
