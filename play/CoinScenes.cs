@@ -183,7 +183,7 @@ public static class CoinScenes
 	static GameObject SystemDialog()
 	{
 		GameObject oDialog = Scenes.Obj("SystemDialog", "UISystemDialog");
-		oDialog.GetComponent<UISystemDialog>().m_Description = Scenes.Obj(oDialog.transform, "Description", "UILabel").GetComponent<UILabel>();
+		oDialog.GetComponent<UISystemDialog>().m_Description = Scenes.Label(oDialog.transform, "Description");
 		Scenes.Obj(oDialog.transform, "Ok", "UIButtonZ m_ClickCommand=cancelsystemdialog");
 		return oDialog;
 	}
@@ -192,9 +192,9 @@ public static class CoinScenes
 	{
 		GameObject oEntry = Scenes.Obj("Entry", "UICoinIAP");
 		UICoinIAP oIAP = oEntry.GetComponent<UICoinIAP>();
-		oIAP.m_Title = Scenes.Obj(oEntry.transform, "Title", "UILabel").GetComponent<UILabel>();
-		oIAP.m_Quantity = Scenes.Obj(oEntry.transform, "Quantity", "UILabel").GetComponent<UILabel>();
-		oIAP.m_Price = Scenes.Obj(oEntry.transform, "Price", "UILabel").GetComponent<UILabel>();
+		oIAP.m_Title = Scenes.Label(oEntry.transform, "Title");
+		oIAP.m_Quantity = Scenes.Label(oEntry.transform, "Quantity");
+		oIAP.m_Price = Scenes.Label(oEntry.transform, "Price");
 		Scenes.Obj(oEntry.transform, "Buy", "UIButtonZ m_ClickCommand=buycoins").GetComponent<UIButtonZ>().m_Owner = oEntry;
 		return oEntry;
 	}
@@ -224,13 +224,13 @@ public static class CoinScenes
 		oChefShop.m_EquipButtonCheck = Scenes.Obj(oChefShop.m_EquipButton.transform, "Check");
 		oChefShop.m_EquipButtonUse = Scenes.Obj(oChefShop.m_EquipButton.transform, "Use");
 		oChefShop.m_BuyButton = Scenes.Obj(t, "Buy", "UIButtonZ m_ClickCommand=confirmBuyCharacter");
-		oChefShop.m_PriceLabel = Label(t, "Price");
-		oChefShop.m_OutfitNameLabel = Label(t, "OutfitName");
-		oChefShop.m_OutfitDailyBonusValueLabel = Label(t, "DailyBonus");
-		oChefShop.m_OutfitDailyBonusAdditionalValueLabel = Label(t, "DailyBonusAdded");
-		oChefShop.m_OutfitMaxHeartsValueLabel = Label(t, "MaxHearts");
-		oChefShop.m_TotalDailyBonusValueLabel = Label(t, "TotalDailyBonus");
-		oChefShop.m_TotalMaxHeartsValueLabel = Label(t, "TotalMaxHearts");
+		oChefShop.m_PriceLabel = Scenes.Label(t, "Price");
+		oChefShop.m_OutfitNameLabel = Scenes.Label(t, "OutfitName");
+		oChefShop.m_OutfitDailyBonusValueLabel = Scenes.Label(t, "DailyBonus");
+		oChefShop.m_OutfitDailyBonusAdditionalValueLabel = Scenes.Label(t, "DailyBonusAdded");
+		oChefShop.m_OutfitMaxHeartsValueLabel = Scenes.Label(t, "MaxHearts");
+		oChefShop.m_TotalDailyBonusValueLabel = Scenes.Label(t, "TotalDailyBonus");
+		oChefShop.m_TotalMaxHeartsValueLabel = Scenes.Label(t, "TotalMaxHearts");
 		GameObject[] aVariations = new GameObject[2];
 		for (int i = 0; i < 2; i++)
 		{
@@ -248,17 +248,12 @@ public static class CoinScenes
 		return oShop;
 	}
 
-	static UILabel Label(Transform tParent, string sName)
-	{
-		return Scenes.Obj(tParent, sName, "UILabel").GetComponent<UILabel>();
-	}
-
 	static GameObject ChefShopHelp()
 	{
 		GameObject oPopup = Scenes.Obj("ChefShopHelpPopup", "ChefShopHelpPopup");
 		ChefShopHelpPopup oHelp = oPopup.GetComponent<ChefShopHelpPopup>();
-		oHelp.m_HeartsLabel = Label(oPopup.transform, "Hearts");
-		oHelp.m_CoinsLabel = Label(oPopup.transform, "Coins");
+		oHelp.m_HeartsLabel = Scenes.Label(oPopup.transform, "Hearts");
+		oHelp.m_CoinsLabel = Scenes.Label(oPopup.transform, "Coins");
 		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=cancelChefShopHelp");
 		return oPopup;
 	}
@@ -278,9 +273,9 @@ public static class CoinScenes
 	{
 		GameObject oEntry = Scenes.Obj("Entry", "UIOutfitRewardEntry");
 		UIOutfitRewardEntry oReward = oEntry.GetComponent<UIOutfitRewardEntry>();
-		oReward.m_OutfitName = Label(oEntry.transform, "OutfitName");
-		oReward.m_OutfitBonusQuantity = Label(oEntry.transform, "Bonus");
-		oReward.m_PlusSign = Label(oEntry.transform, "Plus");
+		oReward.m_OutfitName = Scenes.Label(oEntry.transform, "OutfitName");
+		oReward.m_OutfitBonusQuantity = Scenes.Label(oEntry.transform, "Bonus");
+		oReward.m_PlusSign = Scenes.Label(oEntry.transform, "Plus");
 		oReward.m_Checkmark = Scenes.Obj(oEntry.transform, "Checkmark");
 		return oEntry;
 	}
@@ -325,11 +320,11 @@ public static class CoinScenes
 		UIStarterPack oPack = oPopup.GetComponent<UIStarterPack>();
 		GameObject oEntry = Scenes.Obj(oPopup.transform, "Pack", "UICoinIAP");
 		oPack.m_IAPSetup = oEntry.GetComponent<UICoinIAP>();
-		oPack.m_IAPSetup.m_Title = Label(oEntry.transform, "Title");
-		oPack.m_IAPSetup.m_Quantity = Label(oEntry.transform, "Quantity");
-		oPack.m_IAPSetup.m_Price = Label(oEntry.transform, "Price");
-		oPack.m_ExtrasCount = Label(oPopup.transform, "ExtrasCount");
-		oPack.m_ExtrasMessage = Label(oPopup.transform, "ExtrasMessage");
+		oPack.m_IAPSetup.m_Title = Scenes.Label(oEntry.transform, "Title");
+		oPack.m_IAPSetup.m_Quantity = Scenes.Label(oEntry.transform, "Quantity");
+		oPack.m_IAPSetup.m_Price = Scenes.Label(oEntry.transform, "Price");
+		oPack.m_ExtrasCount = Scenes.Label(oPopup.transform, "ExtrasCount");
+		oPack.m_ExtrasMessage = Scenes.Label(oPopup.transform, "ExtrasMessage");
 		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ m_ClickCommand=buystarterpack");
 		Scenes.Obj(oPopup.transform, "Cancel", "UIButtonZ m_ClickCommand=cancelstarterpack");
 		return oPopup;
@@ -340,10 +335,10 @@ public static class CoinScenes
 	{
 		GameObject oPopup = Scenes.Obj("UICreditConfirmation", "UICreditConfirmation");
 		UICreditConfirmation oCredit = oPopup.GetComponent<UICreditConfirmation>();
-		oCredit.m_Title = Label(oPopup.transform, "Title");
-		oCredit.m_Description = Label(oPopup.transform, "Description");
+		oCredit.m_Title = Scenes.Label(oPopup.transform, "Title");
+		oCredit.m_Description = Scenes.Label(oPopup.transform, "Description");
 		oCredit.m_AmountParent = Scenes.Obj(oPopup.transform, "Amount");
-		oCredit.m_AmountLabel = Label(oCredit.m_AmountParent.transform, "AmountLabel");
+		oCredit.m_AmountLabel = Scenes.Label(oCredit.m_AmountParent.transform, "AmountLabel");
 		oCredit.m_Icon = Scenes.Obj(oPopup.transform, "Icon", "UISprite").GetComponent<UISprite>();
 		Scenes.Obj(oPopup.transform, "Ok", "UIButtonZ m_ClickCommand=creditconfirm_complete");
 		return oPopup;
@@ -354,10 +349,10 @@ public static class CoinScenes
 	{
 		GameObject oPopup = Scenes.Obj("UICoinPromotionOffer", "UIDynamicMessagePopup", "UICoinPromotionOffer");
 		UICoinPromotionOffer oOffer = oPopup.GetComponent<UICoinPromotionOffer>();
-		oOffer.m_AmountLabel = Label(oPopup.transform, "Amount");
-		oOffer.m_OldAmountLabel = Label(oPopup.transform, "OldAmount");
-		oOffer.m_BonusCoinsLabel = Label(oPopup.transform, "Bonus");
-		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
+		oOffer.m_AmountLabel = Scenes.Label(oPopup.transform, "Amount");
+		oOffer.m_OldAmountLabel = Scenes.Label(oPopup.transform, "OldAmount");
+		oOffer.m_BonusCoinsLabel = Scenes.Label(oPopup.transform, "Bonus");
+		oOffer.m_PriceLabel = Scenes.Label(oPopup.transform, "Price");
 		Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = "buy coin promotion offer now";
 		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=message_seen");
 		return oPopup;
@@ -369,10 +364,10 @@ public static class CoinScenes
 	{
 		GameObject oPopup = Scenes.Obj("UIOutfitSpecialOffer", "UIDynamicMessagePopup", "UIOutfitSpecialOffer");
 		UIOutfitSpecialOffer oOffer = oPopup.GetComponent<UIOutfitSpecialOffer>();
-		oOffer.m_PriceLabel = Label(oPopup.transform, "Price");
-		oOffer.m_PercentOffLabel = Label(oPopup.transform, "PercentOff");
-		oOffer.m_HeartsLabel = Label(oPopup.transform, "Hearts");
-		oOffer.m_CoinBonusLabel = Label(oPopup.transform, "CoinBonus");
+		oOffer.m_PriceLabel = Scenes.Label(oPopup.transform, "Price");
+		oOffer.m_PercentOffLabel = Scenes.Label(oPopup.transform, "PercentOff");
+		oOffer.m_HeartsLabel = Scenes.Label(oPopup.transform, "Hearts");
+		oOffer.m_CoinBonusLabel = Scenes.Label(oPopup.transform, "CoinBonus");
 		oOffer.m_BuyNowButton = Scenes.Obj(oPopup.transform, "Buy", "UIButtonZ");
 		oOffer.m_BuyNowButton.GetComponent<UIButtonZ>().m_ClickCommand = "buy special offer outfit now";
 		oOffer.m_ChefShopButton = Scenes.Obj(oPopup.transform, "ChefShop", "UIButtonZ");
@@ -389,7 +384,7 @@ public static class CoinScenes
 		UIDynamicSalePopup.Layout oLayout = new UIDynamicSalePopup.Layout { m_GameObject = Scenes.Obj(oPopup.transform, "OneProduct") };
 		oLayout.m_Slots = new List<UIDynamicSalePopup.Layout.Slot> { new UIDynamicSalePopup.Layout.Slot { m_SlotPrefab = (GameObject)Resources.Load("DynamicSaleItem"), m_Transform = oLayout.m_GameObject.transform } };
 		oSale.m_Layouts.Add(oLayout);
-		oSale.m_DynamicLabels.Add(new UIDynamicSalePopup.DynamicLabel { m_Key = "Title", m_Label = Label(oPopup.transform, "Title") });
+		oSale.m_DynamicLabels.Add(new UIDynamicSalePopup.DynamicLabel { m_Key = "Title", m_Label = Scenes.Label(oPopup.transform, "Title") });
 		oSale.m_CancelButton = Scenes.Obj(oPopup.transform, "Cancel", "UIButtonZ m_ClickCommand=cancel_sale").GetComponent<UIButtonZ>();
 		return oPopup;
 	}
@@ -398,8 +393,8 @@ public static class CoinScenes
 	{
 		GameObject oItem = Scenes.Obj("Item", "UIDynamicSaleItemSlot");
 		UIDynamicSaleItemSlot oSlot = oItem.GetComponent<UIDynamicSaleItemSlot>();
-		oSlot.m_PriceLabel = Label(oItem.transform, "Price");
-		oSlot.m_CoinIcons.Add(new UIDynamicSaleItemSlot.CoinIcon { m_GameObject = Scenes.Obj(oItem.transform, "Coins"), m_Key = "", m_AmountLabel = Label(oItem.transform, "Quantity") });
+		oSlot.m_PriceLabel = Scenes.Label(oItem.transform, "Price");
+		oSlot.m_CoinIcons.Add(new UIDynamicSaleItemSlot.CoinIcon { m_GameObject = Scenes.Obj(oItem.transform, "Coins"), m_Key = "", m_AmountLabel = Scenes.Label(oItem.transform, "Quantity") });
 		Scenes.Obj(oItem.transform, "Buy", "UIButtonZ m_ClickCommand=buy_sale_item").GetComponent<UIButtonZ>().m_Owner = oItem;
 		return oItem;
 	}

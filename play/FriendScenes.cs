@@ -47,7 +47,7 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("FriendSetting", () =>
 		{
 			GameObject oSetting = Friend(Scenes.Obj("FriendSetting", "UIFriendSetting"));
-			Scenes.Set(oSetting, "UIFriendSetting", "nameLabel", Scenes.Obj(oSetting.transform, "Name", "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oSetting, "UIFriendSetting", "nameLabel", Scenes.Label(oSetting.transform, "Name"));
 			UIToggle oShow = Scenes.Obj(oSetting.transform, "ShowPhoto", "UIToggle").GetComponent<UIToggle>();
 			oShow.onChange.Add(new EventDelegate(oSetting.GetComponent<UIFriendSetting>().onCheckboxToggled));
 			Scenes.Set(oSetting, "UIFriendSetting", "checkBox", oShow);
@@ -60,7 +60,7 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("BannerNotification", () =>
 		{
 			GameObject oBanner = Scenes.Obj("BannerNotification", "UIBannerNotification");
-			Scenes.Set(oBanner, "UIBannerNotification", "m_Msg", Scenes.Obj(oBanner.transform, "Msg", "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oBanner, "UIBannerNotification", "m_Msg", Scenes.Label(oBanner.transform, "Msg"));
 			return oBanner;
 		});
 		EngineLoop.AddToScene("init", Managers);
@@ -81,7 +81,7 @@ public static class FriendScenes
 		EngineLoop.RegisterResource("Share/ScoreScene", () =>
 		{
 			GameObject oScene = Scenes.Obj("ScoreScene", "PostGameScoreScene");
-			Scenes.Set(oScene, "PostGameScoreScene", "m_ScoreLabel", Scenes.Obj(oScene.transform, "Score", "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oScene, "PostGameScoreScene", "m_ScoreLabel", Scenes.Label(oScene.transform, "Score"));
 			return oScene;
 		});
 		EngineLoop.RegisterScene("levelend_score_share", () =>
@@ -152,8 +152,8 @@ public static class FriendScenes
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "friendsGrid", Scenes.Obj(oHasFriends.transform, "Grid", "UIGrid").GetComponent("UIGrid"));
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PrevButton", Scenes.Obj(oHasFriends.transform, "Prev", "UIButtonZ m_ClickCommand=prevpage"));
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NextButton", Scenes.Obj(oHasFriends.transform, "Next", "UIButtonZ m_ClickCommand=nextpage"));
-		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageCurrentLabel", Scenes.Obj(oHasFriends.transform, "Page", "UILabel").GetComponent<UILabel>());
-		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageMaxLabel", Scenes.Obj(oHasFriends.transform, "Pages", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageCurrentLabel", Scenes.Label(oHasFriends.transform, "Page"));
+		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_PageMaxLabel", Scenes.Label(oHasFriends.transform, "Pages"));
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_HasFriends", oHasFriends);
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_NoFriends", Scenes.Obj(t, "NoFriends"));
 		Scenes.Set(oUI, "UIFacebookFriendSettings", "m_LoadingIcon", Scenes.Obj(t, "Loading"));
@@ -179,8 +179,8 @@ public static class FriendScenes
 	{
 		GameObject oFriend = Friend(Scenes.Obj("HighScoreFriend", "UIHighScoreFriend"));
 		Transform t = oFriend.transform;
-		Scenes.Set(oFriend, "UIHighScoreFriend", "rankLabel", Scenes.Obj(t, "Rank", "UILabel").GetComponent<UILabel>());
-		Scenes.Set(oFriend, "UIHighScoreFriend", "scoreLabel", Scenes.Obj(t, "Score", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oFriend, "UIHighScoreFriend", "rankLabel", Scenes.Label(t, "Rank"));
+		Scenes.Set(oFriend, "UIHighScoreFriend", "scoreLabel", Scenes.Label(t, "Score"));
 		GameObject oInvite = Scenes.Obj(t, "Invite");
 		Scenes.Set(oFriend, "UIHighScoreFriend", "inviteRoot", oInvite);
 		Scenes.Obj(oInvite.transform, "Button", "UIButtonZ m_ClickCommand=invitehighscorefriend").GetComponent<UIButtonZ>().m_Owner = oFriend;
@@ -195,7 +195,7 @@ public static class FriendScenes
 		Transform t = oUI.transform;
 		UIInviteFriends oInvite = oUI.GetComponent<UIInviteFriends>();
 		Scenes.Set(oUI, "UIInviteFriends", "friendGiftPrefab", Resources.Load("InviteFriendItem") as GameObject);
-		Scenes.Set(oUI, "UIInviteFriends", "title", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIInviteFriends", "title", Scenes.Label(t, "Title"));
 		Scenes.Set(oUI, "UIInviteFriends", "SelectAllToggle", Scenes.Obj(t, "SelectAll", "UIToggle").GetComponent<UIToggle>());
 		foreach (string sPart in new[] { "AllFriendsTab", "GameFriendsTab", "loadingIcon" })
 		{
@@ -220,7 +220,7 @@ public static class FriendScenes
 	{
 		GameObject oItem = Scenes.Obj("InviteFriendItem", "UIInviteFriendItem");
 		Transform t = oItem.transform;
-		Scenes.Set(oItem, "UIInviteFriendItem", "m_NameLabel", Scenes.Obj(t, "Name", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oItem, "UIInviteFriendItem", "m_NameLabel", Scenes.Label(t, "Name"));
 		Scenes.Set(oItem, "UIInviteFriendItem", "m_FacebookIcon", Scenes.Obj(t, "Photo", "UITexture").GetComponent("UITexture"));
 		foreach (string sPart in new[] { "m_LoadingRoot", "m_GateIcon", "m_HeartIcon" })
 		{
@@ -239,7 +239,7 @@ public static class FriendScenes
 		Transform t = oUI.transform;
 		Scenes.Set(oUI, "UIReceiveAppRequests", "friendGiftPrefab", Resources.Load("FriendGift") as GameObject);
 		Scenes.Set(oUI, "UIReceiveAppRequests", "grid", Scenes.Obj(t, "Grid", "UIGrid").GetComponent("UIGrid"));
-		Scenes.Set(oUI, "UIReceiveAppRequests", "m_Title", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIReceiveAppRequests", "m_Title", Scenes.Label(t, "Title"));
 		Scenes.Set(oUI, "UIReceiveAppRequests", "centerLabel", Scenes.Obj(t, "CenterLabel", "UILabel"));
 		foreach (string sGroup in new[] { "noMessagesGroup", "noMessagesFriendsGroup", "newGiftsGroup", "newRequestsGroup", "newGiftsAndRequestsGroup", "loginGroup", "friendsStatsButton", "loadingIcon", "m_InviteButton" })
 		{
@@ -264,7 +264,7 @@ public static class FriendScenes
 		Transform t = oGift.transform;
 		foreach (string sLabel in new[] { "titleLabel", "descriptionLabel" })
 		{
-			Scenes.Set(oGift, "UIFriendGift", sLabel, Scenes.Obj(t, sLabel, "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oGift, "UIFriendGift", sLabel, Scenes.Label(t, sLabel));
 		}
 		foreach (string sGroup in new[] { "giftHearts", "giftGate", "fulfilledGroup", "inventoryFullGroup", "inventoryNotFullGroup" })
 		{
@@ -273,7 +273,7 @@ public static class FriendScenes
 		GameObject oUnfulfilled = Scenes.Obj(t, "unfulfilledGroup");
 		Scenes.Set(oGift, "UIFriendGift", "unfulfilledGroup", oUnfulfilled);
 		GameObject oButton = Scenes.Obj(oUnfulfilled.transform, "Button", "UIButtonZ m_ClickCommand=fulfillrequest");
-		Scenes.Set(oGift, "UIFriendGift", "buttonLabel", Scenes.Obj(oButton.transform, "Label", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oGift, "UIFriendGift", "buttonLabel", Scenes.Label(oButton.transform, "Label"));
 		return oGift;
 	}
 
@@ -322,8 +322,8 @@ public static class FriendScenes
 	{
 		GameObject oUI = Scenes.Obj("ContinueUI", "UIStoryStopShare");
 		Transform t = oUI.transform;
-		Scenes.Set(oUI, "UIStoryStopShare", "m_TitleLabel", Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>());
-		Scenes.Set(oUI, "UIStoryStopShare", "m_StarLabel", Scenes.Obj(t, "Stars", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oUI, "UIStoryStopShare", "m_TitleLabel", Scenes.Label(t, "Title"));
+		Scenes.Set(oUI, "UIStoryStopShare", "m_StarLabel", Scenes.Label(t, "Stars"));
 		GameObject oStar2 = Scenes.Obj(t, "Star2");
 		GameObject oStar3 = Scenes.Obj(t, "Star3");
 		oStar2.SetActive(false);

@@ -113,8 +113,8 @@ public static class MapScenes
 	{
 		GameObject oPopup = Scenes.Obj("UINoMoreLivesPopup", "UINoMoreLivesPopup");
 		Transform t = oPopup.transform;
-		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_CurLives", Scenes.Obj(t, "CurLives", "UILabel").GetComponent<UILabel>());
-		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_LivesFullTimerLabel", Scenes.Obj(t, "LivesFullTimer", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_CurLives", Scenes.Label(t, "CurLives"));
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_LivesFullTimerLabel", Scenes.Label(t, "LivesFullTimer"));
 		Scenes.Set(oPopup, "UINoMoreLivesPopup", "livesTimer", Scenes.Obj(t, "LivesTimer"));
 		Scenes.Set(oPopup, "UINoMoreLivesPopup", "cancelButton", Button(t, "cancel lives"));
 		foreach (string sCommand in new[] { "buy lives", "confirmBuyGoldenHeart_1", "ask friend", "photoLife" })
@@ -159,7 +159,7 @@ public static class MapScenes
 		}
 		Scenes.Set(oNode, "MapNode", "m_Stars", oStars);
 		Scenes.Set(oNode, "MapNode", "m_Lock", Scenes.Obj(t, "Lock"));
-		Scenes.Set(oNode, "MapNode", "m_LevelNumber", Scenes.Obj(t, "LevelNumber", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oNode, "MapNode", "m_LevelNumber", Scenes.Label(t, "LevelNumber"));
 		Scenes.Set(oNode, "MapNode", "m_ButtonZ", Scenes.Obj(t, "Button", "UIButtonZ m_ClickCommand=mapnode", "BoxCollider").GetComponent("UIButtonZ"));
 		Scenes.Set(oNode, "MapNode", "childRoot", Scenes.Obj(t, "ChildRoot"));
 		return oNode;
@@ -205,7 +205,7 @@ public static class MapScenes
 		Transform t = oPopup.transform;
 		foreach (string sLabel in new[] { "m_TitleLabel", "m_DescriptionLabel", "m_DescriptionLabel2", "m_PrizeLabel" })
 		{
-			Scenes.Set(oPopup, "UITreasurePopup", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oPopup, "UITreasurePopup", sLabel, Scenes.Label(t, sLabel.Substring(2)));
 		}
 		Scenes.Set(oPopup, "UITreasurePopup", "m_Locked", Scenes.Obj(t, "Locked"));
 		Scenes.Set(oPopup, "UITreasurePopup", "m_Unlocked", Scenes.Obj(t, "Unlocked"));
@@ -231,7 +231,7 @@ public static class MapScenes
 		Scenes.Set(oPopup, "UILoginRewards", "m_DailyRewards", oGrid.GetComponent<UIGrid>());
 		Scenes.Set(oPopup, "UILoginRewards", "dailyRewardPrefab", Resources.Load("UIDailyReward") as GameObject);
 		Scenes.Set(oPopup, "UILoginRewards", "m_OkButtonObj", Button(t, "cancelloginrewards").gameObject);
-		Scenes.Set(oPopup, "UILoginRewards", "m_OkButton", Scenes.Obj(t, "OkLabel", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UILoginRewards", "m_OkButton", Scenes.Label(t, "OkLabel"));
 		Scenes.Set(oPopup, "UILoginRewards", "m_CancelButton", Button(t, "cancelloginrewards").gameObject);
 		Scenes.Set(oPopup, "UILoginRewards", "m_NotConnectedLabel", Scenes.Obj(t, "NotConnected"));
 		Scenes.Set(oPopup, "UILoginRewards", "m_TimeoutObj", Scenes.Obj(t, "Timeout"));
@@ -243,8 +243,8 @@ public static class MapScenes
 	{
 		GameObject oDay = Scenes.Obj("DailyReward", "UIDailyReward");
 		Transform t = oDay.transform;
-		Scenes.Set(oDay, "UIDailyReward", "m_DayLabel", Scenes.Obj(t, "Day", "UILabel").GetComponent<UILabel>());
-		Scenes.Set(oDay, "UIDailyReward", "m_Quantity", Scenes.Obj(t, "Quantity", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oDay, "UIDailyReward", "m_DayLabel", Scenes.Label(t, "Day"));
+		Scenes.Set(oDay, "UIDailyReward", "m_Quantity", Scenes.Label(t, "Quantity"));
 		foreach (string sPart in new[] { "m_Coin", "m_Highlight", "m_Check" })
 		{
 			Scenes.Set(oDay, "UIDailyReward", sPart, Scenes.Obj(t, sPart.Substring(2)));
@@ -270,7 +270,7 @@ public static class MapScenes
 		Transform t = oItem.transform;
 		foreach (string sLabel in new[] { "m_ChapterNameLabel", "m_StarCountLabel", "m_ChapterNumberLabel", "m_FirstLevelNumberLabel" })
 		{
-			Scenes.Set(oItem, "UIMapNavigationChapterItem", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oItem, "UIMapNavigationChapterItem", sLabel, Scenes.Label(t, sLabel.Substring(2)));
 		}
 		UIMapNavigationChapterItem oScript = oItem.GetComponent<UIMapNavigationChapterItem>();
 		Scenes.Obj(t, "chapter", "UIButton", "BoxCollider").GetComponent<UIButton>().onClick.Add(new EventDelegate(oScript.OnClicked));
@@ -305,7 +305,7 @@ public static class MapScenes
 		Scenes.Set(oPopup, "UIScratcherPopup", "m_AmbientScratchFX", Scenes.Obj("ScratchFX", "ParticleSystem"));
 		foreach (string sLabel in new[] { "m_HintLabel", "m_ConnectionLabel", "m_ScratcherNumber" })
 		{
-			Scenes.Set(oPopup, "UIScratcherPopup", sLabel, Scenes.Obj(t, sLabel.Substring(2), "UILabel").GetComponent<UILabel>());
+			Scenes.Set(oPopup, "UIScratcherPopup", sLabel, Scenes.Label(t, sLabel.Substring(2)));
 		}
 		return oPopup;
 	}
@@ -330,7 +330,7 @@ public static class MapScenes
 		Scenes.Set(oNode, "UIScratcherNode", "m_BadgeWidget", Scenes.Obj(t, "Badge", "UIWidget").GetComponent<UIWidget>());
 		Scenes.Set(oNode, "UIScratcherNode", "m_GiftPanel", Scenes.Obj(t, "GiftPanel", "UIPanel").GetComponent<UIPanel>());
 		Scenes.Set(oNode, "UIScratcherNode", "m_RewardSpawnMarker", Scenes.Obj(t, "RewardSpawn").transform);
-		Scenes.Set(oNode, "UIScratcherNode", "m_TempCounter", Scenes.Obj(t, "Scratches", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oNode, "UIScratcherNode", "m_TempCounter", Scenes.Label(t, "Scratches"));
 		return oNode;
 	}
 

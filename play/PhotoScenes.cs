@@ -27,7 +27,7 @@ public static class PhotoScenes
 		{
 			GameObject oButton = Button(oMapHud, "showlocalfriendslist", "UILocalFriendButton");
 			oButton.GetComponent<UILocalFriendButton>().badgeRoot = Scenes.Obj(oButton.transform, "Badge");
-			oButton.GetComponent<UILocalFriendButton>().m_BadgeLabel = Scenes.Obj(oButton.transform, "BadgeCount", "UILabel").GetComponent<UILabel>();
+			oButton.GetComponent<UILocalFriendButton>().m_BadgeLabel = Scenes.Label(oButton.transform, "BadgeCount");
 		});
 	}
 
@@ -95,7 +95,7 @@ public static class PhotoScenes
 		{
 			oFriends.m_Friends.Add(Child(oList, "Friend" + i));
 		}
-		oFriends.m_FriendCount = Scenes.Obj(oList.transform, "FriendCount", "UILabel").GetComponent<UILabel>();
+		oFriends.m_FriendCount = Scenes.Label(oList.transform, "FriendCount");
 		oFriends.m_FriendReward = Child(oList, "FriendReward");
 		Child(oList, "Buttons", "backbutton", "localfriendlistshare", "showHelp");
 	}
@@ -105,7 +105,7 @@ public static class PhotoScenes
 	{
 		GameObject oDialog = Scenes.Obj("FTUE", "UITutorialDialog", "TweenScale");
 		UITutorialDialog oTutorial = oDialog.GetComponent<UITutorialDialog>();
-		oTutorial.m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+		oTutorial.m_InstructionLabel = Scenes.Label(oDialog.transform, "Instruction");
 		oTutorial.m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "ZenneRix");
 		return oDialog;
 	}
@@ -127,7 +127,7 @@ public static class PhotoScenes
 		oPhotoBooth.m_RenderQueueOverride = Scenes.Obj(oBooth.transform, "RenderQueue", "RenderQueueOverride").GetComponent<RenderQueueOverride>();
 		oPhotoBooth.m_BoothEntranceAnim = Scenes.Obj(oBooth.transform, "Entrance", "Animation").GetComponent<Animation>();
 		oPhotoBooth.m_BoothEntranceAnim.clip = new AnimationClip { name = "BoothEntrance", length = 0.5f };
-		oPhotoBooth.TitleLabel = Scenes.Obj(oBooth.transform, "Title", "UILabel").GetComponent<UILabel>();
+		oPhotoBooth.TitleLabel = Scenes.Label(oBooth.transform, "Title");
 		oPhotoBooth.m_TakeOrChoose = Child(oBooth, "TakeOrChoose", "take_or_choose_takephoto", "take_or_choose_chooseexisting");
 		oPhotoBooth.m_TakePictureUI = Child(oBooth, "TakePicture", "snap", "cancelpicture");
 		oPhotoBooth.m_ConfirmPictureUI = Child(oBooth, "ConfirmPicture", "finishcrop", "retake");

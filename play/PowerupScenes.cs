@@ -125,7 +125,7 @@ public static class PowerupScenes
 		EngineLoop.RegisterResource("Powerups/ExtraMovesIcon", () =>
 		{
 			GameObject oIcon = Scenes.Obj("ExtraMovesIcon", "GiveAwayIcon m_eGiftType=PowerupExtraMoves", "GiveAwayExtraMoves");
-			oIcon.GetComponent<GiveAwayExtraMoves>().m_NumberOfMovesLabel = Scenes.Obj(oIcon.transform, "Moves", "UILabel").GetComponent<UILabel>();
+			oIcon.GetComponent<GiveAwayExtraMoves>().m_NumberOfMovesLabel = Scenes.Label(oIcon.transform, "Moves");
 			return oIcon;
 		});
 		EngineLoop.RegisterResource("Powerups/ExtraMovesPregame", () =>
@@ -133,10 +133,10 @@ public static class PowerupScenes
 			GameObject oPres = Presentation("ExtraMovesPregame", "PowerupSetupExtraMoves");
 			PowerupSetupExtraMoves oSetup = oPres.GetComponent<PowerupSetupExtraMoves>();
 			oSetup.m_MainDisplayGroup = Scenes.Obj(oPres.transform, "Display");
-			oSetup.m_ExtraMovesLabel = Scenes.Obj(oSetup.m_MainDisplayGroup.transform, "ExtraMoves", "UILabel").GetComponent<UILabel>();
+			oSetup.m_ExtraMovesLabel = Scenes.Label(oSetup.m_MainDisplayGroup.transform, "ExtraMoves");
 			oSetup.m_ImpactPrefab = Scenes.Obj("Impact");
 			oSetup.m_PopPrefab = Scenes.Obj("Pop", "UIExtraMovesPop");
-			oSetup.m_PopPrefab.GetComponent<UIExtraMovesPop>().m_Label = Scenes.Obj(oSetup.m_PopPrefab.transform, "Label", "UILabel").GetComponent<UILabel>();
+			oSetup.m_PopPrefab.GetComponent<UIExtraMovesPop>().m_Label = Scenes.Label(oSetup.m_PopPrefab.transform, "Label");
 			return oPres;
 		});
 		EngineLoop.AddToResource("UIPrePostGame", o =>
@@ -146,7 +146,7 @@ public static class PowerupScenes
 			oUI.m_Powerups = new[] { Scenes.Obj(t, "PowerupSlot0").transform };
 			oUI.m_PowerupButton = Scenes.Obj("PregamePowerup", "UIPowerup");
 			UIPowerup oPowerup = oUI.m_PowerupButton.GetComponent<UIPowerup>();
-			oPowerup.m_PowerupName = Scenes.Obj(oUI.m_PowerupButton.transform, "Name", "UILabel").GetComponent<UILabel>();
+			oPowerup.m_PowerupName = Scenes.Label(oUI.m_PowerupButton.transform, "Name");
 			oPowerup.m_UnlockPresentation = Scenes.Obj(oUI.m_PowerupButton.transform, "Unlock", "UIPowerupUnlock");
 			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle = Scenes.Obj(oPowerup.m_UnlockPresentation.transform, "UnlockParticle");
 			oPowerup.m_UnlockPresentation.GetComponent<UIPowerupUnlock>().m_UnlockParticle.SetActive(false);
@@ -164,7 +164,7 @@ public static class PowerupScenes
 		GameObject oButton = Scenes.Obj(sName, sCommand != null ? "UIButtonZ m_ClickCommand=" + sCommand : "UIPowerupButton", "UIPowerupButton");
 		UIPowerupButton oUI = oButton.GetComponent<UIPowerupButton>();
 		oUI.m_CountParent = Scenes.Obj(oButton.transform, "CountParent");
-		oUI.m_CountLabel = Scenes.Obj(oUI.m_CountParent.transform, "Count", "UILabel").GetComponent<UILabel>();
+		oUI.m_CountLabel = Scenes.Label(oUI.m_CountParent.transform, "Count");
 		oUI.m_ExtraInfoParent = Scenes.Obj(oButton.transform, "ExtraInfo");
 		oUI.m_Locked = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Locked");
 		oUI.m_Plus = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Plus");
@@ -177,8 +177,8 @@ public static class PowerupScenes
 		GameObject oSlot = Scenes.Obj("HUDPowerup", "UIPowerup");
 		Scenes.Obj(oSlot.transform, "Use", "UIButtonZ m_ClickCommand=InGamePowerup");
 		UIPowerup oUI = oSlot.GetComponent<UIPowerup>();
-		oUI.m_PowerupName = Scenes.Obj(oSlot.transform, "Name", "UILabel").GetComponent<UILabel>();
-		oUI.priceLabel = Scenes.Obj(oSlot.transform, "Price", "UILabel").GetComponent<UILabel>();
+		oUI.m_PowerupName = Scenes.Label(oSlot.transform, "Name");
+		oUI.priceLabel = Scenes.Label(oSlot.transform, "Price");
 		return oSlot;
 	}
 
@@ -187,9 +187,9 @@ public static class PowerupScenes
 	{
 		GameObject oConfirm = Scenes.Obj("PowerupConfirm", "UIPowerup m_DontSpawnButtonInstance=true");
 		UIPowerup oUI = oConfirm.GetComponent<UIPowerup>();
-		oUI.m_PowerupName = Scenes.Obj(oConfirm.transform, "Name", "UILabel").GetComponent<UILabel>();
-		oUI.m_Desc = Scenes.Obj(oConfirm.transform, "Desc", "UILabel").GetComponent<UILabel>();
-		oUI.priceLabel = Scenes.Obj(oConfirm.transform, "Price", "UILabel").GetComponent<UILabel>();
+		oUI.m_PowerupName = Scenes.Label(oConfirm.transform, "Name");
+		oUI.m_Desc = Scenes.Label(oConfirm.transform, "Desc");
+		oUI.priceLabel = Scenes.Label(oConfirm.transform, "Price");
 		Scenes.Obj(oConfirm.transform, "Buy", "UIButtonZ m_ClickCommand=confirmBuyPowerup");
 		Scenes.Obj(oConfirm.transform, "Cancel", "UIButtonZ m_ClickCommand=cancelbuypowerup");
 		return oConfirm;
@@ -217,7 +217,7 @@ public static class PowerupScenes
 	{
 		GameObject oScreen = Scenes.Obj("PowerupActivationScreen", "UIPowerupActivationScreen", "UIHammerDialog");
 		UIPowerupActivationScreen oUI = oScreen.GetComponent<UIPowerupActivationScreen>();
-		oUI.m_Label = Scenes.Obj(oScreen.transform, "Hint", "UILabel").GetComponent<UILabel>();
+		oUI.m_Label = Scenes.Label(oScreen.transform, "Hint");
 		oUI.m_CancelButton = Scenes.Obj(oScreen.transform, "Cancel", "UIButtonZ");
 		oUI.m_CancelButton.GetComponent<UIButtonZ>().m_ClickCommand = "powerup cancel";
 		oScreen.GetComponent<UIHammerDialog>().m_Dialog = Scenes.Obj(oScreen.transform, "HammerDialog");

@@ -122,7 +122,7 @@ public static class PuzzleScenes
 		oUI.m_Block = Scenes.Obj(oIce.transform, "Block").transform;
 		oUI.m_Character = Scenes.Obj(oIce.transform, "Character").transform;
 		oUI.m_AnimationParent = Scenes.Obj(oIce.transform, "Anim", "Animation");
-		oUI.m_HitsLabel = Scenes.Obj(oIce.transform, "Hits", "UILabel").GetComponent<UILabel>();
+		oUI.m_HitsLabel = Scenes.Label(oIce.transform, "Hits");
 		oUI.m_AnchorBottomLeft = Scenes.Obj(oIce.transform, "BottomLeft").transform;
 		return oIce;
 	}
@@ -132,7 +132,7 @@ public static class PuzzleScenes
 	{
 		GameObject oDialog = Scenes.Obj("FTUEInstructions", "UITutorialDialog");
 		UITutorialDialog oUI = oDialog.GetComponent<UITutorialDialog>();
-		oUI.m_InstructionLabel = Scenes.Obj(oDialog.transform, "Instruction", "UILabel").GetComponent<UILabel>();
+		oUI.m_InstructionLabel = Scenes.Label(oDialog.transform, "Instruction");
 		oUI.m_defaultZenneRixBuilder = Scenes.Obj(oDialog.transform, "Chef");
 		oUI.m_defaultZenneRixBuilder.SetActive(false);
 		return oDialog;
@@ -184,19 +184,19 @@ public static class PuzzleScenes
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.KeyForLockGroup] = Scenes.Obj("KeyForLockGroup", "PuzzlePieceMod m_Type=LockGroup", "LockGroup").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.LockAddOn] = Scenes.Obj("LockAddOn", "PuzzlePieceMod m_Type=LockAddOn", "LockGroup").GetComponent<PuzzlePieceMod>();
 		GameObject oGreaseBomb = Scenes.Obj("GreaseBomb", "PuzzlePieceMod m_Type=GreaseBomb", "GreaseBomb");
-		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_NumberLabel", Scenes.Obj(oGreaseBomb.transform, "Number", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_NumberLabel", Scenes.Label(oGreaseBomb.transform, "Number"));
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_IntenseFXChild", Scenes.Obj(oGreaseBomb.transform, "IntenseFX"));
 		Scenes.Set(oGreaseBomb, "GreaseBomb", "m_StartFXChild", Scenes.Obj(oGreaseBomb.transform, "StartFX"));
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.GreaseBomb] = oGreaseBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_Special = new[] { Scenes.Obj("Fire", "PuzzleBoardMod"), Scenes.Obj("PendingJello", "PuzzleBoardMod") };
 		GameObject oJelloBomb = Scenes.Obj("JelloBomb", "PuzzlePieceMod m_Type=JelloBomb", "JelloBomb");
-		Scenes.Set(oJelloBomb, "JelloBomb", "m_CountdownLabel", Scenes.Obj(oJelloBomb.transform, "Countdown", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oJelloBomb, "JelloBomb", "m_CountdownLabel", Scenes.Label(oJelloBomb.transform, "Countdown"));
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.JelloBomb] = oJelloBomb.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.Jello] = Scenes.Obj("Jello", "PuzzlePieceMod m_Type=Jello", "Jello").GetComponent<PuzzlePieceMod>();
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb] = PieceBomb("PieceBomb");
 		BoilingPot(oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.PieceBomb].transform);
 		GameObject oToGoBox = Scenes.Obj("ToGoBox", "PuzzlePieceMod m_Type=ToGoBox", "ToGoBox");
-		Scenes.Set(oToGoBox, "ToGoBox", "m_HitCountLabel", Scenes.Obj(oToGoBox.transform, "Hits", "UILabel").GetComponent<UILabel>());
+		Scenes.Set(oToGoBox, "ToGoBox", "m_HitCountLabel", Scenes.Label(oToGoBox.transform, "Hits"));
 		Scenes.Set(oToGoBox, "ToGoBox", "m_DisplayPuzzlePieceMarker", Scenes.Obj(oToGoBox.transform, "Marker").transform);
 		oGameRes.m_PieceAddOns[(int)PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox] = oToGoBox.GetComponent<PuzzlePieceMod>();
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "PieceBomb", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.PieceBomb }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post });
@@ -270,7 +270,7 @@ public static class PuzzleScenes
 	{
 		GameObject oPop = Scenes.Obj("ScorePop", "TweenPosition", "TweenScale");
 		UIScorePop oUI = oPop.AddComponent<UIScorePop>();
-		oUI.m_ScoreLabel = Scenes.Obj(oPop.transform, "Label", "UILabel").GetComponent<UILabel>();
+		oUI.m_ScoreLabel = Scenes.Label(oPop.transform, "Label");
 		oUI.m_TweenPos = oPop.GetComponent<TweenPosition>();
 		oUI.m_TweenScale = oPop.GetComponent<TweenScale>();
 		oUI.m_ParticlePop = Scenes.Obj("Pop", "ParticlePop").GetComponent<ParticlePop>();
@@ -287,7 +287,7 @@ public static class PuzzleScenes
 	{
 		GameObject oBanner = Scenes.Obj("UIObjectiveBanner", "UIObjectiveBanner");
 		UIObjectiveBanner oUI = oBanner.GetComponent<UIObjectiveBanner>();
-		oUI.m_Quantity = Scenes.Obj(oBanner.transform, "Quantity", "UILabel").GetComponent<UILabel>();
+		oUI.m_Quantity = Scenes.Label(oBanner.transform, "Quantity");
 		oUI.m_IconAnchor = Scenes.Obj(oBanner.transform, "IconAnchor").transform;
 		oUI.m_PrefabScore = Scenes.Obj(oBanner.transform, "ScoreIcon");
 		Scenes.Obj(oBanner.transform, "SlideIn", "TweenPosition duration=0.5");
@@ -301,9 +301,9 @@ public static class PuzzleScenes
 	{
 		GameObject oHud = Scenes.Obj("GameHUD");
 		UIGameHUD oUI = oHud.AddComponent<UIGameHUD>();
-		oUI.m_Score = Scenes.Obj(oHud.transform, "Score", "UILabel").GetComponent<UILabel>();
-		oUI.m_Moves = Scenes.Obj(oHud.transform, "Moves", "UILabel").GetComponent<UILabel>();
-		oUI.m_MovesDesc = Scenes.Obj(oHud.transform, "MovesDesc", "UILabel").GetComponent<UILabel>();
+		oUI.m_Score = Scenes.Label(oHud.transform, "Score");
+		oUI.m_Moves = Scenes.Label(oHud.transform, "Moves");
+		oUI.m_MovesDesc = Scenes.Label(oHud.transform, "MovesDesc");
 		oUI.m_StarMeter = Scenes.Obj(oHud.transform, "StarMeter", "UISlider").GetComponent<UISlider>();
 		GameObject oGoal = Scenes.Obj(oHud.transform, "Goal");
 		Scenes.Obj(oGoal.transform, "GoalLabel", "UILabel");
@@ -354,7 +354,7 @@ public static class PuzzleScenes
 		oUI.m_Success = Scenes.Obj(t, "Success");
 		oUI.m_Fail = Scenes.Obj(t, "Fail");
 		Scenes.Obj(oUI.m_Fail.transform, "Lives", "UILabel", "UIConnector m_ProcessType=LivesCountUpdated m_UpdateRate=0.5");
-		oUI.m_scoreLabel = Scenes.Obj(t, "Score", "UILabel").GetComponent<UILabel>();
+		oUI.m_scoreLabel = Scenes.Label(t, "Score");
 		oUI.m_Stars = new Transform[3];
 		for (int i = 0; i < 3; i++)
 		{
@@ -373,19 +373,19 @@ public static class PuzzleScenes
 		GameObject oPopup = Popup("UIOutOfMoves", "UIOutOfMoves", "OutOfMovesPlayOn", "OutOfMovesQuit");
 		UIOutOfMoves oUI = oPopup.GetComponent<UIOutOfMoves>();
 		Transform t = oPopup.transform;
-		oUI.m_Title = Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>();
+		oUI.m_Title = Scenes.Label(t, "Title");
 		oUI.m_CollectibleLocators = new Transform[0];
 		oUI.m_BuyMovesButtonGroup = new UIOutOfMoves.ButtonGroup { m_GameObject = Scenes.Obj(t, "BuyMoves") };
 		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal = new UIOutOfMoves.ButtonGroup.ButtonData { m_GameObject = oUI.m_BuyMovesButtonGroup.m_GameObject };
-		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_CostLabel = Scenes.Obj(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Cost", "UILabel").GetComponent<UILabel>();
-		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_QuantityLabel = Scenes.Obj(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Quantity", "UILabel").GetComponent<UILabel>();
+		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_CostLabel = Scenes.Label(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Cost");
+		oUI.m_BuyMovesButtonGroup.m_BuyButtonNormal.m_QuantityLabel = Scenes.Label(oUI.m_BuyMovesButtonGroup.m_GameObject.transform, "Quantity");
 		return oPopup;
 	}
 
 	static UnityEngine.Object QuitConfirm()
 	{
 		GameObject oPopup = Popup("UIQuitConfirm", "UIQuitConfirmScreen", "quit confirm", "quit cancel");
-		oPopup.GetComponent<UIQuitConfirmScreen>().m_TitleLabel = Scenes.Obj(oPopup.transform, "Title", "UILabel").GetComponent<UILabel>();
+		oPopup.GetComponent<UIQuitConfirmScreen>().m_TitleLabel = Scenes.Label(oPopup.transform, "Title");
 		return oPopup;
 	}
 

@@ -163,6 +163,12 @@ public static class Scenes
 
 	#region Reading a scene
 
+	// a label of that name under the object
+	public static UILabel Label(Transform tParent, string sName)
+	{
+		return Obj(tParent, sName, "UILabel").GetComponent<UILabel>();
+	}
+
 	public static GameObject Obj(string sName, params string[] aComponents)
 	{
 		return Obj(null, sName, aComponents);

@@ -71,8 +71,8 @@ public static class SettingsScenes
 		GameObject oPopup = Scenes.Obj("UICrossPromotionsPopup", "UICrossPromotionsPopup");
 		UICrossPromotionsPopup oUI = oPopup.GetComponent<UICrossPromotionsPopup>();
 		Transform t = oPopup.transform;
-		oUI.m_Title = Scenes.Obj(t, "Title", "UILabel").GetComponent<UILabel>();
-		oUI.m_BottomText = Scenes.Obj(t, "Text", "UILabel").GetComponent<UILabel>();
+		oUI.m_Title = Scenes.Label(t, "Title");
+		oUI.m_BottomText = Scenes.Label(t, "Text");
 		GameObject oGroup = Scenes.Obj(t, "Fullsize");
 		GameObject oApp = Scenes.Obj(oGroup.transform, "App", "UITexture", "UIButtonMessage functionName=OnFirstSelected");
 		Scenes.Set(oApp, "UIButtonMessage", "target", oPopup);
