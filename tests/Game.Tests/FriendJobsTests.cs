@@ -208,6 +208,30 @@ public class FriendJobsTests
 		ParseServer.Stop();
 	}
 
+	// a friend's gift of coins taken with its own button (fulfillrequest): credited once, removed, and with nothing
+	// left the messages close
+	[Fact]
+	public void AGiftsOwnButtonCollectsItOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FacebookSettings.AppId = "app-1";
+		FB.GraphAnswers["/me/apprequests"] = "{\"data\":[{\"id\":\"r1\",\"message\":\"coins\",\"from\":{\"id\":\"10002\",\"name\":\"F0 Ray\"}," +
+			"\"application\":{\"id\":\"app-1\"},\"created_time\":\"2026-12-10T10:00:00\",\"data\":\"{\\\"Coins\\\":50,\\\"isrequest\\\":false}\"}]}";
+		LogInWithFriendsToMap(1);
+		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.getNumUnreadApprequests() == 1, 1200));
+		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+
+		Scenes.Click("apprequests");
+		Assert.True(EngineLoop.RunUntil(() => Active("fulfillrequest"), 600));
+		Scenes.Click("fulfillrequest");
+		EngineLoop.RunFrames(30);
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(0, zFriendFlixUser.getNumUnreadApprequests());
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIReceiveAppRequests>() == null, 300));
+		Assert.Equal(nCoins + 50, zFriendFlixUser.coins(zCurrentUser.instance));
+		ParseServer.Stop();
+	}
+
 	// the map's high scores for the level at hand: the friends' and the player's scores, best first (the player
 	// first among no scores); a friend who doesn't play yet gets an invite
 	[Fact]
