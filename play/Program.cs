@@ -38,6 +38,7 @@ public static class Program
 				case "at": At(sArg); break;
 				case "tap": GameObject.Find(sArg)?.SendMessage("OnClick"); Frames(30); break;
 				case "pause": EngineLoop.SendApplicationPause(sArg != "end"); Frames(30); break;
+				case "relaunch": Scenes.Start(); Frames(START_FRAMES); break;
 				case "wait": Frames(int.Parse(sArg)); break;
 				case "state": Console.WriteLine("state: " + Scenes.GameState()); break;
 				case "calls": foreach (string sCall in Upsight.Calls.Concat(KontagentBinding.Calls)) Console.WriteLine("call: " + sCall); break;

@@ -24,7 +24,9 @@ public static class SettingsScenes
 	{
 		RenrobexAndroidPlugin.Install();
 		EngineLoop.AddToScene("boot", () => { Audio(); Services(); });
-		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); });
+		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_SurveyPopup", "SurveyPopup"); });
+		EngineLoop.RegisterResource("SurveyPopup", SurveyPopup);
+		EngineLoop.RegisterResource("RateAppPopup", RateAppPopup);
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
 		{
 			GameObject oDisplay = Scenes.Obj("SettingsChangeDisplay", "UISettingsChangeDisplay");
@@ -43,6 +45,11 @@ public static class SettingsScenes
 	// after the puzzle's scene and prefabs: the round's rating, and the popups of the out-of-lives flow
 	public static void RegisterPuzzleParts()
 	{
+		EngineLoop.AddToScene("init", () =>
+		{
+			Scenes.Set(GameObject.Find("zSocial"), "zSocial", "m_RateAppPopupPrefab", "RateAppPopup");
+			Scenes.Obj(GameObject.Find("Game").transform, "InGameSurveySystem", "InGameSurveySystem");
+		});
 		EngineLoop.AddToResource("UIPrePostGame", Rating);
 		EngineLoop.RegisterResource("UICrossPromotionsPopup", CrossPromotionsPopup);
 		EngineLoop.AddToScene("puzzle", () =>
@@ -130,6 +137,7 @@ public static class SettingsScenes
 		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");
 		Scenes.Obj(tGame, "DynamicStringSystem", "DynamicStringSystem");
 		Scenes.Obj(tGame, "CrossPromotionApps", "CrossPromotionApps");
+		
 		GameObject oScreen = new GameObject("DeviceScreen");
 		oScreen.AddComponent<DeviceScreen>();
 		UnityEngine.Object.DontDestroyOnLoad(oScreen);
@@ -145,6 +153,63 @@ public static class SettingsScenes
 		Scenes.Set(oLabel, "m_Key", "Body");
 		Scenes.Set(oLabel, "m_Label", oBody.GetComponent("UILabel"));
 		((System.Collections.IList)Scenes.Find("UIDynamicMessagePopup").GetField("m_DynamicLabels").GetValue(oPopup.GetComponent("UIDynamicMessagePopup"))).Add(oLabel);
+		return oPopup;
+	}
+
+	// the rate-app popup: rate opens the store's review page (the zSocial's openReviewPage) and closes, like later
+	static GameObject RateAppPopup()
+	{
+		GameObject oPopup = Scenes.Obj("RateAppPopup");
+		GameObject oRate = Scenes.Obj(oPopup.transform, "Rate", "UIButtonMessage functionName=openReviewPage", "UIButtonZ m_ClickCommand=cancel");
+		Scenes.Set(oRate, "UIButtonMessage", "target", GameObject.Find("zSocial"));
+		Scenes.Obj(oPopup.transform, "Later", "UIButtonZ m_ClickCommand=cancel");
+		return oPopup;
+	}
+
+	// the survey popup: its prompt, the pages of the three kinds of question (each option a button with its label and
+	// check mark), the submit page, page numbers and previous/next; the buttons call the popup's own methods
+	static GameObject SurveyPopup()
+	{
+		GameObject oPopup = Scenes.Obj("SurveyPopup", "UISurveyPopup");
+		UISurveyPopup oUI = oPopup.GetComponent<UISurveyPopup>();
+		Transform t = oPopup.transform;
+		Func<Transform, string, string, GameObject> Call = (tParent, sName, sFunction) =>
+		{
+			GameObject oButton = Scenes.Obj(tParent, sName, "UIButton", "UIButtonMessage functionName=" + sFunction);
+			Scenes.Set(oButton, "UIButtonMessage", "target", oPopup);
+			return oButton;
+		};
+		Func<Transform, string, UISurveyPopup.MultipleChoiceOption> Option = (tParent, sName) =>
+		{
+			GameObject oOption = Scenes.Obj(tParent, sName, "UIButton", "UILabel");
+			return new UISurveyPopup.MultipleChoiceOption { m_GameObject = oOption, m_Label = oOption.GetComponent<UILabel>(), m_Button = oOption.GetComponent<UIButton>(), m_CheckMark = Scenes.Obj(oOption.transform, "Check") };
+		};
+		oUI.m_PageNumbersLabel = Scenes.Label(t, "PageNumbers");
+		oUI.m_PromptForSurveyGroup = Scenes.Obj(t, "Prompt");
+		Call(oUI.m_PromptForSurveyGroup.transform, "TakeSurvey", "OnTakeSurvey");
+		Call(oUI.m_PromptForSurveyGroup.transform, "NotNow", "OnFinishSurvey");
+		oUI.m_MultipleChoiceQuestionGroup = Scenes.Obj(t, "MultipleChoice");
+		oUI.m_MultipleChoiceQuestionPage.m_QuestionLabel = Scenes.Label(oUI.m_MultipleChoiceQuestionGroup.transform, "Question");
+		oUI.m_BooleanQuestionGroup = Scenes.Obj(t, "Boolean");
+		oUI.m_BooleanQuestionPage.m_QuestionLabel = Scenes.Label(oUI.m_BooleanQuestionGroup.transform, "Question");
+		oUI.m_RankingQuestionGroup = Scenes.Obj(t, "Ranking");
+		oUI.m_RankingQuestionPage.m_QuestionLabel = Scenes.Label(oUI.m_RankingQuestionGroup.transform, "Question");
+		oUI.m_RankingQuestionPage.m_LowValueLabel = Scenes.Label(oUI.m_RankingQuestionGroup.transform, "Low");
+		oUI.m_RankingQuestionPage.m_HighValueLabel = Scenes.Label(oUI.m_RankingQuestionGroup.transform, "High");
+		for (int i = 1; i <= 5; i++)
+		{
+			oUI.m_MultipleChoiceQuestionPage.m_Options.Add(Option(oUI.m_MultipleChoiceQuestionGroup.transform, "Choice" + i));
+			oUI.m_RankingQuestionPage.m_Options.Add(Option(oUI.m_RankingQuestionGroup.transform, "Rank" + i));
+		}
+		foreach (string sName in new[] { "First", "Second" })
+		{
+			GameObject oOption = Scenes.Obj(oUI.m_BooleanQuestionGroup.transform, sName, "UIButton", "UILabel");
+			Scenes.Set(oUI.m_BooleanQuestionPage, "m_" + sName + "Option", new UISurveyPopup.BooleanQuestionData.Option { m_Label = oOption.GetComponent<UILabel>(), m_Button = oOption.GetComponent<UIButton>() });
+		}
+		oUI.m_SubmitResultsGroup = Scenes.Obj(t, "SubmitResults");
+		Call(oUI.m_SubmitResultsGroup.transform, "Submit", "OnFinishSurvey");
+		oUI.m_PreviousQuestionButton = Call(t, "Previous", "OnPreviousQuestion").GetComponent<UIButton>();
+		oUI.m_NextQuestionButton = Call(t, "Next", "OnNextQuestion").GetComponent<UIButton>();
 		return oPopup;
 	}
 
@@ -236,7 +301,7 @@ public class Speaker : MonoBehaviour
 // one line for each call that the game made to them.
 public class DeviceScreen : MonoBehaviour
 {
-	readonly Dictionary<List<string>, int> m_Shown = new Dictionary<List<string>, int>();
+	static readonly Dictionary<List<string>, int> m_Shown = new Dictionary<List<string>, int>();
 
 	void LateUpdate()
 	{

@@ -347,4 +347,73 @@ public class SettingsJobsTests
 		}
 		ParseServer.Stop();
 	}
+	// the config's survey for the map's entry (built at launch from the config at hand: the next launch's) shows when the
+	// map is entered; the player's answers are submitted and the survey is done
+	[Fact]
+	public void ASurveyFromTheConfigShowsOnTheMapAndRecordsTheAnswers()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sSurvey = "{\"SurveyID\":\"Kitchen1\",\"UpSightEvent\":\"enter_map\",\"ShowPageNumbers\":true,\"SurveyQuestions\":[" +
+			"{\"QuestionDescription\":\"Fun?\",\"QuestionType\":\"Boolean\",\"Labels\":[\"Yes\",\"No\"]}," +
+			"{\"QuestionDescription\":\"How much?\",\"QuestionType\":\"Ranking\",\"Labels\":[\"1\",\"2\",\"3\"],\"LowValue\":\"Dull\",\"HighValue\":\"Great\"}]}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "InGameSurveys Kitchen1", ["Value"] = sSurvey });
+		FromTheStart.ToTitle();
+		List<string> aSubmitted = new List<string>();
+		ToMap();
+		ZEventSystem.AddListener<AnalyticsEvent>(e => { if (e.soList.Exists(o => o.Key == "n" && (string)o.Value == "submit")) aSubmitted.Add(string.Join(",", e.soList.Select(o => o.Key + "=" + o.Value))); });
+		UISurveyPopup oPopup = Object.FindObjectOfType<UISurveyPopup>();
+		Assert.NotNull(oPopup);
+		Click("TakeSurvey");
+		Assert.Equal("Fun?", oPopup.m_BooleanQuestionPage.m_QuestionLabel.text);
+		Assert.Equal("1/2", oPopup.m_PageNumbersLabel.text);
+		Click("Second");
+		Click("Next");
+		Assert.Equal("Dull", oPopup.m_RankingQuestionPage.m_LowValueLabel.text);
+		Click("Rank3");
+		Click("Next");
+		Click("Submit");
+		Assert.Null(Object.FindObjectOfType<UISurveyPopup>());
+		Assert.Single(aSubmitted);
+		Assert.Contains("survey_id=Kitchen1", aSubmitted[0]);
+		Assert.Contains("a1=No,a2=3", aSubmitted[0]);
+		Assert.Equal(new List<string> { "Kitchen1" }, zCurrentUser.instance.getListString("CompletedSurveys"));
+		ParseServer.Stop();
+	}
+
+	// a share after the config's review level asks for a review: back on the map the rate-app popup shows, its rate
+	// opens the store's review page; the next share within the wait asks for none
+	[Fact]
+	public void AShareAsksForAReviewOnce()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "Game MinPromptForReviewLevel", ["Value"] = "1" });
+		for (int i = 0; i < 2; i++)
+		{
+			Puzzle oPuzzle = ToLevel(1);
+			while (oPuzzle.progressEvent.score < 100)
+			{
+				Move(oPuzzle);
+			}
+			Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Game/UIGlobal(Clone)") != null && Object.FindObjectsOfType<UIButtonZ>().Any(b => b.m_ClickCommand == "sharescore" && b.gameObject.activeInHierarchy), 1200), "no round over popup");
+			EngineLoop.RunFrames(300);
+			Click("sharescore");
+			for (int j = 0; j < 2; j++)
+			{
+				Click("savetodevice");
+				EngineLoop.RunFrames(30);
+			}
+			Click("NoThanks");
+			Click("next");
+			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+			EngineLoop.RunFrames(60);
+			Assert.Equal(i == 0, GameObject.Find("RateAppPopup(Clone)") != null);
+			if (i == 0)
+			{
+				Click("RateAppPopup:cancel");
+				Assert.Contains("openReviewPageInPlayStore(False)", Prime31.EtceteraAndroid.Calls);
+				Assert.Null(GameObject.Find("RateAppPopup(Clone)"));
+			}
+		}
+		ParseServer.Stop();
+	}
 }

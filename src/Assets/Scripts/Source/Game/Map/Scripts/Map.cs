@@ -26,6 +26,7 @@ public class Map : MonoBehaviour
 		public string m_CreditConfirmation;
 		public string m_AppRequests;
 		public string m_AskFriends;
+		public string m_SurveyPopup;
 	}
 
 	// how a level node shows the level's objective
@@ -52,6 +53,7 @@ public class Map : MonoBehaviour
 
 	MapNodePool m_NodePool;
 	GameObject m_DynamicMessagePopup;
+	GameObject m_SurveyPopup;
 	GameObject m_OutfitReward;
 	GameObject m_MapWall;
 	ZEventBank m_EventBank;
@@ -70,6 +72,7 @@ public class Map : MonoBehaviour
 			ZEventBank.Listener<UIMapNavigationPopup.MapNavigationGoToChapterEvent>(OnMapNavigationGoToChapterEvent),
 			ZEventBank.Listener<CreateTreasurePopupEvent>(OnCreateTreasurePopupEvent),
 			ZEventBank.Listener<ClosePopupEvent>(e => UIGlobal.instance.popPopup()),
+			ZEventBank.Listener<ContentPlacementEvent>(ShowSurveyPopup),
 			ZEventBank.Listener<UILoginRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<GameStateEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
 			ZEventBank.Listener<ModalDialogEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
@@ -127,9 +130,31 @@ public class Map : MonoBehaviour
 				pSale.GetComponent<UIDynamicSalePopup>().Setup(oSale, "map");
 			}
 		}
+		else if (zSocial.instance != null && zSocial.instance.reviewQueued)
+		{
+			// the review that a share asked for: the rate-app popup
+			GameObject pReview = UIPrefabber.Build(zSocial.instance.promptForReview());
+			if (pReview != null)
+			{
+				UIGlobal.instance.pushPopup(pReview, true);
+			}
+		}
 		else
 		{
 			ShowDynamicMessagePopup();
+		}
+	}
+
+	// the survey that its placement made active, with its questions
+	void ShowSurveyPopup(ContentPlacementEvent e)
+	{
+		if (InGameSurveySystem.ActiveSurvey != null && InGameSurveySystem.ActiveSurvey.UpsightEvent == e.placement && m_SurveyPopup == null)
+		{
+			m_SurveyPopup = ShowPopup(m_UI.m_SurveyPopup);
+			if (m_SurveyPopup != null)
+			{
+				m_SurveyPopup.GetComponent<UISurveyPopup>().Setup(InGameSurveySystem.ActiveSurvey);
+			}
 		}
 	}
 
