@@ -103,7 +103,7 @@ public static class CoinScenes
 			Scenes.Obj(oGame.transform, "Analytics", "Analytics");
 		}
 		// the default chef model that ChefShop's ChefBuilders dress (the heads are the photo scenes' head pool), which the map's level set gives
-		for (int i = 1; i <= 2; i++)
+		for (int i = 1; i <= 3; i++)
 		{
 			EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon => oCommon.m_Chef = ChefModel("Chef"));
 		}

@@ -29,7 +29,7 @@ public static class MapScenes
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
 		EngineLoop.RegisterResource("TutorialDialog", Tutorial);
 		EngineLoop.RegisterResource("AnimateToTarget", AnimateToTarget);
-		for (int i = 1; i <= 2; i++)
+		for (int i = 1; i <= 3; i++)
 		{
 			int nChapter = i;
 			EngineLoop.RegisterResource("Maps/Chapter" + i, () => Wall(nChapter));
@@ -68,7 +68,7 @@ public static class MapScenes
 		{
 			return;
 		}
-		for (int i = 1; i <= 2; i++)
+		for (int i = 1; i <= 3; i++)
 		{
 			PuzzleLevelSet oChapter = new PuzzleLevelSet { m_ChapterName = "Chapter" + i, m_PuzzleCount = 3, m_Quests = false, m_MapResource = "Maps/Chapter" + i };
 			oChapter.m_ResourceFolders = new List<PuzzleLevelSet.ResourceFolder> { new PuzzleLevelSet.ResourceFolder { m_Folder = "Chapter" + i, m_Qualification = "" } };

@@ -42,7 +42,7 @@ public static class PowerupScenes
 				oRes.m_GlobalLogic.m_SpecialPieceLogic.Add(oLogic);
 			}
 		});
-		for (int i = 1; i <= 2; i++)
+		for (int i = 1; i <= 3; i++)
 		{
 			EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon =>
 			{

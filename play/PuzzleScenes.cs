@@ -25,8 +25,9 @@ public static class PuzzleScenes
 		EngineLoop.RegisterResource("UIPauseScreen", () => Popup("UIPauseScreen", "UIPanel", "pause resume", "pause retry", "pause quit"));
 		EngineLoop.RegisterResource("UIQuitConfirm", QuitConfirm);
 		EngineLoop.RegisterResource("PuzzleLine", Line);
+		EngineLoop.RegisterResource("UIQuickFailBombDefusePurchase", () => Popup("UIQuickFailBombDefusePurchase", "UIQuickFailBombDefusePurchase", "QuickFailBombExtendPurchaseAccepted", "QuickFailBombExtendPurchaseDenied"));
 		EngineLoop.AddToResource("UIGlobal", oGlobal => oGlobal.GetComponentInChildren<Camera>().orthographic = true);
-		for (int i = 1; i <= 2; i++)
+		for (int i = 1; i <= 3; i++)
 		{
 			Level("Chapter" + i);
 		}
@@ -45,7 +46,7 @@ public static class PuzzleScenes
 	// moves to score 100, the first with a tutorial step and score x3 add-ons; the second gives three moves to score 200 (chains of three
 	// score 60, longer ones more); the third gives ten moves to score 1000 on a board with a chain booster, a piece bomb, a grease
 	// bomb and a jello bomb; the second chapter's three (levels 4 to 6) hold an ice block and a conveyor belt, a key and its lock,
-	// and a to-go box
+	// and a to-go box; the third chapter's first two (levels 7 and 8) hold jelly with a goal of six jellies, and two quick fail bombs
 	public static void Level(string sFolder)
 	{
 		string sPath = "PuzzleSets/" + sFolder + "/";
@@ -61,6 +62,7 @@ public static class PuzzleScenes
 			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key] = Scenes.Obj("Key", "PuzzlePiece m_Score=10 m_MatchingType=custom");
 			Scenes.Obj(oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.Key].transform, "KeyMod", "PuzzlePieceMod m_Type=Key");
 			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.ModPieceBomb] = PieceBomb("ModPieceBomb").gameObject;
+			oCommon.m_Prefabs[(int)CommonLevelSetRes.ePrefabTypes.QuickFailBomb] = QuickFailBomb();
 			return oCommon;
 		});
 		EngineLoop.RegisterResource(sPath + "PuzzleSetRes", () =>
@@ -97,6 +99,21 @@ public static class PuzzleScenes
 				{
 					// the sixth level: a to-go box (set "T") at the end of three of its kind, three hits to go
 					oLevel.m_Map = new[] { "E E T A", "A A A A", "A A A A", "A A A A" };
+				}
+				else if (nLevel == 1 && sFolder == "Chapter3")
+				{
+					// the seventh level: jelly (set "Y") under three of a kind in the top and the bottom rows; its goal: the six jellies
+					oLevel.m_Map = new[] { "Y Y Y A", "A A A A", "A A A A", "Y Y Y A" };
+					oLevel.m_StarScores = new List<int> { 100, 200, 300 };
+					PuzzleLevel.CollectibleRequirement.SubRequirement oJellies = new PuzzleLevel.CollectibleRequirement.SubRequirement { m_PieceSetID = "Y", m_Count = 6 };
+					oLevel.m_Collectibles = new List<PuzzleLevel.CollectibleRequirement> { new PuzzleLevel.CollectibleRequirement { m_Type = PuzzleLevel.CollectibleRequirement.CTypes.Jelly, m_Requirements = new List<PuzzleLevel.CollectibleRequirement.SubRequirement> { oJellies } } };
+				}
+				else if (nLevel == 2 && sFolder == "Chapter3")
+				{
+					// the eighth level: two quick fail bombs (set "Q") in opposite corners, three moves each to go, in ten moves
+					oLevel.m_Map = new[] { "Q A A A", "A A A A", "A A A A", "A A A Q" };
+					oLevel.m_Moves = 10;
+					oLevel.m_StarScores = new List<int> { 1000, 2000, 3000 };
 				}
 				else if (nLevel == 1)
 				{
@@ -170,8 +187,14 @@ public static class PuzzleScenes
 		PuzzlePieceSet oToGo = new PuzzlePieceSet { m_ID = "T", m_BoardMods = oSet.m_BoardMods, m_Pieces = oBombKind.m_Pieces };
 		oToGo.m_PieceAddOns = new[] { new PuzzlePieceSet.WeightedPieceMod { m_ModType = PuzzlePieceSet.WeightedPieceMod.eMod.ToGoBox, m_Parameter = "3", m_Percentage = 100 } };
 		oGameRes.m_Sets = new[] { oSet, oBlocked, oBooster, oKind, oGrease, oBombKind, oBomb, oJelloSet, oKey, oLock, oToGo };
+		// the seventh level's jelly spots under pieces of one kind, and the eighth's quick fail bomb, three moves to go
+		PuzzlePieceSet oQuickFail = new PuzzlePieceSet { m_ID = "Q", m_BoardMods = oSet.m_BoardMods, m_PieceAddOns = oSet.m_PieceAddOns };
+		oQuickFail.m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.QuickFailBomb, m_Params = "QF=3" } };
+		PuzzlePieceSet oJelly = new PuzzlePieceSet { m_ID = "Y", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Jelly = 1, m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_Pieces = oBooster.m_Pieces, m_PieceAddOns = oSet.m_PieceAddOns };
+		oGameRes.m_Sets = oGameRes.m_Sets.Concat(new[] { oQuickFail, oJelly }).ToArray();
+		oGameRes.m_Jellies = new[] { Scenes.Obj("Jelly", "PuzzleBoardMod") };
 		oGameRes.m_Blockers = new[] { Scenes.Obj("Block", "PuzzleBoardMod"), Scenes.Obj("SteelBlock", "PuzzleBoardMod m_DieMode=SteelHitFX") };
-		foreach (GameObject oBlocker in oGameRes.m_Blockers)
+		foreach (GameObject oBlocker in oGameRes.m_Blockers.Concat(oGameRes.m_Jellies))
 		{
 			oBlocker.GetComponent<PuzzleBoardMod>().m_DestroyFX = Scenes.Obj(oBlocker.name + "FX", "ParticlePop");
 		}
@@ -202,6 +225,18 @@ public static class PuzzleScenes
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "PieceBomb", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.PieceBomb }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post });
 		oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "ChainBooster", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.ChainBoost1Line }, m_PieceScore = 100, m_TriggerOnChainHit = eTriggerType.post, m_TriggerOnDirectHit = eTriggerType.post });
 		return oGameRes;
+	}
+
+	// a quick fail bomb: a piece that matches any other, its countdown label, warning flash, bomb and detonation effect
+	static GameObject QuickFailBomb()
+	{
+		GameObject oBomb = Scenes.Obj("QuickFailBomb", "PuzzlePiece m_Score=10 m_MatchingType=multimatching", "QuickFailBomb");
+		QuickFailBomb oUI = oBomb.GetComponent<QuickFailBomb>();
+		oUI.m_CountdownLabel = Scenes.Label(oBomb.transform, "Countdown");
+		oUI.m_WarningFlashFX = Scenes.Obj(oBomb.transform, "WarningFX");
+		oUI.m_QuickFailPiece = Scenes.Obj(oBomb.transform, "Bomb");
+		oUI.m_DetonateFXPrefab = Scenes.Obj("DetonateFX");
+		return oBomb;
 	}
 
 	// a piece bomb: its mod, its selected animation and the zap it sends to each piece of its kind
@@ -307,7 +342,15 @@ public static class PuzzleScenes
 		oUI.m_StarMeter = Scenes.Obj(oHud.transform, "StarMeter", "UISlider").GetComponent<UISlider>();
 		GameObject oGoal = Scenes.Obj(oHud.transform, "Goal");
 		Scenes.Obj(oGoal.transform, "GoalLabel", "UILabel");
-		oUI.m_Goals = new[] { oGoal };
+		// and the goals of a level of collectibles: a place for each, the count shown beside its icon
+		GameObject oCollectibles = Scenes.Obj(oHud.transform, "Collectibles");
+		Scenes.Obj(oCollectibles.transform, "Place1");
+		oCollectibles.SetActive(false);
+		oUI.m_Goals = new[] { oGoal, oCollectibles };
+		UICollectible oCollectible = Scenes.Obj("UICollectible", "UICollectible").GetComponent<UICollectible>();
+		oCollectible.m_Label = Scenes.Label(oCollectible.transform, "Collected");
+		oCollectible.m_Icon = Scenes.Obj(oCollectible.transform, "Icon").transform;
+		oUI.m_CollectiblePrefab = oCollectible;
 		oUI.m_StarMarkers = new[] { Marker(oHud.transform, "Star1"), Marker(oHud.transform, "Star2"), Marker(oHud.transform, "Star3") };
 		oUI.m_QuestMarker = Marker(oHud.transform, "QuestMarker");
 		oUI.m_MovesBoughtFX = Scenes.Obj(oHud.transform, "MovesBoughtFX");
@@ -436,6 +479,7 @@ public static class PuzzleScenes
 		Scenes.Set(oPuzzle, "Puzzle", "m_HintTransform", oView.transform);
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarken", Scenes.Obj(oView.transform, "Darken"));
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarkenContainer", oView.transform);
+		Scenes.Set(oPuzzle, "Puzzle", "m_UI.m_QuickFailBombDefusePurchasePrefab", "UIQuickFailBombDefusePurchase");
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceBombTargetFloatAnimClip", new AnimationClip { name = "PieceBombFloat", length = 0.5f });
 		oView.SetActive(true);
 	}

@@ -46,7 +46,7 @@ public class PuzzleTests
 	{
 		foreach (HashSet<PuzzlePiece> blockAll in oPuzzle.contiguousBlocks.blocks.Where(b => b.Count >= 3 && (bTouching == null || b.Any(bTouching))))
 		{
-			HashSet<PuzzlePiece> block = new HashSet<PuzzlePiece>(blockAll.Where(pp => !bPlain || pp.GetComponentInChildren<PuzzlePieceMod>() == null));
+			HashSet<PuzzlePiece> block = new HashSet<PuzzlePiece>(blockAll.Where(pp => !bPlain || pp.GetComponentInChildren<PuzzlePieceMod>() == null && pp.IsMatchingType));
 			if (block.Count == 0)
 			{
 				continue;
@@ -440,4 +440,86 @@ public class PuzzleTests
 		Assert.True(oAnim.IsPlaying("Idle") && oPot.fxIdle.activeSelf && !oPot.fxActive.activeSelf, "the pot is not idle");
 		ParseServer.Stop();
 	}
+
+	#region The third chapter's pieces: quick fail bombs, jelly and a goal of collectibles
+
+	// the eighth level's two quick fail bombs count down the moves on their labels, three to go: the one cleared in a
+	// chain (it matches any piece) goes with it and counts no more; when the other's run out the game offers to defuse
+	// it, and turned down it goes off and the round fails, a life lost
+	[Fact]
+	public void AQuickFailBombClearedInAChainIsDefusedAndTheOtherFailsTheRound()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(8);
+		int nLives = Game.Get.progressTracking.life.lives;
+		PuzzlePiece ppCleared = oPuzzle.GetPiece(new CRPair(0, 0));
+		QuickFailBomb oOther = oPuzzle.GetPiece(new CRPair(3, 3)).GetComponent<QuickFailBomb>();
+		Assert.True(ppCleared.GetComponent<QuickFailBomb>() != null && oOther != null, "no quick fail bombs");
+		Assert.Equal("3", oOther.m_CountdownLabel.text);
+
+		List<PuzzlePiece> chain = (from a in oPuzzle.inViewPieces where a.IsMatchingType && a.coordinates.IsAdjacent(ppCleared.coordinates)
+			from b in oPuzzle.inViewPieces where b != a && b.IsMatchingType && b.prefab == a.prefab && b.coordinates.IsAdjacent(a.coordinates)
+			select new List<PuzzlePiece> { ppCleared, a, b }).First();
+		Move(oPuzzle, chain);
+		Assert.True(ppCleared == null || ppCleared.IsDying, "the cleared bomb is still on the board");
+		Assert.Equal("2", oOther.m_CountdownLabel.text);
+		Move(oPuzzle, Chain(oPuzzle, null, true));
+		Assert.Equal("1", oOther.m_CountdownLabel.text);
+		Assert.Null(Object.FindObjectOfType<UIQuickFailBombDefusePurchase>());
+
+		Move(oPuzzle, Chain(oPuzzle, null, true));
+		Assert.Equal("0", oOther.m_CountdownLabel.text);
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIQuickFailBombDefusePurchase>() != null, 600), "no defuse offer");
+		EngineLoop.RunFrames(30);
+		Scenes.Click("QuickFailBombExtendPurchaseDenied");
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no fail popup");
+		EngineLoop.RunFrames(60);
+		Assert.True(oPuzzle.m_bQuickFailBombDetonated, "the bomb did not go off");
+		Assert.False(oOther.m_QuickFailPiece.activeSelf);
+		Assert.Equal(UIPrePostFailCommon.eMode.fail, Object.FindObjectOfType<UIPrePostGame>().mode);
+		Assert.Equal(nLives - 1, Game.Get.progressTracking.life.lives);
+		ParseServer.Stop();
+	}
+
+	// the seventh level's jelly under three of a kind in the top row: their chain clears it from their spots (the jelly
+	// of the bottom row stays) and the level's goal counts the three
+	[Fact]
+	public void AChainClearedOnJellyClearsItAndTheGoalCountsIt()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(7);
+		List<BoardSpot> top = new[] { 0, 1, 2 }.Select(n => oPuzzle.GetBoardSpot(new CRPair(n, 0))).ToList();
+		List<BoardSpot> bottom = new[] { 0, 1, 2 }.Select(n => oPuzzle.GetBoardSpot(new CRPair(n, 3))).ToList();
+		Assert.All(top.Concat(bottom), bs => Assert.Equal(1, bs.m_Jelly));
+		Collectible oGoal = oPuzzle.puzzleLevelData.collectibleManager.collectibles.Single();
+
+		Move(oPuzzle, top.Select(bs => bs.puzzlePiece).ToList());
+		Assert.All(top, bs => Assert.Equal(0, bs.m_Jelly));
+		Assert.All(bottom, bs => Assert.Equal(1, bs.m_Jelly));
+		Assert.Equal(3, oGoal.collected);
+		ParseServer.Stop();
+	}
+
+	// the seventh level's goal is its six jellies: the HUD shows the count collected of the six, and the sixth wins the
+	// round and passes the level
+	[Fact]
+	public void ACollectibleGoalShowsOnTheHudAndReachingItWins()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(7);
+		Assert.Equal("0/6", Label("Collected"));
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 0))).ToList());
+		Assert.Equal("3/6", Label("Collected"));
+		Assert.Null(Object.FindObjectOfType<UIPrePostGame>());
+
+		Drag(new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 3))).ToList());
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 1200), "no round over popup");
+		EngineLoop.RunFrames(300);
+		Assert.Equal("6/6", Label("Collected"));
+		Assert.Equal(UIPrePostFailCommon.eMode.success, Object.FindObjectOfType<UIPrePostGame>().mode);
+		Assert.True(Game.Get.progressTracking.GetLevel(6).mainPassed, "the level is not passed");
+		ParseServer.Stop();
+	}
+
+	#endregion
 }
