@@ -60,7 +60,7 @@ public static class MapScenes
 			+ "\"Rare\":[{\"Gift\":\"Coins\",\"PackQuantity\":100,\"GiftParameter\":0}],\"Common\":[{\"Gift\":\"Coins\",\"PackQuantity\":20,\"GiftParameter\":0}]}");
 	}
 
-	// the chapters of the Game's PuzzleLevelGame asset, when no level data put them there: two of three puzzles
+	// the chapters of the Game's PuzzleLevelGame asset, when no level data put them there: three of three puzzles
 	static void Chapters()
 	{
 		Game oGame = GameObject.Find("Game").GetComponent<Game>();
