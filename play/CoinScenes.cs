@@ -20,6 +20,7 @@ public static class CoinScenes
 		{
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_OutfitReward", "UIOutfitReward");
 			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CreditConfirmation", "UICreditConfirmation");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_AppUpdate", "UIAppUpdate");
 			// the sales that the game config holds, set up as the map opens
 			Scenes.Obj(GameObject.Find("Map").transform, "LimitedTimePromotions", "LimitedTimePromotions");
 			Scenes.Obj(GameObject.Find("Map").transform, "DynamicSaleSystem", "DynamicSaleSystem");
@@ -31,6 +32,7 @@ public static class CoinScenes
 		EngineLoop.RegisterResource("UIDynamicSalePopup", DynamicSale);
 		EngineLoop.RegisterResource("DynamicSaleItem", DynamicSaleItem);
 		EngineLoop.RegisterResource("UICreditConfirmation", CreditConfirmation);
+		EngineLoop.RegisterResource("UIAppUpdate", AppUpdate);
 		EngineLoop.RegisterResource("UIStarterPack", StarterPack);
 		EngineLoop.RegisterResource("UILimitedTimeMummyCatOutfitPromotion", MummyCatPromotion);
 		EngineLoop.RegisterResource("UIAmazonCoinsPromotionPopup", AmazonCoinsPromotion);
@@ -341,6 +343,20 @@ public static class CoinScenes
 		oCredit.m_AmountLabel = Scenes.Label(oCredit.m_AmountParent.transform, "AmountLabel");
 		oCredit.m_Icon = Scenes.Obj(oPopup.transform, "Icon", "UISprite").GetComponent<UISprite>();
 		Scenes.Obj(oPopup.transform, "Ok", "UIButtonZ m_ClickCommand=creditconfirm_complete");
+		return oPopup;
+	}
+
+	// the newer version's popup: with a reward, the promised coins; its text, the close button
+	static GameObject AppUpdate()
+	{
+		GameObject oPopup = Scenes.Obj("UIAppUpdate", "UIAppUpdate");
+		UIAppUpdate oUpdate = oPopup.GetComponent<UIAppUpdate>();
+		oUpdate.m_IncentivizedObject = Scenes.Obj(oPopup.transform, "Incentivized");
+		GameObject oReward = Scenes.Obj(oUpdate.m_IncentivizedObject.transform, "Reward", "UILabel", "UIConnector m_ProcessType=AppUpdateRewardQuantity");
+		oReward.GetComponent<UIConnector>().m_Component = oReward.GetComponent<UILabel>();
+		oUpdate.m_NonIncentivizedObject = Scenes.Obj(oPopup.transform, "NonIncentivized");
+		oUpdate.m_UpdateText = Scenes.Label(oPopup.transform, "UpdateText");
+		Scenes.Obj(oPopup.transform, "Close", "UIButtonZ m_ClickCommand=cancel");
 		return oPopup;
 	}
 

@@ -341,6 +341,44 @@ public class CoinJobsTests
 		ParseServer.Stop();
 	}
 
+	// the server's config names a newer version (1.1.0) with a reward: the map shows the update popup with the promised
+	// coins; once the app runs the latest version (the config names 1.0.0), the next start queues them as a credit, which
+	// creditconfirm_complete grants once; the start after grants nothing
+	[Fact]
+	public void TheAppUpdateRewardIsGrantedOnceAndSaved()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		SeedConfig(("Game AppUpdateLatestGooglePlayVersion", "1.1.0"), ("Game AppUpdateRewardAmount", "50"));
+		FromTheStart.ToMap(60);
+		Assert.Equal(new[] { "50" }, Labels("Reward"));
+		Assert.Equal(50, zFriendFlixUser.GetNumCachedCoinsForAppUpdate());
+		Scenes.Click("cancel");
+		ParseServer.Stop();
+
+		string sGameData = ParseServer.Url + "classes/GameData/" + ParseServer.GetObjects("GameData")[0]["objectId"];
+		string sConfig = "[{\"Parameter\":\"Game AppUpdateLatestGooglePlayVersion\",\"Value\":\"1.0.0\"}]";
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			ParseServer.Start();
+			oHttp.PutAsync(sGameData, new System.Net.Http.StringContent("{\"GameConfig\":" + System.Text.Json.JsonSerializer.Serialize(sConfig) + "}")).Result.EnsureSuccessStatusCode();
+		}
+		FromTheStart.ToMap(60);
+		int nCoins = Coins();
+		Assert.Equal(new[] { "50" }, Labels("AmountLabel"));
+		Scenes.Click("creditconfirm_complete");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(nCoins + 50, Coins());
+		Assert.Equal(0, zFriendFlixUser.GetNumCachedCoinsForAppUpdate());
+		Assert.Equal(string.Empty, LocalSaveData.getString("CreditsEarned", string.Empty));
+		ParseServer.Stop();
+
+		FromTheStart.ToMap(60);
+		Assert.False(Shown("creditconfirm_complete"));
+		Assert.Empty(Labels("Reward"));
+		Assert.Equal(nCoins + 50, Coins());
+		ParseServer.Stop();
+	}
+
 	static string Message(string sID, string sPrefab, int nFromDays, int nToDays)
 	{
 		System.Func<int, string> Day = n => System.DateTime.UtcNow.AddDays(n).ToString("o");

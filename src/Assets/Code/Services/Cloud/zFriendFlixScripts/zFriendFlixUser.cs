@@ -330,6 +330,28 @@ public class zFriendFlixUser : MonoBehaviour
         return LocalSaveData.getInt("AppUpdateRewardAmountCached", 0);
     }
 
+    // the config's latest version: on an older one its update's coins are promised (cached) and the update popup is due
+    // every AppUpdateFrequencyHours; once this is the latest version, the promised coins are queued as a credit, once
+    public static bool CheckForAppUpdate()
+    {
+        if (zApplication.versionNumber >= zApplication.ConvertVersionNumber(Config.GetString(Config.Keys.AppUpdateLatestGooglePlayVersion, "0"), 0))
+        {
+            if (GetNumCachedCoinsForAppUpdate() > 0)
+            {
+                zCrazyKitchenCredits.instance.AddCredit(new zCrazyKitchenCredits.Credit(GiftTypes.Coins.ToString(), GetNumCachedCoinsForAppUpdate(), "#Incentivized_Update_Desc", "AppUpdate"));
+                LocalSaveData.setInt(LocalSaveData.Keys.AppUpdateRewardAmountCached, 0);
+            }
+            return false;
+        }
+        LocalSaveData.setInt(LocalSaveData.Keys.AppUpdateRewardAmountCached, Config.getValue<int>(Config.Keys.AppUpdateRewardAmount, 0));
+        if (LocalSaveData.getDate(LocalSaveData.Keys.AppUpdateLastSeenPopup, "o", DateTime.MinValue).AddHours(Config.getValue<int>(Config.Keys.AppUpdateFrequencyHours, 24)) > DateTime.Now)
+        {
+            return false;
+        }
+        LocalSaveData.setDate(LocalSaveData.Keys.AppUpdateLastSeenPopup, DateTime.Now, "o");
+        return true;
+    }
+
     public static int GetNumCoinsForEnablingLocalNotifications()
     {
         return Config.getValue<int>(Config.Keys.IncentivizedEnableLocalNotificationsReward, 0);

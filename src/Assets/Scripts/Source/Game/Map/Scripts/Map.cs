@@ -24,6 +24,7 @@ public class Map : MonoBehaviour
 		public string m_MapNavigation;
 		public string m_OutfitReward;
 		public string m_CreditConfirmation;
+		public string m_AppUpdate;
 		public string m_AppRequests;
 		public string m_AskFriends;
 	}
@@ -97,6 +98,7 @@ public class Map : MonoBehaviour
 
 		ZEventSystem.Raise(new EnterMapEvent());
 		zFriendFlixUser.instance.startSync(null);
+		bool bAppUpdate = zFriendFlixUser.CheckForAppUpdate();
 
 		if (bShowOutOfLivesOnLaunch)
 		{
@@ -126,6 +128,10 @@ public class Map : MonoBehaviour
 			{
 				pSale.GetComponent<UIDynamicSalePopup>().Setup(oSale, "map");
 			}
+		}
+		else if (bAppUpdate)
+		{
+			ShowPopup(m_UI.m_AppUpdate);
 		}
 		else
 		{
