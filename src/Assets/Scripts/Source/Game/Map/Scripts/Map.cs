@@ -24,6 +24,7 @@ public class Map : MonoBehaviour
 		public string m_MapNavigation;
 		public string m_OutfitReward;
 		public string m_CreditConfirmation;
+		public string m_AppUpdate;
 		public string m_AppRequests;
 		public string m_AskFriends;
 		public string m_SurveyPopup;
@@ -100,6 +101,7 @@ public class Map : MonoBehaviour
 
 		ZEventSystem.Raise(new EnterMapEvent());
 		zFriendFlixUser.instance.startSync(null);
+		bool bAppUpdate = zFriendFlixUser.CheckForAppUpdate();
 
 		if (bShowOutOfLivesOnLaunch)
 		{
@@ -138,6 +140,10 @@ public class Map : MonoBehaviour
 			{
 				UIGlobal.instance.pushPopup(pReview, true);
 			}
+		}
+		else if (bAppUpdate)
+		{
+			ShowPopup(m_UI.m_AppUpdate);
 		}
 		else
 		{
