@@ -1,5 +1,5 @@
 // Stand-in for the Facebook SDK for Unity: Init completes; no one is logged in unless a test calls FB.TestLogIn;
-// login, app requests (unless a test puts in FB.AppRequestAnswer) and feed shares answer "cancelled"; Graph calls answer an error while logged out, and while
+// login (after the dialog's few frames), app requests (unless a test puts in FB.AppRequestAnswer) and feed shares answer "cancelled"; Graph calls answer an error while logged out, and while
 // logged in answer what a test registered in FB.GraphAnswers (else an error). Contacts no one; records each call.
 // A test's login also answers the Graph API over HTTP on 127.0.0.1 (FACEBOOK_GRAPH_URL), from the same answers.
 using System;
@@ -154,8 +154,27 @@ namespace Facebook.Unity
 				{ "access_token", oToken.TokenString },
 				{ "granted_permissions", oToken.Permissions.ToList() },
 			}), oToken);
-			if (callback != null)
-				callback(oResult);
+			if (callback == null)
+				return;
+			GameObject oDialog = new GameObject("UnityFacebookSDKPlugin");
+			GameObject.DontDestroyOnLoad(oDialog);
+			oDialog.AddComponent<LoginDialog>().m_Answer = () => callback(oResult);
+		}
+
+		// the login dialog is up for a moment (a few frames) before it answers
+		class LoginDialog : MonoBehaviour
+		{
+			internal Action m_Answer;
+			int m_nFrames = 30;
+
+			void Update()
+			{
+				if (--m_nFrames == 0)
+				{
+					Destroy(gameObject);
+					m_Answer();
+				}
+			}
 		}
 
 		public static void LogOut()

@@ -118,6 +118,33 @@ public class MapJobsTests
 		ParseServer.Stop();
 	}
 
+	// with no lives the popup's photoLife leaves the map (its popups with it) for the photo booth, open for a new friend;
+	// the friend's photo gives a life
+	[Fact]
+	public void APhotoOfANewFriendFromTheNoLivesPopupGivesALife()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Boot();
+		Game.Get.progressTracking.life.SetCount(0);
+		ToMap();
+		Scenes.Click("mapnode");
+		EngineLoop.RunFrames(60);
+		Scenes.Click("photoLife");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Object.FindObjectOfType<PhotoBooth>() != null, 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Assert.Equal(1, UIGlobal.instance.getActivePopupCount()); // the booth alone
+		Assert.Equal(PhotoBooth.eStates.Start, Object.FindObjectOfType<PhotoBooth>().PhotoBoothState);
+
+		foreach (string sCommand in new[] { "take_or_choose_takephoto", "take_or_choose_takephoto", "snap", "finishcrop" })
+		{
+			Scenes.Click(sCommand);
+			EngineLoop.RunFrames(90);
+		}
+		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(zFriendFlixUser.getLocalFriendBySlot(0)));
+		Assert.Equal(1, Game.Get.progressTracking.life.lives);
+		ParseServer.Stop();
+	}
+
 	[Fact]
 	public void ChapterNavigationListsTheChaptersStarsAndJumpsToAChapter()
 	{

@@ -123,6 +123,23 @@ public class TitleJobsTests
 		}
 	}
 
+	// the booth's goBackTitle (PhotoboothDoneEvent ReturnToTitle) takes the game back to the title
+	[Fact]
+	public void GoBackTitleFromTheBoothReturnsToTheTitle()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FromTheStart.ToTitle();
+		Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("showlocalfriendslist");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("goBackTitle");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
+		ParseServer.Stop();
+	}
+
 	// the map's local friends button opens the local friends screen; its first visit adds a friend through the photo
 	// booth; EditUser swaps the chef back into the edited slot (the avatars' outro and intro events) and opens the booth
 	// there; the share collects the friends' built heads and bodies for the cutscene; on the next start the friend is

@@ -140,7 +140,8 @@ public class Game : MonoBehaviour
 	{
 		m_EventBank = new ZEventBank(
 			ZEventBank.Listener<GameRequestStateEvent>(OnGameRequestStateEvent),
-			ZEventBank.Listener<ProgressRoundOverCalculated>(OnProgressRoundOverCalculated));
+			ZEventBank.Listener<ProgressRoundOverCalculated>(OnProgressRoundOverCalculated),
+			ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent));
 	}
 
 	void OnDisable()
@@ -255,6 +256,14 @@ public class Game : MonoBehaviour
 	void OnProgressRoundOverCalculated(ProgressRoundOverCalculated e)
 	{
 		m_LastRound = e;
+	}
+
+	void OnPhotoboothDoneEvent(PhotoboothDoneEvent e)
+	{
+		if (e.m_eResult == PhotoboothDoneEvent.Result.ReturnToTitle)
+		{
+			ZEventSystem.Raise(new GameRequestStateEvent(eStates.title, eStates.map));
+		}
 	}
 
 	#endregion

@@ -139,6 +139,9 @@ public class Map : MonoBehaviour
 		{
 			Get = null;
 		}
+
+		// the map's popups go with it when the state changes
+		UIGlobal.instance.destroyModalsAndPopups(false);
 	}
 
 	// the chapter's map wall, its nodes from the chapter's first node on
