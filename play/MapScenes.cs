@@ -34,6 +34,7 @@ public static class MapScenes
 			int nChapter = i;
 			EngineLoop.RegisterResource("Maps/Chapter" + i, () => Wall(nChapter));
 		}
+		EngineLoop.RegisterResource("Maps/Chapter3", () => Wall(3));
 	}
 
 	// this build's own game config (the game's comes from its server): the 7 days of login rewards and their chest,
@@ -72,6 +73,13 @@ public static class MapScenes
 		{
 			PuzzleLevelSet oChapter = new PuzzleLevelSet { m_ChapterName = "Chapter" + i, m_PuzzleCount = 3, m_Quests = false, m_MapResource = "Maps/Chapter" + i };
 			oChapter.m_ResourceFolders = new List<PuzzleLevelSet.ResourceFolder> { new PuzzleLevelSet.ResourceFolder { m_Folder = "Chapter" + i, m_Qualification = "" } };
+			oGame.m_PuzzleLevelGame.m_Chapters.Add(oChapter);
+		}
+		// and the third chapter's, when the loop made none
+		if (oGame.m_PuzzleLevelGame.m_Chapters.Count < 3)
+		{
+			PuzzleLevelSet oChapter = new PuzzleLevelSet { m_ChapterName = "Chapter3", m_PuzzleCount = 3, m_Quests = false, m_MapResource = "Maps/Chapter3" };
+			oChapter.m_ResourceFolders = new List<PuzzleLevelSet.ResourceFolder> { new PuzzleLevelSet.ResourceFolder { m_Folder = "Chapter3", m_Qualification = "" } };
 			oGame.m_PuzzleLevelGame.m_Chapters.Add(oChapter);
 		}
 	}

@@ -30,6 +30,8 @@ public static class PuzzleScenes
 		{
 			Level("Chapter" + i);
 		}
+		Level("Chapter3");
+		ScrollLevel();
 	}
 
 	// the init scene's input tracker and tweener; its main camera looks at the board flat on
@@ -438,5 +440,61 @@ public static class PuzzleScenes
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceDarkenContainer", oView.transform);
 		Scenes.Set(oPuzzle, "Puzzle", "m_PieceBombTargetFloatAnimClip", new AnimationClip { name = "PieceBombFloat", length = 0.5f });
 		oView.SetActive(true);
+	}
+
+	// the third chapter's third level (level 9): a board of eight rows under a view of four, that starts on its
+	// lower half; jelly (set "Z") under three of a kind in its bottom row and in the top corner, the four the goal;
+	// when no jelly is left in view the view scrolls to the half that has some. Fifteen moves; a win with ten or more
+	// left turns each one into a doggy bag that goes off at the round's end
+	static void ScrollLevel()
+	{
+		EngineLoop.AddToResource<PuzzleLevel>("PuzzleSets/Chapter3/Puzzles/Puzzle_03", oLevel =>
+		{
+			oLevel.m_Map = new[] { "Z A A A", "A A A A", "A A A A", "A A A A", "A A A A", "A A A A", "A A A A", "Z Z Z A" };
+			oLevel.m_ViewWidth = 4;
+			oLevel.m_ViewHeight = 4;
+			oLevel.m_ViewControl = new ViewControlDataSet { m_Data = new List<PuzzleViewData>
+			{
+				new PuzzleViewData { m_Trigger = PuzzleViewData.eTriggerType.custom, m_Location = "bottomleft", m_Speed = 0f },
+				new PuzzleViewData { m_Trigger = PuzzleViewData.eTriggerType.puzzle_objective, m_Persistent = true },
+			} };
+			oLevel.m_Moves = 15;
+			oLevel.m_StarScores = new List<int> { 100, 500, 1000 };
+			PuzzleLevel.CollectibleRequirement.SubRequirement oJellies = new PuzzleLevel.CollectibleRequirement.SubRequirement { m_PieceSetID = "Z", m_Count = 4 };
+			oLevel.m_Collectibles = new List<PuzzleLevel.CollectibleRequirement> { new PuzzleLevel.CollectibleRequirement { m_Type = PuzzleLevel.CollectibleRequirement.CTypes.Jelly, m_Requirements = new List<PuzzleLevel.CollectibleRequirement.SubRequirement> { oJellies } } };
+		});
+		EngineLoop.AddToResource<PuzzleLevelGameRes>("PuzzleLevelGameRes", oGameRes =>
+		{
+			PuzzlePieceSet oJelly = new PuzzlePieceSet { m_ID = "Z", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Jelly = 1, m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_PieceAddOns = new PuzzlePieceSet.WeightedPieceMod[0] };
+			oJelly.m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.P1 } };
+			oGameRes.m_Sets = oGameRes.m_Sets.Concat(new[] { oJelly }).ToArray();
+			if (oGameRes.m_Jellies.Length == 0)
+			{
+				oGameRes.m_Jellies = new[] { Scenes.Obj("Jelly", "PuzzleBoardMod") };
+				oGameRes.m_Jellies[0].GetComponent<PuzzleBoardMod>().m_DestroyFX = Scenes.Obj("JellyFX", "ParticlePop");
+			}
+			// the doggy bag: a piece of no kind whose mod goes off at the round's end and takes its neighbours
+			GameObject oBag = Scenes.Obj("DoggyBag", "PuzzlePiece m_Score=10 m_MatchingType=custom");
+			Scenes.Obj(oBag.transform, "DoggyBagMod", "PuzzlePieceMod m_Type=DoggyBag");
+			oGameRes.m_MovesLeftRewards = new List<PuzzleLevelGameRes.MovesLeftReward> { new PuzzleLevelGameRes.MovesLeftReward { m_Prefab = oBag.GetComponent<PuzzlePiece>(), m_MovesLeftRequirement = 10, m_MovesPerReward = 1, m_SpawnTime = 0.2f, m_MoveTime = 0.5f } };
+			oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "DoggyBag", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.DoggyBag }, m_PieceScore = 100, m_TriggerOnEndOfRound = true });
+		});
+		// the HUD's place for a level's collectible goals, when it has none
+		EngineLoop.AddToResource("GameHUD", oHud =>
+		{
+			UIGameHUD oUI = oHud.GetComponent<UIGameHUD>();
+			if (oUI.m_CollectiblePrefab != null)
+			{
+				return;
+			}
+			GameObject oCollectibles = Scenes.Obj(oHud.transform, "Collectibles");
+			Scenes.Obj(oCollectibles.transform, "Place1");
+			oCollectibles.SetActive(false);
+			oUI.m_Goals = new[] { oUI.m_Goals[0], oCollectibles };
+			UICollectible oCollectible = Scenes.Obj("UICollectible", "UICollectible").GetComponent<UICollectible>();
+			oCollectible.m_Label = Scenes.Label(oCollectible.transform, "Collected");
+			oCollectible.m_Icon = Scenes.Obj(oCollectible.transform, "Icon").transform;
+			oUI.m_CollectiblePrefab = oCollectible;
+		});
 	}
 }

@@ -132,7 +132,7 @@ public static class Scenes
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
 			.Where(c => c.gameObject.activeInHierarchy && Is(c.transform, (string)oButton.GetField("m_ClickCommand").GetValue(c), sCommand)).Skip(nIndex).FirstOrDefault();
 		// else an active NGUI button of that name, as the UI camera clicks it
-		GameObject oNgui = oFound != null ? null : UnityEngine.Object.FindObjectsOfType<UIButton>().Select(b => b.gameObject).FirstOrDefault(g => g.activeInHierarchy && g.name == sCommand);
+		GameObject oNgui = oFound != null ? null : UnityEngine.Object.FindObjectsOfType<UIButton>().Select(b => b.gameObject).Where(g => g.activeInHierarchy && g.name == sCommand).Skip(nIndex).FirstOrDefault();
 		if (oNgui != null)
 		{
 			oNgui.SendMessage("OnClick");

@@ -440,4 +440,99 @@ public class PuzzleTests
 		Assert.True(oAnim.IsPlaying("Idle") && oPot.fxIdle.activeSelf && !oPot.fxActive.activeSelf, "the pot is not idle");
 		ParseServer.Stop();
 	}
+
+	// the ninth level's board of eight rows under a view of four starts on its lower half; its chain over the jelly
+	// of the bottom row leaves no jelly in view, and the view scrolls up to the half with the jelly left
+	[Fact]
+	public void AScrollingBoardScrollsUpWhenItsLowerJellyIsCleared()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(9);
+		PuzzleView oView = oPuzzle.puzzleView;
+		Assert.True(oView.isScrollableY && !oView.isScrollableX, "the board does not scroll up and down");
+		Assert.Equal(new[] { 4, 7 }, new[] { oView.crbActive.min.row, oView.crbActive.max.row });
+		Assert.True(oPuzzle.GetBoardSpot(new CRPair(0, 0)).isScrollClipped, "the top corner is in view");
+		Vector3 vBoard = oPuzzle.transform.localPosition;
+
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 7))).ToList());
+		Assert.Equal(new[] { 0, 3 }, new[] { oView.crbActive.min.row, oView.crbActive.max.row });
+		Assert.False(oPuzzle.GetBoardSpot(new CRPair(0, 0)).isScrollClipped, "the top corner is not in view");
+		Assert.True(oPuzzle.transform.localPosition.y < vBoard.y, "the board did not move down");
+		Assert.All(oPuzzle.board.Where(bs => oView.crbActive.InRange(bs.coordinates)), bs => Assert.NotNull(bs.puzzlePiece));
+		Assert.Equal(3, oPuzzle.puzzleLevelData.collectibleManager.collectibles[0].collected);
+		ParseServer.Stop();
+	}
+
+	// won with ten or more moves left, the moves left turn into doggy bags one by one, which go off at the round's
+	// end: the moves count down to none, the score goes up, and the stars saved are those of the score with the bonus
+	[Fact]
+	public void AWinWithMovesLeftTurnsThemIntoDoggyBagsThatScore()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(9);
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 7))).ToList());
+		System.Func<bool> bBag = () => Object.FindObjectsOfType<PuzzlePiece>().Any(pp => pp.name.StartsWith("DoggyBag"));
+		int nMovesLeft;
+		do
+		{
+			List<PuzzlePiece> chain = Chain(oPuzzle, pp => pp.coordinates == new CRPair(0, 0));
+			nMovesLeft = oPuzzle.movesEvent.movesLeft - 1;
+			Drag(chain.Count == 3 ? chain : Chain(oPuzzle));
+			Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == nMovesLeft, 600), "no move used");
+			EngineLoop.RunUntil(bBag, 300);
+		}
+		while (oPuzzle.GetBoardSpot(new CRPair(0, 0)).m_Jelly > 0);
+		Assert.True(nMovesLeft >= 10 && bBag(), "no doggy bag, moves left: " + nMovesLeft);
+		int nScore = oPuzzle.progressEvent.score;
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 3000), "no round over popup");
+		EngineLoop.RunFrames(600);
+		Assert.Equal(0, oPuzzle.movesEvent.movesLeft);
+		Assert.True(oPuzzle.progressEvent.score > nScore, "the doggy bags scored nothing: " + nScore);
+		Assert.Equal(oPuzzle.progressEvent.score.ToString("N0"), Label("Score"));
+		int nStars = Game.Get.progressTracking.GetLevel(8).stars;
+		Assert.Equal(new[] { 100, 500, 1000 }.Count(n => oPuzzle.progressEvent.score >= n), nStars);
+		Assert.True((int)Game.Get.selected.CalcStarLevel(nScore) < nStars, "the doggy bags earned no star");
+		ParseServer.Stop();
+	}
+
+	// the chain rules: after a piece, only a piece of its kind among the eight around it may follow (diagonals too,
+	// no gaps); the finger going back onto the piece before drops the last one, and a chain let go short of three
+	// is no move
+	[Fact]
+	public void AChainFollowsOnlyNeighboursOfItsKindAndBacksOut()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(2);
+		SelectionListEvent selection = oPuzzle.selectedList;
+		PuzzlePiece ppFirst = oPuzzle.inViewPieces.First(pp => oPuzzle.inViewPieces.Any(ppOther => ppOther.prefab == pp.prefab
+			&& System.Math.Abs(ppOther.coordinates.col - pp.coordinates.col) == 1 && System.Math.Abs(ppOther.coordinates.row - pp.coordinates.row) == 1));
+		selection.Add(ppFirst);
+		Assert.All(oPuzzle.inViewPieces.Where(pp => pp != ppFirst), pp => Assert.Equal(pp.prefab == ppFirst.prefab
+			&& System.Math.Abs(pp.coordinates.col - ppFirst.coordinates.col) <= 1 && System.Math.Abs(pp.coordinates.row - ppFirst.coordinates.row) <= 1, selection.isSelectable(pp)));
+		selection.Clear();
+
+		List<PuzzlePiece> chain = Chain(oPuzzle);
+		foreach (PuzzlePiece pp in chain.Concat(new[] { chain[1] }))
+		{
+			Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
+			EngineLoop.RunFrames(2);
+		}
+		Assert.Equal(chain.Take(2), selection.pieces);
+		Input.SimulateRelease();
+		EngineLoop.RunFrames(200);
+		Assert.Equal(3, oPuzzle.movesEvent.movesLeft);
+		Assert.All(chain, pp => Assert.False(pp.IsDying));
+		ParseServer.Stop();
+	}
+
+	// the star rule: a score earns a star from its threshold on (the second level's 200, 400, 600), not a point before
+	[Fact]
+	public void AScoreEarnsEachStarFromItsThresholdOn()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToPuzzle(2);
+		LevelInfo oLevel = Game.Get.selected;
+		Assert.Equal(new[] { 0, 0, 1, 1, 2, 2, 3, 3 }, new[] { 0, 199, 200, 399, 400, 599, 600, 5000 }.Select(n => (int)oLevel.CalcStarLevel(n)));
+		ParseServer.Stop();
+	}
 }
