@@ -171,8 +171,11 @@ public class Map : MonoBehaviour
 			Get = null;
 		}
 
-		// the map's popups go with it when the state changes
-		UIGlobal.instance.destroyModalsAndPopups(false);
+		// the map's popups go with it when the state changes (at the app's quit UIGlobal may have gone first)
+		if (UIGlobal.instance != null)
+		{
+			UIGlobal.instance.destroyModalsAndPopups(false);
+		}
 	}
 
 	// the chapter's map wall, its nodes from the chapter's first node on
