@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity: Init completes; no one is logged in unless a test calls FB.TestLogIn;
 // login (after the dialog's few frames), app requests (unless a test puts in FB.AppRequestAnswer) and feed shares
-// answer "cancelled"; Graph calls answer an error while logged out, and while logged in answer what a test registered in FB.GraphAnswers (else an error). Contacts no one; records each call.
+// answer "cancelled"; Graph calls answer an error while logged out, and while logged in answer what a test
+// registered in FB.GraphAnswers (else an error). Contacts no one; records each call.
 // A test's login also answers the Graph API over HTTP on 127.0.0.1 (FACEBOOK_GRAPH_URL), from the same answers.
 using System;
 using System.Collections.Generic;
