@@ -180,4 +180,39 @@ public class TitleJobsTests
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(oFriend));
 		ParseServer.Stop();
 	}
+
+	// a booth whose prefab asks for confirmation (m_RequireConfirm, the field's own default; no path of the game opens
+	// one, so the test sets it on the local friends' booth): the crop no longer finishes the booth, `confirm` keeps the
+	// head texture and its coordinates on the friend, the booth goes to save and raises PhotoboothSaveConfirmedEvent
+	[Fact]
+	public void ConfirmOnABoothThatRequiresItSavesTheHead()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FromTheStart.ToTitle();
+		Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("showlocalfriendslist");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+		Booth().m_RequireConfirm = true;
+		List<object> aEvents = new List<object>();
+		ZEventSystem.AddListener<PhotoboothDoneEvent>(e => aEvents.Add(e));
+		ZEventSystem.AddListener<PhotoboothSaveConfirmedEvent>(e => aEvents.Add(e));
+		EngineLoop.RunFrames(60);
+		Click("take_or_choose_takephoto");
+		EngineLoop.RunFrames(90);
+		Click("take_or_choose_takephoto");
+		Click("snap");
+		Click("finishcrop");
+		EngineLoop.RunFrames(60);
+		Assert.Empty(aEvents);
+		Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
+		Click("confirm");
+		Assert.Equal(PhotoBooth.eStates.save, Booth().PhotoBoothState);
+		Assert.IsType<PhotoboothSaveConfirmedEvent>(Assert.Single(aEvents));
+		zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
+		Assert.Equal(640, oFriend.getTexture2D("HeadTexture").width);
+		Assert.NotEmpty(oFriend.getString("HeadTextureCoordinates", string.Empty, UserDataStore.LocalAndServer));
+		ParseServer.Stop();
+	}
 }
