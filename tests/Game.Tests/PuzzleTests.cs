@@ -7,10 +7,12 @@ using Xunit;
 // across the pieces' screen points; the results read from the HUD, the popups and the saved progress.
 public class PuzzleTests
 {
-	// boot to the map, then the level node's own button; the board filled and the screen wipe gone
-	internal static Puzzle ToPuzzle(int nLevel)
+	// boot to the map, then the level node's own button; the board filled and the screen wipe gone (a test's own data
+	// chained on after the start's)
+	internal static Puzzle ToPuzzle(int nLevel, System.Action data = null)
 	{
 		Scenes.Start();
+		data?.Invoke();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		if (nLevel > 1)
@@ -615,6 +617,41 @@ public class PuzzleTests
 		ToPuzzle(2);
 		LevelInfo oLevel = Game.Get.selected;
 		Assert.Equal(new[] { 0, 0, 1, 1, 2, 2, 3, 3 }, new[] { 0, 199, 200, 399, 400, 599, 600, 5000 }.Select(n => (int)oLevel.CalcStarLevel(n)));
+		ParseServer.Stop();
+	}
+
+	// the long-chain bonus (its length lowered to four, its pieces two, on a second level of one kind): a chain of three
+	// scores its pieces 10, 20, 30 on their pops and clears no more; a chain of four then hits two more pieces two or
+	// three spots from its last one, each popping its own 10
+	[Fact]
+	public void AChainOfTheBonusLengthHitsMorePiecesAndOneShorterDoesNot()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Puzzle oPuzzle = ToPuzzle(2, () =>
+		{
+			EngineLoop.AddToResource<PuzzleLevel>("PuzzleSets/Chapter1/Puzzles/Puzzle_02", oLevel => oLevel.m_Map = new[] { "D D D D", "D D D D", "D D D D", "D D D D" });
+			EngineLoop.AddToResource<PuzzleLevelGameRes>("PuzzleLevelGameRes", oRes =>
+			{
+				oRes.m_LongChainBonus.m_MinChain = 4;
+				oRes.m_LongChainBonus.m_MinPieces = 2;
+				oRes.m_LongChainBonus.m_Effect = Scenes.Obj("LongChainFX");
+			});
+		});
+		System.Func<string[]> pops = () => Object.FindObjectsOfType<UIScorePop>().Select(p => p.m_ScoreLabel.text).ToArray();
+		List<PuzzlePiece> others = oPuzzle.inViewPieces.Where(pp => pp.coordinates.row > 0).ToList();
+		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 0))).ToList());
+		Assert.Equal(60, oPuzzle.progressEvent.score);
+		Assert.Equal(new[] { "10", "20", "30" }, pops());
+		Assert.All(others, pp => Assert.False(pp == null || pp.IsDying));
+
+		List<PuzzlePiece> chain = new[] { 0, 1, 2, 3 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 3))).ToList();
+		List<PuzzlePiece> near = oPuzzle.inViewPieces.Where(pp => !chain.Contains(pp) && (pp.coordinates - new CRPair(3, 3)).length2 >= 4 && (pp.coordinates - new CRPair(3, 3)).length2 <= 9).ToList();
+		others = oPuzzle.inViewPieces.Where(pp => !chain.Contains(pp) && !near.Contains(pp)).ToList();
+		Move(oPuzzle, chain);
+		Assert.Equal(60 + 100 + 2 * 10, oPuzzle.progressEvent.score);
+		Assert.Equal(new[] { "10", "20", "30", "10", "20", "30", "40", "10", "10" }, pops());
+		Assert.Equal(2, near.Count(pp => pp == null || pp.IsDying));
+		Assert.All(others, pp => Assert.False(pp == null || pp.IsDying));
 		ParseServer.Stop();
 	}
 }
