@@ -123,17 +123,23 @@ public class TitleJobsTests
 		}
 	}
 
-	// the booth's goBackTitle (PhotoboothDoneEvent ReturnToTitle) takes the game back to the title
-	[Fact]
-	public void GoBackTitleFromTheBoothReturnsToTheTitle()
+	// from the start to the map's local friends list, its booth open
+	static void ToBooth()
 	{
-		if (FreshStart.Elsewhere(this)) return;
 		FromTheStart.ToTitle();
 		Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Click("showlocalfriendslist");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+	}
+
+	// the booth's goBackTitle (PhotoboothDoneEvent ReturnToTitle) takes the game back to the title
+	[Fact]
+	public void GoBackTitleFromTheBoothReturnsToTheTitle()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToBooth();
 		EngineLoop.RunFrames(60);
 		Click("goBackTitle");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
@@ -148,12 +154,7 @@ public class TitleJobsTests
 	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		FromTheStart.ToTitle();
-		Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-		Click("showlocalfriendslist");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+		ToBooth();
 		EngineLoop.RunFrames(60);
 		Click("take_or_choose_takephoto");
 		EngineLoop.RunFrames(90);
@@ -188,12 +189,7 @@ public class TitleJobsTests
 	public void ConfirmOnABoothThatRequiresItSavesTheHead()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		FromTheStart.ToTitle();
-		Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-		Click("showlocalfriendslist");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
+		ToBooth();
 		Booth().m_RequireConfirm = true;
 		List<object> aEvents = new List<object>();
 		ZEventSystem.AddListener<PhotoboothDoneEvent>(e => aEvents.Add(e));
