@@ -29,7 +29,7 @@ public static class MapScenes
 		EngineLoop.RegisterResource("GiftDisplay/GiftDisplayRes", () => Scenes.Asset("GiftDisplayRes"));
 		EngineLoop.RegisterResource("TutorialDialog", Tutorial);
 		EngineLoop.RegisterResource("AnimateToTarget", AnimateToTarget);
-		for (int i = 1; i <= 3; i++)
+		for (int i = 1; i <= 4; i++)
 		{
 			int nChapter = i;
 			EngineLoop.RegisterResource("Maps/Chapter" + i, () => Wall(nChapter));
@@ -60,7 +60,7 @@ public static class MapScenes
 			+ "\"Rare\":[{\"Gift\":\"Coins\",\"PackQuantity\":100,\"GiftParameter\":0}],\"Common\":[{\"Gift\":\"Coins\",\"PackQuantity\":20,\"GiftParameter\":0}]}");
 	}
 
-	// the chapters of the Game's PuzzleLevelGame asset, when no level data put them there: three of three puzzles
+	// the chapters of the Game's PuzzleLevelGame asset, when no level data put them there: four of three puzzles, the third with its quests
 	static void Chapters()
 	{
 		Game oGame = GameObject.Find("Game").GetComponent<Game>();
@@ -68,9 +68,9 @@ public static class MapScenes
 		{
 			return;
 		}
-		for (int i = 1; i <= 3; i++)
+		for (int i = 1; i <= 4; i++)
 		{
-			PuzzleLevelSet oChapter = new PuzzleLevelSet { m_ChapterName = "Chapter" + i, m_PuzzleCount = 3, m_Quests = false, m_MapResource = "Maps/Chapter" + i };
+			PuzzleLevelSet oChapter = new PuzzleLevelSet { m_ChapterName = "Chapter" + i, m_PuzzleCount = 3, m_Quests = i == 3, m_MapResource = "Maps/Chapter" + i };
 			oChapter.m_ResourceFolders = new List<PuzzleLevelSet.ResourceFolder> { new PuzzleLevelSet.ResourceFolder { m_Folder = "Chapter" + i, m_Qualification = "" } };
 			oGame.m_PuzzleLevelGame.m_Chapters.Add(oChapter);
 		}

@@ -44,6 +44,7 @@ public static class Scenes
 		PowerupScenes.Register();
 		FriendScenes.Register();
 		MetaScenes.Register();
+		QuestScenes.Register();
 		SettingsScenes.RegisterPuzzleParts();
 	}
 

@@ -156,7 +156,7 @@ public class MapJobsTests
 		Scenes.Click("mapnavigation");
 		EngineLoop.RunFrames(60);
 		UIMapNavigationChapterItem[] aItems = Object.FindObjectsOfType<UIMapNavigationChapterItem>().Where(i => i.gameObject.activeInHierarchy).ToArray();
-		Assert.Equal(3, aItems.Length);
+		Assert.Equal(4, aItems.Length);
 		UIMapNavigationChapterItem oSecond = aItems.First(i => i.ChapterIndex == 1);
 		Assert.Equal("2/9", aItems.First(i => i.ChapterIndex == 0).m_StarCountLabel.text);
 		Assert.Equal("0/9", oSecond.m_StarCountLabel.text);

@@ -416,4 +416,39 @@ public class SettingsJobsTests
 		}
 		ParseServer.Stop();
 	}
+
+	// a player at the third chapter's gate (its last level passed) with next quest notifications off: the gate node on
+	// the map starts the chapter's first challenge; won, its popup's "cancel" shows the notification reminder, whose
+	// accept turns the notifications on again, saved, and goes back to the map
+	[Fact]
+	public void TheGatesFirstChallengeWonRemindsOfNotificationsAndAcceptTurnsThemOn()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FromTheStart.ToTitle();
+		Game.Get.progressTracking.SetLevelResult(8, 500, 1, true, true);
+		zCurrentUser.instance.setBool("HasSeenScratchersFTUE", true, UserDataStore.LocalAndServer);
+		LocalSaveData.setBool("EnableLocalNotifications_NextQuest", false);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("MapButtonViral:mapnode");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
+		EngineLoop.RunFrames(300);
+		Assert.True(Game.Get.selected.isQuest && Game.Get.selected.activeQuest == 0, "not the first challenge");
+		foreach (int nRow in new[] { 0, 3 })
+		{
+			PuzzleTests.Drag(new[] { 0, 1, 2 }.Select(n => Puzzle.get.GetPiece(new CRPair(n, nRow))).ToList());
+			EngineLoop.RunFrames(300);
+		}
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostQuest>() != null, 1200), "no challenge popup");
+		EngineLoop.RunFrames(60);
+		Assert.Equal(1, zCurrentUser.instance.getInt("NumQuestsCompleted", 0, UserDataStore.LocalAndServer));
+
+		Click("cancel");
+		Assert.NotNull(Object.FindObjectOfType<UINotificationReminder>());
+		Click("accept_notifications_reminder");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		Assert.True(LocalSaveData.getBool("EnableLocalNotifications_NextQuest", false), "notifications still off");
+		ParseServer.Stop();
+	}
 }

@@ -204,7 +204,15 @@ public class Map : MonoBehaviour
 				ShowPopup(m_UI.m_OutOfLives);
 				return;
 			}
-			Game.Get.SetSelected(Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo);
+			LevelInfo oLevelInfo = Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo;
+			MapNode pNode = e.buttonZ.GetComponentInParent<MapNode>();
+			if (pNode != null && pNode.isViralGate)
+			{
+				// the chapter's gate node: its next challenge
+				oLevelInfo = new LevelInfo(pNode.levelIndex);
+				oLevelInfo.DoQuest();
+			}
+			Game.Get.SetSelected(oLevelInfo);
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
 		}
 		else if (e.buttonZ.m_ClickCommand == "apprequests")
