@@ -131,7 +131,17 @@ public static class SettingsScenes
 	static void Services()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
-		Scenes.Obj(tGame, "zLocalNotification", "zLocalNotification");
+		// the game's notifications: once, two hours after a session ends, 25 coins to come back for
+		Scenes.Obj(tGame, "zLocalNotification", "zLocalNotification").GetComponent<zLocalNotification>().m_Notifications = new List<zLocalNotification.Notification>
+		{
+			new zLocalNotification.Notification
+			{
+				m_ID = "ComeBack", m_Msg = "#Notification_ComeBack", m_TitleAndroid = "#UI_GameTitle", m_TickerAndroid = "#UI_GameTitle",
+				m_Event = zLocalNotification.Notification.eEvent.SessionEnd, m_MinHoursLater = 2f, m_OneTimeOnly = true,
+				m_ExcludedIDs = new List<string>(), m_Qualifications = new List<string>(), m_OverrideRewards = new List<zLocalNotification.QualifiedRewardSet>(),
+				m_Rewards = new LoginRewards.RewardSet(new List<LoginRewards.RewardItem> { new LoginRewards.RewardItem(25, zFriendFlixUser.GiftTypes.Coins) }),
+			},
+		};
 		Scenes.Obj(tGame, "HelpshiftGame", "HelpshiftGame");
 		Scenes.Obj(tGame, "zCrazyKitchenCredits", "zCrazyKitchenCredits");
 		Scenes.Obj(tGame, "DynamicMessagingSystem", "DynamicMessagingSystem");

@@ -78,21 +78,13 @@ public class SettingsJobsTests
 		ParseServer.Stop();
 	}
 
-	// a notification is scheduled with the device when the game is paused, and its reward is credited on
+	// the game's notification is scheduled with the device when the game is paused, and its reward is credited on
 	// resume once it has fired
 	[Fact]
 	public void NotificationScheduledOnPauseCreditedOnResume()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToMap();
-		zLocalNotification.instance.m_Notifications.Add(new zLocalNotification.Notification
-		{
-			m_ID = "ComeBack", m_Msg = "#Notification_ComeBack", m_TitleAndroid = "#UI_GameTitle", m_TickerAndroid = "#UI_GameTitle",
-			m_Event = zLocalNotification.Notification.eEvent.SessionEnd, m_MinHoursLater = 2f, m_OneTimeOnly = true,
-			m_ExcludedIDs = new List<string>(), m_Qualifications = new List<string>(), m_OverrideRewards = new List<zLocalNotification.QualifiedRewardSet>(),
-			m_Rewards = new LoginRewards.RewardSet(new List<LoginRewards.RewardItem> { new LoginRewards.RewardItem(25, zFriendFlixUser.GiftTypes.Coins) }),
-		});
-
 		EngineLoop.SendApplicationPause(true);
 		EngineLoop.RunFrames(30);
 		string sScheduled = RenrobexAndroidPlugin.Calls.Find(c => c.StartsWith("scheduleNotification(") && c.Contains("#Notification_ComeBack"));
