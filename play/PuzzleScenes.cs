@@ -378,7 +378,7 @@ public static class PuzzleScenes
 	}
 
 	// a popup with its buttons
-	static GameObject Popup(string sName, string sClass, params string[] aCommands)
+	internal static GameObject Popup(string sName, string sClass, params string[] aCommands)
 	{
 		GameObject oPopup = Scenes.Obj(sName, sClass);
 		foreach (string sCommand in aCommands)

@@ -12,7 +12,7 @@ public static class QuestScenes
 		PuzzleScenes.Level("Chapter4");
 		EngineLoop.RegisterResource("MapButtonViral", Node);
 		EngineLoop.RegisterResource("UIPrePostQuest", QuestPopup);
-		EngineLoop.RegisterResource("UINextQuestNotificationReminder", () => Popup("UINextQuestNotificationReminder", "UINotificationReminder m_ReminderType=NextQuest", "accept_notifications_reminder", "cancel_notifications_reminder"));
+		EngineLoop.RegisterResource("UINextQuestNotificationReminder", () => PuzzleScenes.Popup("UINextQuestNotificationReminder", "UINotificationReminder m_ReminderType=NextQuest", "accept_notifications_reminder", "cancel_notifications_reminder"));
 		EngineLoop.AddToScene("map", () => Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_MapButtonViral", Resources.Load("MapButtonViral") as GameObject));
 		EngineLoop.AddToResource("Maps/Chapter3", oWall => Scenes.Obj(oWall.transform.Find("MapPoints"), "Point" + MapScenes.NODES_PER_WALL).transform.localPosition = new Vector3(0.5f, 1f, 10f));
 		EngineLoop.AddToScene("puzzle", () =>
@@ -39,7 +39,7 @@ public static class QuestScenes
 	// the quest round-over popup: its success and fail parts, three recipe slots, the next quest's timer, the title
 	static GameObject QuestPopup()
 	{
-		GameObject oPopup = Popup("UIPrePostQuest", "UIPrePostQuest", "cancel");
+		GameObject oPopup = PuzzleScenes.Popup("UIPrePostQuest", "UIPrePostQuest", "cancel");
 		UIPrePostQuest oUI = oPopup.GetComponent<UIPrePostQuest>();
 		Transform t = oPopup.transform;
 		oUI.m_PreGame = Scenes.Obj(t, "PreGame");
@@ -61,16 +61,6 @@ public static class QuestScenes
 		GameObject oTitle = Scenes.Obj(t, "Title", "MeshRenderer", "UILabelRenderTexture");
 		oUI.m_TitleRT = oTitle.GetComponent<UILabelRenderTexture>();
 		oUI.m_TitleRT.m_Label = Scenes.Label(oTitle.transform, "TitleLabel");
-		return oPopup;
-	}
-
-	static GameObject Popup(string sName, string sClass, params string[] aCommands)
-	{
-		GameObject oPopup = Scenes.Obj(sName, sClass);
-		foreach (string sCommand in aCommands)
-		{
-			Scenes.Obj(oPopup.transform, sCommand, "UIButtonZ").GetComponent<UIButtonZ>().m_ClickCommand = sCommand;
-		}
 		return oPopup;
 	}
 }

@@ -260,13 +260,7 @@ public class CoinJobsTests
 		Assert.DoesNotContain("oldsale", sSeen);
 		Assert.Equal(new[] { "0.99" }, Labels("Price"));
 		Assert.Equal(120, IAPManager.instance.getIAPProduct("coins.small").quantityTotal);
-		int nCoins = Coins();
-
-		Scenes.Click("buy coin promotion offer now");
-		EngineLoop.RunFrames(30);
-		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
-		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
-		Assert.Equal(nCoins, Coins());
+		BuyUnpaid("buy coin promotion offer now");
 
 		// the next time on the map: the outfit sale (40% off), bought with coins
 		Scenes.Click("cancelsystemdialog");
@@ -281,6 +275,17 @@ public class CoinJobsTests
 		Assert.Equal(0, Coins());
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && !Shown("buy special offer outfit now"), 600));
 		ParseServer.Stop();
+	}
+
+	// a product's buy button goes to billing, which answers unpaid: the failure, no coins
+	static void BuyUnpaid(string sCommand)
+	{
+		int nCoins = Coins();
+		Scenes.Click(sCommand);
+		EngineLoop.RunFrames(30);
+		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
+		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
+		Assert.Equal(nCoins, Coins());
 	}
 
 	static void SeedConfig(params (string, string)[] aConfig)
@@ -317,23 +322,12 @@ public class CoinJobsTests
 			// three of a kind in a row of neighbours, dragged
 			PuzzlePiece[] aPath = (from b in Puzzle.get.contiguousBlocks.blocks where b.Count >= 3 from p in b from q in b where q.coordinates.IsAdjacent(p.coordinates)
 				from r in b where r != p && r.coordinates.IsAdjacent(q.coordinates) select new[] { p, q, r }).First();
-			foreach (PuzzlePiece pp in aPath)
-			{
-				Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
-				EngineLoop.RunFrames(2);
-			}
-			Input.SimulateRelease();
+			PuzzleTests.Drag(aPath.ToList());
 			EngineLoop.RunFrames(300);
 		}
 		Assert.True(EngineLoop.RunUntil(() => Shown("buystarterpack"), 1200), "no starter pack");
 		Assert.Equal("1.99", Object.FindObjectOfType<UIStarterPack>().m_IAPSetup.m_Price.text);
-		int nCoins = Coins();
-
-		Scenes.Click("buystarterpack");
-		EngineLoop.RunFrames(30);
-		Assert.Contains("PurchaseProduct", GoogleIAB.Calls);
-		Assert.Contains(Localization.Get("#IAP_PurchaseFailed"), Labels("Description"));
-		Assert.Equal(nCoins, Coins());
+		BuyUnpaid("buystarterpack");
 		Scenes.Click("cancelsystemdialog");
 		Scenes.Click("cancelstarterpack");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIOutOfMoves>() != null, 600), "no out of moves popup");

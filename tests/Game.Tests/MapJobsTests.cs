@@ -89,15 +89,21 @@ public class MapJobsTests
 		ParseServer.Stop();
 	}
 
-	[Fact]
-	public void AGoldenHeartBoughtWithCoinsGivesUnlimitedLivesAndTooFewCoinsOpenTheCoinStore()
+	// no lives left: the map's level node opens the no-lives popup
+	static void ToNoLivesPopup()
 	{
-		if (FreshStart.Elsewhere(this)) return;
 		Boot();
 		Game.Get.progressTracking.life.SetCount(0);
 		ToMap();
 		Scenes.Click("mapnode");
 		EngineLoop.RunFrames(60);
+	}
+
+	[Fact]
+	public void AGoldenHeartBoughtWithCoinsGivesUnlimitedLivesAndTooFewCoinsOpenTheCoinStore()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		ToNoLivesPopup();
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
 		Scenes.Click("confirmBuyGoldenHeart_1");
@@ -124,11 +130,7 @@ public class MapJobsTests
 	public void APhotoOfANewFriendFromTheNoLivesPopupGivesALife()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		Game.Get.progressTracking.life.SetCount(0);
-		ToMap();
-		Scenes.Click("mapnode");
-		EngineLoop.RunFrames(60);
+		ToNoLivesPopup();
 		Scenes.Click("photoLife");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Object.FindObjectOfType<PhotoBooth>() != null, 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);

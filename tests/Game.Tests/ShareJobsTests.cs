@@ -12,14 +12,9 @@ public class ShareJobsTests
 	}
 
 	// the finger through pieces' screen points, as the camera projects them
-	static void Drag(IEnumerable<PuzzlePiece> aPieces)
+	static void Drag(List<PuzzlePiece> aPieces)
 	{
-		foreach (PuzzlePiece pp in aPieces)
-		{
-			Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));
-			EngineLoop.RunFrames(2);
-		}
-		Input.SimulateRelease();
+		PuzzleTests.Drag(aPieces);
 		EngineLoop.RunFrames(300);
 	}
 
