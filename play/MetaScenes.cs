@@ -16,6 +16,7 @@ public static class MetaScenes
 		System.Environment.SetEnvironmentVariable("NANIGANS_URL", NanigansServer.Start() + "mobile.php");
 		// the Facebook SDK's settings asset (not here) names the app; a test may name its own first
 		Facebook.Unity.FacebookSettings.AppId = Facebook.Unity.FacebookSettings.AppId ?? "standin-facebook-app";
+		RenrobexAndroidPlugin.MetaData["com.facebook.sdk.ApplicationId"] = "fb" + Facebook.Unity.FacebookSettings.AppId; // the build's manifest
 		Add("init", () =>
 		{
 			Transform tGame = GameObject.Find("Game").transform;

@@ -22,7 +22,8 @@ public static class PhotoScenes
 		EngineLoop.RegisterResource("CharHeads/Head", () => Head("Head", false));
 		EngineLoop.RegisterResource("CharBodies/Body", Body);
 		EngineLoop.RegisterResource("ControllerMappings", () => new ControllerMappings { m_ControllerMappings = new List<ControllerMapping>(), m_DefaultController = new RuntimeAnimatorController() });
-		EngineLoop.RegisterResource("ChefAvatar", () => Avatar(Scenes.Obj("ChefAvatar", "Animator", "AnimatorUtils")));
+		EngineLoop.RegisterResource("ChefAvatar", () => Avatar(Scenes.Obj("ChefAvatar", "Animator", "AnimatorUtils", "ChefBuilder")));
+		EngineLoop.RegisterResource("Share/LocalFriendsScene", LocalFriendsScene);
 		EngineLoop.AddToResource("UIMapHUD", oMapHud =>
 		{
 			GameObject oButton = Button(oMapHud, "showlocalfriendslist", "UILocalFriendButton");
@@ -64,7 +65,8 @@ public static class PhotoScenes
 		return oChild;
 	}
 
-	// the photo utilities and the play games client under Game; this build's own achievement ids (the game's are in a scene file that isn't here)
+	// the photo utilities and the play games client under Game; the score share stage's local friends share (set up once the
+	// friend scenes are registered); this build's own achievement ids (the game's are in a scene file that isn't here)
 	static void Init()
 	{
 		Transform tGame = GameObject.Find("Game").transform;
@@ -74,6 +76,10 @@ public static class PhotoScenes
 		oGame.m_BodyAssets = new List<BodyAsset> { new BodyAsset { m_AssetName = "Body" } };
 		Scenes.Obj(tGame, "PhotoUtils", "PhotoUtils");
 		Scenes.Obj(tGame, "ZGooglePlayGamesClient", "ZGooglePlayGamesClient");
+		EngineLoop.AddToScene("levelend_score_share", () => UnityEngine.Object.FindObjectOfType<LevelEndShareCreator>().m_ShareInfoList.Add(new LevelEndShareCreator.ShareInfo
+		{
+			m_ScenePrefab = "Share/LocalFriendsScene", m_ShareText = new SocialShareText(), m_AssociatedPostGameAnims = new List<string> { "LocalFriends" }
+		}));
 		foreach (GameMetaPlatform.Achievement eAchievement in Enum.GetValues(typeof(GameMetaPlatform.Achievement)))
 		{
 			GameMetaPlatform.AchievementInfo oInfo = new GameMetaPlatform.AchievementInfo { m_GooglePlayID = eAchievement.ToString(), m_ProgressMaxValue = 100 };
@@ -98,6 +104,19 @@ public static class PhotoScenes
 		oFriends.m_FriendCount = Scenes.Label(oList.transform, "FriendCount");
 		oFriends.m_FriendReward = Child(oList, "FriendReward");
 		Child(oList, "Buttons", "backbutton", "localfriendlistshare", "showHelp");
+	}
+
+	// the local friends' share stage (the score share's, for the LocalFriends cutscene): the chef and a friend, their heads
+	// and bodies those of the cutscene's actors
+	static GameObject LocalFriendsScene()
+	{
+		GameObject oScene = Scenes.Obj("LocalFriendsScene");
+		foreach (string sActor in new[] { "chef", "friend1" })
+		{
+			GameObject oActor = Scenes.Obj(oScene.transform, sActor, "ShareFromCutsceneActor m_CutsceneActorID=" + sActor);
+			Scenes.Set(oActor, "ShareFromCutsceneActor", "m_HeadAnchor", Scenes.Obj(oActor.transform, "HeadAnchor").transform);
+		}
+		return oScene;
 	}
 
 	// the global UI's tutorial dialog (the help tips): its text, the chef that says it

@@ -2,6 +2,7 @@
 // call, hands out an id for each scheduled notification, and shows nothing (no notification fires here).
 // Run-time permissions: nothing is granted at first; the system prompt is declined the first time it is shown
 // for a permission and allowed the next time (the player changed their mind).
+// The app's manifest meta-data is what the build wrote into it (MetaData); a key it doesn't hold answers null.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,6 +19,9 @@ public class RenrobexAndroidPlugin : AndroidJavaObject
 	/// <summary>The permission prompts shown, in order ("permission: answer").</summary>
 	public static readonly List<string> Prompts = new List<string>();
 
+	/// <summary>The app's manifest meta-data (name: value), as the build wrote it.</summary>
+	public static readonly Dictionary<string, string> MetaData = new Dictionary<string, string>();
+
 	/// <summary>Puts the plug-in on the device, with no permission granted.</summary>
 	public static void Install()
 	{
@@ -27,6 +31,7 @@ public class RenrobexAndroidPlugin : AndroidJavaObject
 		ms_oAsked.Clear();
 		ms_oGranted.Clear();
 		Prompts.Clear();
+		MetaData.Clear();
 	}
 
 	public override void Call(string method, params object[] args)
@@ -51,6 +56,11 @@ public class RenrobexAndroidPlugin : AndroidJavaObject
 			}
 			Prompts.Add(args[0] + ": " + (bAllow ? "allowed" : "declined"));
 			Debug.Log("permission prompt " + Prompts[Prompts.Count - 1]);
+		}
+		if (method == "getAndroidAppMetaData")
+		{
+			string sValue;
+			return (T)(object)(MetaData.TryGetValue((string)args[0], out sValue) ? sValue : null);
 		}
 		return method == "checkPermission" ? (T)(object)ms_oGranted.Contains((string)args[0]) : default(T);
 	}

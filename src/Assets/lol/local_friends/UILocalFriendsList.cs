@@ -394,7 +394,7 @@ public class UILocalFriendsList : MonoBehaviour
 						if(booth != null)
 						{
 							// Use PhotoBooth.State.None to mean that the character here is default and not in edit mode
-							if(booth.PhotoBoothState != PhotoBooth.eStates.Undefined)
+							if(booth.PhotoBoothState != PhotoBooth.eStates.Start)
 							{
 								// Everything else must be in edit mode
 								break;

@@ -141,7 +141,9 @@ public class Game : MonoBehaviour
 		m_EventBank = new ZEventBank(
 			ZEventBank.Listener<GameRequestStateEvent>(OnGameRequestStateEvent),
 			ZEventBank.Listener<ProgressRoundOverCalculated>(OnProgressRoundOverCalculated),
-			ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent));
+			ZEventBank.Listener<PhotoboothDoneEvent>(OnPhotoboothDoneEvent),
+			ZEventBank.Listener<LocalFriendsDoShareEvent>(OnLocalFriendsDoShareEvent),
+			ZEventBank.Listener<CParseMergeServerToLocalEvent>(OnCParseMergeServerToLocalEvent));
 	}
 
 	void OnDisable()
@@ -263,6 +265,21 @@ public class Game : MonoBehaviour
 		if (e.m_eResult == PhotoboothDoneEvent.Result.ReturnToTitle)
 		{
 			ZEventSystem.Raise(new GameRequestStateEvent(eStates.title, eStates.map));
+		}
+	}
+
+	// the local friends' cutscene (its anim info set by the list) plays and offers its share
+	void OnLocalFriendsDoShareEvent(LocalFriendsDoShareEvent e)
+	{
+		ZEventSystem.Raise(new GameRequestStateEvent(eStates.levelend_score_share, eStates.map));
+	}
+
+	// the server's user data came in: the progress is read again from it
+	void OnCParseMergeServerToLocalEvent(CParseMergeServerToLocalEvent e)
+	{
+		if (progressTracking != null)
+		{
+			progressTracking = new ProgressTracking();
 		}
 	}
 
