@@ -318,6 +318,7 @@ public class DeviceScreen : MonoBehaviour
 		Show("device", Prime31.EtceteraAndroid.Calls);
 		Show("plugin", RenrobexAndroidPlugin.Calls);
 		Show("helpshift", Helpshift.HelpshiftSdk.Calls);
+		Show("facebook", Facebook.Unity.FB.Calls);
 	}
 
 	void Show(string sWho, List<string> oCalls)

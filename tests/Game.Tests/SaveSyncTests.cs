@@ -109,9 +109,9 @@ public class SaveSyncTests
 		try
 		{
 			LogIn();
-			Assert.Equal(SCORE, new ProgressTracking().GetLevel(0).highScore);
-			Assert.Equal(SCORE + 1, new ProgressTracking().GetLevel(1).highScore);
-			Assert.Equal(2, new ProgressTracking().GetLevel(1).stars);
+			Assert.Equal(SCORE, Game.Get.progressTracking.GetLevel(0).highScore);
+			Assert.Equal(SCORE + 1, Game.Get.progressTracking.GetLevel(1).highScore);
+			Assert.Equal(2, Game.Get.progressTracking.GetLevel(1).stars);
 		}
 		finally
 		{

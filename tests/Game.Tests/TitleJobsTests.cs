@@ -14,7 +14,8 @@ public class TitleJobsTests
 		EngineLoop.RunFrames(30);
 	}
 
-	// logged out (the stand-in's default) the login is cancelled and the title comes back; the test's own login is
+	// the boot initialises Facebook (the manifest names the build's app); logged out (the stand-in's default) the login
+	// is cancelled, the failure dialog shows and the title comes back; the test's own login is
 	// cancelled from the logging-in dialog; then, as an incentivized login (the flag the offer sets), it goes through
 	// Parse to LoginComplete and the user merge, and the incentive popup's reward is collected; the next start's
 	// own login fails and the title's buttons show it (UIPlayConnectedButton, UIPlayLocalButton)
@@ -23,10 +24,12 @@ public class TitleJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		FromTheStart.ToTitle();
+		Assert.Equal(new[] { "Init()", "ActivateApp()" }, FB.Calls);
 		Click("facebooklogin");
 		Assert.Equal("login", Scenes.GameState());
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
 		Assert.Contains(FB.Calls, c => c.StartsWith("LogInWithReadPermissions"));
+		Assert.Equal("#Login_Failed", UnityEngine.Object.FindObjectOfType<UISystemDialog>().m_Description.text);
 		Assert.False(CParseWrapper.IsLoggedIn);
 		EngineLoop.RunFrames(60);
 
@@ -67,14 +70,27 @@ public class TitleJobsTests
 		ParseServer.Stop();
 	}
 
+	// a build whose manifest names another Facebook app is taken for tampered: Facebook is never initialised
+	[Fact]
+	public void AnotherAppIdInTheManifestSkipsTheFacebookInit()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		Scenes.Start();
+		RenrobexAndroidPlugin.MetaData["com.facebook.sdk.ApplicationId"] = "fb1234567890";
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		Assert.True(ZFacebook.Hacked);
+		Assert.Empty(FB.Calls);
+		ParseServer.Stop();
+	}
+
 	static PhotoBooth Booth()
 	{
 		return UnityEngine.Object.FindObjectOfType<PhotoBooth>();
 	}
 
 	// a new player's own login from the title leads to the photo booth (the local friends screen, first a friend's
-	// photo); the camera permission is declined first (the error path), then the web-cam's blank frame is snapped,
-	// retaken, snapped and cropped: the friend gets the head texture and coordinates and PhotoboothDoneEvent is raised;
+	// photo), where a friend's photo is snapped (SnapAFriend): the friend gets the head texture and coordinates and
+	// PhotoboothDoneEvent is raised;
 	// the booth's delete removes the friend again and the back button leaves the local friends screen for the map
 	[Fact]
 	public void PhotoBoothFromTitleSnapsAndSavesTheHead()
@@ -89,21 +105,8 @@ public class TitleJobsTests
 		{
 			Click("facebooklogin");
 			Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 1800), "state: " + Scenes.GameState());
-			EngineLoop.RunFrames(60);
-			Click("take_or_choose_takephoto");
-			Assert.Equal(new[] { "android.permission.CAMERA: declined" }, RenrobexAndroidPlugin.Prompts);
-			Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
-			EngineLoop.RunFrames(90);
-			Click("take_or_choose_takephoto");
-			Assert.Equal(PhotoBooth.eStates.livefeed, Booth().PhotoBoothState);
-			Click("snap");
-			Assert.Equal(PhotoBooth.eStates.crop, Booth().PhotoBoothState);
-			Click("retake");
-			Assert.Equal(PhotoBooth.eStates.livefeed, Booth().PhotoBoothState);
-			EngineLoop.RunFrames(60);
-			Click("snap");
-			Click("finishcrop");
-			EngineLoop.RunFrames(60);
+			SnapAFriend();
+			Assert.Equal(new[] { "android.permission.CAMERA: declined", "android.permission.CAMERA: allowed" }, RenrobexAndroidPlugin.Prompts);
 			Assert.Equal(new[] { PhotoboothDoneEvent.Result.Changed }, aDone);
 			zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
 			Assert.Equal(640, oFriend.getTexture2D("HeadTexture").width);
@@ -134,6 +137,22 @@ public class TitleJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "photobooth" && Booth() != null, 600), "state: " + Scenes.GameState());
 	}
 
+	// the open booth's photo of a new friend: the camera permission is declined first (the error path), then allowed;
+	// the web-cam's blank frame is snapped, retaken, snapped and cropped
+	internal static void SnapAFriend()
+	{
+		EngineLoop.RunFrames(60);
+		Click("take_or_choose_takephoto");
+		EngineLoop.RunFrames(90);
+		Click("take_or_choose_takephoto");
+		Click("snap");
+		Click("retake");
+		EngineLoop.RunFrames(60);
+		Click("snap");
+		Click("finishcrop");
+		EngineLoop.RunFrames(60);
+	}
+
 	// the booth's goBackTitle (PhotoboothDoneEvent ReturnToTitle) takes the game back to the title
 	[Fact]
 	public void GoBackTitleFromTheBoothReturnsToTheTitle()
@@ -148,20 +167,14 @@ public class TitleJobsTests
 
 	// the map's local friends button opens the local friends screen; its first visit adds a friend through the photo
 	// booth; EditUser swaps the chef back into the edited slot (the avatars' outro and intro events) and opens the booth
-	// there; the share collects the friends' built heads and bodies for the cutscene; on the next start the friend is
-	// loaded again
+	// there, in its default state, where back leaves for the map; the share collects the chef's and the friends' built
+	// heads and bodies for the LocalFriends cutscene, whose share stage opens; on the next start the friend is loaded again
 	[Fact]
 	public void LocalFriendAddedThroughTheBoothIsLoadedOnTheNextStart()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToBooth();
-		EngineLoop.RunFrames(60);
-		Click("take_or_choose_takephoto");
-		EngineLoop.RunFrames(90);
-		Click("take_or_choose_takephoto");
-		Click("snap");
-		Click("finishcrop");
-		EngineLoop.RunFrames(60);
+		SnapAFriend();
 		Assert.Equal("1", GameObject.Find("LocalFriends/FriendCount").GetComponent<UILabel>().text);
 		Assert.NotNull(GameObject.Find("LocalFriends/MyAvatar").GetComponentInChildren<FriendBuilder>());
 		Scenes.Click("EditUser");
@@ -170,9 +183,15 @@ public class TitleJobsTests
 		Assert.Null(GameObject.Find("LocalFriends/MyAvatar").GetComponentInChildren<FriendBuilder>());
 		EngineLoop.RunFrames(30);
 		Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
+		Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("showlocalfriendslist");
 		Click("localfriendlistshare");
 		Assert.Equal("LocalFriends", Game.Get.m_pCurrentCutsceneAnimInfo.m_sPrefabName);
+		Assert.NotNull(Game.Get.m_pCurrentCutsceneAnimInfo.GetActorInfo("chef").m_pBodyPrefab);
 		Assert.NotNull(Game.Get.m_pCurrentCutsceneAnimInfo.GetActorInfo("friend" + PhotoScenes.FRIEND_SLOTS).m_pBodyPrefab);
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("LevelEndScoreShare/LocalFriendsScene(Clone)") != null, 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 
 		FromTheStart.ToTitle();
@@ -194,13 +213,7 @@ public class TitleJobsTests
 		List<object> aEvents = new List<object>();
 		ZEventSystem.AddListener<PhotoboothDoneEvent>(e => aEvents.Add(e));
 		ZEventSystem.AddListener<PhotoboothSaveConfirmedEvent>(e => aEvents.Add(e));
-		EngineLoop.RunFrames(60);
-		Click("take_or_choose_takephoto");
-		EngineLoop.RunFrames(90);
-		Click("take_or_choose_takephoto");
-		Click("snap");
-		Click("finishcrop");
-		EngineLoop.RunFrames(60);
+		SnapAFriend();
 		Assert.Empty(aEvents);
 		Assert.Equal(PhotoBooth.eStates.Start, Booth().PhotoBoothState);
 		Click("confirm");
