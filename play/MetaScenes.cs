@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 // The achievements and leaderboards: the Play Games plug-in on the device, this build's own leaderboard ids on the
@@ -16,7 +14,7 @@ public static class MetaScenes
 		System.Environment.SetEnvironmentVariable("NANIGANS_URL", NanigansServer.Start() + "mobile.php");
 		// the Facebook SDK's settings asset (not here) names the app; a test may name its own first
 		Facebook.Unity.FacebookSettings.AppId = Facebook.Unity.FacebookSettings.AppId ?? "standin-facebook-app";
-		Add("init", () =>
+		EngineLoop.AddToScene("init", () =>
 		{
 			Transform tGame = GameObject.Find("Game").transform;
 			Scenes.Obj(tGame, "ZGooglePlayAdvertisingIdClient", "ZGooglePlayAdvertisingIdClient");
@@ -28,20 +26,12 @@ public static class MetaScenes
 				oMeta.m_LeaderboardList.Add(new GameMetaPlatform.LeaderboardListEntry { m_Leaderboard = eLeaderboard, m_Info = oInfo });
 			}
 		});
-		Add("map", () =>
+		EngineLoop.AddToScene("map", () =>
 		{
 			UISettingsPane oPane = UnityEngine.Object.FindObjectOfType<UISettingsPane>();
 			GameObject oTrophy = Scenes.Obj(oPane.transform, "Trophy", "UIButtonZ m_ClickCommand=trophy");
 			oTrophy.SetActive(false);
 			oPane.m_ActiveOnlyWhenExpandedList.Add(oTrophy);
 		});
-	}
-
-	// a scene builder registered before, followed by ours
-	static void Add(string sScene, Action oMore)
-	{
-		var oScenes = (Dictionary<string, Action>)typeof(EngineLoop).Assembly.GetType("UnityEngine.Engine").GetField("s_Scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		Action oFirst = oScenes[sScene];
-		EngineLoop.RegisterScene(sScene, () => { oFirst(); oMore(); });
 	}
 }

@@ -18,10 +18,6 @@ public static class Program
 	{
 		TextReader oInput = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
 		Scenes.Start();
-		foreach (string sClass in Scenes.Missing)
-		{
-			Console.WriteLine("missing: " + sClass + " (not yet in the build)");
-		}
 		Frames(START_FRAMES);
 
 		string sLine;

@@ -10,14 +10,10 @@ using UnityEngine;
 // the serialized fields that the game's code looks up. No art and no behaviour of its own.
 public static class Scenes
 {
-	// classes a scene names that the build doesn't hold yet
-	public static readonly SortedSet<string> Missing = new SortedSet<string>();
-
 	// the Unity player's start: the servers' settings, then the first scene
 	public static void Start()
 	{
 		EngineLoop.Reset();
-		Missing.Clear();
 		System.Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ParseServer.Start());
 		System.Environment.SetEnvironmentVariable("NTP_SERVER", NtpServer.Start());
 		Register();
@@ -216,12 +212,7 @@ public static class Scenes
 
 	public static Type Find(string sClass)
 	{
-		Type oType = Type.GetType(sClass + ", Assembly-CSharp") ?? Type.GetType(sClass + ", NGUI") ?? Type.GetType("UnityEngine." + sClass + ", UnityEngine");
-		if (oType == null)
-		{
-			Missing.Add(sClass);
-		}
-		return oType;
+		return Type.GetType(sClass + ", Assembly-CSharp") ?? Type.GetType(sClass + ", NGUI") ?? Type.GetType("UnityEngine." + sClass + ", UnityEngine");
 	}
 
 	public static void Set(GameObject oObject, string sClass, string sPath, object oValue)

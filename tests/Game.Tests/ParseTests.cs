@@ -61,7 +61,7 @@ public class ParseTests
 		zUser oFresh = new zUser(ZParseUser.CurrentUser, new ParseUserData((Hashtable)oFetch.Results[0]), "fresh");
 
 		Assert.Equal(zCurrentUser.instance.getListInt("HighScorePerLevel", UserDataStore.Local), oFresh.getListInt("HighScorePerLevel", UserDataStore.Server));
-		Assert.Equal(zCurrentUser.instance.getListInt("StarsPerLevel", UserDataStore.Local), oFresh.getListInt("StarsPerLevel", UserDataStore.Server));
+		Assert.Equal(zCurrentUser.instance.getListInt("StarCountPerLevel", UserDataStore.Local), oFresh.getListInt("StarCountPerLevel", UserDataStore.Server));
 		Assert.Equal(34567, oFresh.getListInt("HighScorePerLevel", UserDataStore.Server)[1]);
 	}
 

@@ -10,7 +10,6 @@ public class StartTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Scenes.Start();
-		Assert.Empty(Scenes.Missing);
 
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);

@@ -7,7 +7,7 @@ using UnityEngine;
 public class ProgressTracking
 {
 	private const string HIGH_SCORES_KEY = "HighScorePerLevel";
-	private const string STARS_KEY = "StarsPerLevel";
+	private const string STARS_KEY = "StarCountPerLevel";
 
 	public class Level
 	{

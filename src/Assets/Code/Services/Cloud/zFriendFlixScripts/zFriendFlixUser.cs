@@ -91,7 +91,7 @@ public class zFriendFlixUser : MonoBehaviour
     public static zFriendFlixUser instance { get; private set; }
 
     // user keys kept as lists of ints
-    public List<string> m_ListIntKeys = new List<string> { "HighScorePerLevel", "StarsPerLevel", OWNED_OUTFITS_KEY, "CollectedMapRewards", "GiveAwayPowerupQueue" };
+    public List<string> m_ListIntKeys = new List<string> { "HighScorePerLevel", "StarCountPerLevel", OWNED_OUTFITS_KEY, "CollectedMapRewards", "GiveAwayPowerupQueue" };
 
     private bool m_bSyncing;
     private List<syncCallback> m_SyncCallbacks = new List<syncCallback>();

@@ -1,9 +1,7 @@
+// Stand-in for the HockeyApp crash reporter (its Unity binding, ZHockeyApp): keeps the settings HockeyAppGame
+// sets, reports nothing, so no log callbacks arrive and no crash count marks the game corrupt.
 using UnityEngine;
 
-/// <summary>
-/// The game's crash-report settings (set by HockeyAppGame). The crash reporter runs on the device;
-/// here nothing is reported, so no log callbacks arrive and no crash count marks the game corrupt.
-/// </summary>
 public static class ZHockeyApp
 {
 	public delegate void LogCallback(string sCondition, string sStackTrace, LogType eType);
@@ -18,22 +16,18 @@ public static class ZHockeyApp
 	public static bool UpdateManager { get; set; }
 	public static int MaxCrashCount { get; set; }
 
-	public static bool IsEnabled { get; private set; }
 	public static bool IsGameCorrupt { get; private set; }
 
 	public static void Setup()
 	{
-		IsGameCorrupt = false;
 	}
 
 	public static void Enable()
 	{
-		IsEnabled = true;
 	}
 
 	public static void Disable()
 	{
-		IsEnabled = false;
 	}
 
 	public static void Pause(bool bPause)
@@ -42,6 +36,5 @@ public static class ZHockeyApp
 
 	public static void Quit()
 	{
-		IsEnabled = false;
 	}
 }

@@ -1,4 +1,5 @@
-// The game's video ads. No ad network is linked in this build: nothing plays, and a request finishes at once.
+// Stand-in for the game's video ads service (AdSystemGame): no ad network is here, nothing plays, and a
+// request finishes at once.
 public static class AdSystemGame
 {
 	public static bool IsPlaying()
