@@ -29,3 +29,4 @@ namespace Shared { }
 namespace SelbetoTools { }
 namespace RefCounted { }
 namespace ExtensionMethods { }
+namespace UnityEngine.UI { }

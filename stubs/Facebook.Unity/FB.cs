@@ -82,7 +82,7 @@ namespace Facebook.Unity
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-		public static void TestLogIn(string sUserId, string sToken, params string[] aPermissions)
+		internal static void TestLogIn(string sUserId, string sToken, params string[] aPermissions)
 		{
 			AccessToken.CurrentAccessToken = new AccessToken { UserId = sUserId, TokenString = sToken, Permissions = aPermissions };
 			if (ms_oGraph == null)

@@ -26,27 +26,13 @@ public static class NanigansServer
 			oProbe.Start();
 			ms_sUrl = "http://127.0.0.1:" + ((IPEndPoint)oProbe.LocalEndpoint).Port + "/";
 			oProbe.Stop();
-			ms_oListener = new HttpListener();
-			ms_oListener.Prefixes.Add(ms_sUrl);
-			ms_oListener.Start();
-			ms_oListener.BeginGetContext(OnContext, ms_oListener);
+			ms_oListener = ParseServer.Listen(ms_sUrl, OnContext);
 		}
 		return ms_sUrl;
 	}
 
-	static void OnContext(IAsyncResult oAsync)
+	static void OnContext(HttpListenerContext oContext)
 	{
-		HttpListener oListener = (HttpListener)oAsync.AsyncState;
-		HttpListenerContext oContext;
-		try
-		{
-			oContext = oListener.EndGetContext(oAsync);
-			oListener.BeginGetContext(OnContext, oListener);
-		}
-		catch (Exception)
-		{
-			return; // closed
-		}
 		lock (ms_oEvents)
 		{
 			ms_oEvents.Add(oContext.Request.Url.PathAndQuery);

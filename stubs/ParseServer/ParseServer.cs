@@ -45,11 +45,33 @@ public static class ParseServer
 			oProbe.Stop();
 			Load();
 		}
-		ms_oListener = new HttpListener();
-		ms_oListener.Prefixes.Add(Url);
-		ms_oListener.Start();
-		ms_oListener.BeginGetContext(OnContext, ms_oListener);
+		ms_oListener = Listen(Url, OnContext);
 		return Url;
+	}
+
+	/// <summary>Listens at sUrl and hands each request to oHandle, until the listener is closed.</summary>
+	internal static HttpListener Listen(string sUrl, Action<HttpListenerContext> oHandle)
+	{
+		HttpListener oListener = new HttpListener();
+		oListener.Prefixes.Add(sUrl);
+		oListener.Start();
+		AsyncCallback oNext = null;
+		oNext = oAsync =>
+		{
+			HttpListenerContext oContext;
+			try
+			{
+				oContext = oListener.EndGetContext(oAsync);
+				oListener.BeginGetContext(oNext, null);
+			}
+			catch (Exception)
+			{
+				return; // closed
+			}
+			oHandle(oContext);
+		};
+		oListener.BeginGetContext(oNext, null);
+		return oListener;
 	}
 
 	public static void Stop()
@@ -70,20 +92,8 @@ public static class ParseServer
 		}
 	}
 
-	static void OnContext(IAsyncResult oAsync)
+	static void OnContext(HttpListenerContext oContext)
 	{
-		HttpListener oListener = (HttpListener)oAsync.AsyncState;
-		HttpListenerContext oContext;
-		try
-		{
-			oContext = oListener.EndGetContext(oAsync);
-			oListener.BeginGetContext(OnContext, oListener);
-		}
-		catch (Exception)
-		{
-			return; // stopped
-		}
-
 		int nStatus = 200;
 		byte[] aBody;
 		string sType = "application/json";

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     public class AnimationClip : Object
@@ -15,7 +15,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
         internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-        public AnimationEvent[] events { get { return m_Events.ToArray(); } }
         public void AddEvent(AnimationEvent e) { m_Events.Add(e); m_Events.Sort((a, b) => a.time.CompareTo(b.time)); }
     }
 
@@ -154,11 +153,9 @@ namespace UnityEngine
         }
 
         T Get<T>(int id) { object o; return m_Params.TryGetValue(id, out o) ? (T)o : default(T); }
-        public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
         public bool GetBool(int id) { return Get<bool>(id); }
         public void SetBool(string name, bool b) { m_Params[StringToHash(name)] = b; }
         public void SetBool(int id, bool b) { m_Params[id] = b; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
         public float GetFloat(int id) { return Get<float>(id); }
         public void SetFloat(string name, float f) { m_Params[StringToHash(name)] = f; }
         public void SetFloat(int id, float f) { m_Params[id] = f; }
@@ -176,7 +173,6 @@ namespace UnityEngine
         }
         readonly List<AnimationState> m_Playing = new List<AnimationState>();
         void Update() { foreach (var s in m_Playing.ToArray()) { s.Fire(gameObject); if (!s.m_bWasOn) m_Playing.Remove(s); } }
-        public void ResetTrigger(string name) { m_Params[StringToHash(name)] = false; }
         public void ResetTrigger(int id) { m_Params[id] = false; }
         public void SetLayerWeight(int layer, float w) { m_LayerWeights[layer] = w; }
     }

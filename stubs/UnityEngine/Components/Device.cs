@@ -44,6 +44,3 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) { return Color.black; }
     }
 }
-
-// A namespace that some scripts import and use no name from.
-namespace UnityEngine.UI { class Unused { } }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics: real ray and sphere casts against enabled box and sphere colliders in world space; no simulation.
+// Stand-in for Unity's physics: real ray and sphere casts against enabled box colliders in world space; no simulation.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -74,23 +74,6 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        float worldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
-
-        internal override float Cast(Ray ray, float extra, out Vector3 normal)
-        {
-            Vector3 c = transform.TransformPoint(center), oc = ray.origin - c;
-            float r = worldRadius + extra, b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-            float t = -b - Mathf.Sqrt(Mathf.Max(disc, 0));
-            normal = (ray.GetPoint(t) - c).normalized;
-            return disc < 0 || q < 0 || t < 0 ? -1 : t;
-        }
-    }
-
     public static class Physics
     {
         static RaycastHit[] Cast(Ray ray, float radius, float maxDistance, int layerMask)
@@ -107,12 +90,6 @@ namespace UnityEngine
             return l.ToArray();
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -5)
-        {
-            var a = Cast(ray, 0, maxDistance, layerMask);
-            hit = a.Length > 0 ? a[0] : new RaycastHit();
-            return a.Length > 0;
-        }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -5) { return Cast(ray, 0, maxDistance, layerMask); }
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = -5) { return Cast(ray, radius, maxDistance, layerMask); }
     }

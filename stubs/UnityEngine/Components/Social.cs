@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public enum UserState { Online, Offline }
+    public enum UserState { Online }
 
     public interface IUserProfile { }
     public interface IAchievement { }

@@ -45,7 +45,6 @@ namespace UnityEngine
             y = wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(y, 0, m_Height - 1) : ((y % m_Height) + m_Height) % m_Height;
             return m_Pixels[y * m_Width + x];
         }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = c; }
         public Color GetPixelBilinear(float u, float v)
         {
             float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;

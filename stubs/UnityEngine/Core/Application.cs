@@ -36,13 +36,9 @@ namespace UnityEngine
 	{
 		static void Write(string s, object o) { Console.WriteLine(s + o); }
 		public static void Log(object o) { Write("", o); }
-		public static void Log(object o, Object context) { Write("", o); }
 		public static void LogError(object o) { Write("Error: ", o); }
-		public static void LogError(object o, Object context) { Write("Error: ", o); }
 		public static void LogException(Exception e) { Write("Exception: ", e.ToString().Replace(Environment.NewLine, " | ")); }
 		public static void LogAssertion(object o) { Write("Assertion: ", o); }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c, float t) { }
 	}
 
@@ -73,9 +69,5 @@ namespace UnityEngine
 		public static string ExtractStackTrace() { return Environment.StackTrace; }
 	}
 
-	public class UnityException : Exception
-	{
-		public UnityException() { }
-		public UnityException(string s) : base(s) { }
-	}
+	public class UnityException : Exception { }
 }

@@ -13,10 +13,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		internal Type m_Type0, m_Type1, m_Type2;
-		public RequireComponent(Type t) { m_Type0 = t; }
-		public RequireComponent(Type t, Type u) { m_Type0 = t; m_Type1 = u; }
-		public RequireComponent(Type t, Type u, Type v) { m_Type0 = t; m_Type1 = u; m_Type2 = v; }
+		internal Type m_Type;
+		public RequireComponent(Type t) { m_Type = t; }
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -24,7 +22,7 @@ namespace UnityEngine
 	public enum RuntimePlatform { Android = 11 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 	public enum SystemLanguage { English = 10 }
-	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum DeviceType { Unknown, Handheld }
-	public enum KeyCode { None = 0, Escape = 27 }
+	public enum LogType { Error, Assert, Exception }
+	public enum DeviceType { Handheld }
+	public enum KeyCode { Escape = 27 }
 }

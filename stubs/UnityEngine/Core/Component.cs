@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (coroutines, Invoke).
-using System;
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -13,11 +11,8 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject?.transform; } }
 		public override string name { get { return m_GameObject?.name; } set { m_GameObject.name = value; } }
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
-		public Component GetComponent(Type t) { return m_GameObject.GetComponent(t); }
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-		public Component GetComponent(string s) { return m_GameObject.GetComponent(s); }
 		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
@@ -25,11 +20,7 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
 		public void SendMessage(string s) { m_GameObject.SendMessage(s); }
-		public void SendMessage(string s, object v) { m_GameObject.SendMessage(s, v); }
-		public void SendMessage(string s, SendMessageOptions o) { m_GameObject.SendMessage(s, o); }
 		public void SendMessage(string s, object v, SendMessageOptions o) { m_GameObject.SendMessage(s, v, o); }
-		public void BroadcastMessage(string s) { m_GameObject.BroadcastMessage(s); }
-		public void BroadcastMessage(string s, object v) { m_GameObject.BroadcastMessage(s, v); }
 		public void BroadcastMessage(string s, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, o); }
 		public void BroadcastMessage(string s, object v, SendMessageOptions o) { m_GameObject.BroadcastMessage(s, v, o); }
 	}
@@ -55,9 +46,8 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public Coroutine StartCoroutine(IEnumerator e) { return Engine.StartCoroutine(this, e, null); }
-		public Coroutine StartCoroutine(string s) { return Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, s), s); }
+		public Coroutine StartCoroutine(IEnumerator e) { return Engine.StartCoroutine(this, e); }
 		public void Invoke(string s, float t) { Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_sName = s, m_fTime = Time.time + t }); }
-		public void StopCoroutine(string s) { foreach (Coroutine c in Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_sName == s)) c.m_bDone = true; }
+		public void StopCoroutine(string s) { } // stops only what StartCoroutine(string) started: nothing here
 	}
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal MonoBehaviour m_Owner;
-		internal string m_sName;
 		internal bool m_bDone, m_bEndOfFrame;
 		internal float m_fWake;
 		internal object m_Wait;
@@ -41,11 +40,11 @@ namespace UnityEngine
 
 	internal static partial class Engine
 	{
-		internal static Coroutine StartCoroutine(MonoBehaviour m, IEnumerator e, string s)
+		internal static Coroutine StartCoroutine(MonoBehaviour m, IEnumerator e)
 		{
 			if (e == null) return null;
 			if (!m.m_GameObject.live) { Debug.LogError("Coroutine couldn't be started because the the game object '" + m.name + "' is inactive!"); return null; }
-			Coroutine c = new Coroutine { m_Owner = m, m_sName = s };
+			Coroutine c = new Coroutine { m_Owner = m };
 			c.m_Stack.Push(e);
 			s_Coroutines.Add(c);
 			Step(c);

@@ -46,7 +46,7 @@ namespace UnityEngine
 					if (Engine.Runs(c) && !c.m_bStarted)
 					{
 						c.m_bStarted = true;
-						if (Engine.Call(c, "Start") is IEnumerator e) Engine.StartCoroutine((MonoBehaviour)c, e, null);
+						if (Engine.Call(c, "Start") is IEnumerator e) Engine.StartCoroutine((MonoBehaviour)c, e);
 					}
 				Engine.Each(a, "FixedUpdate");
 				Engine.Each(a, "Update");

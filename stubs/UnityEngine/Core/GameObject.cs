@@ -31,7 +31,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public bool activeSelf { get { return m_bActiveSelf; } }
 		public bool activeInHierarchy { get { return m_bActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		internal bool live { get { return !m_bAsset && !m_bDestroyed && activeInHierarchy; } }
 
 		public void SetActive(bool value)
@@ -45,8 +44,7 @@ namespace UnityEngine
 		public Component AddComponent(Type t)
 		{
 			foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type q in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (q != null && GetComponent(q) == null) AddComponent(q);
+				if (GetComponent(r.m_Type) == null) AddComponent(r.m_Type);
 			Engine.s_NewOwner = this;
 			Component c = (Component)Activator.CreateInstance(t, true);
 			Engine.s_NewOwner = null;
@@ -93,7 +91,6 @@ namespace UnityEngine
 		public void SendMessage(string s, object v) { SendMessage(s, v, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string s, SendMessageOptions o) { SendMessage(s, null, o); }
 		public void SendMessage(string s, object v, SendMessageOptions o) { Engine.Send(new[] { this }, s, v, o); }
-		public void BroadcastMessage(string s) { BroadcastMessage(s, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string s, object v) { BroadcastMessage(s, v, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string s, SendMessageOptions o) { BroadcastMessage(s, null, o); }
 		public void BroadcastMessage(string s, object v, SendMessageOptions o) { Engine.Send(Tree(false), s, v, o); }

@@ -39,7 +39,6 @@ namespace UnityEngine
 		}
 
 		public static void Destroy(Object o) { Engine.Destroy(o, 0f); }
-		public static void Destroy(Object o, float t) { Engine.Destroy(o, t); }
 		public static void DestroyImmediate(Object o) { Engine.DestroyNow(o); }
 		public static void DontDestroyOnLoad(Object o)
 		{
@@ -66,6 +65,5 @@ namespace UnityEngine
 	public class ScriptableObject : Object
 	{
 		public static ScriptableObject CreateInstance(Type t) { ScriptableObject o = (ScriptableObject)Activator.CreateInstance(t); o.name = ""; Engine.Call(o, "Awake"); Engine.Call(o, "OnEnable"); return o; }
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 }
