@@ -62,8 +62,7 @@ public class AchievementTests
 	public void TheBootReportsTheInstallAndTheDaysVisitToNanigans()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		FromTheStart.ToTitle();
 		string sCommon = "/mobile.php?fb_app_id=standin-facebook-app&app_id=standin-app&nan_advert=" + AdvertisingIdClient.ADVERTISING_ID;
 		Assert.True(EngineLoop.RunUntil(() => NanigansServer.Events.Count == 2, 600), string.Join(" ", NanigansServer.Events));
 		Assert.Equal(new[] { sCommon + "&type=install&name=main", sCommon + "&type=visit&name=dau&user_id=" + Analytics.customerID }, NanigansServer.Events);

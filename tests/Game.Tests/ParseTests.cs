@@ -16,8 +16,7 @@ public class ParseTests
 	// the start as play/ does it, then the Parse login that zCurrentUser queues once Facebook gave the user's id
 	void BootAndLogin()
 	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => zCurrentUser.instance != null && Scenes.GameState() == "title"), "state: " + Scenes.GameState());
+		FromTheStart.ToTitle();
 		ZEventSystem.AddListener<CParseOperationEvent>(e => m_oEvents.Add(e));
 
 		CParseWrapper.Username = USERNAME;

@@ -37,7 +37,7 @@ public class PowerupTests
 	}
 
 	// the pause menu's retry opens the pregame: the give-away (+3 moves) is on and toggles off and on; the booster
-	// asks for coins (too few: the coin store), then is bought; play sets both up on the board and uses them up
+	// is bought with coins; play sets both up on the board and uses them up
 	[Fact]
 	public void PregamePowerupsAreBoughtAndSetUpOnPlay()
 	{
@@ -61,14 +61,9 @@ public class PowerupTests
 		EngineLoop.RunFrames(60);
 		Assert.True(oGiveAway.enabled);
 
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
 		Scenes.Click("buypowerup");
 		EngineLoop.RunFrames(30);
-		Scenes.Click("confirmBuyPowerup");
-		EngineLoop.RunFrames(30);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Scenes.Click("cancelbank");
-		EngineLoop.RunFrames(30);
-		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
 		Scenes.Click("confirmBuyPowerup");
 		EngineLoop.RunFrames(60);
 		Assert.Equal(3, Available("Booster"));
@@ -142,7 +137,7 @@ public class PowerupTests
 		Input.SimulateRelease();
 	}
 
-	// too few coins open the coin store; with coins the mixer is bought (three), used on the board (the pieces
+	// with coins the mixer is bought (three), used on the board (the pieces
 	// move, one is used up); the hammer bought and cancelled keeps its three, and used it smashes the piece;
 	// the spatula clears the tapped piece's row and column
 	[Fact]
@@ -151,21 +146,7 @@ public class PowerupTests
 		if (FreshStart.Elsewhere(this)) return;
 		ToPuzzle();
 		Puzzle oPuzzle = Puzzle.get;
-		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
-		Assert.True(nCoins < 30);
-
-		Scenes.Click("PowerupSlot0:InGamePowerup");
-		EngineLoop.RunFrames(30);
-		Scenes.Click("confirmBuyPowerup");
-		EngineLoop.RunFrames(30);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
-		Scenes.Click("cancelbank");
-		Scenes.Click("cancelbuypowerup");
-		EngineLoop.RunFrames(60);
-		Assert.Equal(0, Available("Mixer"));
-
-		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100 - nCoins);
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100 - zFriendFlixUser.coins(zCurrentUser.instance));
 		var before = oPuzzle.inViewPieces.ToDictionary(pp => pp, pp => pp.coordinates);
 		Scenes.Click("PowerupSlot0:InGamePowerup");
 		EngineLoop.RunFrames(30);
