@@ -88,6 +88,8 @@ public static class MapScenes
 		Scenes.Set(oMap, "Map", "m_UI.m_LoginRewards", "UILoginRewards");
 		Scenes.Set(oMap, "Map", "m_UI.m_MapNavigation", "UIMapNavigationPopup");
 		Scenes.Set(oMap, "Map", "m_UI.m_DailyScratcherPopup", "UIScratcherPopup");
+		Scenes.Set(oMap, "Map", "m_UI.m_Pregame", "UIPrePostGame");
+		Scenes.Set(oMap, "Map", "m_UI.m_QuestPopup", "UIPrePostQuest");
 
 		// the tutorial dialog that the scratchers' tutorial shows (its steps and its last one): a tap dismisses it;
 		// the animation that carries a scratcher's reward to its place

@@ -395,6 +395,8 @@ public static class PuzzleScenes
 		UIPrePostGame oUI = oPopup.GetComponent<UIPrePostGame>();
 		Transform t = oPopup.transform;
 		oUI.m_PreGame = Scenes.Obj(t, "PreGame");
+		Scenes.Obj(oUI.m_PreGame.transform, "cancel", "UIButtonZ m_ClickCommand=cancel");
+		oUI.m_PlayButtonCollider = t.Find("play").gameObject.AddComponent<BoxCollider>();
 		oUI.m_Success = Scenes.Obj(t, "Success");
 		oUI.m_Fail = Scenes.Obj(t, "Fail");
 		Scenes.Obj(oUI.m_Fail.transform, "Lives", "UILabel", "UIConnector m_ProcessType=LivesCountUpdated m_UpdateRate=0.5");

@@ -124,14 +124,14 @@ public static class Scenes
 	}
 
 	// the first active UIButtonZ with that click command ("name:command": the one under an object of that name;
-	// "#n" after it: the n-th)
+	// "#n" after it: the n-th); one whose collider is off takes no touch
 	public static void Click(string sCommand)
 	{
 		int n = sCommand.LastIndexOf(" #"), nIndex = n > 0 ? int.Parse(sCommand.Substring(n + 2)) - 1 : 0;
 		sCommand = n > 0 ? sCommand.Substring(0, n) : sCommand;
 		Type oButton = Find("UIButtonZ");
 		Component oFound = oButton == null ? null : UnityEngine.Object.FindObjectsOfType(oButton).Cast<Component>()
-			.Where(c => c.gameObject.activeInHierarchy && Is(c.transform, (string)oButton.GetField("m_ClickCommand").GetValue(c), sCommand)).Skip(nIndex).FirstOrDefault();
+			.Where(c => c.gameObject.activeInHierarchy && c.GetComponent<Collider>()?.enabled != false && Is(c.transform, (string)oButton.GetField("m_ClickCommand").GetValue(c), sCommand)).Skip(nIndex).FirstOrDefault();
 		// else an active NGUI button of that name, as the UI camera clicks it
 		GameObject oNgui = oFound != null ? null : UnityEngine.Object.FindObjectsOfType<UIButton>().Select(b => b.gameObject).Where(g => g.activeInHierarchy && g.name == sCommand).Skip(nIndex).FirstOrDefault();
 		if (oNgui != null)

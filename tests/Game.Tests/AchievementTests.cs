@@ -49,6 +49,7 @@ public class AchievementTests
 
 		// signed in, the next win's pieces go out with the kept ones
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get != oPuzzle && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		WinRound(Puzzle.get);

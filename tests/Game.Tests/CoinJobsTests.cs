@@ -315,6 +315,7 @@ public class CoinJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == "2").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		for (int i = 0; i < 3 && !Shown("buystarterpack"); i++)

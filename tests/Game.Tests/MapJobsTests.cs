@@ -47,6 +47,7 @@ public class MapJobsTests
 		Assert.Equal("map", Scenes.GameState());
 
 		Node("2").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "puzzle", 600), "state: " + Scenes.GameState());
 		Assert.Equal(1, Game.Get.selectedLevelIndex);
 		ParseServer.Stop();
@@ -77,6 +78,7 @@ public class MapJobsTests
 		// with full lives a level is played and given up (the quit's own round end): a life goes
 		oLife.SetMaxed();
 		Node("1").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.movesEvent != null, 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Puzzle.get.progressEvent.quit();
@@ -120,6 +122,7 @@ public class MapJobsTests
 
 		// no lives, but the golden heart plays a level
 		Node("1").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "puzzle", 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 	}

@@ -12,6 +12,7 @@ public class PowerupTests
 		Scenes.Click("cancelsystemdialog");
 		TestSetup.get.m_SkipPresentations = true;
 		Scenes.Click("mapnode");
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 15 && !Puzzle.get.anyMoving, 3000), "board not filled");
 		EngineLoop.RunFrames(200);
 	}
@@ -96,18 +97,17 @@ public class PowerupTests
 		EngineLoop.RunFrames(100);
 		Scenes.Click("cancelsystemdialog");
 		TestSetup.get.m_SkipPresentations = true;
-		Scenes.Click("2:mapnode");
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
-		EngineLoop.RunFrames(200);
 		Assert.Equal(0, Available("Booster"));
-
-		Retry();
+		Scenes.Click("2:mapnode");
 		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 3, 300), "no free boosters");
 		Assert.True(Object.FindObjectOfType<UIPowerupUnlock>().m_UnlockParticle.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UITutorialDialog>() != null, 120), "no unlock text");
 		Assert.Equal(Localization.Get("#Powerup_Booster_Unlock"), Object.FindObjectOfType<UITutorialDialog>().m_InstructionLabel.text);
-		ZEventSystem.Raise(new DismissFTUE()); // the device's back button
-		EngineLoop.RunFrames(60);
-		Scenes.Click("play");
+		Scenes.Click("play"); // the presentation holds the play button
+		EngineLoop.RunFrames(30);
+		Assert.Equal("map", Scenes.GameState());
+		FromTheStart.Play();
+		Assert.False(UIGlobal.instance.isInFTUE());
 		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 2, 600), "booster not used");
 		EngineLoop.RunFrames(100);
 		Assert.Contains(Object.FindObjectsOfType<PuzzlePieceMod>(), m => m.m_Type == PuzzlePieceMod.eTypes.ChainBoost4Line);

@@ -25,6 +25,7 @@ public class PuzzleTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == nLevel.ToString()).m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		return Puzzle.get;
@@ -135,19 +136,19 @@ public class PuzzleTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(2);
-		List<PuzzlePiece> chain = Chain(oPuzzle);
+		List<PuzzlePiece> chain = Chain(oPuzzle, null, true);
 		Assert.True(chain.Count == 3, "no chain on the board");
 
 		// two of a kind, then a piece of another kind: nothing changes
 		HashSet<PuzzlePiece> block = oPuzzle.contiguousBlocks.blocks.First(b => b.Contains(chain[0]));
-		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[1].coordinates) && !block.Contains(pp));
-		Drag(new List<PuzzlePiece> { chain[0], chain[1], ppOther });
+		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[0].coordinates) && !block.Contains(pp) && pp.GetComponentInChildren<PuzzlePieceMod>() == null);
+		Drag(new List<PuzzlePiece> { chain[1], chain[0], ppOther });
 		EngineLoop.RunFrames(200);
 		Assert.Equal(3, oPuzzle.movesEvent.movesLeft);
 		Assert.Equal("0", Label("Score"));
 		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.IsDying));
 
-		Move(oPuzzle);
+		Move(oPuzzle, chain);
 		Assert.Equal("2", Label("Moves"));
 		Assert.Equal("60", Label("Score"));
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);

@@ -34,6 +34,7 @@ public class ShareJobsTests
 	{
 		FromTheStart.ToMap();
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		Drag(Row(Puzzle.get.inViewPieces.Where(pp => !pp.boardSpot.darken.activeSelf).ToList()));

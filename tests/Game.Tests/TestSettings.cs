@@ -73,4 +73,16 @@ public static class FromTheStart
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(nFrames);
 	}
+
+	// a level node's pregame popup, once up: its powerup unlock's tutorial dismissed (the device's back button), its play
+	public static void Play()
+	{
+		EngineLoop.RunFrames(20);
+		if (UIGlobal.instance.isInFTUE() && EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null, 90))
+		{
+			ZEventSystem.Raise(new DismissFTUE());
+			EngineLoop.RunFrames(10);
+		}
+		Scenes.Click("play");
+	}
 }

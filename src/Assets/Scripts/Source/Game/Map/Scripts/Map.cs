@@ -28,6 +28,8 @@ public class Map : MonoBehaviour
 		public string m_AppRequests;
 		public string m_AskFriends;
 		public string m_SurveyPopup;
+		public string m_Pregame;
+		public string m_QuestPopup;
 	}
 
 	// how a level node shows the level's objective
@@ -57,6 +59,7 @@ public class Map : MonoBehaviour
 	GameObject m_SurveyPopup;
 	GameObject m_OutfitReward;
 	GameObject m_MapWall;
+	GameObject m_Pregame;
 	ZEventBank m_EventBank;
 
 	void Awake()
@@ -194,7 +197,7 @@ public class Map : MonoBehaviour
 		}
 	}
 
-	// a level node's button: its puzzle, or the out of lives popup
+	// a level node's button: its pregame popup (whose play starts the puzzle), or the out of lives popup
 	void OnUIMessageEvent(UIMessageEvent e)
 	{
 		if (e.buttonZ.m_ClickCommand == "mapnode")
@@ -206,14 +209,39 @@ public class Map : MonoBehaviour
 			}
 			LevelInfo oLevelInfo = Game.Get.progressTracking.GetLevel(e.buttonZ.m_IntData).levelInfo;
 			MapNode pNode = e.buttonZ.GetComponentInParent<MapNode>();
-			if (pNode != null && pNode.isViralGate)
+			bool bGate = pNode != null && pNode.isViralGate;
+			if (bGate)
 			{
 				// the chapter's gate node: its next challenge
 				oLevelInfo = new LevelInfo(pNode.levelIndex);
 				oLevelInfo.DoQuest();
 			}
 			Game.Get.SetSelected(oLevelInfo);
+			DateTime oNextQuest = bGate ? zFriendFlixUser.getQuestNextTime(zCurrentUser.instance) : DateTime.MinValue;
+			if (!bGate)
+			{
+				m_Pregame = ShowPopup(m_UI.m_Pregame);
+			}
+			else if (DateTime.Now < oNextQuest)
+			{
+				// before the next challenge's time: the quest popup with its timer
+				UIPrePostQuest pQuest = ShowPopup(m_UI.m_QuestPopup).GetComponent<UIPrePostQuest>();
+				pQuest.timerToNextQuest.SetCountDownTo(oNextQuest);
+				UIGlobal.setActiveSafe(pQuest.timerRoot, true);
+			}
+			else
+			{
+				ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
+			}
+		}
+		else if (e.buttonZ.m_ClickCommand == "play" && m_Pregame != null)
+		{
+			UIGlobal.instance.popPopup();
 			ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.puzzle, Game.eStates.map));
+		}
+		else if (e.buttonZ.m_ClickCommand == "backbutton" && m_Pregame != null && UIGlobal.instance.topPopup() == m_Pregame)
+		{
+			UIGlobal.instance.popPopup();
 		}
 		else if (e.buttonZ.m_ClickCommand == "apprequests")
 		{
