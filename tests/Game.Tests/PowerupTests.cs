@@ -5,16 +5,10 @@ using Xunit;
 // The powerups as play/ joins them: the HUD's powerup buttons in a puzzle, bought with coins, used on the board.
 public class PowerupTests
 {
-	// boot, title, map, the first level's puzzle (its board filled: fifteen pieces beside the blocked spot, waiting for the finger)
+	// the first level's puzzle, its tutorial skipped
 	static void ToPuzzle()
 	{
-		FromTheStart.ToMap(100);
-		Scenes.Click("cancelsystemdialog");
-		TestSetup.get.m_SkipPresentations = true;
-		Scenes.Click("mapnode");
-		FromTheStart.Play();
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 15 && !Puzzle.get.anyMoving, 3000), "board not filled");
-		EngineLoop.RunFrames(200);
+		PuzzleTests.ToPuzzle(1, () => TestSetup.get.m_SkipPresentations = true);
 	}
 
 	// gifted powerups (a mixer pair, two give-away extra moves of +3) are saved as "Powerups_V2" and
