@@ -49,6 +49,7 @@ public class AchievementTests
 
 		// signed in, the next win's pieces go out with the kept ones
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == "1").m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get != oPuzzle && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		WinRound(Puzzle.get);
@@ -62,8 +63,7 @@ public class AchievementTests
 	public void TheBootReportsTheInstallAndTheDaysVisitToNanigans()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
+		FromTheStart.ToTitle();
 		string sCommon = "/mobile.php?fb_app_id=standin-facebook-app&app_id=standin-app&nan_advert=" + AdvertisingIdClient.ADVERTISING_ID;
 		Assert.True(EngineLoop.RunUntil(() => NanigansServer.Events.Count == 2, 600), string.Join(" ", NanigansServer.Events));
 		Assert.Equal(new[] { sCommon + "&type=install&name=main", sCommon + "&type=visit&name=dau&user_id=" + Analytics.customerID }, NanigansServer.Events);

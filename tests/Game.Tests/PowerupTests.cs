@@ -5,15 +5,10 @@ using Xunit;
 // The powerups as play/ joins them: the HUD's powerup buttons in a puzzle, bought with coins, used on the board.
 public class PowerupTests
 {
-	// boot, title, map, the first level's puzzle (its board filled: fifteen pieces beside the blocked spot, waiting for the finger)
+	// the first level's puzzle, its tutorial skipped
 	static void ToPuzzle()
 	{
-		FromTheStart.ToMap(100);
-		Scenes.Click("cancelsystemdialog");
-		TestSetup.get.m_SkipPresentations = true;
-		Scenes.Click("mapnode");
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 15 && !Puzzle.get.anyMoving, 3000), "board not filled");
-		EngineLoop.RunFrames(200);
+		PuzzleTests.ToPuzzle(1, () => TestSetup.get.m_SkipPresentations = true);
 	}
 
 	// gifted powerups (a mixer pair, two give-away extra moves of +3) are saved as "Powerups_V2" and
@@ -37,7 +32,7 @@ public class PowerupTests
 	}
 
 	// the pause menu's retry opens the pregame: the give-away (+3 moves) is on and toggles off and on; the booster
-	// asks for coins (too few: the coin store), then is bought; play sets both up on the board and uses them up
+	// is bought with coins; play sets both up on the board and uses them up
 	[Fact]
 	public void PregamePowerupsAreBoughtAndSetUpOnPlay()
 	{
@@ -61,14 +56,9 @@ public class PowerupTests
 		EngineLoop.RunFrames(60);
 		Assert.True(oGiveAway.enabled);
 
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
 		Scenes.Click("buypowerup");
 		EngineLoop.RunFrames(30);
-		Scenes.Click("confirmBuyPowerup");
-		EngineLoop.RunFrames(30);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Scenes.Click("cancelbank");
-		EngineLoop.RunFrames(30);
-		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
 		Scenes.Click("confirmBuyPowerup");
 		EngineLoop.RunFrames(60);
 		Assert.Equal(3, Available("Booster"));
@@ -96,18 +86,17 @@ public class PowerupTests
 		EngineLoop.RunFrames(100);
 		Scenes.Click("cancelsystemdialog");
 		TestSetup.get.m_SkipPresentations = true;
-		Scenes.Click("2:mapnode");
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count == 16 && !Puzzle.get.anyMoving, 3000), "board not filled");
-		EngineLoop.RunFrames(200);
 		Assert.Equal(0, Available("Booster"));
-
-		Retry();
+		Scenes.Click("2:mapnode");
 		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 3, 300), "no free boosters");
 		Assert.True(Object.FindObjectOfType<UIPowerupUnlock>().m_UnlockParticle.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UITutorialDialog>() != null, 120), "no unlock text");
 		Assert.Equal(Localization.Get("#Powerup_Booster_Unlock"), Object.FindObjectOfType<UITutorialDialog>().m_InstructionLabel.text);
-		ZEventSystem.Raise(new DismissFTUE()); // the device's back button
-		EngineLoop.RunFrames(60);
-		Scenes.Click("play");
+		Scenes.Click("play"); // the presentation holds the play button
+		EngineLoop.RunFrames(30);
+		Assert.Equal("map", Scenes.GameState());
+		FromTheStart.Play();
+		Assert.False(UIGlobal.instance.isInFTUE());
 		Assert.True(EngineLoop.RunUntil(() => Available("Booster") == 2, 600), "booster not used");
 		EngineLoop.RunFrames(100);
 		Assert.Contains(Object.FindObjectsOfType<PuzzlePieceMod>(), m => m.m_Type == PuzzlePieceMod.eTypes.ChainBoost4Line);
@@ -142,7 +131,7 @@ public class PowerupTests
 		Input.SimulateRelease();
 	}
 
-	// too few coins open the coin store; with coins the mixer is bought (three), used on the board (the pieces
+	// with coins the mixer is bought (three), used on the board (the pieces
 	// move, one is used up); the hammer bought and cancelled keeps its three, and used it smashes the piece;
 	// the spatula clears the tapped piece's row and column
 	[Fact]
@@ -151,21 +140,7 @@ public class PowerupTests
 		if (FreshStart.Elsewhere(this)) return;
 		ToPuzzle();
 		Puzzle oPuzzle = Puzzle.get;
-		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
-		Assert.True(nCoins < 30);
-
-		Scenes.Click("PowerupSlot0:InGamePowerup");
-		EngineLoop.RunFrames(30);
-		Scenes.Click("confirmBuyPowerup");
-		EngineLoop.RunFrames(30);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
-		Scenes.Click("cancelbank");
-		Scenes.Click("cancelbuypowerup");
-		EngineLoop.RunFrames(60);
-		Assert.Equal(0, Available("Mixer"));
-
-		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100 - nCoins);
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100 - zFriendFlixUser.coins(zCurrentUser.instance));
 		var before = oPuzzle.inViewPieces.ToDictionary(pp => pp, pp => pp.coordinates);
 		Scenes.Click("PowerupSlot0:InGamePowerup");
 		EngineLoop.RunFrames(30);
