@@ -109,12 +109,15 @@ public static class CoinScenes
 		{
 			EngineLoop.AddToResource<CommonLevelSetRes>("PuzzleSets/Chapter" + i + "/CommonLevelSetRes", oCommon => oCommon.m_Chef = ChefModel("Chef"));
 		}
-		GameObject oInvoker = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts");
-		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("PowerupBasket", 50, 3));
-
-		// the chef shop's outfit (two colours): its coin price, its daily coin bonus and extra heart
-		oInvoker.GetComponent<CoinPurchaseProducts>().m_Products.Add(CoinProduct("chef_space", 150, 1));
-		oInvoker.SendMessage("Awake");
+		// the coin products, all there when the Invoker wakes: the lives, more moves and time, the powerups (three for 30
+		// coins), and the chef shop's outfit (two colours): its coin price, its daily coin bonus and extra heart
+		List<CoinPurchaseProduct> aProducts = Scenes.Obj(oGame.transform, "Invoker", "CoinPurchaseProducts").GetComponent<CoinPurchaseProducts>().m_Products;
+		aProducts.AddRange(new[] { CoinProduct("PowerupBasket", 50, 3), CoinProduct("refilllives", 90, 5), CoinProduct("goldenheart_1", 100, 24), CoinProduct("moremoves", 90, 5), CoinProduct("moretime", 90, 15) });
+		foreach (string sPowerup in new List<string>(PowerupScenes.InGame) { "Booster", "ExtraMoves" })
+		{
+			aProducts.Add(CoinProduct("powerup_" + sPowerup, 30, 3));
+		}
+		aProducts.Add(CoinProduct("chef_space", 50, 1));
 		ChefShopManager.ChefOutfit oOutfit = new ChefShopManager.ChefOutfit { m_Identifier = 1, m_CoinProductIdentifier = "chef_space", m_DisplayName = "#Outfit_Space", m_DailyBonus = 10, m_MaxHearts = 1 };
 		oOutfit.m_Variations = new List<ChefShopManager.ChefOutfit.Variation>();
 		foreach (Color oColor in new[] { Color.red, Color.blue })
@@ -246,6 +249,17 @@ public static class CoinScenes
 		oChefShop.m_VariationCheckmark2 = Scenes.Obj(aVariations[1].transform, "Checkmark");
 		oChefShop.m_OutfitHelpPopupPrefab = (GameObject)Resources.Load("ChefShopHelpPopup");
 		oChefShop.m_HelpButton = Scenes.Obj(t, "Help", "UIButtonZ m_ClickCommand=showHelp");
+		// the totals' heart slots, and the heart and coin that a bought outfit's bonus sends to them
+		oChefShop.m_TotalInfo = Scenes.Obj(t, "TotalInfo");
+		for (int i = 1; i <= 12; i++)
+		{
+			GameObject oSlot = Scenes.Obj(oChefShop.m_TotalInfo.transform, "heart_slot_" + i);
+			Scenes.Obj(oSlot.transform, "heart");
+			Scenes.Obj(oSlot.transform, "heart_added");
+			Scenes.Obj(oSlot.transform, "fx_heart_unlock").SetActive(false);
+		}
+		oChefShop.m_AnimHeartPrefab = Scenes.Obj(t, "AnimHeart");
+		oChefShop.m_AnimCoinPrefab = Scenes.Obj(t, "AnimCoin");
 		Scenes.Obj(t, "Back", "UIButtonZ m_ClickCommand=backbutton");
 		return oShop;
 	}

@@ -117,8 +117,11 @@ public static class FriendScenes
 		GameObject oScene = Scenes.Obj("ShareScene", "ShareScreenshotHelper");
 		Transform t = oScene.transform;
 		Scenes.Set(oScene, "ShareScreenshotHelper", "m_Camera", Scenes.Obj(t, "ShareCamera", "Camera").GetComponent<Camera>());
+		// the picture's corners, apart in front of the camera
 		Scenes.Set(oScene, "ShareScreenshotHelper", "m_TopLeftCorner", Scenes.Obj(t, "TopLeft").transform);
 		Scenes.Set(oScene, "ShareScreenshotHelper", "m_BottomRightCorner", Scenes.Obj(t, "BottomRight").transform);
+		t.Find("TopLeft").localPosition = new Vector3(-4, 3, 10);
+		t.Find("BottomRight").localPosition = new Vector3(4, -3, 10);
 		return oScene;
 	}
 

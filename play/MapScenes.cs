@@ -97,15 +97,6 @@ public static class MapScenes
 			oGlobal.m_UI.ftuePrefab = oGlobal.m_UI.scratchersFTUEPrefab = Resources.Load("TutorialDialog") as GameObject;
 			oGlobal.m_UI.m_AnimateToTarget = Resources.Load("AnimateToTarget") as GameObject;
 		}
-
-		// this build's own lives products (the game's are in a scene file that isn't here); Awake reads them
-		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
-		if (oProducts != null && oProducts.getProduct("refilllives") == null)
-		{
-			oProducts.m_Products.Add(CoinScenes.CoinProduct("refilllives", 90, 5));
-			oProducts.m_Products.Add(CoinScenes.CoinProduct("goldenheart_1", 100, 24));
-			oProducts.SendMessage("Awake");
-		}
 	}
 
 	// the out of lives popup: the lives count and timer labels, its buttons

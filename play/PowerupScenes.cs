@@ -108,12 +108,6 @@ public static class PowerupScenes
 		Scenes.Set(oGiveAway, "m_Prefab", Resources.Load("Powerups/ExtraMovesIcon"));
 		Scenes.Set(oGiveAway, "m_PresPregame", Resources.Load("Powerups/ExtraMovesPregame"));
 		oDB.m_Powerups.Add(oGiveAway);
-		CoinPurchaseProducts oProducts = oGame.GetComponentInChildren<CoinPurchaseProducts>();
-		foreach (Powerup oPowerup in oDB.m_Powerups)
-		{
-			oProducts.m_Products.Add(CoinScenes.CoinProduct(oPowerup.m_CoinProductID, 30, 3));
-		}
-		oProducts.SendMessage("Awake");
 	}
 
 	// the pregame's powerups: the booster's button and setup, the give-away's icon and setup; the pregame popup's

@@ -460,14 +460,6 @@ public static class PuzzleScenes
 		Scenes.Set(oEnvironment, "Environment", "m_Dimmer", oEnvironment.transform.Find("Dimmer").gameObject);
 		oEnvironment.SetActive(true);
 		Scenes.Obj("Stage", "StageSet m_NextState=map");
-		// this build's own more moves and time products (the game's are in a scene file that isn't here)
-		CoinPurchaseProducts oProducts = CoinPurchaseProducts.instance;
-		if (oProducts != null && oProducts.getProduct("moremoves") == null)
-		{
-			oProducts.m_Products.Add(CoinScenes.CoinProduct("moremoves", 90, 5));
-			oProducts.m_Products.Add(CoinScenes.CoinProduct("moretime", 90, 15));
-			oProducts.SendMessage("Awake");
-		}
 		GameObject oParent = Scenes.Obj("PuzzleViewParent");
 		GameObject oView = Scenes.Obj(oParent.transform, "PuzzleView");
 		oView.SetActive(false);
