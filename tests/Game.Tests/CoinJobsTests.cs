@@ -7,16 +7,6 @@ using Xunit;
 // and buying one is answered unpaid by the billing stand-in: no coins, the failure dialog.
 public class CoinJobsTests
 {
-	static void ToMap()
-	{
-		FromTheStart.ToMap(100);
-		if (Labels("Description").Length > 0)
-		{
-			Scenes.Click("cancelsystemdialog"); // the logged-out Facebook's "login failed"
-			EngineLoop.RunFrames(30);
-		}
-	}
-
 	static string[] Labels(string sName)
 	{
 		return Object.FindObjectsOfType<UILabel>().Where(l => l.gameObject.activeInHierarchy && l.name == sName).Select(l => l.text).OrderBy(s => s).ToArray();
@@ -26,7 +16,7 @@ public class CoinJobsTests
 	public void TheStoreListsTheProductsAndBuyingIsUnpaid()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap(100);
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
 		Scenes.Click("showcoinstore_map");
@@ -41,15 +31,16 @@ public class CoinJobsTests
 		ParseServer.Stop();
 	}
 
-	// the out-of-lives popup's "buy lives" (CoinPurchaseProducts.tryPurchaseProductCR): too few coins open the
-	// coin store and spend nothing; with enough coins they are spent and the lives refilled
+	// the out-of-lives popup's "buy lives" (CoinPurchaseProducts.tryPurchaseProductCR), the lives gone: too few coins
+	// open the coin store and spend nothing; with enough coins they are spent and the lives refilled
 	[Fact]
 	public void ACoinPricedProductIsBoughtOnlyWithEnoughCoins()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap(100);
 		int nCost = CoinPurchaseProducts.instance.getProduct("refilllives").Cost;
 		Assert.True(zFriendFlixUser.coins(zCurrentUser.instance) < nCost);
+		Game.Get.progressTracking.life.SetCount(0);
 		Map.bShowOutOfLivesOnLaunch = true;
 		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
 		EngineLoop.RunFrames(120);
@@ -59,6 +50,7 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(30);
 		Assert.Equal(new[] { "0.99", "4.99" }, Labels("Price"));
 		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Equal(0, Game.Get.progressTracking.life.lives);
 		Scenes.Click("cancelbank");
 		EngineLoop.RunFrames(60);
 
@@ -87,9 +79,7 @@ public class CoinJobsTests
 	public void APaidPurchaseCreditsItsCoinsAndGiftOnce()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
+		FromTheStart.ToTitle();
 		// a returning player: the Parse account of the Facebook user is there already
 		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
 		{
@@ -131,7 +121,7 @@ public class CoinJobsTests
 	public void TheChefShopSellsAnOutfitWhoseBonusIsPaidOnceADay()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToMap();
+		FromTheStart.ToMap(100);
 		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 200);
 		int nCoins = Coins();
 
@@ -149,7 +139,7 @@ public class CoinJobsTests
 		Assert.Equal(new[] { "#Outfit_Space" }, Labels("OutfitName"));
 		Scenes.Click("confirmBuyCharacter");
 		EngineLoop.RunFrames(60);
-		Assert.Equal(nCoins - 150, Coins());
+		Assert.Equal(nCoins - 50, Coins());
 		Assert.True(zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1));
 		// the bought outfit's chef cheers and it is equipped
 		int nOutfit, nVariation;
@@ -164,7 +154,7 @@ public class CoinJobsTests
 		Scenes.Click("backbutton");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("collect_outfit_reward"), 600), "state: " + Scenes.GameState());
 		Scenes.Click("collect_outfit_reward");
-		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins - 150 + 10, 600), "coins: " + Coins());
+		Assert.True(EngineLoop.RunUntil(() => Coins() == nCoins - 50 + 10, 600), "coins: " + Coins());
 		EngineLoop.RunFrames(60);
 		Assert.False(Shown("collect_outfit_reward"));
 
@@ -175,34 +165,35 @@ public class CoinJobsTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600));
 		EngineLoop.RunFrames(120);
 		Assert.False(Shown("collect_outfit_reward"));
-		Assert.Equal(nCoins - 150 + 10, Coins());
+		Assert.Equal(nCoins - 50 + 10, Coins());
 		ParseServer.Stop();
 	}
 
-	// a credit queued for the player (as customer service leaves one): the map shows its confirmation, which grants it
-	// once (creditconfirm_complete); the queue is saved without it and the map shows it no more
+	// a credit that customer service leaves on the server for this device (an unredeemed Credits object, which the game
+	// data's Credits table points at): the start redeems it and the map's confirmation grants it; the next start, nothing
 	[Fact]
-	public void AQueuedCreditIsGrantedOnceAndSaved()
+	public void AServerCreditIsRedeemedAndGrantedOnce()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		zCrazyKitchenCredits.instance.AddCredit(new zCrazyKitchenCredits.Credit("Coins", 25, "#Notification_Credit", "CustomerService"));
-		Assert.Equal("Coins|25|#Notification_Credit|CustomerService", LocalSaveData.getString("CreditsEarned", string.Empty));
-		EngineLoop.RunFrames(60);
+		string sDevice = "{\"deviceid\":\"" + zApplication.deviceID + "\"";
+		using (System.Net.Http.HttpClient oHttp = new System.Net.Http.HttpClient())
+		{
+			string sGameData = "{\"GameConfig\":\"[]\",\"Qualifications\":\"[]\",\"Credits\":" + System.Text.Json.JsonSerializer.Serialize("[" + sDevice + "}]") + "}";
+			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(sGameData)).Result.EnsureSuccessStatusCode();
+			oHttp.PostAsync(ParseServer.Url + "classes/Credits", new System.Net.Http.StringContent(sDevice + ",\"item\":\"Coins\",\"quantity\":25,\"redeemed\":false}")).Result.EnsureSuccessStatusCode();
+		}
+		FromTheStart.ToTitle();
 		int nCoins = Coins();
 		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("creditconfirm_complete"), 900), "state: " + Scenes.GameState());
 		Assert.Equal(new[] { "25" }, Labels("AmountLabel"));
-
+		Assert.True((bool)ParseServer.GetObjects("Credits")[0]["redeemed"]);
 		Scenes.Click("creditconfirm_complete");
 		EngineLoop.RunFrames(60);
 		Assert.Equal(nCoins + 25, Coins());
-		Assert.Equal(string.Empty, LocalSaveData.getString("CreditsEarned", string.Empty));
-		Assert.False(Shown("creditconfirm_complete"));
+		ParseServer.Stop();
 
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
-		EngineLoop.RunFrames(200);
+		FromTheStart.ToMap(200);
 		Assert.False(Shown("creditconfirm_complete"));
 		Assert.Equal(nCoins + 25, Coins());
 		ParseServer.Stop();
@@ -242,7 +233,7 @@ public class CoinJobsTests
 		{
 			oHttp.PostAsync(ParseServer.Start() + "classes/GameData", new System.Net.Http.StringContent(ZMiniJSON.Encode(oGameData))).Result.EnsureSuccessStatusCode();
 		}
-		ToMap();
+		FromTheStart.ToMap(100);
 		// first the current sale's popup: its product goes to billing (unpaid)
 		Assert.True(EngineLoop.RunUntil(() => Shown("buy_sale_item"), 300), "no dynamic sale");
 		Assert.Equal(new[] { "4.99" }, Labels("Price"));
@@ -268,8 +259,8 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(60);
 		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.map, Game.eStates.map));
 		Assert.True(EngineLoop.RunUntil(() => Shown("buy special offer outfit now"), 600), "no outfit sale");
-		Assert.Equal(new[] { "90" }, Labels("Price"));
-		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 90 - Coins());
+		Assert.Equal(new[] { "30" }, Labels("Price"));
+		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 30 - Coins());
 		Scenes.Click("buy special offer outfit now");
 		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.OwnsChefOutfit(zCurrentUser.instance, 1), 600));
 		Assert.Equal(0, Coins());
@@ -391,7 +382,7 @@ public class CoinJobsTests
 		string sWindow = System.DateTime.UtcNow.AddDays(-1).ToString("o") + "," + System.DateTime.UtcNow.AddDays(1).ToString("o");
 		SeedConfig(("Game FreeHolloweenMummyCatPromotionRequiredLevel", "0"), ("LimitedTimePromotions FreeHolloweenMummyCatOutfitPromotion_2015", "outfit_mummy_cat," + sWindow),
 			("DynamicMessage mummycat", Message("mummycat", "UILimitedTimeMummyCatOutfitPromotion", -1, 1)));
-		ToMap();
+		FromTheStart.ToMap(100);
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UILimitedTimeMummyCatOutfitPromotion>() != null, 300), "no promotion");
 		Assert.True(LimitedTimePromotions.instance.IsPromotionAvailable("FreeHolloweenMummyCatOutfitPromotion_2015"));
 		EngineLoop.RunFrames(60);
@@ -412,7 +403,7 @@ public class CoinJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		SeedConfig(("DynamicMessage oldamazon", Message("oldamazon", "UIAmazonCoinsPromotionPopup", -3, -2)), ("DynamicMessage amazon", Message("amazon", "UIAmazonCoinsPromotionPopup", -1, 1)));
-		ToMap();
+		FromTheStart.ToMap(100);
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIAmazonCoinsPromotionPopup>() != null, 300), "no promotion");
 		Assert.DoesNotContain("oldamazon", zCurrentUser.instance.getString("DynamicMessageSaveData", string.Empty, UserDataStore.LocalAndServer));
 

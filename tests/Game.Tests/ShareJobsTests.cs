@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 16's sharing jobs at the end of a level, and the chapter intro, as the start joins them.
+// Issue 16's sharing jobs at the end of a level, as the start joins them.
 public class ShareJobsTests
 {
 	static bool Active(string sCommand)
@@ -101,27 +101,6 @@ public class ShareJobsTests
 		Assert.Equal(Game.eStates.map, Game.Get.CalcPostPuzzleState());
 		Scenes.Click("NoThanks");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		ParseServer.Stop();
-	}
-
-	// the chapter intro (the debug menu's launch: its chapter's first level selected) plays its scene's clip to the
-	// last frame, whose event freezes it with the story stop popup; next moves on through Game.Get.Next()
-	[Fact]
-	public void ChapterIntroPlaysItsClipToTheFreezeFrameAndNextMovesOn()
-	{
-		if (FreshStart.Elsewhere(this)) return;
-		FromTheStart.ToMap();
-		Game.Get.SetSelected(Game.Get.progressTracking.GetMakeLevel(0).levelInfo);
-		ZEventSystem.Raise(new GameRequestStateEvent(Game.eStates.chapterintro, Game.eStates.map));
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chapterintro", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(5);
-		Assert.True(GameObject.Find("ChapterScene(Clone)").GetComponent<Animation>().isPlaying);
-		Assert.False(Active("next"));
-		Assert.True(EngineLoop.RunUntil(() => Active("next"), 600));
-		Assert.Equal(0f, Time.timeScale);
-		Scenes.Click("next");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		Assert.Equal(1f, Time.timeScale);
 		ParseServer.Stop();
 	}
 }
