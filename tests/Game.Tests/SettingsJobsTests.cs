@@ -434,6 +434,11 @@ public class SettingsJobsTests
 		Click("accept_notifications_reminder");
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		Assert.True(LocalSaveData.getBool("EnableLocalNotifications_NextQuest", false), "notifications still off");
+
+		// before the next challenge's time the gate shows its popup with the timer, on the map
+		Click("MapButtonViral:mapnode");
+		Assert.True(Object.FindObjectOfType<UIPrePostQuest>().timerRoot.activeSelf, "no timer");
+		Assert.Equal("map", Scenes.GameState());
 		ParseServer.Stop();
 	}
 }
