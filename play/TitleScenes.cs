@@ -33,9 +33,10 @@ public static class TitleScenes
 	// the left button logs in (its label says so once the automatic login failed); the right one plays on
 	static void Title()
 	{
-		Button(GameObject.Find("Title"), "facebooklogin", "#Play", "UIButtonZ m_ButtonLocation=Title", "UIPlayConnectedButton");
+		GameObject oTitle = UnityEngine.Object.FindObjectOfType<UITitleScreen>().gameObject;
+		Button(oTitle, "facebooklogin", "#Play", "UIButtonZ m_ButtonLocation=Title", "UIPlayConnectedButton");
 		GameObject.Find("PlayButton").AddComponent<UIPlayLocalButton>();
-		GameObject.Find("Title").AddComponent<Stage>().m_PlayButton = (GameObject)Resources.Load("pfPlayButton");
+		oTitle.AddComponent<Stage>().m_PlayButton = (GameObject)Resources.Load("pfPlayButton");
 	}
 
 	// the Stage's play button: a prefabber of a button whose message reaches it

@@ -171,7 +171,11 @@ public class Map : MonoBehaviour
 			Get = null;
 		}
 
-		// the map's popups go with it when the state changes (at the app's quit UIGlobal may have gone first)
+		// the map's top bar and popups go with it when the state changes (at the app's quit UIGlobal may have gone first)
+		if (m_pMapHUDComponent != null)
+		{
+			Destroy(m_pMapHUDComponent.gameObject);
+		}
 		if (UIGlobal.instance != null)
 		{
 			UIGlobal.instance.destroyModalsAndPopups(false);
