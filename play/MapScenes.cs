@@ -108,14 +108,16 @@ public static class MapScenes
 		}
 	}
 
-	// the out of lives popup: the lives count and timer labels, its buttons
+	// the out of lives popup: the lives count and timer labels (the time to the next life counts down), its buttons
 	static GameObject LivesPopup()
 	{
 		GameObject oPopup = Scenes.Obj("UINoMoreLivesPopup", "UINoMoreLivesPopup");
 		Transform t = oPopup.transform;
 		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_CurLives", Scenes.Label(t, "CurLives"));
 		Scenes.Set(oPopup, "UINoMoreLivesPopup", "m_LivesFullTimerLabel", Scenes.Label(t, "LivesFullTimer"));
-		Scenes.Set(oPopup, "UINoMoreLivesPopup", "livesTimer", Scenes.Obj(t, "LivesTimer"));
+		GameObject oTimer = Scenes.Obj(t, "LivesTimer", "UILabel", "UIConnector m_UpdateRate=1 m_ProcessType=LivesTimerUpdated");
+		Scenes.Set(oTimer, "UIConnector", "m_Component", oTimer.GetComponent<UILabel>());
+		Scenes.Set(oPopup, "UINoMoreLivesPopup", "livesTimer", oTimer);
 		Scenes.Set(oPopup, "UINoMoreLivesPopup", "cancelButton", Button(t, "cancel lives"));
 		foreach (string sCommand in new[] { "buy lives", "confirmBuyGoldenHeart_1", "ask friend", "photoLife" })
 		{
