@@ -24,7 +24,8 @@ public static class SettingsScenes
 	{
 		RenrobexAndroidPlugin.Install();
 		EngineLoop.AddToScene("boot", () => { Audio(); Services(); });
-		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_SurveyPopup", "SurveyPopup"); });
+		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_SurveyPopup", "SurveyPopup");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_CrossPromotionsPopup", "UICrossPromotionsPopup"); });
 		EngineLoop.RegisterResource("SurveyPopup", SurveyPopup);
 		EngineLoop.RegisterResource("RateAppPopup", RateAppPopup);
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>
@@ -232,11 +233,13 @@ public static class SettingsScenes
 		return oPopup;
 	}
 
-	// the map's cross-promotion button with its picture (set before the button wakes)
+	// the map's cross-promotion button with its picture (set before the button wakes); a click calls its OnClicked
 	static void CrossPromotionsButton()
 	{
 		GameObject oButton = new GameObject("CrossPromotionsMapButton");
 		oButton.SetActive(false);
+		oButton.AddComponent<UIButton>();
+		oButton.AddComponent<UIButtonMessage>().functionName = "OnClicked";
 		GameObject oPicture = Scenes.Obj(oButton.transform, "Picture", "UITexture");
 		oButton.AddComponent(Scenes.Find("UICrossPromotionsMapButton"));
 		Scenes.Set(oButton, "UICrossPromotionsMapButton", "m_Texture", oPicture.GetComponent("UITexture"));

@@ -49,6 +49,7 @@ public class Map : MonoBehaviour
 	public ui m_UI = new ui();
 	public List<NodeObjectiveInfo> m_NodeObjectiveInfos = new List<NodeObjectiveInfo>();
 	public Transform m_NodeHolder;
+	public string m_CrossPromotionsPopup;
 
 	public UIMapHUD m_pMapHUDComponent { get; private set; }
 
@@ -74,6 +75,7 @@ public class Map : MonoBehaviour
 			ZEventBank.Listener<CreateTreasurePopupEvent>(OnCreateTreasurePopupEvent),
 			ZEventBank.Listener<ClosePopupEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<ContentPlacementEvent>(ShowSurveyPopup),
+			ZEventBank.Listener<UICrossPromotionsMapButton.ClickedEvent>(OnCrossPromotionsMapButtonClicked),
 			ZEventBank.Listener<UILoginRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<GameStateEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
 			ZEventBank.Listener<ModalDialogEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
@@ -164,6 +166,17 @@ public class Map : MonoBehaviour
 		}
 	}
 
+	// the map's cross-promotion button: the popup of the map's promotion
+	void OnCrossPromotionsMapButtonClicked(UICrossPromotionsMapButton.ClickedEvent e)
+	{
+		CrossPromotionApps.CCrossPromoEventInfo oPromo = CrossPromotionApps.instance.GetCrossPromotionForEvent("map_screen");
+		GameObject pPopup = oPromo != null ? ShowPopup(m_CrossPromotionsPopup) : null;
+		if (pPopup != null)
+		{
+			pPopup.GetComponent<UICrossPromotionsPopup>().Setup(oPromo, "map_screen");
+		}
+	}
+
 	void OnDestroy()
 	{
 		if (Get == this)
@@ -238,7 +251,7 @@ public class Map : MonoBehaviour
 				pPopup.GetComponentInChildren<UIInviteFriends>(true).Setup(UIInviteFriends.MessageType.RequestLife);
 			}
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale" || e.buttonZ.m_ClickCommand == "cancel")
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale" || e.buttonZ.m_ClickCommand == "cancel" || e.buttonZ.m_ClickCommand == "cancel cross promotion app popup")
 		{
 			UIGlobal.instance.popPopup();
 		}
