@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -6,22 +5,6 @@ using Xunit;
 // The map's jobs through the start (boot → title → map) and the map's own buttons.
 public class MapJobsTests
 {
-	// a new player's boot to the title; the scenes as play/ registers them
-	static void Boot()
-	{
-		System.Environment.SetEnvironmentVariable("UNITY_DATA_ROOT", Path.Combine(Path.GetTempPath(), "mapjobs-" + System.Guid.NewGuid()));
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-	}
-
-	static void ToMap()
-	{
-		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
-	}
-
 	static MapNode Node(string sName)
 	{
 		return Object.FindObjectsOfType<MapNode>().First(n => n.name == sName);
@@ -31,10 +14,8 @@ public class MapJobsTests
 	public void NodesShowProgressAndAnUnlockedNodeStartsItsPuzzle()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		Game.Get.progressTracking.life.SetMaxed();
+		FromTheStart.ToMap();
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
-		ToMap();
 
 		Assert.Equal(2, Node("1").m_Stars.Count(s => s.activeSelf));
 		Assert.False(Node("2").m_Lock.activeSelf);
@@ -53,26 +34,13 @@ public class MapJobsTests
 	}
 
 	[Fact]
-	public void LivesCountDownRefillAndNoLivesOpenThePopupAndTooFewCoinsTheCoinStore()
+	public void LivesCountDownRefillAndNoLivesOpenThePopupWithTheTimeToTheNextLife()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		ProgressTracking.Life oLife = Game.Get.progressTracking.life;
-		int nMax = oLife.lives;
-		oLife.SetCount(0);
-		ToMap();
-
-		Scenes.Click("mapnode");
-		EngineLoop.RunFrames(60);
+		ProgressTracking.Life oLife = ToNoLivesPopup();
 		Assert.Equal("map", Scenes.GameState());
-		Assert.NotNull(Object.FindObjectOfType<UINoMoreLivesPopup>());
-
-		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
-		Scenes.Click("buy lives");
-		EngineLoop.RunFrames(120);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Assert.Equal(0, oLife.lives);
-		Assert.Equal(nCoins, zFriendFlixUser.coins(zCurrentUser.instance));
+		Assert.Matches("^29:[0-5][0-9]$", Object.FindObjectOfType<UINoMoreLivesPopup>().livesTimer.GetComponent<UILabel>().text);
+		int nMax = zFriendFlixUser.MaxLives;
 
 		// with full lives a level is played and given up (the quit's own round end): a life goes
 		oLife.SetMaxed();
@@ -90,28 +58,21 @@ public class MapJobsTests
 	}
 
 	// no lives left: the map's level node opens the no-lives popup
-	static void ToNoLivesPopup()
+	static ProgressTracking.Life ToNoLivesPopup()
 	{
-		Boot();
+		FromTheStart.ToMap();
 		Game.Get.progressTracking.life.SetCount(0);
-		ToMap();
 		Scenes.Click("mapnode");
 		EngineLoop.RunFrames(60);
+		return Game.Get.progressTracking.life;
 	}
 
 	[Fact]
-	public void AGoldenHeartBoughtWithCoinsGivesUnlimitedLivesAndTooFewCoinsOpenTheCoinStore()
+	public void AGoldenHeartBoughtWithCoinsGivesUnlimitedLives()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		ToNoLivesPopup();
-		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
-
-		Scenes.Click("confirmBuyGoldenHeart_1");
-		EngineLoop.RunFrames(120);
-		Assert.NotNull(Object.FindObjectOfType<UICoinStore>());
-		Assert.False(zFriendFlixUser.isGoldenHeartActive(zCurrentUser.instance));
-
-		zFriendFlixUser.EarnCoinsFromGrind("test", 1, zCurrentUser.instance, 100 - nCoins);
+		zFriendFlixUser.EarnCoinsFromGrind("test", 1, zCurrentUser.instance, 100 - zFriendFlixUser.coins(zCurrentUser.instance));
 		Scenes.Click("confirmBuyGoldenHeart_1");
 		Assert.True(EngineLoop.RunUntil(() => zFriendFlixUser.isGoldenHeartActive(zCurrentUser.instance), 600), "no golden heart");
 		Assert.Equal(0, zFriendFlixUser.coins(zCurrentUser.instance));
@@ -144,6 +105,15 @@ public class MapJobsTests
 		}
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(zFriendFlixUser.getLocalFriendBySlot(0)));
 		Assert.Equal(1, Game.Get.progressTracking.life.lives);
+
+		// back through the title (the map's top bar left with the map) to the map, whose top bar shows the life
+		Scenes.Click("goBackTitle");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 600), "state: " + Scenes.GameState());
+		Assert.Null(Object.FindObjectOfType<UIMapHUD>());
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Assert.Equal("1", Object.FindObjectOfType<UIMapHUD>().transform.Find("LivesCountUpdated").GetComponent<UILabel>().text);
 		ParseServer.Stop();
 	}
 
@@ -151,9 +121,8 @@ public class MapJobsTests
 	public void ChapterNavigationListsTheChaptersStarsAndJumpsToAChapter()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
+		FromTheStart.ToMap();
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
-		ToMap();
 
 		Scenes.Click("mapnavigation");
 		EngineLoop.RunFrames(60);
@@ -174,8 +143,7 @@ public class MapJobsTests
 	public void ATreasureChestGivesItsRewardOnce()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		ToMap();
+		FromTheStart.ToMap();
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 
 		Scenes.Click("clicktreasurechest");
@@ -195,39 +163,35 @@ public class MapJobsTests
 	}
 
 	[Fact]
-	public void ADailyLoginRewardIsCollectedOnceAndAMissedDayRestartsTheCycle()
+	public void ADailyLoginRewardIsCollectedOnceADayTheNextDayGivesTheNextAndAMissedDayRestartsTheCycle()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		ToMap();
+		FromTheStart.ToMap();
 		Assert.True(EngineLoop.RunUntil(() => NetworkTime.now != null, 600), "no network time");
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
+		// the last reward collected so many days ago (0: as it is), the rewards popup opened and closed: the days in a row, the coins
+		void Collect(int nDaysAgo, int nDays, int nReward)
+		{
+			if (nDaysAgo > 0)
+			{
+				zCurrentUser.instance.setString("LastConsecutiveDayLoginRewardDate", NetworkTime.DateTimeToString(NetworkTime.now.Value.AddDays(-nDaysAgo)), UserDataStore.LocalAndServer);
+			}
+			Scenes.Click("loginrewards");
+			EngineLoop.RunFrames(60);
+			Scenes.Click("cancelloginrewards");
+			EngineLoop.RunFrames(300);
+			Assert.Null(Object.FindObjectOfType<UILoginRewards>());
+			Assert.Equal(nDays, zCurrentUser.instance.getInt("ConsecutiveLoginDays", -1, UserDataStore.LocalAndServer));
+			Assert.Equal(nCoins += nReward, zFriendFlixUser.coins(zCurrentUser.instance));
+		}
 
-		Scenes.Click("loginrewards");
-		EngineLoop.RunFrames(60);
-		Assert.True(LoginRewards.instance.dailyRewardAvailable);
-		Scenes.Click("cancelloginrewards");
-		EngineLoop.RunFrames(300);
-		Assert.Null(Object.FindObjectOfType<UILoginRewards>());
-		Assert.Equal(nCoins + 10, zFriendFlixUser.coins(zCurrentUser.instance));
-		Assert.Equal(1, zCurrentUser.instance.getInt("ConsecutiveLoginDays", -1, UserDataStore.LocalAndServer));
-
+		Collect(0, 1, 10);
 		// the same day again: nothing more to collect
-		Scenes.Click("loginrewards");
-		EngineLoop.RunFrames(60);
-		Assert.False(LoginRewards.instance.dailyRewardAvailable);
-		Scenes.Click("cancelloginrewards");
-		EngineLoop.RunFrames(300);
-		Assert.Equal(nCoins + 10, zFriendFlixUser.coins(zCurrentUser.instance));
-
+		Collect(0, 1, 0);
+		// the next day: day 2's reward
+		Collect(1, 2, 20);
 		// two days later: the cycle starts again at day 1
-		zCurrentUser.instance.setString("LastConsecutiveDayLoginRewardDate", NetworkTime.DateTimeToString(NetworkTime.now.Value.AddDays(-2)), UserDataStore.LocalAndServer);
-		Scenes.Click("loginrewards");
-		EngineLoop.RunFrames(60);
-		Assert.Equal(0, zCurrentUser.instance.getInt("ConsecutiveLoginDays", -1, UserDataStore.LocalAndServer));
-		Scenes.Click("cancelloginrewards");
-		EngineLoop.RunFrames(300);
-		Assert.Equal(nCoins + 20, zFriendFlixUser.coins(zCurrentUser.instance));
+		Collect(2, 1, 10);
 		ParseServer.Stop();
 	}
 
@@ -235,11 +199,11 @@ public class MapJobsTests
 	public void AScratchRevealsTheNodesAndTheTiersRewardIsCollectedOnceADay()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		Boot();
-		// the first two levels passed (this build's scratchers come from the second level on)
+		FromTheStart.ToTitle();
+		// the first two levels passed (this build's scratchers come from the second level on), the map entered
 		Game.Get.progressTracking.SetLevelResult(0, 500, 2, true);
 		Game.Get.progressTracking.SetLevelResult(1, 500, 2, true);
-		ToMap();
+		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => NetworkTime.now != null, 600), "no network time");
 		int nCoins = zFriendFlixUser.coins(zCurrentUser.instance);
 

@@ -229,7 +229,7 @@ public class SettingsJobsTests
 	}
 
 	// a cross-promotion that the server's config holds for the map shows the map's button with its picture once
-	// the pictures are downloaded
+	// the pictures are downloaded; the button opens the promotion's popup, its cancel closes it
 	[Fact]
 	public void CrossPromotionShownOnTheMap()
 	{
@@ -239,6 +239,10 @@ public class SettingsJobsTests
 		GameObject oButton = GameObject.Find("CrossPromotionsMapButton");
 		Assert.True(oButton.activeSelf);
 		Assert.NotNull(oButton.transform.Find("Picture").GetComponent<UITexture>().mainTexture);
+		Click("CrossPromotionsMapButton");
+		Assert.Equal("Try it", Object.FindObjectOfType<UICrossPromotionsPopup>().m_Title.text);
+		Click("cancel cross promotion app popup");
+		Assert.Null(Object.FindObjectOfType<UICrossPromotionsPopup>());
 		ParseServer.Stop();
 	}
 
