@@ -51,6 +51,7 @@ public class Map : MonoBehaviour
 	public ui m_UI = new ui();
 	public List<NodeObjectiveInfo> m_NodeObjectiveInfos = new List<NodeObjectiveInfo>();
 	public Transform m_NodeHolder;
+	public string m_CrossPromotionsPopup;
 
 	public UIMapHUD m_pMapHUDComponent { get; private set; }
 
@@ -77,6 +78,7 @@ public class Map : MonoBehaviour
 			ZEventBank.Listener<CreateTreasurePopupEvent>(OnCreateTreasurePopupEvent),
 			ZEventBank.Listener<ClosePopupEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<ContentPlacementEvent>(ShowSurveyPopup),
+			ZEventBank.Listener<UICrossPromotionsMapButton.ClickedEvent>(OnCrossPromotionsMapButtonClicked),
 			ZEventBank.Listener<UILoginRewardsPopupExitEvent>(e => UIGlobal.instance.popPopup()),
 			ZEventBank.Listener<GameStateEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
 			ZEventBank.Listener<ModalDialogEvent>(e => Invoke("ShowScratcherFTUEStep", 0f)),
@@ -167,6 +169,17 @@ public class Map : MonoBehaviour
 		}
 	}
 
+	// the map's cross-promotion button: the popup of the map's promotion
+	void OnCrossPromotionsMapButtonClicked(UICrossPromotionsMapButton.ClickedEvent e)
+	{
+		CrossPromotionApps.CCrossPromoEventInfo oPromo = CrossPromotionApps.instance.GetCrossPromotionForEvent("map_screen");
+		GameObject pPopup = oPromo != null ? ShowPopup(m_CrossPromotionsPopup) : null;
+		if (pPopup != null)
+		{
+			pPopup.GetComponent<UICrossPromotionsPopup>().Setup(oPromo, "map_screen");
+		}
+	}
+
 	void OnDestroy()
 	{
 		if (Get == this)
@@ -174,7 +187,11 @@ public class Map : MonoBehaviour
 			Get = null;
 		}
 
-		// the map's popups go with it when the state changes (at the app's quit UIGlobal may have gone first)
+		// the map's top bar and popups go with it when the state changes (at the app's quit UIGlobal may have gone first)
+		if (m_pMapHUDComponent != null)
+		{
+			Destroy(m_pMapHUDComponent.gameObject);
+		}
 		if (UIGlobal.instance != null)
 		{
 			UIGlobal.instance.destroyModalsAndPopups(false);
@@ -262,7 +279,7 @@ public class Map : MonoBehaviour
 				pPopup.GetComponentInChildren<UIInviteFriends>(true).Setup(UIInviteFriends.MessageType.RequestLife);
 			}
 		}
-		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale" || e.buttonZ.m_ClickCommand == "cancel")
+		else if (e.buttonZ.m_ClickCommand == "cancel lives" || e.buttonZ.m_ClickCommand == "cancel_sale" || e.buttonZ.m_ClickCommand == "cancel" || e.buttonZ.m_ClickCommand == "cancel cross promotion app popup")
 		{
 			UIGlobal.instance.popPopup();
 		}
