@@ -101,11 +101,7 @@ public class MapJobsTests
 		Assert.Equal(1, UIGlobal.instance.getActivePopupCount()); // the booth alone
 		Assert.Equal(PhotoBooth.eStates.Start, Object.FindObjectOfType<PhotoBooth>().PhotoBoothState);
 
-		foreach (string sCommand in new[] { "take_or_choose_takephoto", "take_or_choose_takephoto", "snap", "finishcrop" })
-		{
-			Scenes.Click(sCommand);
-			EngineLoop.RunFrames(90);
-		}
+		TitleJobsTests.SnapAFriend();
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(zFriendFlixUser.getLocalFriendBySlot(0)));
 		Assert.Equal(1, Game.Get.progressTracking.life.lives);
 
