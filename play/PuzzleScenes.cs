@@ -487,8 +487,8 @@ public static class PuzzleScenes
 
 	// the third chapter's third level (level 9): a board of eight rows under a view of four, that starts on its
 	// lower half; jelly (set "Z") under three of a kind in its bottom row and in the top corner, the four the goal;
-	// when no jelly is left in view the view scrolls to the half that has some. Fifteen moves; a win with ten or more
-	// left turns each one into a doggy bag that goes off at the round's end
+	// when no jelly is left in view the view scrolls to the half that has some. Fifteen moves. The game's remaining-moves
+	// bonus (every level's): a win with moves left puts a doggy bag on a piece, which goes off at the round's end
 	static void ScrollLevel()
 	{
 		EngineLoop.AddToResource<PuzzleLevel>("PuzzleSets/Chapter3/Puzzles/Puzzle_03", oLevel =>
@@ -511,10 +511,9 @@ public static class PuzzleScenes
 			PuzzlePieceSet oJelly = new PuzzlePieceSet { m_ID = "Z", m_BoardMods = new PuzzlePieceSet.BoardMods { m_Jelly = 1, m_Mods = new List<CommonLevelSetRes.ePrefabTypes>() }, m_PieceAddOns = new PuzzlePieceSet.WeightedPieceMod[0] };
 			oJelly.m_Pieces = new[] { new PuzzlePieceSet.WeightedPiece { m_PieceType = CommonLevelSetRes.ePrefabTypes.P1 } };
 			oGameRes.m_Sets = oGameRes.m_Sets.Concat(new[] { oJelly }).ToArray();
-			// the doggy bag: a piece of no kind whose mod goes off at the round's end and takes its neighbours
-			GameObject oBag = Scenes.Obj("DoggyBag", "PuzzlePiece m_Score=10 m_MatchingType=custom");
-			Scenes.Obj(oBag.transform, "DoggyBagMod", "PuzzlePieceMod m_Type=DoggyBag");
-			oGameRes.m_MovesLeftRewards = new List<PuzzleLevelGameRes.MovesLeftReward> { new PuzzleLevelGameRes.MovesLeftReward { m_Prefab = oBag.GetComponent<PuzzlePiece>(), m_MovesLeftRequirement = 10, m_MovesPerReward = 1, m_SpawnTime = 0.2f, m_MoveTime = 0.5f } };
+			// the doggy bag: a mod that a move left puts on a piece, which goes off at the round's end and takes its neighbours
+			oGameRes.m_PieceAddOns = oGameRes.m_PieceAddOns.Concat(new[] { Scenes.Obj("DoggyBag", "PuzzlePieceMod m_Type=DoggyBag").GetComponent<PuzzlePieceMod>() }).ToArray();
+			oGameRes.m_GlobalLogic.m_RemainingMovesBonus.m_DoggyBag = new GlobalLogic.SpecialPieceLogic.RemainingMovesBonus { m_Type = PuzzlePieceMod.eTypes.DoggyBag, m_Chance = 1 };
 			oGameRes.m_GlobalLogic.m_SpecialPieceLogic.Add(new GlobalLogic.SpecialPieceLogic { m_ID = "DoggyBag", m_Types = new List<PuzzlePieceMod.eTypes> { PuzzlePieceMod.eTypes.DoggyBag }, m_PieceScore = 100, m_TriggerOnEndOfRound = true });
 		});
 	}

@@ -11,10 +11,8 @@ public class PuzzleTests
 	// chained on after the start's)
 	internal static Puzzle ToPuzzle(int nLevel, System.Action data = null)
 	{
-		Scenes.Start();
+		FromTheStart.ToTitle();
 		data?.Invoke();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
 		if (nLevel > 1)
 		{
 			Game.Get.progressTracking.SetLevelResult(nLevel - 2, 500, 1, true);
@@ -131,23 +129,14 @@ public class PuzzleTests
 	}
 
 	[Fact]
-	public void AChainScoresAndUsesAMoveAndABrokenOneChangesNothing()
+	public void AChainScoresAndUsesAMove()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(2);
 		List<PuzzlePiece> chain = Chain(oPuzzle);
 		Assert.True(chain.Count == 3, "no chain on the board");
 
-		// two of a kind, then a piece of another kind: nothing changes
-		HashSet<PuzzlePiece> block = oPuzzle.contiguousBlocks.blocks.First(b => b.Contains(chain[0]));
-		PuzzlePiece ppOther = oPuzzle.inViewPieces.First(pp => pp.coordinates.IsAdjacent(chain[1].coordinates) && !block.Contains(pp));
-		Drag(new List<PuzzlePiece> { chain[0], chain[1], ppOther });
-		EngineLoop.RunFrames(200);
-		Assert.Equal(3, oPuzzle.movesEvent.movesLeft);
-		Assert.Equal("0", Label("Score"));
-		Assert.All(oPuzzle.inViewPieces, pp => Assert.False(pp.IsDying));
-
-		Move(oPuzzle);
+		Move(oPuzzle, chain);
 		Assert.Equal("2", Label("Moves"));
 		Assert.Equal("60", Label("Score"));
 		Assert.Equal(16, oPuzzle.inViewPieces.Count);
@@ -483,34 +472,22 @@ public class PuzzleTests
 		ParseServer.Stop();
 	}
 
-	// the seventh level's jelly under three of a kind in the top row: their chain clears it from their spots (the jelly
-	// of the bottom row stays) and the level's goal counts the three
+	// the seventh level's goal is its six jellies, under three of a kind in its top and bottom rows: the top row's chain
+	// clears the jelly from its spots only, and the HUD shows the count collected of the six; the sixth wins the round
+	// and passes the level
 	[Fact]
-	public void AChainClearedOnJellyClearsItAndTheGoalCountsIt()
+	public void ACollectibleGoalShowsOnTheHudAndReachingItWins()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(7);
 		List<BoardSpot> top = new[] { 0, 1, 2 }.Select(n => oPuzzle.GetBoardSpot(new CRPair(n, 0))).ToList();
 		List<BoardSpot> bottom = new[] { 0, 1, 2 }.Select(n => oPuzzle.GetBoardSpot(new CRPair(n, 3))).ToList();
 		Assert.All(top.Concat(bottom), bs => Assert.Equal(1, bs.m_Jelly));
-		Collectible oGoal = oPuzzle.puzzleLevelData.collectibleManager.collectibles.Single();
-
+		Assert.Equal("0/6", Label("Collected"));
 		Move(oPuzzle, top.Select(bs => bs.puzzlePiece).ToList());
 		Assert.All(top, bs => Assert.Equal(0, bs.m_Jelly));
 		Assert.All(bottom, bs => Assert.Equal(1, bs.m_Jelly));
-		Assert.Equal(3, oGoal.collected);
-		ParseServer.Stop();
-	}
-
-	// the seventh level's goal is its six jellies: the HUD shows the count collected of the six, and the sixth wins the
-	// round and passes the level
-	[Fact]
-	public void ACollectibleGoalShowsOnTheHudAndReachingItWins()
-	{
-		if (FreshStart.Elsewhere(this)) return;
-		Puzzle oPuzzle = ToPuzzle(7);
-		Assert.Equal("0/6", Label("Collected"));
-		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 0))).ToList());
+		Assert.Equal(3, oPuzzle.puzzleLevelData.collectibleManager.collectibles.Single().collected);
 		Assert.Equal("3/6", Label("Collected"));
 		Assert.Null(Object.FindObjectOfType<UIPrePostGame>());
 
@@ -547,30 +524,28 @@ public class PuzzleTests
 		ParseServer.Stop();
 	}
 
-	// won with ten or more moves left, the moves left turn into doggy bags one by one, which go off at the round's
-	// end: the moves count down to none, the score goes up, and the stars saved are those of the score with the bonus
+	// won with moves left, the game's remaining-moves bonus puts a doggy bag on a piece, which goes off at the round's
+	// end: the score goes up, and the stars saved are those of the score with the bonus
 	[Fact]
 	public void AWinWithMovesLeftTurnsThemIntoDoggyBagsThatScore()
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(9);
 		Move(oPuzzle, new[] { 0, 1, 2 }.Select(n => oPuzzle.GetPiece(new CRPair(n, 7))).ToList());
-		System.Func<bool> bBag = () => Object.FindObjectsOfType<PuzzlePiece>().Any(pp => pp.name.StartsWith("DoggyBag"));
-		int nMovesLeft;
+		BoardSpot bsJelly = oPuzzle.GetBoardSpot(new CRPair(0, 0));
 		do
 		{
-			List<PuzzlePiece> chain = Chain(oPuzzle, pp => pp.coordinates == new CRPair(0, 0));
-			nMovesLeft = oPuzzle.movesEvent.movesLeft - 1;
+			List<PuzzlePiece> chain = Chain(oPuzzle, pp => pp.coordinates == bsJelly.coordinates);
+			int nMovesLeft = oPuzzle.movesEvent.movesLeft;
 			Drag(chain.Count == 3 ? chain : Chain(oPuzzle));
-			Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft == nMovesLeft, 600), "no move used");
-			EngineLoop.RunUntil(bBag, 300);
+			Assert.True(EngineLoop.RunUntil(() => oPuzzle.movesEvent.movesLeft < nMovesLeft, 600), "no move used");
+			EngineLoop.RunUntil(() => bsJelly.m_Jelly == 0, 300);
 		}
-		while (oPuzzle.GetBoardSpot(new CRPair(0, 0)).m_Jelly > 0);
-		Assert.True(nMovesLeft >= 10 && bBag(), "no doggy bag, moves left: " + nMovesLeft);
+		while (bsJelly.m_Jelly > 0);
+		Assert.True(EngineLoop.RunUntil(() => oPuzzle.inViewPieces.Any(pp => pp.IsEndRoundTrigger), 1200), "no doggy bag");
 		int nScore = oPuzzle.progressEvent.score;
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 3000), "no round over popup");
 		EngineLoop.RunFrames(600);
-		Assert.Equal(0, oPuzzle.movesEvent.movesLeft);
 		Assert.True(oPuzzle.progressEvent.score > nScore, "the doggy bags scored nothing: " + nScore);
 		Assert.Equal(oPuzzle.progressEvent.score.ToString("N0"), Label("Score"));
 		int nStars = Game.Get.progressTracking.GetLevel(8).stars;

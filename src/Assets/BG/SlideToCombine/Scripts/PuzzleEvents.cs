@@ -247,21 +247,14 @@ public class PuzzleMoveCompleteEvent : ZGameEvent
 	public int powerupsAchieved { get; private set; }
 	public int specialsAchieved { get; private set; }
 	public int boostersAchieved { get; private set; }
-	public PuzzlePieceMod movePiece { get; private set; }
-	public int targetPayoutMin { get; private set; }
-	public int targetPayoutMax { get; private set; }
 
 	public void SetMovePiece(PuzzlePieceMod ppm, GlobalLogic.SpecialPieceLogic.RemainingMovesBonus tarMin, GlobalLogic.SpecialPieceLogic.RemainingMovesBonus tarMax)
 	{
-		movePiece = ppm;
-		targetPayoutMin = tarMin.m_TargetPayout;
-		targetPayoutMax = tarMax.m_TargetPayout;
 		specialsAchieved++;
 	}
 
 	public void ClearMovePiece()
 	{
-		movePiece = null;
 	}
 }
 
