@@ -262,11 +262,7 @@ public class SettingsJobsTests
 	// the finger through a chain of three neighbours of one kind (or the pieces the tutorial leaves lit), and the frames until the move counts
 	static void Move(Puzzle oPuzzle)
 	{
-		List<PuzzlePiece> lit = oPuzzle.inViewPieces.Where(pp => !pp.boardSpot.darken.activeSelf).ToList();
-		IEnumerable<IEnumerable<PuzzlePiece>> blocks = lit.Count < oPuzzle.inViewPieces.Count ? new[] { lit } : oPuzzle.contiguousBlocks.blocks;
-		PuzzlePiece[] chain = System.Linq.Enumerable.First(from b in blocks from p1 in b where !p1.disableSelection from p2 in b where p2.coordinates.IsAdjacent(p1.coordinates)
-			from p3 in b where p3 != p1 && p3.coordinates.IsAdjacent(p2.coordinates) select new[] { p1, p2, p3 });
-		PuzzleTests.Move(oPuzzle, chain.ToList());
+		PuzzleTests.Move(oPuzzle, oPuzzle.inViewPieces.Any(pp => pp.boardSpot.darken.activeSelf) ? PuzzleTests.Lit(oPuzzle) : null);
 	}
 
 	// the config's rating level reached: the won round's screen shows the rating; the player's like turns its picture
