@@ -23,6 +23,7 @@ public class PuzzleTests
 		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
 		EngineLoop.RunFrames(60);
 		Object.FindObjectsOfType<MapNode>().First(n => n.name == nLevel.ToString()).m_ButtonZ.simulateClick();
+		FromTheStart.Play();
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.inViewPieces.Count >= 15 && !Puzzle.get.anyMoving && !UIGlobal.instance.inWipe, 3000), "board not ready");
 		EngineLoop.RunFrames(300);
 		return Puzzle.get;
@@ -133,7 +134,7 @@ public class PuzzleTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		Puzzle oPuzzle = ToPuzzle(2);
-		List<PuzzlePiece> chain = Chain(oPuzzle);
+		List<PuzzlePiece> chain = Chain(oPuzzle, null, true);
 		Assert.True(chain.Count == 3, "no chain on the board");
 
 		Move(oPuzzle, chain);
