@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The powerups as the game's Powerups asset and prefabs hold them: this build's own powerup list (the game's is in
-// an asset that isn't here) with their coin products, the HUD's powerup slots and buttons, the buy confirmation, the
+// an asset that isn't here) (their coin products are in CoinScenes' one list), the HUD's powerup slots and buttons, the buy confirmation, the
 // presentations (an animation whose events say "on target" and "done"), the hammer's and booster's piece mods, the
 // pregame's powerup slot, give-away and unlock presentation, and the booster's unlock level (the second). No art.
 public static class PowerupScenes
@@ -66,7 +66,7 @@ public static class PowerupScenes
 		}
 	}
 
-	// the Game's powerup list and the coin products that sell them: three for 30 coins
+	// the Game's powerup list (CoinScenes' product list sells them: three for 30 coins)
 	static void Powerups()
 	{
 		GameObject oGame = GameObject.Find("Game");
