@@ -63,9 +63,7 @@ public class SaveSyncTests
 	// the test's own Facebook login, which zCurrentUser turns into the Parse login
 	static void LogIn()
 	{
-		Scenes.Start();
-		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "title", 3000), "state: " + Scenes.GameState());
-		EngineLoop.RunFrames(60);
+		FromTheStart.ToTitle();
 		FB.TestLogIn("10002", "token-10002", "public_profile", "user_friends");
 		FB.GraphAnswers["/me"] = "{\"id\":\"10002\",\"first_name\":\"Bo\",\"last_name\":\"Kim\"}";
 		Click("facebooklogin");
