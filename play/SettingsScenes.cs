@@ -24,8 +24,8 @@ public static class SettingsScenes
 	{
 		RenrobexAndroidPlugin.Install();
 		EngineLoop.AddToScene("boot", () => { Audio(); Services(); });
-		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_SurveyPopup", "SurveyPopup"); });
-		EngineLoop.AddToScene("map", () => Scenes.Set(GameObject.Find("Map"), "Map", "m_CrossPromotionsPopup", "UICrossPromotionsPopup"));
+		EngineLoop.AddToScene("map", () => { Pane(null); CrossPromotionsButton(); Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_SurveyPopup", "SurveyPopup");
+			Scenes.Set(GameObject.Find("Map"), "Map", "m_UI.m_CrossPromotionsPopup", "UICrossPromotionsPopup"); });
 		EngineLoop.RegisterResource("SurveyPopup", SurveyPopup);
 		EngineLoop.RegisterResource("RateAppPopup", RateAppPopup);
 		EngineLoop.RegisterResource("SettingsChangeDisplay", () =>

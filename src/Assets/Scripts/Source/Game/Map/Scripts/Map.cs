@@ -30,6 +30,7 @@ public class Map : MonoBehaviour
 		public string m_SurveyPopup;
 		public string m_Pregame;
 		public string m_QuestPopup;
+		public string m_CrossPromotionsPopup;
 	}
 
 	// how a level node shows the level's objective
@@ -51,7 +52,6 @@ public class Map : MonoBehaviour
 	public ui m_UI = new ui();
 	public List<NodeObjectiveInfo> m_NodeObjectiveInfos = new List<NodeObjectiveInfo>();
 	public Transform m_NodeHolder;
-	public string m_CrossPromotionsPopup;
 
 	public UIMapHUD m_pMapHUDComponent { get; private set; }
 
@@ -173,7 +173,7 @@ public class Map : MonoBehaviour
 	void OnCrossPromotionsMapButtonClicked(UICrossPromotionsMapButton.ClickedEvent e)
 	{
 		CrossPromotionApps.CCrossPromoEventInfo oPromo = CrossPromotionApps.instance.GetCrossPromotionForEvent("map_screen");
-		GameObject pPopup = oPromo != null ? ShowPopup(m_CrossPromotionsPopup) : null;
+		GameObject pPopup = oPromo != null ? ShowPopup(m_UI.m_CrossPromotionsPopup) : null;
 		if (pPopup != null)
 		{
 			pPopup.GetComponent<UICrossPromotionsPopup>().Setup(oPromo, "map_screen");
