@@ -152,7 +152,7 @@ public static class PowerupScenes
 		});
 	}
 
-	// a powerup's button: its count, lock and plus; its click command
+	// a powerup's button: its count, lock, plus and check mark; its click command
 	static GameObject Button(string sName, string sCommand)
 	{
 		GameObject oButton = Scenes.Obj(sName, sCommand != null ? "UIButtonZ m_ClickCommand=" + sCommand : "UIPowerupButton", "UIPowerupButton");
@@ -162,6 +162,7 @@ public static class PowerupScenes
 		oUI.m_ExtraInfoParent = Scenes.Obj(oButton.transform, "ExtraInfo");
 		oUI.m_Locked = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Locked");
 		oUI.m_Plus = Scenes.Obj(oUI.m_ExtraInfoParent.transform, "Plus");
+		oUI.m_Checkmark = Scenes.Obj(oButton.transform, "Checkmark");
 		return oButton;
 	}
 

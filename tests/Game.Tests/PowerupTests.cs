@@ -31,20 +31,17 @@ public class PowerupTests
 		ParseServer.Stop();
 	}
 
-	// the pause menu's retry opens the pregame: the give-away (+3 moves) is on and toggles off and on; the booster
-	// is bought with coins; play sets both up on the board and uses them up
+	// a level node opens the map's pregame: the give-away (+3 moves) is on and toggles off and on; the booster is
+	// bought with coins, a tap on it then toggles it off and on; play sets both up on the board and uses them up
 	[Fact]
 	public void PregamePowerupsAreBoughtAndSetUpOnPlay()
 	{
 		if (FreshStart.Elsewhere(this)) return;
-		ToPuzzle();
+		FromTheStart.ToMap();
+		TestSetup.get.m_SkipPresentations = true;
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupExtraMoves, 1, false, "test", 3);
 		LocalSaveData.setBool("HasSeenGiveAwayFTUE", true); // the give-aways' explanation (a tutorial dialog) was seen before
-		Scenes.Click("pause");
-		EngineLoop.RunFrames(30);
-		Scenes.Click("pause retry");
-		EngineLoop.RunFrames(30);
-		Scenes.Click("quit confirm");
+		Scenes.Click("mapnode");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 600), "no pregame");
 		EngineLoop.RunFrames(60);
 		PowerupInventoryEvent.Inventory oGiveAway = Game.Get.powerupInventory.getInv(zFriendFlixUser.GiftTypes.PowerupExtraMoves);
@@ -62,9 +59,18 @@ public class PowerupTests
 		Scenes.Click("confirmBuyPowerup");
 		EngineLoop.RunFrames(60);
 		Assert.Equal(3, Available("Booster"));
+		Assert.Equal(70, zFriendFlixUser.coins(zCurrentUser.instance));
+		PowerupInventoryEvent.Inventory oBooster = Game.Get.powerupInventory.getInv("#Powerup_Booster_Title");
+		Assert.True(oBooster.enabled);
+		Scenes.Click("buypowerup");
+		EngineLoop.RunFrames(60);
+		Assert.False(oBooster.enabled);
+		Scenes.Click("buypowerup");
+		EngineLoop.RunFrames(60);
+		Assert.True(oBooster.enabled);
 
 		Scenes.Click("play");
-		Assert.True(EngineLoop.RunUntil(() => Puzzle.get.movesEvent != null && Puzzle.get.movesEvent.movesLeft == 13, 1200), "no extra moves");
+		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.movesEvent != null && Puzzle.get.movesEvent.movesLeft == 13, 1200), "no extra moves");
 		EngineLoop.RunFrames(100);
 		Assert.Equal(2, Available("Booster"));
 		Assert.Equal(0, Game.Get.powerupInventory.NumQueuedGiveAwayPowerups());
@@ -92,6 +98,10 @@ public class PowerupTests
 		Assert.True(Object.FindObjectOfType<UIPowerupUnlock>().m_UnlockParticle.activeSelf);
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UITutorialDialog>() != null, 120), "no unlock text");
 		Assert.Equal(Localization.Get("#Powerup_Booster_Unlock"), Object.FindObjectOfType<UITutorialDialog>().m_InstructionLabel.text);
+		string sSaved = Saved("Booster");
+		Scenes.Click("buypowerup"); // the tray under the tutorial dialog takes no tap: no toggle saved
+		EngineLoop.RunFrames(30);
+		Assert.Equal(sSaved, Saved("Booster"));
 		Scenes.Click("play"); // the presentation holds the play button
 		EngineLoop.RunFrames(30);
 		Assert.Equal("map", Scenes.GameState());
@@ -117,6 +127,13 @@ public class PowerupTests
 		Scenes.Click("quit confirm");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 600), "no pregame");
 		EngineLoop.RunFrames(30);
+	}
+
+	static string Saved(string sName)
+	{
+		object oSaved = null;
+		zCurrentUser.instance.getDictionary("Powerups_V2", UserDataStore.Local)?.TryGetValue("#Powerup_" + sName + "_Title", out oSaved);
+		return (string)oSaved;
 	}
 
 	static int Available(string sName)

@@ -300,7 +300,7 @@ public class UIPrePostFailCommon : MonoBehaviour
 			bool bOkayToRespondToMessage = false;
 			if ((mode == eMode.pregame) && !isRetry)
 			{
-				bOkayToRespondToMessage = !UIGlobal.instance.isModalDialogActive();
+				bOkayToRespondToMessage = UIGlobal.instance.isModalDialogActive();
 			}
 			else if ((mode == eMode.pregame) && isRetry)
 			{
