@@ -79,8 +79,8 @@ public class PowerupTests
 	}
 
 	// the second level is the booster's unlock level: its pregame presents the booster (particle, the unlock text in
-	// the tutorial dialog) and grants its three free ones; play places one on the board (two left); the next pregame
-	// presents it no more
+	// the tutorial dialog) and grants its three free ones, a tap on the tray under that dialog is ignored; play places
+	// one on the board (two left); the retry's pregame presents it no more, and a tap there toggles it
 	[Fact]
 	public void TheUnlockLevelPresentsThePowerupOnceAndGrantsItsFreeOnes()
 	{
@@ -114,6 +114,10 @@ public class PowerupTests
 		Retry();
 		EngineLoop.RunFrames(120);
 		Assert.Null(Object.FindObjectOfType<UITutorialDialog>());
+		sSaved = Saved("Booster");
+		Scenes.Click("buypowerup"); // the retry pregame's tray answers: the booster in hand toggles, saved
+		EngineLoop.RunFrames(30);
+		Assert.NotEqual(sSaved, Saved("Booster"));
 		ParseServer.Stop();
 	}
 
