@@ -44,14 +44,7 @@ public class PowerupTests
 		Scenes.Click("mapnode");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 600), "no pregame");
 		EngineLoop.RunFrames(60);
-		PowerupInventoryEvent.Inventory oGiveAway = Game.Get.powerupInventory.getInv(zFriendFlixUser.GiftTypes.PowerupExtraMoves);
-		Assert.True(oGiveAway.enabled);
-		Scenes.Click("toggleGiveAway");
-		EngineLoop.RunFrames(60);
-		Assert.False(oGiveAway.enabled);
-		Scenes.Click("toggleGiveAway");
-		EngineLoop.RunFrames(60);
-		Assert.True(oGiveAway.enabled);
+		TogglesOffAndOn("toggleGiveAway", Game.Get.powerupInventory.getInv(zFriendFlixUser.GiftTypes.PowerupExtraMoves));
 
 		zFriendFlixUser.EarnCoinsFromGrind("test", 0, zCurrentUser.instance, 100);
 		Scenes.Click("buypowerup");
@@ -60,14 +53,7 @@ public class PowerupTests
 		EngineLoop.RunFrames(60);
 		Assert.Equal(3, Available("Booster"));
 		Assert.Equal(70, zFriendFlixUser.coins(zCurrentUser.instance));
-		PowerupInventoryEvent.Inventory oBooster = Game.Get.powerupInventory.getInv("#Powerup_Booster_Title");
-		Assert.True(oBooster.enabled);
-		Scenes.Click("buypowerup");
-		EngineLoop.RunFrames(60);
-		Assert.False(oBooster.enabled);
-		Scenes.Click("buypowerup");
-		EngineLoop.RunFrames(60);
-		Assert.True(oBooster.enabled);
+		TogglesOffAndOn("buypowerup", Game.Get.powerupInventory.getInv("#Powerup_Booster_Title"));
 
 		Scenes.Click("play");
 		Assert.True(EngineLoop.RunUntil(() => Puzzle.get != null && Puzzle.get.movesEvent != null && Puzzle.get.movesEvent.movesLeft == 13, 1200), "no extra moves");
@@ -76,6 +62,18 @@ public class PowerupTests
 		Assert.Equal(0, Game.Get.powerupInventory.NumQueuedGiveAwayPowerups());
 		Assert.Contains(Object.FindObjectsOfType<PuzzlePieceMod>(), m => m.m_Type == PuzzlePieceMod.eTypes.ChainBoost4Line);
 		ParseServer.Stop();
+	}
+
+	// the pregame's button turns the powerup off for the level, and on again
+	static void TogglesOffAndOn(string sCommand, PowerupInventoryEvent.Inventory oInventory)
+	{
+		Assert.True(oInventory.enabled);
+		Scenes.Click(sCommand);
+		EngineLoop.RunFrames(60);
+		Assert.False(oInventory.enabled);
+		Scenes.Click(sCommand);
+		EngineLoop.RunFrames(60);
+		Assert.True(oInventory.enabled);
 	}
 
 	// the second level is the booster's unlock level: its pregame presents the booster (particle, the unlock text in
