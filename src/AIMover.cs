@@ -109,7 +109,7 @@ public class AIMover : MonoBehaviour
             fAngle, aiMover.angSpeed,
             step.m_Rotation.m_MaxAcc, step.m_Rotation.m_MaxSpeed,
             fTime );
-          aiMover.angSpeed += fAngAcc;
+          aiMover.angSpeed += fAngAcc * fTime;
 
           aiMover.m_Object.localRotation = Quaternion.RotateTowards(
             aiMover.m_Object.localRotation, qTarget,
@@ -135,6 +135,8 @@ public class AIMover : MonoBehaviour
   AIMoverEvent m_StartEvent;
   List<SubMover> m_SubMoverList;
   Queue<MoverStep> m_StepQueue;
+  bool m_StepperRunning;
+  bool m_ControllerRunning;
 
   void Start()
   {
@@ -147,12 +149,13 @@ public class AIMover : MonoBehaviour
   public void EnqueueStep( MoverStep step )
   {
     m_StepQueue.Enqueue( step );
-    if( m_StepQueue.Count == 1 )
+    if( !m_StepperRunning )
       StartCoroutine( crStepper() );
   }
 
   IEnumerator crStepper()
   {
+    m_StepperRunning = true;
     while( m_StepQueue.Count > 0 )
     {
       m_CurrentStep = m_StepQueue.Dequeue();
@@ -180,6 +183,7 @@ public class AIMover : MonoBehaviour
       SendEvent( m_CurrentStep.m_EventMove );
       AddSubMover( new SubMover( this, m_CurrentStep ) );
     }
+    m_StepperRunning = false;
 
     while( m_SubMoverList.Count > 0 )
       yield return null;
@@ -192,7 +196,7 @@ public class AIMover : MonoBehaviour
   {
     m_SubMoverList.Add( m );
 
-    if( m_SubMoverList.Count == 1 )
+    if( !m_ControllerRunning )
       StartCoroutine( crSubMoverController() );
   }
 
@@ -212,6 +216,7 @@ public class AIMover : MonoBehaviour
   {
     var removes = new List<SubMover>();
 
+    m_ControllerRunning = true;
     while( m_SubMoverList.Count > 0 )
     {
 
@@ -231,6 +236,7 @@ public class AIMover : MonoBehaviour
 
       yield return null;
     }
+    m_ControllerRunning = false;
   }
 
 }
