@@ -253,6 +253,7 @@ public class ContiguousBlocks
 			cb = new HashSet<PuzzlePiece>(cb);
 			cb.Remove(ppDr);
 			cb.RemoveWhere(pp => pp.IsAnyDragTarget);
+			cbList = cb.ToList();
 			ppDr = null;
 		}
 		
