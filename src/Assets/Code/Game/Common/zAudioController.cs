@@ -239,6 +239,14 @@ public class zAudioController : MonoBehaviour
             {
                 StopAndDestroy();
             }
+            else if (finished)
+            {
+                m_audioSources.ForEach(audioSource => { if (audioSource != null) audioSource.Stop(); });
+            }
+            if (finished)
+            {
+                m_isFadingOut = false;
+            }
             return finished;
         }
 
@@ -583,6 +591,7 @@ public class zAudioController : MonoBehaviour
         if (m_audioCategories != null)
         {
             m_audioItemPools.Clear();
+            m_audioItemTemplatesDictionary.Clear();
             foreach (zAudioCategory audioCategory in m_audioCategories )
             {
                 for( int i = 0; i < audioCategory.m_audioItemTemplates.Count; i++ )
@@ -650,7 +659,7 @@ public class zAudioController : MonoBehaviour
                     audioItemPool.Clear();
                 }
             }
-            return found;
+            return !found;
         }).ToDictionary(repKV => repKV.Key, repKV => repKV.Value);
     }
 
