@@ -55,6 +55,7 @@ public class DynamicFTUE
     {
         m_pieceDropCounters.Clear();
         m_addPieceDropListener = false;
+        m_activeObjectiveFTUESpecification = null;
 
         EventType[] eventTypes = (EventType[]) Enum.GetValues(typeof(EventType));
         m_activeFtueSpecifications = eventTypes.ToDictionary(eventType => eventType, eventType => new List<FTUESpecification>());
@@ -149,7 +150,7 @@ public class DynamicFTUE
         {
             if (ftueSpecification.m_PieceSetID != null && ftueSpecification.m_PieceSetID != string.Empty)
             {
-                validSpec = Puzzle.get.puzzleLevelData.puzzleLevel.m_Sets.Select(ppSet => ppSet.m_ID).Contains(ftueSpecification.m_PieceSetID);
+                validSpec = validSpec && Puzzle.get.puzzleLevelData.puzzleLevel.m_Sets.Select(ppSet => ppSet.m_ID).Contains(ftueSpecification.m_PieceSetID);
             }
             else
             {
@@ -303,6 +304,11 @@ public class DynamicFTUE
     /// </summary>
     private void OnPuzzlePieceDestroyed(PuzzlePieceDestroyed e)
     {
+        if (e.pp == null || e.pp.psd == null || e.pp.psd.pieceSetBase == null)
+        {
+            return;
+        }
+
         PieceDropFTUESet ftueSet = null;
         m_queuedPieceFTUEs.TryGetValue(e.pp.psd.pieceSetBase.m_ID, out ftueSet);
         if (ftueSet != null)
@@ -332,6 +338,7 @@ public class DynamicFTUE
                 // Get the next ftue from the queue to show
                 var ftueSetKVP = m_queuedPieceFTUEs.Take(1).ToArray()[0];
                 var nextFTUESetKey = ftueSetKVP.Key;
+                m_queuedPieceFTUEs.Remove(nextFTUESetKey);
                 var nextFTUESet = ftueSetKVP.Value;
     
 
@@ -377,6 +384,7 @@ public class DynamicFTUE
                 if (!m_activeObjectiveFTUESpecification.m_recurring)
                 {
                     m_activeFtueSpecifications.Remove(EventType.ObjectiveNotMetForNMoves);
+                    m_activeObjectiveFTUESpecification = null;
                     m_EventBank.Remove(m_collectibleUpdateEventListenerSet);
                     removeObjectiveListener = true;
                 }
