@@ -454,6 +454,11 @@ public class ScratcherRewards : MonoBehaviour
 				{
 					if (tierObjects.ContainsKey(GIFT_KEY) && tierObjects.ContainsKey(PACK_QUANTITY_KEY) && tierObjects.ContainsKey(TIER_KEY))
 					{
+						if (!tierObjects.ContainsKey(GIFT_PARAMETER_KEY))
+						{
+							return new KeyValuePair<int, ScratcherNumberReplacement>(nScratcherNumber, null);
+						}
+
 						string gift = tierObjects[GIFT_KEY] as string;
 						zFriendFlixUser.GiftTypes eGift = (zFriendFlixUser.GiftTypes)Enum.Parse(typeof(zFriendFlixUser.GiftTypes), gift, IGNORE_CASE);
 						
@@ -522,7 +527,7 @@ public class ScratcherRewards : MonoBehaviour
 
 						if (j != null)
 						{
-							if (j.ContainsKey(GIFT_KEY) && j.ContainsKey(PACK_QUANTITY_KEY))
+							if (j.ContainsKey(GIFT_KEY) && j.ContainsKey(PACK_QUANTITY_KEY) && j.ContainsKey(GIFT_PARAMETER_KEY))
 							{
 								string gift = j[GIFT_KEY] as string;
 								zFriendFlixUser.GiftTypes eGift = (zFriendFlixUser.GiftTypes)Enum.Parse(typeof(zFriendFlixUser.GiftTypes), gift, IGNORE_CASE);
@@ -545,6 +550,7 @@ public class ScratcherRewards : MonoBehaviour
 		}
 		catch (Exception)
 		{
+			m_TierRewards = FALLBACK_REWARD_TIERS;
 		}
 	}
 
@@ -763,7 +769,8 @@ public class ScratcherRewards : MonoBehaviour
 
     static DateTime FloorDateTimeByRewardDayCycle(DateTime dateTime)
     {
-        return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, instance.m_DayStartHourOffset, 0, 0);
+        DateTime floored = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, instance.m_DayStartHourOffset, 0, 0);
+        return (floored > dateTime) ? floored.AddDays(-1) : floored;
     }
 
     static DateTime DateTimeToLocal(DateTime dateTime)
