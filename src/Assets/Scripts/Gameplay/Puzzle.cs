@@ -429,7 +429,7 @@ public partial class Puzzle : MonoBehaviour
                             float fY = bsTemp.boardCell.localPosition.y;
                             float fX = (fY - fB) / fM;
                             BoardSpot bs = GetBoardSpot(new Vector2(fX, fY));
-                            if (bs != null)
+                            if (bs != null && bs.boardCell != null)
                             {
                                 foreach (BoardCell.Edge be in bs.boardCell.edges)
                                 {
@@ -465,7 +465,7 @@ public partial class Puzzle : MonoBehaviour
                             float fX = bsTemp.boardCell.localPosition.x;
                             float fY = fM * fX + fB;
                             BoardSpot bs = GetBoardSpot(new Vector2(fX, fY));
-                            if (bs != null)
+                            if (bs != null && bs.boardCell != null)
                             {
                                 foreach (BoardCell.Edge be in bs.boardCell.edges)
                                 {
