@@ -255,9 +255,9 @@ public class PuzzleAssistance
 		var pll = m_rPuzzle.puzzleLevelData.puzzleLevel;
 		var sStyle = pll.m_AssistanceStyle;
 
-		sStyle = m_rStyleOverride.value ?? sStyle;
+		sStyle = (m_rStyleOverride != null ? m_rStyleOverride.value : null) ?? sStyle;
 
-		m_rStyle = m_rData.m_Styles.FirstOrDefault(s => s.m_Style == sStyle) ?? new PuzzleAssistanceData.Style();
+		m_rStyle = (m_rData != null ? m_rData.m_Styles.FirstOrDefault(s => s.m_Style == sStyle) : null) ?? new PuzzleAssistanceData.Style();
 
 		var fFails = Mathf.Max(1f, pll.m_AssistanceFailCount);
 		if (Game.Get.selectedLevelIsCurrent)
