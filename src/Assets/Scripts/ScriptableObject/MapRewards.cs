@@ -133,6 +133,8 @@ public class MapRewards : MonoBehaviour
 			
 			if(bSuccess) {
 				List<int> collectedRewards = zCurrentUser.instance.getListInt("CollectedMapRewards", UserDataStore.LocalAndServer);
+				if (collectedRewards == null)
+					collectedRewards = new List<int>();
 				collectedRewards.Add(nLevelIndex);
 				zCurrentUser.instance.setListInt("CollectedMapRewards", collectedRewards, UserDataStore.LocalAndServer);
 				zCurrentUser.instance.save(UserDataStore.LocalAndServer);		
@@ -177,6 +179,7 @@ public class MapRewards : MonoBehaviour
 							pLevelMapReward.m_RequiresLevelComplete = true;
 							pLevelMapReward.m_RewardInfo = new MapRewardInfo();
 							m_LevelDict[nLevel1] = pLevelMapReward;
+							m_LevelMapRewardList.Add(pLevelMapReward);
 						}
 						
 						List<MapRewardGift> pMapGifts = RetrieveGiftsFromConfigValue(kv.Value);
@@ -194,6 +197,7 @@ public class MapRewards : MonoBehaviour
 							pLevelMapReward.m_RequiresLevelComplete = true;
 							pLevelMapReward.m_RewardInfo = new MapRewardInfo();
 							m_LevelDict[nLevel2] = pLevelMapReward;
+							m_LevelMapRewardList.Add(pLevelMapReward);
 						}
 						
 						List<MapRewardRequirement> pMapReqs = RetrieveRequirementsFromConfigValue(kv.Value);
