@@ -160,7 +160,7 @@ public class MapNode : ZPooledGameObject
 					LevelInfo pastLevelInfo = new LevelInfo(levelIndex-1, false);
 					if(pastLevelInfo.isLastLevelOfChapter && pastLevelInfo.hasQuests)
 					{
-						bFriendReachedNode = frndProg.UnlockedLevelSet >= pastLevelInfo.levelSetIndex+1;
+						bFriendReachedNode = frndProg == null || frndProg.UnlockedLevelSet >= pastLevelInfo.levelSetIndex+1;
 					}
 					if(bFriendReachedNode && Map.m_NumMapNodeFacebookiconsBuilt <= 100)
 					{
@@ -232,7 +232,7 @@ public class MapNode : ZPooledGameObject
 			{
 				foreach (ViralGateLock vgLock in m_ViralGateLocks)
 				{
-					bool bIsCompleted = levelIndex < levelInfo.levelInfo.levelIndex;
+					bool bIsCompleted = levelInfo != null && levelIndex < levelInfo.levelInfo.levelIndex;
 					UIGlobal.setActiveSafe(vgLock.m_GameObject, true);
 					UIGlobal.setActiveSafe(vgLock.m_CheckIcon, bIsCompleted);
 					UIGlobal.setActiveSafe(vgLock.m_LockIcon, !bIsCompleted);
