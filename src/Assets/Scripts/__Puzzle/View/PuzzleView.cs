@@ -145,6 +145,7 @@ public class PuzzleView : MonoBehaviour
 			{
 				m_nOverrides--;					// Original
 				m_vsStack.Pop();				// Current Override
+				if(m_vsStack.Count == 0) break;	// No previous scroll to return to
 				PuzzleViewStage vs = m_vsStack.Pop();	// Previous scroll
 				vs.SetSpeedOverride( m_SpeedOverride );
 				StartCoroutine( crTransition( vs ));
@@ -275,6 +276,7 @@ public class PuzzleView : MonoBehaviour
 			puzzle.EnableInput(disableInputSemaphore);
 			m_nActiveTransitionCount--;
 		}
+		else vs.Completed();
 		if(vs.completed)
 		{
 			crbActive.Set(vs.crbView);
@@ -542,6 +544,7 @@ public class PuzzleViewStage
 	}
 
 	CRBlock m_crbTemp = new CRBlock( new CRPair[0] );
+	CRBlock m_crbBest = new CRBlock( new CRPair[0] );
 	private bool CardinalShift(Func<CRBlock, int> func,  bool bColumnsOnly = false)
 	{
 		if(func(m_pv.crbActive) > 0) return false;	// Already on view
@@ -566,9 +569,11 @@ public class PuzzleViewStage
 			{
 				nMax = nCount;
 				m_crObjective = FitToEdges( m_crbTemp.min + m_crbTemp.max );
+				m_crbBest.Set(m_crbTemp);
 			}
 		}
 		
+		if(nMax > 0) m_crbTemp.Set(m_crbBest);
 		return nMax > 0;
 	}
 	
