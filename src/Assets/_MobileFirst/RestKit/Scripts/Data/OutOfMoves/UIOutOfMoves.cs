@@ -541,6 +541,10 @@ public class UIOutOfMoves : MonoBehaviour
 			int iQuantity2 = 0;
 			foreach (KeyValuePair<PuzzleLevel.CollectibleRequirement.CTypes, int> kvp in dict)
 			{
+				if (kvp.Value <= 0)
+				{
+					continue;
+				}
 				if ((kvp.Value < iQuantity2) || (eType2 == PuzzleLevel.CollectibleRequirement.CTypes.None))
 				{
 					eType2 = kvp.Key;
