@@ -189,11 +189,7 @@ public class UILocalFriendsList : MonoBehaviour
 		}
 
 		// Display reward if necessary
-		bool hasCollectedReward = zCurrentUser.instance.getBool ( "HasCollectedLocalFriendsReward", false, UserDataStore.LocalAndServer );
-		if(!hasCollectedReward)
-		{
-			UpdateFriendCount();
-		}
+		UpdateFriendCount();
 
 		UIGlobal.setActiveSafe(m_FriendReward, false);
 
