@@ -312,7 +312,7 @@ public class DynamicMessagingSystem : MonoBehaviour
                             }
                             oFirstTimeSeen = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oFirstTimeSeen) : oFirstTimeSeen;
 
-                            if (bShowTime ||oFirstTimeSeen.AddHours(oMessage.DurationToShowHours) < nHardEndDate)
+                            if (bShowTime || (bStillRelevant && oLocalTimeZone < oFirstTimeSeen.AddHours(oMessage.DurationToShowHours)))
                             {
                                 // We're still within hard time bounds or the scheduled time bounds
 
