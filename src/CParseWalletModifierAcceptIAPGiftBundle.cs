@@ -36,7 +36,7 @@ public class CParseWalletModifierAcceptIAPGiftBundle : CParseWalletModifier
 			zCurrentUser.instance.setString("IAPBundledGifts", m_sCachedBundledGiftTable, UserDataStore.Local);
 		}
 
-		if (!string.IsNullOrEmpty(m_sCachedBundledGiftClaimedTable))
+		if (m_sCachedBundledGiftClaimedTable != null)
 		{
 			bReloadBundledGiftFromMemory = true;
 			zCurrentUser.instance.setString("IAPBundledGiftsClaimed", m_sCachedBundledGiftClaimedTable, UserDataStore.Local);
