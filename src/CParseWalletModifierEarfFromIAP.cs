@@ -55,7 +55,7 @@ public class CParseWalletModifierEarnFromIAP : CParseWalletModifierEarn
 	protected override void RevertInternal(ParseUserData oPUD)
 	{
 		//we only need to do this, because the rest of the functionality is wrapped in completely revertable changes (wallet changes, notificationjson, etc).
-		if (!string.IsNullOrEmpty(m_sCachedBundledGiftTable))
+		if (m_sCachedBundledGiftTable != null)
 		{
 			zCurrentUser.instance.setString("IAPBundledGifts", m_sCachedBundledGiftTable, UserDataStore.Local);
 
