@@ -77,6 +77,7 @@ public class zLocalNotification : MonoBehaviour
     {
         if (e.pause)
         {
+            HackBuildLocalizationOverrides();
             Post();
         }
         else
