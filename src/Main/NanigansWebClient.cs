@@ -32,6 +32,7 @@ public class zNanigansWebClient : MonoBehaviour
     List<string> m_PendingEvents = new List<string>();
     bool m_bLocalLoaded;
     bool m_bHasBuildType;
+    zApplication.BuildType m_eBuildType;
     DateTime m_LastDAUEventSent = DateTime.MinValue;
     string m_AdvertisingID;
     string m_sCommonUrlPrefix;
@@ -134,6 +135,7 @@ public class zNanigansWebClient : MonoBehaviour
     private void OnBuildTypeEvent(zApplication.BuildTypeEvent e)
     {
         m_bHasBuildType = true;
+        m_eBuildType = e.buildType;
 
         if (m_bLocalLoaded && IsEnabledForBuildType(e.buildType))
         {
@@ -180,7 +182,7 @@ public class zNanigansWebClient : MonoBehaviour
         {
             m_bLocalLoaded = true;
 
-            if (m_bHasBuildType && IsEnabledForBuildType(zApplication.BuildType.live))
+            if (m_bHasBuildType && IsEnabledForBuildType(m_eBuildType))
             {
                 Init();
             }
