@@ -488,6 +488,7 @@ public class zFacebookImageCache : MonoBehaviour
 	private IEnumerator HandleAsyncRequest( AsyncLoadTextureRequest oRequest )
 	{
 		LoadTextureResult oResult = new LoadTextureResult();
+		AsyncLoadTextureRequest oOriginalRequest = oRequest;
 
 		// Perform async load
 		yield return StartCoroutine( oRequest.AsyncFunction( oRequest.Entry, oResult ) );
@@ -503,7 +504,7 @@ public class zFacebookImageCache : MonoBehaviour
 		FinishRequest( oRequest.Entry, oResult.Texture, oResult.IconType );
 
 		// We're done, cleanup
-		m_CurrentProcessingRequests.Remove( oRequest );
+		m_CurrentProcessingRequests.Remove( oOriginalRequest );
 		ProcessRequestQueue();
 	}
 
@@ -777,7 +778,7 @@ public class zFacebookImageCache : MonoBehaviour
 			bDownloadFinished = true;
 		});
 
-		while( bDownloadFinished == false )
+		while( bDownloadFinished == false && oEntry.mTextureDownloadHandle.IsFinished() == false )
 		{
 			yield return null;
 		}
