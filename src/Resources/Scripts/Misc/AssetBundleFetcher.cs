@@ -71,11 +71,11 @@ public class AssetBundleFetcher : MonoBehaviour
 		}
 		else
 		{// Extract the asset from ResourcesQ
-			assetLoaded = (GameObject)Resources.Load(sAsset);
+			assetLoaded = Resources.Load(sAsset);
 		}
 		if(assetLoaded == null && sDefault != null)
 		{// Resort to default substitution
-			assetLoaded = (GameObject)Resources.Load(sDefault);
+			assetLoaded = Resources.Load(sDefault);
 		}
 		
 		return assetLoaded;
@@ -186,7 +186,6 @@ public class AssetBundleFetcher : MonoBehaviour
 			}
 
 			SpecialConfig.Setup(null);
-			ms_aAssetBundles = null;
 			ZProcessor.Unregister( new ZProcessor.Delegate( CheckAssetBundles ) );
 		}
 	}
