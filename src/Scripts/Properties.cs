@@ -63,7 +63,7 @@ namespace WelmeRa
 	    public void Clear()
 	    {
 	        CheckUsage( MethodBase.GetCurrentMethod().Name );
-	        m_bDirty = ( m_oHashtable.Count > 0 );
+	        m_bDirty = m_bDirty || ( m_oHashtable.Count > 0 );
 	        m_oHashtable.Clear();
 	    }
 
