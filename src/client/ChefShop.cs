@@ -421,7 +421,7 @@ public class ChefShop : MonoBehaviour
 
 					UIButtonZ oButtonZ = oSlot.gameObject.GetComponentInChildren<UIButtonZ>();
 					if (oButtonZ != null)
-						oButtonZ.m_IntData = nSlotIndex;
+						oButtonZ.m_IntData = m_oOutfits.Count - 1;
 				}
 			}
 		}
