@@ -48,7 +48,7 @@ public class CParseWalletModifierEarn : CParseWalletModifier
 	{
 		oPUD.Increment("Coins", -m_nCoinsToAdd);
 
-		if(!string.IsNullOrEmpty(m_sCachedCoinBucketTable))
+		if(m_sCachedCoinBucketTable != null)
 		{
 			zCurrentUser.instance.SetCoinBucketsFromString(m_sCachedCoinBucketTable);
 		}
