@@ -198,6 +198,14 @@ public class TitleJobsTests
 		zUser oFriend = zFriendFlixUser.getLocalFriendBySlot(0);
 		Assert.NotNull(oFriend);
 		Assert.True(zFriendFlixUser.isHeadTextureReadyForUse(oFriend));
+
+		// a player who collected the local friends' reward before: the list still counts the friend
+		zCurrentUser.instance.setBool("HasCollectedLocalFriendsReward", true, UserDataStore.LocalAndServer);
+		Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(60);
+		Click("showlocalfriendslist");
+		Assert.Equal("1", GameObject.Find("LocalFriends/FriendCount").GetComponent<UILabel>().text);
 		ParseServer.Stop();
 	}
 
