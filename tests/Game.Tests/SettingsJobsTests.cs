@@ -174,6 +174,27 @@ public class SettingsJobsTests
 		ParseServer.Stop();
 	}
 
+	// a message past its scheduled end but before its hard end, first seen two days ago with a day to show: though
+	// its frequency and count would allow another showing, its duration is over and it does not show on the map
+	[Fact]
+	public void SeenMessagePastItsWindowAndDurationStaysHidden()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		string sMessage = "{\"MessageID\":\"Welcome\",\"StartDate\":\"2000-01-01\",\"EndDate\":\"2001-01-01\",\"HardEndDate\":\"2100-01-01\"," +
+			"\"DurationToShowHours\":24,\"ShowFrequencyHours\":24,\"TotalNumberTimesShownMax\":3,\"PrefabName\":\"DynamicMessagePopup\"}";
+		Serve(new System.Text.Json.Nodes.JsonObject { ["Parameter"] = "DynamicMessage Welcome", ["Value"] = sMessage });
+		FromTheStart.ToTitle();
+		// as the popup saves it when seen
+		string sSeen = System.DateTime.UtcNow.AddHours(-48).ToString();
+		var oSeen = new System.Collections.Hashtable { ["MessageID"] = "Welcome", ["NumTimesSeen"] = 1, ["FirstTimeSeen"] = sSeen, ["LastTimeSeen"] = sSeen, ["HasReceivedGifts"] = true };
+		zCurrentUser.instance.setString("DynamicMessageSaveData", ZMiniJSON.Encode(new System.Collections.ArrayList { oSeen }, false), UserDataStore.LocalAndServer);
+		Scenes.Click("play");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map", 600), "state: " + Scenes.GameState());
+		EngineLoop.RunFrames(30);
+		Assert.Null(GameObject.Find("DynamicMessagePopup(Clone)"));
+		ParseServer.Stop();
+	}
+
 	// a device with little memory plays at low quality; the debug menu's item that the game adds for it changes that
 	[Fact]
 	public void QualityFollowsTheDeviceClass()
