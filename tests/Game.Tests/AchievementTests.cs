@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 18's job 6 as the start joins it: level wins report to GameMetaPlatform, which sends to Google Play Games
-// through the game's plug-in only while signed in (the settings pane's trophy button signs in); and job 5's telemetry.
+// The achievements job as the start joins it: level wins report to GameMetaPlatform, which sends to Google Play Games
+// through the game's plug-in only while signed in (the settings pane's trophy button signs in); and the telemetry job.
 public class AchievementTests
 {
 	// level 1: its tutorial's move, then chains until the goal
@@ -57,7 +57,7 @@ public class AchievementTests
 		ParseServer.Stop();
 	}
 
-	// issue 18's job 5, telemetry: the boot's Nanigans client, once the device gives its advertising id, reports the
+	// telemetry: the boot's Nanigans client, once the device gives its advertising id, reports the
 	// install and the day's visit of the analytics customer to the attribution server (a loopback stand-in)
 	[Fact]
 	public void TheBootReportsTheInstallAndTheDaysVisitToNanigans()

@@ -4,7 +4,7 @@ using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
-// Issue 16's jobs as the start joins them: friends, requests and gifts, high scores, sharing and cutscenes.
+// The friends jobs as the start joins them: friends, requests and gifts, high scores, sharing and cutscenes.
 public class FriendJobsTests
 {
 	// the test's own login (Ann, 10001) through the title's login button, with friends who play (10002 on: the server

@@ -7,7 +7,7 @@ using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
-// Issue 18's jobs as the start joins them: what one run saves is there in the next run (a restart is a
+// The save jobs as the start joins them: what one run saves is there in the next run (a restart is a
 // fresh load context on the same data folder), the user's data goes to the Parse stand-in and back.
 public class SaveSyncTests
 {

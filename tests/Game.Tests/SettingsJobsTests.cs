@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 17's jobs as the start joins them: boot to the map, then the map's settings pane and the sound.
+// The settings jobs as the start joins them: boot to the map, then the map's settings pane and the sound.
 public class SettingsJobsTests
 {
 	static void ToMap()

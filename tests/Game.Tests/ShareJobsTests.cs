@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 16's sharing jobs at the end of a level, as the start joins them.
+// The sharing jobs at the end of a level, as the start joins them.
 public class ShareJobsTests
 {
 	static bool Active(string sCommand)

@@ -4,7 +4,7 @@ using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
-// Issue 11's jobs as the start joins them: boot to the title, then the title's own buttons and the login scene.
+// The title's jobs as the start joins them: boot to the title, then the title's own buttons and the login scene.
 public class TitleJobsTests
 {
 	// as the start does: the click, then 30 frames
