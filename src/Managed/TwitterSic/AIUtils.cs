@@ -293,7 +293,7 @@ public static class AIUtils
 
 	public static float NextBigger(this float x)
 	{
-		var a = new FloatIntUnion {i = 0, f = x};
+		var a = new FloatIntUnion {f = x};
 		a.i++;
 		return a.f;
 	}
