@@ -276,7 +276,7 @@ public class DynamicMessagingSystem : MonoBehaviour
         {
             var aIDs = new List<string>();
 
-            DateTime oLocalTimeZone = DateTime.UtcNow;
+            DateTime oNow = DateTime.UtcNow;
 
             // Are we ready to show it yet?
             {
@@ -284,16 +284,15 @@ public class DynamicMessagingSystem : MonoBehaviour
                 {
                     if (NetworkTime.localNow != null)
                     {
-                        var nLocalTime = NetworkTime.localNow;
-                        oLocalTimeZone = (DateTime)nLocalTime;
+                        oNow = (DateTime)NetworkTime.localNow;
                     }
                 }
 
                 DateTime nStartDate = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oMessage.StartDate) : oMessage.StartDate;
                 DateTime nEndDate = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oMessage.EndDate) : oMessage.EndDate;
                 DateTime nHardEndDate = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oMessage.HardEndDate) : oMessage.HardEndDate;
-                bool bShowTime = (oLocalTimeZone > nStartDate && oLocalTimeZone < nEndDate);
-                bool bStillRelevant = oLocalTimeZone < nHardEndDate;
+                bool bShowTime = (oNow > nStartDate && oNow < nEndDate);
+                bool bStillRelevant = oNow < nHardEndDate;
 
                 if (bShowTime || bStillRelevant)
                 {
@@ -312,7 +311,7 @@ public class DynamicMessagingSystem : MonoBehaviour
                             }
                             oFirstTimeSeen = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oFirstTimeSeen) : oFirstTimeSeen;
 
-                            if (bShowTime || (bStillRelevant && oLocalTimeZone < oFirstTimeSeen.AddHours(oMessage.DurationToShowHours)))
+                            if (bShowTime || (bStillRelevant && oNow < oFirstTimeSeen.AddHours(oMessage.DurationToShowHours)))
                             {
                                 // We're still within hard time bounds or the scheduled time bounds
 
@@ -330,7 +329,7 @@ public class DynamicMessagingSystem : MonoBehaviour
                                     }
                                     oLastTimeSeen = (oMessage.UseLocalTime) ? TimeZone.CurrentTimeZone.ToLocalTime(oLastTimeSeen) : oLastTimeSeen;
 
-                                    if (oLocalTimeZone > oLastTimeSeen.AddHours(oMessage.ShowFrequencyHours))
+                                    if (oNow > oLastTimeSeen.AddHours(oMessage.ShowFrequencyHours))
                                     {
                                         return oMessage;
                                     }
