@@ -166,6 +166,14 @@ public class CoinJobsTests
 		EngineLoop.RunFrames(120);
 		Assert.False(Shown("collect_outfit_reward"));
 		Assert.Equal(nCoins - 50 + 10, Coins());
+
+		// a gift that clears the bonus's date pays it again on the next visit
+		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.ClearLastCollectedDailyCoinBonusDate, 1, false, "test");
+		Scenes.Click("chefshop");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "chefshop", 600));
+		EngineLoop.RunFrames(60);
+		Scenes.Click("backbutton");
+		Assert.True(EngineLoop.RunUntil(() => Scenes.GameState() == "map" && Shown("collect_outfit_reward"), 600), "state: " + Scenes.GameState());
 		ParseServer.Stop();
 	}
 
@@ -300,6 +308,9 @@ public class CoinJobsTests
 	{
 		if (FreshStart.Elsewhere(this)) return;
 		SeedConfig(("Game StarterPackMinLevel", "2"));
+		// on a device whose calendar counts other years (Persian), the offer's time is kept as the game reads it
+		System.Globalization.CultureInfo oCulture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fa-IR");
 		FromTheStart.ToTitle();
 		Game.Get.progressTracking.SetLevelResult(0, 500, 1, true);
 		Scenes.Click("play");
@@ -324,6 +335,8 @@ public class CoinJobsTests
 		Scenes.Click("cancelstarterpack");
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIOutOfMoves>() != null, 600), "no out of moves popup");
 		Assert.False(Shown("buystarterpack"));
+		Assert.True(System.DateTime.Now - LocalSaveData.getDate("LastSeenStarterPackOfferDate", FBUtil.GetDateFormat(), System.DateTime.MinValue) < System.TimeSpan.FromHours(1));
+		System.Globalization.CultureInfo.CurrentCulture = oCulture;
 		ParseServer.Stop();
 	}
 
@@ -362,6 +375,17 @@ public class CoinJobsTests
 		Assert.False(Shown("creditconfirm_complete"));
 		Assert.Empty(Labels("Reward"));
 		Assert.Equal(nCoins + 50, Coins());
+		ParseServer.Stop();
+	}
+
+	// a newer version named by a plain number (2, which the config keeps as a number) shows the update popup too
+	[Fact]
+	public void AnUpdateNamedByANumberShowsItsPopup()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		SeedConfig(("Game AppUpdateLatestGooglePlayVersion", "2"), ("Game AppUpdateRewardAmount", "50"));
+		FromTheStart.ToMap(60);
+		Assert.Equal(new[] { "50" }, Labels("Reward"));
 		ParseServer.Stop();
 	}
 

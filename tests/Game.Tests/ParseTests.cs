@@ -75,6 +75,21 @@ public class ParseTests
 		Assert.False(WaitFor(CParseWrapper.EOperation.SaveData).Result);
 	}
 
+	// a login that can't reach the server fails and leaves no Parse user behind, as if it were signed in
+	[Fact]
+	public void ALoginToAStoppedServerLeavesNoUser()
+	{
+		if (FreshStart.Elsewhere(this)) return;
+		FromTheStart.ToTitle();
+		ZEventSystem.AddListener<CParseOperationEvent>(e => m_oEvents.Add(e));
+		ParseServer.Stop();
+
+		CParseWrapper.Username = USERNAME;
+		CParseWrapper.QueueOperationIfNecessary(CParseWrapper.EOperation.Login);
+		Assert.False(WaitFor(CParseWrapper.EOperation.Login).Result);
+		Assert.Null(ZParseUser.CurrentUser);
+	}
+
 	CParseOperationEvent WaitFor(CParseWrapper.EOperation eOperation)
 	{
 		Func<CParseOperationEvent> pfnFind = () => m_oEvents.Find(e => e.Operation == eOperation);
