@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,7 +13,8 @@ public class PowerupTests
 	}
 
 	// gifted powerups (a mixer pair, two give-away extra moves of +3) are saved as "Powerups_V2" and
-	// "GiveAwayPowerupQueue" (locally: the server's copy goes with a signed-in user), and the inventory that the next start loads has them
+	// "GiveAwayPowerupQueue" (locally: the server's copy goes with a signed-in user), and the inventory that the next start loads has them;
+	// a saved entry of a gift that is no give-away (the mixer) is left out, and the inventory saves again
 	[Fact]
 	public void TheInventorySurvivesARestart()
 	{
@@ -22,12 +24,16 @@ public class PowerupTests
 		zFriendFlixUser.acceptGift(zFriendFlixUser.GiftTypes.PowerupExtraMoves, 2, false, "test", 3);
 		Assert.Equal("2,True,False,2,2,0,0,0", zCurrentUser.instance.getDictionary("Powerups_V2", UserDataStore.Local)["#Powerup_Mixer_Title"]);
 		Assert.Equal(2, zCurrentUser.instance.getListInt("GiveAwayPowerupQueue", UserDataStore.Local).Count);
+		zCurrentUser.instance.setListInt("GiveAwayPowerupQueue", new List<int> { 3 << 16 | (int)zFriendFlixUser.GiftTypes.PowerupExtraMoves,
+			3 << 16 | (int)zFriendFlixUser.GiftTypes.PowerupMixer, 3 << 16 | (int)zFriendFlixUser.GiftTypes.PowerupExtraMoves }, UserDataStore.Local);
+		zCurrentUser.instance.save(UserDataStore.Local);
 		ParseServer.Stop();
 
 		FromTheStart.ToTitle();
 		Assert.Equal(2, Available("Mixer"));
 		Assert.Equal(new[] { 3, 3 }, Game.Get.powerupInventory.m_GiveAwayQueue.Select(e => e.m_GiftParameter));
 		Assert.Equal(zFriendFlixUser.GiftTypes.PowerupExtraMoves, Game.Get.powerupInventory.PeekGiveAwayPowerup().m_Powerup.m_GiftType);
+		Game.Get.powerupInventory.Save();
 		ParseServer.Stop();
 	}
 
