@@ -525,8 +525,8 @@ public class PuzzleTests
 		ParseServer.Stop();
 	}
 
-	// won with moves left, the game's remaining-moves bonus puts a doggy bag on a piece, which goes off at the round's
-	// end: the score goes up, and the stars saved are those of the score with the bonus
+	// won with moves left, the game's remaining-moves bonus turns them into doggy bags on pieces (one a move, not just
+	// the first), which go off at the round's end: the score goes up, and the stars saved are those of the score with the bonus
 	[Fact]
 	public void AWinWithMovesLeftTurnsThemIntoDoggyBagsThatScore()
 	{
@@ -543,11 +543,13 @@ public class PuzzleTests
 			EngineLoop.RunUntil(() => bsJelly.m_Jelly == 0, 300);
 		}
 		while (bsJelly.m_Jelly > 0);
+		int nMovesWon = oPuzzle.movesEvent.movesLeft;
 		Assert.True(EngineLoop.RunUntil(() => oPuzzle.inViewPieces.Any(pp => pp.IsEndRoundTrigger), 1200), "no doggy bag");
 		int nScore = oPuzzle.progressEvent.score;
 		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<UIPrePostGame>() != null, 3000), "no round over popup");
 		EngineLoop.RunFrames(600);
 		Assert.True(oPuzzle.progressEvent.score > nScore, "the doggy bags scored nothing: " + nScore);
+		Assert.True(oPuzzle.movesEvent.movesLeft < nMovesWon - 1, "one move of " + nMovesWon + " became a doggy bag");
 		Assert.Equal(oPuzzle.progressEvent.score.ToString("N0"), Label("Score"));
 		int nStars = Game.Get.progressTracking.GetLevel(8).stars;
 		Assert.Equal(new[] { 100, 500, 1000 }.Count(n => oPuzzle.progressEvent.score >= n), nStars);
