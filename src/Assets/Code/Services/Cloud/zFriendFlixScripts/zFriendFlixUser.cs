@@ -183,7 +183,7 @@ public class zFriendFlixUser : MonoBehaviour
         {
             if (m_ListIntKeys.Contains(sKey))
             {
-                List<int> merged = localUser.getListInt(sKey, UserDataStore.Local);
+                List<int> merged = localUser.getListInt(sKey, UserDataStore.Local) ?? new List<int>();
                 List<int> server = fromParse.getListInt(sKey, UserDataStore.Server) ?? new List<int>();
                 bool bTakeServer = merged.Count == 0 || sKey.EndsWith("PerLevel");
                 for (int i = 0; bTakeServer && i < server.Count; i++)
