@@ -179,7 +179,7 @@ public abstract class SaveGame
             }
             return oData;
         }
-        catch (EndOfStreamException)
+        catch (Exception)
         {
             return null;
         }
