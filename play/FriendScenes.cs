@@ -313,7 +313,7 @@ public static class FriendScenes
 	// the chapter scene's clip, played as the scene starts: it ends on its last frame, whose event freezes the cutscene
 	static void ChapterClip(GameObject oScene)
 	{
-		AnimationClip oClip = new AnimationClip { name = "Cutscene", length = 5f };
+		AnimationClip oClip = new AnimationClip { name = "Cutscene", length = 5f, legacy = true };
 		oClip.AddEvent(new AnimationEvent { functionName = "RaiseAnimatorEvent", stringParameter = "FreezeFrame", time = 5f });
 		oScene.AddComponent<Animation>().clip = oClip;
 		oScene.AddComponent<AnimatorEventListener>();
