@@ -558,8 +558,8 @@ public class PuzzleTests
 	}
 
 	// the chain rules: after a piece, only a piece of its kind among the eight around it may follow (diagonals too,
-	// no gaps); the finger going back onto the piece before drops the last one, and a chain let go short of three
-	// is no move
+	// no gaps); the finger going back onto the piece before drops the last one, a chain let go short of three
+	// is no move, and a tap (down and up within one frame) leaves no piece selected
 	[Fact]
 	public void AChainFollowsOnlyNeighboursOfItsKindAndBacksOut()
 	{
@@ -574,6 +574,10 @@ public class PuzzleTests
 		selection.Clear();
 
 		List<PuzzlePiece> chain = Chain(oPuzzle);
+		Input.SimulateTouch(Camera.main.WorldToScreenPoint(chain[0].transform.position));
+		Input.SimulateRelease();
+		EngineLoop.RunFrames(30);
+		Assert.Empty(selection.pieces);
 		foreach (PuzzlePiece pp in chain.Concat(new[] { chain[1] }))
 		{
 			Input.SimulateTouch(Camera.main.WorldToScreenPoint(pp.transform.position));

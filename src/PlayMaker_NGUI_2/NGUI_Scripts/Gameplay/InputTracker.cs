@@ -149,7 +149,7 @@ public class InputTracker : MonoBehaviour
 			}
 		}
 
-		if (bWasTouching && trackingOrder.Count == 0)
+		if ((bWasTouching || nTouches > 0) && trackingOrder.Count == 0)
 		{
 			ZEventSystem.Raise(new InputStopEvent());
 		}
